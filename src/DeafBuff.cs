@@ -1,0 +1,24 @@
+/// <summary>
+/// Marker buff: apply and remove always succeed and touch no agent state.
+/// </summary>
+public class DeafBuff : BuffData
+{
+
+    public DeafBuff(AgentGameModel agent, string description, int magnitude, float duration)
+    {
+        Agent = agent;
+        Description = description;
+        Magnitude = magnitude;
+        Milliseconds = duration;
+    }
+
+    public override bool OnApply()
+    {
+        return true;
+    }
+
+    public override bool OnRemove(bool force = false)
+    {
+        return true;
+    }
+}

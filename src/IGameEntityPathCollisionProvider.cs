@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public interface IGameEntityPathCollisionProvider
+{
+
+	/// <summary>
+	/// Points that pathfinding must treat as impassable.
+	/// </summary>
+	HashSet<Point> GetBlockedPoints();
+}

@@ -1,0 +1,7 @@
+public interface ITemplateManager
+{
+	/// <summary>
+	/// Returns false when loading fails.
+	/// </summary>
+	bool Initialise();
+}

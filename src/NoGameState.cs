@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty state with no behaviour.
+/// </summary>
+public class NoGameState : GameState
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Selects singular or plural pronoun forms.
+/// </summary>
+public enum PronounGroups
+{
+	SINGULAR,
+	PLURAL
+
+}

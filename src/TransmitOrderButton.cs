@@ -1,0 +1,14 @@
+using UnityEngine;
+
+using MarketItem = LibraryDataDelegate.MarketItem;
+
+public class TransmitOrderButton : ViewControlInputHandler
+{
+	public override void ProcessMouseDownInput(UserInterfaceObject.MouseInputState inputState, string argument = null)
+	{
+		if (inputState.LeftMouseButton)
+		{
+			LibraryWorldControl.TransmitOrder();
+		}
+    }
+}
