@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Profiling;
 
 /// <summary>
 /// Groups the AI activity scheduling constants: lanes, list positions and movement stances.

@@ -1393,7 +1393,7 @@ public class AgentGameEntity : GameEntity
         return false;
     }
 
-    public bool UsePowerForItem(ArtifactGameModel item, bool checkOnly)
+    public bool UsePowerForItem(ArtifactGameModel item, bool checkOnly = true)
     {
         int power = item.GetPowerUseActive();
         if (CurrentReserve >= power)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Deadnaut;
 using JetBrains.Annotations;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -12,9 +12,9 @@ using System.Linq.Expressions;
 /// </summary>
 public class AgentTemplate : ModelTemplate
 {
-    public enum Morphologies { TYPE_A, TYPE_B, TYPE_C, TYPE_D };
+    public enum Morphologies { UNDEFINED, TYPE_A, TYPE_B, TYPE_C, TYPE_D };
 
-    public enum AgentClasses { DEADNAUT, HOST, MUTANT, SPECTRAL, DEMIGOD, AFTERLIFE, BESTIAL };
+    public enum AgentClasses { UNDEFINED, DEADNAUT, HOST, MUTANT, SPECTRAL, DEMIGOD, AFTERLIFE, BESTIAL };
     public enum AgentVariants { HUMAN, SOPHONT, POSSESSED, DISEASED, ENHANCED, GHOST, POLTERGEIST, HORROR, CONTROLLER, ANGEL, DEMON, CRITTER, CREATURE, HYBRID };
 
     public int id { get; set; }

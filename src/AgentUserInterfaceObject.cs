@@ -118,7 +118,7 @@ public class AgentUserInterfaceObject<T> : GameEntityUserInterfaceObject<AgentGa
 	/// </summary>
 	public void SetCriticalEffect(ArtifactTemplateManager.DamageCriticals critical, bool enabled)
 	{
-		if (critical == ArtifactTemplateManager.DamageCriticals.COLD && this.coldParticleEffect != null)
+		if (critical == ArtifactTemplateManager.DamageCriticals.SLOW && this.coldParticleEffect != null)
 		{
 			if (enabled)
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Entity for an alien body at a location; its model is an ArtifactGameModel, so corpses can be
@@ -216,7 +217,7 @@ public class AlienAgentGameEntity : AgentGameEntity, IGameEntityInteractable, IG
     bool IGameEntityInteractable.CheckInteractionVisibility()
     {
         // The alien needs to be visible to anyone to interact with it.
-        if (this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.Visibilities.None)
+        if (this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
         {
             return false;
         }

@@ -2,8 +2,6 @@ using System;
 using Combat;
 using Crew;
 using Crew.Backstory;
-using Deadnaut;
-using ShipModules;
 using UnityEngine;
 
 public class AlienAgentGameModel : AgentGameModel

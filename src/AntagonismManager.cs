@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Combat.Encounter;
-using Combat.Level;
-using Deadnaut;
 using UnityEngine;
 
 public static class AntagonismManager

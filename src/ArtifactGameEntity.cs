@@ -1,8 +1,8 @@
-using Deadnaut.Macabre3D;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// An entity that the player can interact with to perform manipulation, investigation (tbc)
@@ -792,7 +792,7 @@ public class ArtifactGameEntity : GameEntity, IGameEntityPathCollider, IGameEnti
     {
         // Hidden from deadnauts, or outside both the active and previous partitions on the map,
         // means no interaction tag.
-        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntityVisibilityStates.Invisible || (GameStateManager.IsGameStateActive<MapGameState>() && GameEntityInteractionsRenderer.ActivePartition != OccupiedPartition && GameEntityInteractionsRenderer.PreviousActivePartition != OccupiedPartition)) return false;
+        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntityVisibilityStates.NotVisible || (GameStateManager.IsGameStateActive<MapGameState>() && GameEntityInteractionsRenderer.ActivePartition != OccupiedPartition && GameEntityInteractionsRenderer.PreviousActivePartition != OccupiedPartition)) return false;
 
         if (((IGameEntityInvestigateable)this).HasClue) return SeenState == SeenStates.Full;
 

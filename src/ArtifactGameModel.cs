@@ -374,7 +374,7 @@ public class ArtifactGameModel : GameModel {
         Flush();
     }
 
-    public int GetRange(bool active) {
+    public int GetRange(bool active = true) {
         if (!ComponentsWithProperty.ContainsKey(typeof(RangeProperty))) {
             return 0;
         }

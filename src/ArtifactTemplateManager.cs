@@ -613,7 +613,7 @@ public class ArtifactTemplateManager {
     /// keys by weight and stops early when none remain. The deferred Where re-checks narrowedPrefs
     /// on every pass.
     /// </summary>
-    public Dictionary<T, int> NarrowPreferences<T>(Dictionary<T, int> preferences, int toCount)
+    public Dictionary<T, int> NarrowPreferences<T>(Dictionary<T, int> preferences, int toCount = 1)
     {
         Dictionary<T, int> narrowedPrefs = new Dictionary<T, int>();
         for (int i = 0; i < toCount; ++i)

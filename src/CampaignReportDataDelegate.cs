@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UserResources;
 
 /// <summary>
 /// Supplies the named text blocks for the end-of-campaign report. Each delegate reads the current

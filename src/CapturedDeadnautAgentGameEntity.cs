@@ -43,7 +43,7 @@ public class CapturedDeadnautAgentGameEntity : AgentGameEntity
             // Created on first access so it can be used before OnAgentStart runs.
             if (activities == null)
             {
-                this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, ActivityList<AgentGameEntity>.ForceTypes.SoftFixed);
+                this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
             }
 
             return this.activities;
@@ -53,7 +53,7 @@ public class CapturedDeadnautAgentGameEntity : AgentGameEntity
     {
         if (this.activities == null)
         {
-            this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, ActivityList<AgentGameEntity>.ForceTypes.SoftFixed);
+            this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
         }
         else
         {
@@ -129,7 +129,7 @@ public class CapturedDeadnautAgentGameEntity : AgentGameEntity
         // Revived before generation so the new entity is built from a living model.
         this.capturedModel.Revive();
         newDeadnaut.GenerateDeadnaut(this.capturedModel);
-        newDeadnaut.RefreshPowerState(playFlashAnimation: false);
+        newDeadnaut.RefreshPowerState(false);
 
         // The captured Deadnaut is not as healthy as they were before.
         newDeadnaut.StartingHealthPenaltyAsPercentage = 0.5f;

@@ -41,7 +41,7 @@ public class CapturedDeadnautAgentUserInterfaceObject : AgentUserInterfaceObject
 
 			floatingNameText.renderer.enabled = true;
 		}
-		else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.Invisible && this.isVisible)
+		else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible && this.isVisible)
 		{
 			this.isVisible = false;
 			this.Renderer.enabled = false;

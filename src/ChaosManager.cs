@@ -1,17 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Act3;
-using Gameplay;
-using Pathfinding;
-using Services;
-using UI.Cellblocks;
 using UnityEngine;
-using MapUtils;
-using Map;
-using SocialCohesion;
-using Services.AudioService;
-using State;
 using Random = UnityEngine.Random;
 
 public static class ChaosManager
@@ -753,7 +743,7 @@ public static class ChaosManager
     private static bool TryPorcelain(AgentGameModel dn, bool force)
     {
         var recentlyAttacked =
-            Combat.Encounter.Log.Records.WithDefendingAgent(dn).InPreviousMinutes(1, true);
+            Combat.Encounter.Log.Records.WithDefendingAgent(dn, true).InPreviousMinutes(1, true);
 
         if (!force && !recentlyAttacked.Any())
         {
@@ -993,7 +983,7 @@ public static class ChaosManager
             d.GetGameModel<AgentGameModel>().TryApplyBuff(relBuff);
         }
 
-        GlitchManager.DampenSignal(EnumExtensions.RandomEnum<GlitchManager.SignalTypes>());
+        GlitchManager.DampenSignal(EnumExtensions.RandomEnum<GlitchManager.SignalTypes>(), 0.2f);
 
         return true;
     }
@@ -1071,7 +1061,7 @@ public static class ChaosManager
                             reporter.Activities.Add(moveActivity, 0,
                                 ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 0);
                             Activity<AgentGameEntity> doorActivity;
-                            if (randomDoor.DoorState == GameDoorStates.CLOSED)
+                            if (randomDoor.DoorState == DoorGameEntity.DoorStates.Closed)
                             {
                                 doorActivity = new OpenDoorActivity(randomDoor);
                             }
@@ -1085,7 +1075,7 @@ public static class ChaosManager
 
                             // An open door only gets a close activity queued. A closed door also
                             // gets a follow-up move through it once the OpenDoorActivity ends.
-                            if (randomDoor.DoorState != GameDoorStates.CLOSED)
+                            if (randomDoor.DoorState != DoorGameEntity.DoorStates.Closed)
                             {
                                 break;
                             }
@@ -1100,7 +1090,7 @@ public static class ChaosManager
                                 return false;
                             };
 
-                            Action onActivityEndAction = () => { };
+                            System.Action onActivityEndAction = () => { };
                             using var cachedPoints = PooledList<Point>.GetFreeCollection(32);
                             var dirToDoor = (randomDoor.transform.position -
                                              location.ModelToWorldPosition(closestPoint))
@@ -1110,7 +1100,7 @@ public static class ChaosManager
                             // the end action does nothing.
                             location.Raycast(cachedPoints, location.WorldToModelPosition(randomDoor.transform.position),
                                 location.WorldToModelPosition(randomDoor.transform.position + dirToDoor * 16f),
-                                ignoreWalls: false);
+                                ignoreCollision: false);
                             if (cachedPoints.Any())
                             {
                                 var movePastPoint = cachedPoints.Last();

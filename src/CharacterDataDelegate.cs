@@ -865,7 +865,7 @@ public class CharacterDataDelegate : DataDelegate
                 IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageMethods, int>> dmBonuses =
                     item.GetOffensiveDamageMethodBonuses().Where(x => x.Value > 0);
                 IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageEffects, int>> deBonuses =
-                    item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.NONE && x.Value > 0);
+                    item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.BASE && x.Value > 0);
                 IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageMethods, int>> scatterBonuses =
                     item.GetScatter().Where(x => x.Value > 0);
 
@@ -925,7 +925,7 @@ public class CharacterDataDelegate : DataDelegate
             else // mine power
             {
                 IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageEffects, int>> deBonuses =
-                    item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.NONE && x.Value > 0);
+                    item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.BASE && x.Value > 0);
                 if (deBonuses.Count() > 0)
                 {
                     string strResult = deBonuses.First().Key.ToString();

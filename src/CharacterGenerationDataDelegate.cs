@@ -12,7 +12,7 @@ public class CharacterGenerationDataDelegate : DataDelegate {
     /// </summary>
     public class FileObjectWrapper {
         public string AbsoluteFileAndPath;
-        public Action SetPathDelegate;
+        public System.Action SetPathDelegate;
 
         public bool IsDirectory;
         public bool IsDrive;

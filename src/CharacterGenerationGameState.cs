@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections;
 
 using UnityEngine;
+using UserResources;
 
 using UVector2 = UnityEngine.Vector2;
 using UVector3 = UnityEngine.Vector3;

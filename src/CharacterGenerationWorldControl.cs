@@ -190,7 +190,7 @@ public class CharacterGenerationWorldControl : WorldControlDataDelegate<Characte
         PortraitGender gender = PortraitGender.Male;
         PortraitAge age = PortraitAge.Young;
         DeadnautAgentGameModel deadnautGameModel = deadnaut.GetGameModel<DeadnautAgentGameModel>();
-        gender = deadnautGameModel.gender == Gender.Male ? PortraitGender.Male : PortraitGender.Female;
+        gender = deadnautGameModel.gender == AgentTemplate.Genders.MALE ? PortraitGender.Male : PortraitGender.Female;
         if (deadnautGameModel.age < 30)
             age = PortraitAge.Young;
         else if (deadnautGameModel.age > 40)

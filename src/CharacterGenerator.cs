@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Builds one character and tracks the point budget across attributes, situation preferences and

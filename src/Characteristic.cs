@@ -75,7 +75,9 @@ public class CharacteristicsManager
         GROUND,
         AERIAL,
         JUMPING,
-        INSTANT
+        INSTANT,
+        FLAT,
+        SUBAQUATIC
     }
 
     public enum AgentSizes

@@ -457,7 +457,7 @@ public class ChatterBox
         {
             move = "Moves along the ground but can leap long distances";
         }
-        else if (template.motilityWeights.First().Key.type == CharacteristicsManager.AgentMotilities.TERRESTRIAL)
+        else if (template.motilityWeights.First().Key.type == CharacteristicsManager.AgentMotilities.GROUND)
         {
             // Only wings with a minimum count above zero trigger the vestigial-wing text.
             if (template.bodyPartsMinMax.Any(bp => bp.Key.label == ArtifactTemplateManager.BodyParts.WING
@@ -612,7 +612,7 @@ public class ChatterBox
 
         // Only one-handed and side-arm slots count as active, and empty slots are skipped. The
         // query is lazy and is evaluated each time it is used.
-        var activeItems = model.EquippedItems.Where(kvp => (kvp.Key == ArtifactTemplateManager.EquipTypes.ONE_HANDED
+        var activeItems = model.EquippedItems.Where(kvp => (kvp.Key == ArtifactTemplateManager.EquipTypes.PRIMARY
                                                                 || kvp.Key == ArtifactTemplateManager.EquipTypes.SIDE_ARM) 
                                                             && kvp.Value != null);
         if (model.template.canWieldArtifacts)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Chat panel that keeps the most recent conversation lines and plays a randomly pitched sound for

@@ -7,7 +7,7 @@ public class ContineGameMenuButton : ViewControlInputHandler
 {
     public override void ProcessMouseDownInput(UserInterfaceObject.MouseInputState inputState, string argument = null)
     {
-        if (inputState.LeftMouseButton && RootTemplateManager.Instance.GetSaveGameState() == RootTemplateManager.SaveGameStateTypes.VALID)
+        if (inputState.LeftMouseButton && RootTemplateManager.Instance.GetSaveGameState() == RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS)
         {
             UserInterfaceManager.PlayUserInterfaceClickSoundEffect();
             // Domain load mode is enabled before the state switch so that the universe state

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Combat;
 using UnityEngine;
+using UserResources;
 using Random = UnityEngine.Random;
 
 public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombatTarget
@@ -706,7 +707,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         sets.Dispose();
 
         //  First remove existing group buffs
-        foreach (var dn in EntityManager.GetUncastEntitiesOfType<DeadnautAgentGameEntity>())
+        foreach (DeadnautAgentGameEntity dn in EntityManager.GetUncastEntitiesOfType<DeadnautAgentGameEntity>())
         {
             if (dn.IsDead == false)
             {
@@ -896,7 +897,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
 
         var inaccessible =
             LocationGameEntity.CurrentLocation.Partitions.
-            Where(p=> p.Value.SeenState == PartitionGameEntity.ExplorationStates.Unexplored && p.Value.IsCorridor == false && p.Value.IsAccessible == true);
+            Where(p=> p.Value.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && p.Value.IsCorridor == false && p.Value.IsAccessible == true);
 
         // One roll per candidate decides how many rooms are revealed. The rooms actually revealed
         // are the nearest ones by path length from the mission origin, not the ones rolled for.

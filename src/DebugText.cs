@@ -12,7 +12,7 @@ public class DebugText : MonoBehaviourBase {
 
 	private void Start () {
 		// The overlay exists only in development, test and tech demo builds.
-		if (Game.Build != Game.Builds.Development && Game.Build != Game.Builds.Test && Game.Build != Game.Builds.TechDemo) {
+		if (Game.Build != Game.Builds.Debug && Game.Build != Game.Builds.Test && Game.Build != Game.Builds.TechDemo) {
 			Destroy(this);
 			
 			return;

@@ -764,7 +764,7 @@ public class DomainGameEntity : GameEntity
 					ArtifactTemplateManager.DetectionTypes.THERMAL,
 					ArtifactTemplateManager.DetectionTypes.SOUND });
 			}
-			ArtifactGameModel item = MarketManager.GenerateNewSensor((ArtifactTemplateManager.DetectionTypes)detectionType, penetration, qual);
+			ArtifactGameModel item = MarketManager.GenerateNewSensor((ArtifactTemplateManager.DetectionTypes)detectionType, penetration, qual, false);
 			dict.Add(item, 100);
 			t.accessibleArtifacts = dict;
 		}
@@ -929,7 +929,7 @@ public class DomainGameEntity : GameEntity
             {
 				dDmgEff = Enum.GetValues(typeof(ArtifactTemplateManager.DamageEffects)).Cast<ArtifactTemplateManager.DamageEffects>().Where(e => e != ArtifactTemplateManager.DamageEffects.BASE).Random();
 			}
-			var newIte = MarketManager.GenerateNewWeapon((ArtifactTemplateManager.DamageMethods)method, dDmgEff, MarketManager.Quality.LOW);
+			var newIte = MarketManager.GenerateNewWeapon((ArtifactTemplateManager.DamageMethods)method, dDmgEff, MarketManager.Quality.LOW, false);
 			dict.Add(newIte,100);
 			t.accessibleArtifacts = dict;
 		}
@@ -1159,7 +1159,7 @@ public class DomainGameEntity : GameEntity
 					{
 						melee = true;
 					}
-					else if (offense.Key == ArtifactTemplateManager.DamageMethods.PROJECTILE)
+					else if (offense.Key == ArtifactTemplateManager.DamageMethods.BALLISTIC)
 					{
 						range = true;
 					}
@@ -1183,7 +1183,7 @@ public class DomainGameEntity : GameEntity
 						{
 							melee = true;
 						}
-						else if (method == ArtifactTemplateManager.DamageMethods.PROJECTILE)
+						else if (method == ArtifactTemplateManager.DamageMethods.BALLISTIC)
 						{
 							range = true;
 						}

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Combat;
+using Deadnauts.Missions;
 
 public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider, IGameEntityInteractable, IGameEntityOccluder, IGameEntityHackable, IGameEntityPowered
 {
@@ -744,13 +745,13 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
             if (hacking == false)
             {
                 MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(agentClosestPoint));
-                agent.Activities.Add(moveActivity, ActivitiesTemplateManager.CATEGORIES.CURRENT, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
 
                 OpenDoorActivity openDoorActivity = new OpenDoorActivity(this);
                 // The move is queued first and the door activity second, both replacing existing
                 // entries of their kind. This way the crew member walks to the door before acting
                 // on it.
-                agent.Activities.Add(openDoorActivity, ActivitiesTemplateManager.CATEGORIES.CURRENT, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);
+                agent.Activities.Add(openDoorActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);
                 agent.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.ORDER_RECEIVED);
             }
             else
@@ -767,10 +768,10 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
                     return null;
                 }
                 MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(agentClosestPoint));
-                agent.Activities.Add(moveActivity, ActivitiesTemplateManager.CATEGORIES.CURRENT, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
 
                 CloseDoorActivity closeDoorActivity = new CloseDoorActivity(this);
-                agent.Activities.Add(closeDoorActivity, ActivitiesTemplateManager.CATEGORIES.CURRENT, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);
+                agent.Activities.Add(closeDoorActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);
                 agent.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.ORDER_RECEIVED);
             }
             else
@@ -817,7 +818,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
     {
         get
         {
-            if(this.Visibility != GameEntity.VisibilityStates.Hidden)
+            if(this.Visibility != GameEntity.GameEntityVisibilityStates.NotVisible)
             {
                 if (this.DoorState == DoorStates.Closed)
                 {
@@ -834,6 +835,34 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
             }
             return null;
         }
+    }
+
+    /// <summary>
+    /// The interactions the door offers in its present state: a closed door can be opened (a locked
+    /// one is unlocked on the way in), an open door can be closed when nothing sits in its cell.
+    /// Nothing is offered while the door is hidden or still swinging.
+    /// </summary>
+    IEnumerable<IInteraction> IGameEntityInteractable.GetPossibleInteractions()
+    {
+        List<IInteraction> interactions = new List<IInteraction>(2);
+        if (this.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible || this.GetUserInterfaceObject<DoorUserInterfaceObject>().IsAnimating)
+        {
+            return interactions;
+        }
+
+        if (this.DoorState == DoorStates.Closed)
+        {
+            OpenDoorGameEntityInteraction o = new OpenDoorGameEntityInteraction();
+            o.SetInteractor(this);
+            interactions.Add(o);
+        }
+        else if (this.DoorState == DoorStates.Open && this.CanDoorBeClosed())
+        {
+            CloseDoorGameEntityInteraction c = new CloseDoorGameEntityInteraction();
+            c.SetInteractor(this);
+            interactions.Add(c);
+        }
+        return interactions;
     }
 
     /// <summary>
@@ -1026,7 +1055,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
         {
             return true;
         }
-        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.VisibilityStates.Hidden)
+        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
         {
             return false;
         }

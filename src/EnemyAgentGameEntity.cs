@@ -30,7 +30,7 @@ public class EnemyAgentGameEntity : AgentGameEntity, Combat.ICombatAttacker, Com
 	{
 		AgentGameModel agentModel = GetGameModel<AgentGameModel>();
 
-		if (agentModel.bodySize.type < AgentTemplate.BodySizes.MEDIUM)
+		if (agentModel.bodySize.type < CharacteristicsManager.AgentSizes.MEDIUM)
 		{
 			return false;
 		}
@@ -584,7 +584,7 @@ public class EnemyAgentGameEntity : AgentGameEntity, Combat.ICombatAttacker, Com
 
 				// The respawn runs on the location's coroutine host, not on this entity, so it
 				// survives this object being recycled.
-				LocationGameEntity.CurrentLocation.CreateAndPlaceEnemy(modelPosition, enemy, null, pointIsModelSpace: true, addOccupancyInformation: false);
+				LocationGameEntity.CurrentLocation.CreateAndPlaceEnemy(modelPosition, enemy, null);
 				yield break;
 			}
 			else

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Marker for an enemy agent: scales its material by body size, shows a detection meter beside it,
@@ -378,7 +377,7 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
             this.EndMaterialPropertyQueue();
             this.cachedEnemyRenderer.enabled = true;
         }
-        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.Shrouded && this.isVisible)
+        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible && this.isVisible)
         {
             this.isVisible = false;
             this.showLastKnownPosition = true;

@@ -284,7 +284,7 @@ public sealed class EntityManager : Singleton<EntityManager>, Combat.ICombatTarg
         }
     }
 
-    public static T GetNewGameEntityForWorld<T>(Transform parent, Vector3 position = default(Vector3), GameModel model = null, string subTypeName = null) where T : GameEntity
+    public static T GetNewGameEntityForWorld<T>(Transform parent = null, Vector3 position = default(Vector3), GameModel model = null, string subTypeName = null) where T : GameEntity
     {
         return (T)GetNewGameEntityForWorld(typeof(T), parent, position, model, subTypeName);
     }

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class EventCardHelpers
 {
-    public static string GetDamageMethodDescription(ArtifactTemplateManager.DamageMethods meth)
+    public static string GetDamageMethodDescription(this ArtifactTemplateManager.DamageMethods meth)
     {
         Dictionary<ArtifactTemplateManager.DamageMethods, string[]> messingers = new Dictionary<ArtifactTemplateManager.DamageMethods, string[]>()
         {
@@ -20,7 +20,7 @@ public static class EventCardHelpers
         return messingers[meth].Random();
     }
 
-    public static string GetFormalVAWGBiasDescription(AgentTemplate.Attributes focusAttribute, AgentTemplate template)
+    public static string GetFormalVAWGBiasDescription(this AgentTemplate.Attributes focusAttribute, AgentTemplate template)
     {
         // Only these four attributes have descriptors, so any other focusAttribute throws when the
         // phrase is built.
@@ -61,7 +61,7 @@ public static class EventCardHelpers
 
     }
 
-    public static string GetInFormalVAWGBiasDescription(AgentTemplate.Attributes focusAttribute, AgentTemplate template)
+    public static string GetInFormalVAWGBiasDescription(this AgentTemplate.Attributes focusAttribute, AgentTemplate template)
     {
         Dictionary<AgentTemplate.Attributes, string[]> attributeDescripors = new Dictionary<AgentTemplate.Attributes, string[]>()
         {

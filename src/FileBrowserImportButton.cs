@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UserResources;
 
 /// <summary>
 /// Imports the chosen portrait file, shows it in the preview and crew box, then stores it as the

@@ -137,7 +137,7 @@ public class FilterMarketButton : ViewControlInputHandler
                         int     itemCount = 0;
 
                         // A suit must provide at least two points of NEURAL.
-                        if (attachmentFilter == ArtifactTemplateManager.AttachmentTypes.NEURAL)
+                        if (attachmentFilter == ArtifactTemplateManager.AttachmentTypes.TECH)
                             return items.TryGetValue(this.attachmentFilter, out itemCount) && itemCount > 1;
                         else
                             return items.TryGetValue(this.attachmentFilter, out itemCount) && itemCount > 0;

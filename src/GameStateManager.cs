@@ -196,7 +196,7 @@ public sealed class GameStateManager : Singleton<GameStateManager>
             // The root object is injected by reflection into a private field named
             // "rootGameObject". OnInitialisation runs only if a root was configured, otherwise an
             // error is logged.
-            ReflectionUtilities.SetPrivateFieldOnObject(gameState, "rootGameObject", rootGameObject);
+            ReflectionUtilities.SetPrivateFieldOnObject(gameState, "rootGameObject", rootGameObject, true);
             gameState.OnInitialisation();
         }
         else

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired;
 
 /// <summary>
 /// Holds inspector references to the game-win frames, controls and end-game text for other code to

@@ -53,7 +53,7 @@ public class GeneManip1B : EventCardTemplate
             outputText.AppendLine($"Command had arranged a rendezvous with a sleeper module. ");
         }
         // The name is chosen once so that the card text and the log entry agree.
-        string convictsName = NumericUtilities.Random("convicts", "prisoners", "volunteers");
+        string convictsName = NumericUtilities.Random(new[] { "convicts", "prisoners", "volunteers" });
         if (Coin.Toss())
         {
             outputText.AppendLine($"Inside were dozens of cryogenically preserved bodies. Command says they're {convictsName}. ");

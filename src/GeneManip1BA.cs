@@ -61,8 +61,8 @@ public class GeneManip1BA : EventCardTemplate
         // The pronoun helpers are called on the doctor, so the text takes the doctor's gender, not
         // the scientist's.
         outputText.AppendLine($"{StringUtilities.StringToTitleCase(doctor.HeSheIt())} woke up, " +
-            $"{NumericUtilities.Random("blind", "crying", "vomiting")} and " +
-            $"{NumericUtilities.Random("angry", "confused")}. " +
+            $"{NumericUtilities.Random(new[] { "blind", "crying", "vomiting" })} and " +
+            $"{NumericUtilities.Random(new[] { "angry", "confused" })}. " +
             $"Said {doctor.HeSheIt()} had done nothing wrong. " +
             $"We tried to restrain {doctor.HimHerIt()}, but {doctor.HeSheIt()} died. ");
         

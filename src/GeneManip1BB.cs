@@ -61,7 +61,7 @@ public class GeneManip1BB : EventCardTemplate
         else
         {
             // Each Random call picks on its own, so four combinations are possible.
-            outputText.AppendLine($"We can already see {NumericUtilities.Random("increased muscle mass", "new bone formations")} and {NumericUtilities.Random("improved circulation", "faster skin regeneration")}. ");
+            outputText.AppendLine($"We can already see {NumericUtilities.Random(new[] { "increased muscle mass", "new bone formations" })} and {NumericUtilities.Random(new[] { "improved circulation", "faster skin regeneration" })}. ");
         }
         
         myNewEventCard.EventCardText = outputText.ToString();

@@ -9,8 +9,8 @@ public class GenericInteractionActivity : Activity<AgentGameEntity>
 {
 	private IGameEntityInteractable targetEntity;
 	private Point targetPoint;
-	private Action targetInteraction;
-	public GenericInteractionActivity(IGameEntityInteractable target, Vector3 requiredPosition, Action interaction)
+	private System.Action targetInteraction;
+	public GenericInteractionActivity(IGameEntityInteractable target, Vector3 requiredPosition, System.Action interaction)
 	{
 		targetEntity = target;
 		// The required position is snapped to a model cell when the activity is built, so the cell

@@ -43,7 +43,7 @@ public class GhostAgentGameEntity : AgentGameEntity
       {
         deadnautAgentGameEntity.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.FIRST_SEEN_GHOST, this.deadnautModel);
         if (Game.Build == Game.Builds.Steam && CampaignConfigurationUI.SelectedDifficulty != DomainGameEntity.DifficultyModes.Easy)
-          Steam.DoAchievementAction("DN_FIND_GHOST", Steam.AchievementActions.Complete, (Action) null);
+          Steam.DoAchievementAction("DN_FIND_GHOST", Steam.AchievementActions.Complete, (string) null);
       }
       this.StartSelfEnablingCoroutine(this.DoFollowDeadnaut());
     }
@@ -55,7 +55,7 @@ public class GhostAgentGameEntity : AgentGameEntity
         // Created lazily so the follow coroutine can add activities even if OnAgentStart has not
         // yet run.
         if (this.activities == null)
-          this.activities = new ActivityList<AgentGameEntity>((IActingCharacter) this, Singleton<TimeManager>.Instance, 2);
+          this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
         return this.activities;
       }
     }
@@ -64,7 +64,7 @@ public class GhostAgentGameEntity : AgentGameEntity
     {
       // Clearing rather than recreating keeps one list across reuse of the entity.
       if (this.activities == null)
-        this.activities = new ActivityList<AgentGameEntity>((IActingCharacter) this, Singleton<TimeManager>.Instance, 2);
+        this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
       else
         this.activities.Clear();
     }
@@ -120,7 +120,7 @@ public class GhostAgentGameEntity : AgentGameEntity
         Vector3 spawnPosition = location.ModelToWorldPosition(NumericUtilities.Random<Point>(location.GetAvailableCellsInPartition(partitionGameEntity, false)));
         // Height is snapped to the entity anchor so the ghost is level with other entities.
         spawnPosition.y = location.EntityAnchor.transform.position.y;
-        GhostAgentGameEntity newGameEntityForWorld = EntityManager.GetNewGameEntityForWorld<GhostAgentGameEntity>(location.EntityAnchor.transform, (Vector3?) spawnPosition, (GameModel) null, (string) null);
+        GhostAgentGameEntity newGameEntityForWorld = EntityManager.GetNewGameEntityForWorld<GhostAgentGameEntity>(location.EntityAnchor.transform, spawnPosition, (GameModel) null, (string) null);
         newGameEntityForWorld.SetDeadCharacterName(model.SecondName);
         newGameEntityForWorld.SetDeadCharacterModel(model as DeadnautAgentGameModel);
         // The ghost gets a fresh plain model; the dead crew member's model is kept only for the
@@ -169,7 +169,7 @@ public class GhostAgentGameEntity : AgentGameEntity
           performingActivity = this.Activities.GetPerformingActivity<FollowActivity>(-1);
           if (performingActivity == null)
           {
-            performingActivity = new FollowActivity((ICombatTargetCharacter) deadnautToFollow, -1f);
+            performingActivity = new FollowActivity(deadnautToFollow, -1f);
             this.Activities.Add((Activity<AgentGameEntity>) performingActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
           }
           yield return (object) wfs;

@@ -55,7 +55,7 @@ public class GhostAgentUserInterfaceObject : AgentUserInterfaceObject<GhostAgent
             this.Renderer.enabled = true;
             this.floatingNameText.renderer.enabled = true;
         }
-        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.Shrouded && this.isVisible)
+        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible && this.isVisible)
         {
             this.isVisible = false;
             this.Renderer.enabled = false;

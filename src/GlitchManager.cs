@@ -44,7 +44,7 @@ public class GlitchManager : Singleton<GlitchManager>
         set { Instance.disableGlitching = value; }
     }
 
-    public static void SetSignalOverride(float value)
+    public static void SetSignalOverride(float value = -1f)
     {
         // This uses the backing field instead of Instance, so it assumes the singleton already
         // exists. A value of 0 or more forces every strength query to return it, and a negative

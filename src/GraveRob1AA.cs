@@ -56,10 +56,10 @@ public class GraveRob1AA : EventCardTemplate
         if (Coin.Toss())
         {
             // The room is drawn separately in each branch, so only one choice appears per log.
-            securityOfficer.OpenCrewLog(myNewEventCard.Date.AddMinutes(1)).LoadLogEvent(myNewEventCard.Date.AddMinutes(12), $"This is my first log from on board the ghost ship. I've never seen such a thing. It was some kind of massacre. Once we get into the {NumericUtilities.Random("bridge","archives","vault","cargo hold")}, we're out of here. ");
+            securityOfficer.OpenCrewLog(myNewEventCard.Date.AddMinutes(1)).LoadLogEvent(myNewEventCard.Date.AddMinutes(12), $"This is my first log from on board the ghost ship. I've never seen such a thing. It was some kind of massacre. Once we get into the {NumericUtilities.Random(new[] { "bridge","archives","vault","cargo hold" })}, we're out of here. ");
         } else
         {
-            securityOfficer.OpenCrewLog(myNewEventCard.Date.AddMinutes(1)).LoadLogEvent(myNewEventCard.Date.AddMinutes(12), $"I don't like this at all. It's not the carnage, but the fact that the entire place is falling apart, except for the {NumericUtilities.Random("bridge", "archives", "vault", "cargo hold")}. ");
+            securityOfficer.OpenCrewLog(myNewEventCard.Date.AddMinutes(1)).LoadLogEvent(myNewEventCard.Date.AddMinutes(12), $"I don't like this at all. It's not the carnage, but the fact that the entire place is falling apart, except for the {NumericUtilities.Random(new[] { "bridge", "archives", "vault", "cargo hold" })}. ");
         }
 
         return myNewEventCard;

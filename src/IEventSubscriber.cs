@@ -6,7 +6,7 @@ public interface IEventSubscriber
 	/// <summary>
 	/// Registers a handler for a parameterless event.
 	/// </summary>
-	void Subscribe(Action handler);
+	void Subscribe(System.Action handler);
 
 
 	/// <summary>

@@ -47,7 +47,7 @@ public class KnockbackEffectActivity : Activity<AgentGameEntity>
 		using (PooledList<Point> raycastList = PooledList<Point>.GetFreeCollection()) {
 			var endPoint = activityTarget.ModelPosition;
 			var fullRaycastPoint = location.WorldToModelPosition(pushTargetPosition);
-			location.Raycast(raycastList,location.WorldToModelPosition(activityTarget.transform.position),fullRaycastPoint);
+			location.Raycast(raycastList,location.WorldToModelPosition(activityTarget.transform.position),fullRaycastPoint, false);
 			var maxDist = Vector3.Distance (activityTarget.transform.position, pushTargetPosition);
 
 			// A raycast of one point or none means no movement, so nothing happens.

@@ -152,7 +152,7 @@ public class KnowledgeManager
         {
             InitialiseCampaignKnowledge();
         }
-        mission.Knowledge.SetKnownAll(excludeTags: new string[] { "ShipLog" }); // we don't want to reveal ship logs
+        mission.Knowledge.SetKnownAll(exclusions: new string[] { "ShipLog" }); // we don't want to reveal ship logs
 
         if (initialiseLocation)
         {
@@ -388,7 +388,7 @@ public class KnowledgeManager
             ArtifactGameModel weapon = TryGetMarketItem(() => MarketManager.GenerateNewWeapon(methods,
             EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(),
             qual,
-            swapMethod: true, swapEffect: true, forcePartition: false));
+            primaryOnly: true));
             if (weapon != null)
             {
                 AddItemToMarket(weapon);
@@ -398,10 +398,10 @@ public class KnowledgeManager
         if (!partial || Coin.Toss())
         {
             ArtifactGameModel weapon = TryGetMarketItem(() => MarketManager.GenerateNewWeapon(
-                Coin.Toss() ? ArtifactTemplateManager.DamageMethods.PHYSICAL : ArtifactTemplateManager.DamageMethods.ENERGY,
+                Coin.Toss() ? ArtifactTemplateManager.DamageMethods.BALLISTIC : ArtifactTemplateManager.DamageMethods.BEAM,
                 EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(),
                 Coin.Toss() ? MarketManager.Quality.LOW : Coin.Toss() ? MarketManager.Quality.LOW : MarketManager.Quality.MED,
-                swapMethod: false, swapEffect: false, forcePartition: false));
+                primaryOnly: false));
             if (weapon != null)
             {
                 AddItemToMarket(weapon);

@@ -58,7 +58,7 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
 
 		if (shadowMesh == null) {
 			shadowMesh = SpecialEffectsManager.GetQuadMesh ();
-			MeshUtilities.ScaleMesh (ref shadowMesh, scale: 0.115f);
+			MeshUtilities.ScaleMesh (ref shadowMesh, null, 0.115f);
 		}
 	}
 
@@ -215,7 +215,7 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
 		}
 
 		// A follow-up PreventLeapAtEnemyActivity blocks an immediate second leap.
-		list.Add (new PreventLeapAtEnemyActivity (), 1);
+		list.Add (new PreventLeapAtEnemyActivity (), 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
 	}
 
 	//check the endpose so not more than one enemy tries to leap to a single point

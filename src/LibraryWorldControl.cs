@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UserResources;
 
 public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl, LibraryDataDelegate>
 {

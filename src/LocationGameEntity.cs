@@ -2048,7 +2048,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         return pathFinder.GetPointsAroundPoint(point, false);
     }
 
-    public IEnumerable<Point> GetAvailableCellsInPartition(PartitionGameEntity partition, bool checkForDoors)
+    public IEnumerable<Point> GetAvailableCellsInPartition(PartitionGameEntity partition, bool checkForDoors = false)
     {
         return GetAvailableCellsInPartition(partition.PartitionIdentifier, checkForDoors);
     }
@@ -2537,12 +2537,12 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
                     return false;
 
                 if (!((p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.CELL) ||
-                    (p.partitionForm.partitionFormType == PlacesTemplateManager.PartitionFormTypes.SINGLE_SQUARE)))
+                    (p.partitionForm.partitionFormType == PlacesTemplateManager.PartitionForms.SMALL)))
                 {
                     return false;
                 }
 
-                if (EntityManager.ModelToEntity<PartitionGameEntity>(p).ExplorationState != PartitionGameEntity.ExplorationStates.EXPLORED)
+                if (EntityManager.ModelToEntity<PartitionGameEntity>(p).ExplorationState != PartitionGameEntity.ExplorationStates.Explored)
                 {
                     return false;
                 }

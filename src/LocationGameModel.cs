@@ -401,7 +401,7 @@ public class LocationGameModel : GameModel
         Agents.Remove(agent);
     }
 
-    public Point[] FindAvailablePoints(PartitionGameModel partition, PlacesTemplateManager.PartitionZones zone, bool filterPointsWithBlockingNeighbours)
+    public Point[] FindAvailablePoints(PartitionGameModel partition, PlacesTemplateManager.PartitionZones zone, bool filterPointsWithBlockingNeighbours = false)
     {
         return (PartitionPoints[partition].Where
         (
@@ -416,7 +416,7 @@ public class LocationGameModel : GameModel
     /// <returns>The available points.</returns>
     /// <param name="zone">Zone.</param>
     /// <param name="filterPointsWithBlockingNeighbours">To reduce overcrowding at a location, points that don't have blocking neighbours can be filtered.</param>
-    public Point[] FindAvailablePoints(PlacesTemplateManager.PartitionZones zone, bool filterPointsWithBlockingNeighbours, bool accessibleOnly = true)
+    public Point[] FindAvailablePoints(PlacesTemplateManager.PartitionZones zone, bool filterPointsWithBlockingNeighbours = false, bool accessibleOnly = true)
     {
         return (from a in from partition in accessibleOnly ? PartitionsAccessibleRoomsAndCorridors : Partitions
                          from p in FindAvailablePoints(partition, zone, filterPointsWithBlockingNeighbours)
@@ -547,7 +547,7 @@ public class LocationGameModel : GameModel
 
         // Create doors & furniture
         LocationBuilder.FurnitureGenerator.PlaceDoors(this);
-        LocationBuilder.FurnitureGenerator.PlaceFurniture(this);
+        LocationBuilder.FurnitureGenerator.PlaceFurniture(this, 20, 3);
 
         // Name partitions
         LocationBuilder.NameGenerator.GeneratePartitionNames(this);
@@ -822,7 +822,7 @@ public class LocationGameModel : GameModel
                 case PlacesTemplateManager.PartitionForms.SMALL:
                     crewCount += 1;
                     break;
-                case PlacesTemplateManager.PartitionForms.CORRIDOR:
+                default:
                     crewCount += 0;
                     break;
             }

@@ -54,7 +54,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     private float[] zoomXrayMinAlpha = { 0.05f, 0.05f, 0.05f };
     private Dictionary<AgentGameEntity, float> ongoingAgentPulses = new Dictionary<AgentGameEntity, float>();
     private Dictionary<AgentGameEntity, Dictionary<AgentGameEntity, float>> pulseCooldowns = new Dictionary<AgentGameEntity, Dictionary<AgentGameEntity, float>>();
-    private Dictionary<string, Action> lateUpdateRoutines = new Dictionary<string, Action>(16, StringComparer.Ordinal);
+    private Dictionary<string, System.Action> lateUpdateRoutines = new Dictionary<string, System.Action>(16, StringComparer.Ordinal);
     private Dictionary<GameEntity, float> currentPowerLevels = new Dictionary<GameEntity, float>();
     private static Dictionary<LocationGameModel, Texture2D> locationHullShots = new Dictionary<LocationGameModel, Texture2D>();
     private static float fogOfWarAlpha = 1.0f;
@@ -1328,7 +1328,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     /// Registering an existing key replaces its action, so each key runs at most once per late
     /// update.
     /// </summary>
-    public void RegisterMethodForLateUpdate(string key, Action method)
+    public void RegisterMethodForLateUpdate(string key, System.Action method)
     {
         lateUpdateRoutines.Remove(key);
         lateUpdateRoutines.Add(key, method);
@@ -1352,7 +1352,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 {
                     deadKeys.Add(kv);
                 }
-                else if (kv.Key.Visibility != GameEntityVisibility.Hidden)
+                else if (kv.Key.Visibility != GameEntity.GameEntityVisibilityStates.NotVisible)
                 {
                     block.Clear();
 

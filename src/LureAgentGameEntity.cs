@@ -33,7 +33,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
       get
       {
         if (this.activities == null)
-          this.activities = new ActivityList<AgentGameEntity>((IActingCharacter) this, Singleton<TimeManager>.Instance, 2);
+          this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
         return this.activities;
       }
     }
@@ -41,7 +41,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
     protected override void OnAgentStart()
     {
       if (this.activities == null)
-        this.activities = new ActivityList<AgentGameEntity>((IActingCharacter) this, Singleton<TimeManager>.Instance, 2);
+        this.activities = new ActivityList<AgentGameEntity>(this, Singleton<TimeManager>.Instance, 2);
       else
         this.activities.Clear();
       // Without a living source the strength stays 10. With one, it is the equipped lure value
@@ -163,7 +163,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
     {
       get
       {
-        if (MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) this) || this.IsDead || !EntityManager.DoesEntityExist((MonoBehaviourBase) this))
+        if (MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) this) || this.IsDead || !EntityManager.DoesEntityExist((GameEntity) this))
           return false;
         return true;
       }

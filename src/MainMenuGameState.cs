@@ -1,12 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MTech;
-using MTech.AccessData;
-using MTech.Processing;
-using MTech.Network;
-using MTech.Network.UDP;
-using MTech.Network.TCPSockets;
 
 /// <summary>
 /// Main menu state: shows notices once at initialisation and sets the campaign buttons from the
@@ -123,12 +117,12 @@ public class MainMenuGameState : GameState
 		if (startNewButton == null)
 			startNewButton = GameObject.Find("NewGameButton").GetComponent<ButtonViewControl>();
 
-		SaveGameSanityState state = Singleton<RootTemplateManager>.Instance.GetSaveGameState();
+		RootTemplateManager.SaveGameStates state = Singleton<RootTemplateManager>.Instance.GetSaveGameState();
 		switch (state)
 		{
 			// Only a fully valid save allows continuing; the roster is locked and the start button
 			// offers to abandon.
-			case SaveGameSanityState.AllGood:
+			case RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS:
 				{
 					continueButtonEnabled.gameObject.SetActive(true);
 					continueButtonDisabled.gameObject.SetActive(false);
@@ -141,7 +135,7 @@ public class MainMenuGameState : GameState
 				}
 
 			// Recovered, Broken and any other state are all handled as having no usable campaign.
-			case SaveGameSanityState.Recovered:
+			case RootTemplateManager.SaveGameStates.ERROR_CAMPAIGN_COMPLETE:
 				{
 					continueButtonEnabled.gameObject.SetActive(false);
 					continueButtonDisabled.gameObject.SetActive(true);
@@ -153,7 +147,7 @@ public class MainMenuGameState : GameState
 					break;
 				}
 
-			case SaveGameSanityState.Broken:
+			case RootTemplateManager.SaveGameStates.ERROR_MULTIPLE_DOMAINS:
 				{
 					continueButtonEnabled.gameObject.SetActive(false);
 					continueButtonDisabled.gameObject.SetActive(true);
@@ -165,8 +159,7 @@ public class MainMenuGameState : GameState
 					break;
 				}
 
-			case SaveGameSanityState.None:
-			case SaveGameSanityState.NotChecked:
+			case RootTemplateManager.SaveGameStates.ERROR_NO_GAME_IN_PROGRESS:
 			default:
 				{
 					continueButtonEnabled.gameObject.SetActive(false);

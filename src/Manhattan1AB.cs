@@ -1,4 +1,3 @@
-using Assets.Engine.ChallengeTemplates;
 using System;
 using System.Collections.Generic;
 using System.Linq;

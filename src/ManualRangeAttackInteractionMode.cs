@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Interaction mode for a manual ranged shot aimed at the cursor, with a per-unit cooldown shared

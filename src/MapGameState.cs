@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Brimstone;
 
-using Combat.Encounter;
+using static Combat.Encounter;
+using Deadnauts.Missions;
 
 public class MapGameState : GameState
 {
@@ -693,7 +693,7 @@ public class MapGameState : GameState
             if (CameraManager.CameraMousePositionProvider.IsMousePositionAvailable
                 && pingButtonDown
                 && !GameEntityInteractionsRenderer.IsInteractionModeActive<PlaceMineInteractionMode>()
-				&& PlaceMineInteractionMode.CanDeadnautPlaceMine(selectedDeadnaut))
+				&& PlaceMineInteractionMode.CanDeadnautPlaceMine(selectedDeadnaut, false))
 			{
 				if (selectedDeadnaut != null)
 				{
@@ -759,7 +759,7 @@ public class MapGameState : GameState
                     int unused = 0;
                     // allowPingFriendlies is passed only when confirming the lure, so the check
                     // that entered the mode can be stricter than the check that fires it.
-                    if (selectedDeadnaut.GetEquippedLure(out unused) != null && LureInteractionMode.CanDeadnautLure(selectedDeadnaut, allowPingFriendlies: true))
+                    if (selectedDeadnaut.GetEquippedLure(out unused) != null && LureInteractionMode.CanDeadnautLure(selectedDeadnaut, doPartitionCheck: true))
                     {
                         if (selectedDeadnaut.TryAndUseActivePower())
                         {

@@ -25,7 +25,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
 	/// the matching entry in the mouse-up table, so both tables need every enum value or the lookup
 	/// throws.
 	/// </summary>
-	Dictionary<NavigationCommands, Action> navigationCommandDelegates = new Dictionary<NavigationCommands, Action>()
+	Dictionary<NavigationCommands, System.Action> navigationCommandDelegates = new Dictionary<NavigationCommands, System.Action>()
 	{
 		{ NavigationCommands.None, null },
 		{ NavigationCommands.OrbitLeft, CameraManager.Commands.OrbitLeft },
@@ -41,7 +41,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
 	/// <summary>
 	/// Null entries mean there is nothing to end on release.
 	/// </summary>
-	Dictionary<NavigationCommands, Action> navigationCommandMouseUpDelegates = new Dictionary<NavigationCommands, Action>()
+	Dictionary<NavigationCommands, System.Action> navigationCommandMouseUpDelegates = new Dictionary<NavigationCommands, System.Action>()
 	{
 		{ NavigationCommands.None, null },
 		{ NavigationCommands.OrbitLeft, null },
@@ -58,7 +58,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
 	{
 		if ((ButtonWorldControl)sender != null && inputState.LeftMouseButton)
 		{
-			Action command = navigationCommandDelegates[this.navigationCommand];
+			System.Action command = navigationCommandDelegates[this.navigationCommand];
 			if (command != null)
 			{
 				command();
@@ -70,7 +70,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
 	{
 		if ((ButtonWorldControl)sender != null && inputState.LeftMouseButton)
 		{
-			Action command = navigationCommandMouseUpDelegates[this.navigationCommand];
+			System.Action command = navigationCommandMouseUpDelegates[this.navigationCommand];
 			if (command != null)
 			{
 				command();

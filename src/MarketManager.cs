@@ -518,7 +518,7 @@ public static class MarketManager {
 		// Removal happens after both queries are fully enumerated into lists, so the lazy
 		// groupings never run while the suit's components are changing.
 		foreach (ComponentGameModel c in componentsToRemove.Concat(componentsToRemove2)) {
-			suit.RemoveComponent(c);
+			suit.RemoveComponent(c, false);
 		}
 	}
 	

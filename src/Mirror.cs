@@ -41,7 +41,7 @@ public class Mirror : IKnowledgeMirror {
 			knownProps.Remove(toRemove);
 	}
 
-	public bool SetKnownAll(AgentGameEntity discoveredBy, params string[] exclusions) {
+	public bool SetKnownAll(AgentGameEntity discoveredBy = null, params string[] exclusions) {
 		bool changed = false;
 		foreach (var prop in knowables.Keys) {
 			//if exclusions do not contain it

@@ -392,7 +392,7 @@ public class LootClue : IClue {
 		}
 		
 		switch (selectedType) {
-			case ArtifactTemplateManager.AttachmentTypes.WEAPON:
+			case ArtifactTemplateManager.AttachmentTypes.WEAPONS:
 				// On a d6, a roll of 5 or 6 (a 2 in 6 chance) gives a trap instead of a weapon.
 				if(Dice.RollD6() >= 5) {
 					// Each TryGetMarketItem call passes 5 along with its generator lambda. If no
@@ -426,7 +426,7 @@ public class LootClue : IClue {
 					// If there are no enemies, no matching entity, or an empty resistance list,
 					// the fallback is a random value. NEUTRAL is excluded only for the effect.
 					if(penetration == null) penetration = ((DamageMethods[])Enum.GetValues(typeof(DamageMethods))).Random();
-					if(effect == null) effect = ((DamageEffects[])Enum.GetValues(typeof(DamageEffects))).Where(e => e != DamageEffects.NEUTRAL).Random();
+					if(effect == null) effect = ((DamageEffects[])Enum.GetValues(typeof(DamageEffects))).Where(e => e != DamageEffects.BASE).Random();
 					
 					// Only ballistic weapons pass a random value for the last argument. All other
 					// penetration types always pass true.

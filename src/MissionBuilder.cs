@@ -40,7 +40,7 @@ static public class MissionBuilder
         return success;
     }
 
-    public static bool PlaceCorpse(LocationGameModel locModel, PartitionGameModel partitionModel, AlienAgentGameModel crewMember, bool includeLog, bool checkExisting = false, bool replaceExisting = false)
+    public static bool PlaceCorpse(LocationGameModel locModel, PartitionGameModel partitionModel, AlienAgentGameModel crewMember, bool includeLog = true, bool checkExisting = false, bool replaceExisting = false)
     {
         // Inaccessible partitions are skipped before any lookup, so a corpse never lands where the
         // player cannot reach it.

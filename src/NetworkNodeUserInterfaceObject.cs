@@ -627,7 +627,7 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
             subHackLines = new Dictionary<GameEntity, VectorLine>();
             hackablesToNodes = new Dictionary<GameEntity, NetworkNodeGameEntity>();
 
-			List<GameEntity> allGameEntities = EntityManager.GetEntitiesOfType<GameEntity>();
+			HashSet<GameEntity> allGameEntities = EntityManager.GetEntitiesOfType<GameEntity>();
 			foreach (GameEntity entity in allGameEntities)
             {
                 if (entity is NetworkNodeGameEntity)

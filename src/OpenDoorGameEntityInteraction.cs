@@ -12,7 +12,7 @@ public class OpenDoorGameEntityInteraction : GameEntityInteraction<DoorGameEntit
 	public override void ApplyInteraction(AgentGameEntity agent, DoorGameEntity interactor, UnityEngine.Point interactionPoint)
 	{
 		DoorUserInterfaceObject userInterfaceObject = interactor.GetUserInterfaceObject<DoorUserInterfaceObject>();
-		if (interactor.DoorState == DoorGameEntity.DOOR_STATES.CLOSED && !userInterfaceObject.IsAnimating)
+		if (interactor.DoorState == DoorGameEntity.DoorStates.Closed && !userInterfaceObject.IsAnimating)
 		{
 			MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(interactionPoint), false, 1f, false);
 			OpenDoorActivity openDoorActivity = new OpenDoorActivity(interactor);

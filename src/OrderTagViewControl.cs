@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Vectrosity;
+using Scorched;
 
 public class OrderTagViewControl : ViewControl
 {

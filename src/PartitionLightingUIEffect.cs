@@ -19,7 +19,7 @@ public class PartitionLightingUIEffect : Activity<UserInterfaceObject> {
 		if (time >= lastCheckTime) {
 			if (activityTarget.Renderer.enabled) {
 				PartitionGameEntity entity = activityTarget.GetComponent<PartitionGameEntity>();
-				Dictionary<PlacesTemplateManager.PowerFactors, float> power = LocationGameEntity.CurrentLocation.GetPowerDistributionForPartition(entity);
+				Dictionary<PlacesTemplateManager.PowerFactors, int> power = LocationGameEntity.CurrentLocation.GetPowerDistributionForPartition(entity);
 				float lightLevel = power[PlacesTemplateManager.PowerFactors.LIGHTS];
 				// Mathf.Lerp clamps its blend. So 0 gives 0.1, 50 gives 1.675, and 100 or more
 				// gives 3.25.

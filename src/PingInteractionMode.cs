@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Interaction mode that fires a sensor ping at the cursor position.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Mine placement. Each unit may have at most one live mine and must wait 8 seconds between

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ChatterSystem;
-using StoryTeller;
 using UnityEngine;
 
 /// <summary>

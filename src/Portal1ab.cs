@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ChatterSystem;
-using StoryTeller;
 using UnityEngine;
 
 /// <summary>

@@ -59,7 +59,7 @@ public class Portal1ba : EventCardTemplate
 
             // The personal log entry is only written when a witness exists, keeping the null check
             // covering it.
-            CrewLogGameModel theCrewLog = isWitness.OpenCrewLog(thisCard.Date.AddMinutes(1));
+            CrewLog theCrewLog = isWitness.OpenCrewLog(thisCard.Date.AddMinutes(1));
             theCrewLog.LoadLogEvent(thisCard.Date.AddMinutes(10),
                 string.Format("I must be seeing things, but the navigation system appears to functioning properly. The ship completely vanished and then reappeared an instant later. "
                 + "I must be tired. ", 
@@ -87,7 +87,7 @@ public class Portal1ba : EventCardTemplate
                     ));
             }
 
-            CrewLogGameModel theCrewLog = crewWhoReported.First().OpenCrewLog(thisCard.Date.AddMinutes(1));
+            CrewLog theCrewLog = crewWhoReported.First().OpenCrewLog(thisCard.Date.AddMinutes(1));
             theCrewLog.LoadLogEvent(thisCard.Date.AddMinutes(10),
                 string.Format("Not what we expected. We turned on the engines, didn't move an inch, and a few of us started hallucinating that things were disappearing. I need to lie down. ", 
                 thisCard.Author.SecondNameAndRank

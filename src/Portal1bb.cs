@@ -112,7 +112,7 @@ public class Portal1bb : EventCardTemplate
                     + " and figure out what happened. ";
             }
 
-            CrewLogGameModel theCrewLog = otherAlien.OpenCrewLog(thisCard.Date.AddMinutes(1));
+            CrewLog theCrewLog = otherAlien.OpenCrewLog(thisCard.Date.AddMinutes(1));
             theCrewLog.LoadLogEvent(thisCard.Date.AddMinutes(30),
                 string.Format("Still no sign of {0}. {1}.", 
                 rankingFocus.SecondNameAndRank,

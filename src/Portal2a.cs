@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using ChatterSystem;
-using StoryTeller;
 using UnityEngine;
 
 /// <summary>

@@ -83,7 +83,7 @@ public class Portal2b : EventCardTemplate
 
         if (crewWhoReported != null)
         {
-            CrewLogGameModel theCrewLog = crewWhoReported.OpenCrewLog(thisCard.Date.AddMinutes(1));
+            CrewLog theCrewLog = crewWhoReported.OpenCrewLog(thisCard.Date.AddMinutes(1));
             theCrewLog.LoadLogEvent(thisCard.Date.AddMinutes(5),
                 string.Format("I was standing in {0} with {1} when {2} slipped through what I can only describe as a hole in the ship. " +
                     "I reported it to {3} and I've been ordered to report to medical. At least it wasn't the brig. ", 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Deadnauts.Missions;
 
 public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameEntityInteractable, IGameEntityPowered
 {
@@ -273,7 +274,7 @@ public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameE
 			}
 			return true;
 		}
-		if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameObjectVisibility.Invisible)
+		if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntityVisibilityStates.NotVisible)
 		{
 			return false;
 		}

@@ -95,7 +95,7 @@ public class PulseUISpecialEffect : Activity<UserInterfaceObject>
 
 		// For an enemy with no visibility to DeadnautAgentGameEntity, alpha is held at 1 but not
 		// applied.
-		if (agentEntity is EnemyAgentGameEntity && agentEntity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == VisibilityLevels.None) {
+		if (agentEntity is EnemyAgentGameEntity && agentEntity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible) {
 			pulseAlpha = 1.0f;
 			return false;
 		}

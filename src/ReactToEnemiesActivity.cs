@@ -99,7 +99,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
         
         var attackReactionRule = agentAttacker.CurrentAttackReactionRule;
         
-        if (attackReactionRule == AttackerReactionRules.DoNothing)
+        if (attackReactionRule == AttackerReactionRules.Ignore)
         {
             return false;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Interaction mode that sends a cone-shaped wave that pushes back enemies.

@@ -3,12 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.ScrollAndTagEngine;
-using Assets.ActionEngine;
-using Assets.SituationEngine;
-using Assets.AgentEngine;
-using Assets.SpaceEngine;
-using Assets.KnowledgeEngine;
 
 public partial class RootTemplateManager : Singleton<RootTemplateManager> {
 	

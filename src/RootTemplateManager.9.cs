@@ -5,7 +5,6 @@ using Random = System.Random;
 using UnityEngine;
 using System.Data.SQLite;
 using System.Data;
-using UnityStandardAssets.ImageEffects;
 
 
 public partial class RootTemplateManager : Singleton<RootTemplateManager>

@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using Iterable;
-using Canvas;
-using Activity;
 
 using DeadDeadnauts = System.Collections.Generic.HashSet<AgentGameModel>;
 using LivingDeadnauts = System.Collections.Generic.HashSet<AgentGameModel>;

@@ -89,7 +89,7 @@ public static class SenseManager
 
                     if (foundRoom != null)
                     {
-                        foundRoom.SetExplorationState(PartitionGameEntity.ExplorationStates.Explored, dn: dn);
+                        foundRoom.SetExplorationState(PartitionGameEntity.ExplorationStates.Explored, exploringAgent: dn);
                         dn.Say(ChatType.INTUITION_ROOM_DISCOVER);
                         return true;
                     }

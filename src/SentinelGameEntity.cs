@@ -340,7 +340,7 @@ public class SentinelGameEntity : GameEntity, IGameEntityInteractable, IGameEnti
         HackableStates currentState = this.GetGameModel<ArtifactGameModel>().GetHackState();
         // A hack does not switch sides directly; it sets a BROKEN_TO_ state, so IsHacked stays
         // false until the model completes the transition.
-        this.GetGameModel<ArtifactGameModel>().SetHackState(currentState == HackableStates.NOT_FRIENDLY ? HackableStates.BROKEN_TO_FRIENDLY : HackableStates.BROKEN_TO_NOT_FRIENDLY, false);
+        this.GetGameModel<ArtifactGameModel>().SetHackState(currentState == HackableStates.NOT_FRIENDLY ? HackableStates.FRIENDLY : HackableStates.NOT_FRIENDLY, false);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public class StartGameMenuButton : ViewControlInputHandler
 
             // The two-click abandon flow only applies to a save that exists but is not completed;
             // otherwise the configuration panels open.
-            if (Singleton<RootTemplateManager>.Instance.GetSaveGameState() == RootTemplateManager.SaveGameState.ExistsButNotCompleted)
+            if (Singleton<RootTemplateManager>.Instance.GetSaveGameState() == RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS)
             {
                 if (!abandonTriggered)
                 {

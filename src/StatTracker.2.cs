@@ -9,7 +9,7 @@ using UnityEngine;
 /// Holds per-crew statistics keyed by full name, and builds the end-of-campaign summary from them
 /// through EndGameData.
 /// </summary>
-public class StatTracker
+public partial class StatTracker
 {
     public class EndGameData
     {
@@ -498,7 +498,7 @@ public class StatTracker
     /// Max throws InvalidOperationException when no agents are tracked. Ties return the first agent
     /// in dictionary order.
     /// </summary>
-    public string GetAgentWithMaxOfStat(Stats stat, bool nullIfZero)
+    public string GetAgentWithMaxOfStat(Stats stat, bool nullIfZero = true)
     {
         float max = agents.Values.Max(agent => agent.agentStats[stat]);
         if (max == 0.0f) return null;

@@ -7,7 +7,7 @@ using UnityEngine;
 /// A snapshot of per-type knowledge totals for end-of-campaign stats. It is computed separately
 /// from KnowledgeManager's own cache, so it misses any bonus added with EarnKnowledge.
 /// </summary>
-public class StatTracker
+public partial class StatTracker
 {
     private Dictionary<Type, int> _mirrorCache = new Dictionary<Type, int>();
     private int _incidentalKnowledge = 0;

@@ -46,7 +46,7 @@ public static class StringUtilities
     /// <summary>
     /// Only the first character is capitalised; the rest is kept as it is.
     /// </summary>
-    public static string StringToTitleCase(string word)
+    public static string StringToTitleCase(this string word)
     {
         if (String.IsNullOrEmpty(word))
             throw new System.Exception("Cannot convert null or zero-length string to proper case.");
@@ -59,7 +59,7 @@ public static class StringUtilities
         return properCaseWord;
     }
 
-    public static string SentenceToTitleCase(string sentence, char separator = ' ')
+    public static string SentenceToTitleCase(this string sentence, char separator = ' ')
     {
         // Consecutive separators create empty pieces, which make StringToTitleCase throw.
         return sentence.Split(separator).Select(substring => StringToTitleCase(substring)).ToList()
@@ -72,7 +72,7 @@ public static class StringUtilities
         return enumerable.Select(x => x.ToString()).ToArray();
     }
 
-    public static string JoinAsString<T>(this IEnumerable<T> enumerable, string delimiter, bool smartSpacing = true)
+    public static string JoinAsString<T>(this IEnumerable<T> enumerable, string delimiter = ",", bool smartSpacing = true)
     {
         if (delimiter == null)
             delimiter = "";
@@ -145,7 +145,7 @@ public static class StringUtilities
             {
                 string[] placeholders = new string[reporters.Count()];
                 // Cells for keys a reporter lacks show the first reporter's empty-cell text.
-                placeholders.Fill(reporter.emptyCellContent);
+                Array.Fill(placeholders, reporter.emptyCellContent);
                 combinedRows.Add(key, placeholders);
             }
         }
@@ -253,7 +253,7 @@ public static class StringUtilities
             foreach (var _row in rows)
             {
                 string[] row = new string[maxRowLength];
-                row.Fill(emptyCellContent);
+                Array.Fill(row, emptyCellContent);
 
                 for (int i = 0, l = _row.Count; i < l; ++i)
                     row[i] = _row[i];

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Profiling;
 
 /// <summary>
 /// Trap kinds that can be triggered during missions.

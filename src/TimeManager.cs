@@ -202,22 +202,3 @@ public class TimeManager : Singleton<TimeManager>, ITimeProvider
 	}
 }
 
-/// <summary>
-/// Provides tracked game time.
-/// </summary>
-public interface ITimeProvider
-{
-	/// <summary>
-	/// Gets the current position on the incrimented time-line.
-	/// </summary>
-	/// <returns>The current position on the incrimented time-line.</returns>
-	float GetTime ();
-
-	/// <summary>
-	/// Gets the time delta change since the last game update.
-	/// </summary>
-	/// <returns>The time delta change since the last game update.</returns>
-	float GetDeltaTime ();
-
-	bool Paused { get; }
-}

@@ -73,7 +73,7 @@ public class Trans1AB : EventCardTemplate
         {
             // Doors around the chosen room are set to level 20 before both detained crew are
             // placed inside.
-            MissionBuilder.AdjustDoorsAroundPartition(mission.Location, cellForDead, doorToLevel: 20);
+            MissionBuilder.AdjustDoorsAroundPartition(mission.Location, cellForDead, strength: 20);
             // The detained pair are placed as corpses in the same room, and only when an
             // accessible room exists.
             MissionBuilder.PlaceCorpse(mission.Location, cellForDead, alienTaken, true);

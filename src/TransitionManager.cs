@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class TransitionManager:Singleton<TransitionManager>
 {
@@ -232,7 +231,7 @@ public class TransitionManager:Singleton<TransitionManager>
 
   public static void SkipTransition()
   {
-    Action skipCompleteAction = null;
+    System.Action skipCompleteAction = null;
 
     // jump
     if (InTransit)

@@ -25,7 +25,7 @@ public class UnityEvents : MonoBehaviourBase, ITimeProvider {
 	public static bool IsApplicationPlaying { get { return applicationPlaying; } }
 
 	public class UpdateEventSubscriber : IEventSubscriber {
-		void IEventSubscriber.Subscribe (Action handler) {
+		void IEventSubscriber.Subscribe (System.Action handler) {
 			// Wraps the handler in a new lambda, so it can never be unsubscribed from
 			// OnUpdateEvent.
 			OnUpdateEvent += () => handler();

@@ -5,12 +5,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Mime;
 using UnityEngine;
-using UnityEngine.UI;
 
 using EquipTypes = ArtifactTemplateManager.EquipTypes;
-using Decorations = PlaceDecorationsGameModel.Decorations;
 using Attributes = AgentTemplate.Attributes;
-using ActionPhaseTypes = ActionManager.ActionPhaseTypes;
 
 public class UniverseGameState : GameState
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Deadnauts.Missions;
 
 /// <summary>
 /// Manages the act of drawing and sizing any on-screen

@@ -57,7 +57,7 @@ public class VectorPortal1AB : EventCardTemplate
         MissionBuilder.AdjustDoorsAroundPartition(mission.Location, anomalyLocation, HackableStates.CLOSED);
         // Doors are closed first and then put under lockdown, as two separate adjustments on the
         // same ring of doors.
-        MissionBuilder.AdjustDoorsAroundPartition(mission.Location, anomalyLocation, Alert.AlertState.LOCKDOWN);
+        MissionBuilder.AdjustDoorsAroundPartition(mission.Location, anomalyLocation, 40);
 
         // Place some corpses - no parts, no clues
         MissionBuilder.PlaceCorpse(mission.Location, anomalyLocation, taker1, true, false, false);

@@ -1300,11 +1300,11 @@ public class ViewControl : UserInterfaceObject
             {
                 // Fade on mouse over is frame-rate independent at 3.5 per second, and fades up
                 // only to maxFadeUpAlpha.
-                this.Fade(3.5f * Time.deltaTime, maxFadeUpAlpha: maxFadeUpAlpha);
+                this.Fade(3.5f * Time.deltaTime, maxAlpha: maxFadeUpAlpha);
             }
             else
             {
-                this.Fade(-3.5f * Time.deltaTime, maxFadeUpAlpha: maxFadeUpAlpha);
+                this.Fade(-3.5f * Time.deltaTime, maxAlpha: maxFadeUpAlpha);
             }
         }
 
@@ -1392,7 +1392,7 @@ public class ViewControl : UserInterfaceObject
         {
             // float.MinValue times deltaTime gives a huge negative step, which drops the fade
             // straight to its minimum when the control is enabled.
-            this.Fade(float.MinValue * Time.deltaTime, maxFadeUpAlpha: maxFadeUpAlpha);
+            this.Fade(float.MinValue * Time.deltaTime, maxAlpha: maxFadeUpAlpha);
         }
 
         OnViewControlEnable();

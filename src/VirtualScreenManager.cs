@@ -1,9 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Boomlagoon.JSON;
-using Ascii.Core;
-using Ascii.Localisation;
-using Common;
 using UnityEngine;
 
 

@@ -59,7 +59,7 @@ public class WH2AB : EventCardTemplate {
                 methodOfKilling,
                 securityOfficer.HimHerIt(),
                 domainCombatantGameModel.HisHerIts()+ " " + signing.name,
-                domainCombatantGameModel.motility.type == (MovementTypes.WALK) ? "run" : "fly"
+                domainCombatantGameModel.motility.type == (CharacteristicsManager.AgentMotilities.GROUND) ? "run" : "fly"
                 )
             );
 

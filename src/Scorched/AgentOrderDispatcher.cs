@@ -1,6 +1,5 @@
 namespace Scorched {
 	using System.Linq;
-	using Ascii.Core;
 	using UnityEngine;
 
 	/// <summary>
@@ -91,7 +90,7 @@ namespace Scorched {
 			}
 
 			var deadnautOrders = GetDeadnautOrders(deadnaut).OfType<AgentOrderActivity>().ToList();
-			if (location.GetPartitionForWorldPosition(position).ExplorationState == ExplorationStates.Unexplored) {
+			if (location.GetPartitionForWorldPosition(position).ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored) {
 				return;
 			}
 			if (deadnaut.Activities.IsPerformingActivity<MoveActivity>()) {
@@ -134,7 +133,7 @@ namespace Scorched {
 				}
 			}
 			if (newOrderActivity != null) {
-				deadnaut.Activities.Add(newOrderActivity, MissionLanes.Order);
+				deadnaut.Activities.Add(newOrderActivity, MissionLanes.Order, ActivityList<AgentGameEntity>.AddActivityRules.None);
 			}
 		}
 

@@ -320,7 +320,7 @@ namespace Deadnauts.Missions
                     }
 
                     // Quick tools to spawn agents at the cursor position in non-release builds
-                    if (Game.Build == Game.Builds.Extended || Game.Build == Game.Builds.Test || Game.Build == Game.Builds.Marketing)
+                    if (Game.Build == Game.Builds.Debug || Game.Build == Game.Builds.Test || Game.Build == Game.Builds.Marketing)
                     {
                         if (ActivePartition != null || GameStateManager.IsGameStateActive<MapGameState>())
                         {

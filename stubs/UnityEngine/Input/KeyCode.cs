@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.KeyCode: the keyboard keys the scripts test.
+namespace UnityEngine
+{
+	/// <summary>Keyboard keys, numbered as the engine numbers them.</summary>
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Tab = 9,
+		Escape = 27,
+		Alpha0 = 48,
+		Alpha1 = 49,
+		Alpha2 = 50,
+		Alpha3 = 51,
+		Alpha4 = 52,
+		Alpha5 = 53,
+		Alpha6 = 54,
+		LeftBracket = 91,
+		RightBracket = 93,
+		BackQuote = 96,
+		C = 99,
+		E = 101,
+		Q = 113,
+		Z = 122,
+		Delete = 127,
+		Keypad0 = 256,
+		Keypad1 = 257,
+		Keypad2 = 258,
+		Keypad3 = 259,
+		Keypad4 = 260,
+		Keypad5 = 261,
+		KeypadPeriod = 266,
+		RightArrow = 275,
+		F1 = 282,
+		F2 = 283,
+		F3 = 284,
+		F4 = 285,
+		F5 = 286,
+		F6 = 287,
+		F8 = 289,
+		F9 = 290,
+		F10 = 291,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+	}
+}
