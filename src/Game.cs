@@ -20,6 +20,8 @@ public class Game : Singleton<Game> {
     private string version = "QA BUILD - NOT FOR DISTRIBUTION";
     [SerializeField]
     private Builds build = Builds.Test;
+    [SerializeField]
+    private string updateFeedAddress = "http://update.example/deadnaut/updates.xml";
 
     private bool doneServerCheck;
     private int serverCheckFailCount;
@@ -131,7 +133,7 @@ public class Game : Singleton<Game> {
             XmlDocument xDoc = new XmlDocument();
             // No resolver, so the document cannot pull external DTDs or entities.
             xDoc.XmlResolver = null;
-            xDoc.Load("http://update.example/deadnaut/updates.xml");
+            xDoc.Load(updateFeedAddress);
             XmlNode cvNode = xDoc.SelectSingleNode("/application/version");
             if(cvNode != null) {
                 updateVersion = cvNode.InnerText;

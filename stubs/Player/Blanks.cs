@@ -29,6 +29,31 @@ namespace Player
 		/// <summary>Array lengths for particular fields, as "Type.field"; others get one element.</summary>
 		public static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>();
 
+		/// <summary>What a component expects beside it on its object, by type (base types included), added before it.</summary>
+		public static readonly Dictionary<Type, Action<GameObject>> Companions = new Dictionary<Type, Action<GameObject>>();
+
+		/// <summary>Links a component needs beyond blank objects, set after it is filled, by type.</summary>
+		public static readonly Dictionary<Type, Action<Component>> Links = new Dictionary<Type, Action<Component>>();
+
+		public static void Link(Component component)
+		{
+			Action<Component> link;
+			if (Links.TryGetValue(component.GetType(), out link))
+				link(component);
+		}
+
+		/// <summary>Adds the companions of the type and of its base types, then the component.</summary>
+		public static Component AddWithCompanions(GameObject gameObject, Type type)
+		{
+			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+			{
+				Action<GameObject> companion;
+				if (Companions.TryGetValue(t.IsGenericType ? t.GetGenericTypeDefinition() : t, out companion))
+					companion(gameObject);
+			}
+			return gameObject.AddComponent(type);
+		}
+
 		public static T Add<T>(GameObject gameObject) where T : Component
 		{
 			return (T)Add(gameObject, typeof(T));
@@ -39,8 +64,9 @@ namespace Player
 		{
 			Component component = gameObject.GetComponent(type);
 			if (component == null || component.GetType() != type)
-				component = gameObject.AddComponent(type);
+				component = AddWithCompanions(gameObject, type);
 			Fill(component, 0);
+			Link(component);
 			return component;
 		}
 
@@ -108,11 +134,16 @@ namespace Player
 			return Make(owner, fieldType, field.Name, value, depth, 0);
 		}
 
-		/// <summary>Element classes keyed by an enum field get one element per enum member.</summary>
+		/// <summary>
+		/// Element classes keyed by an enum field get one element per enum member; other plain classes none (their keys
+		/// are the scene's data); engine objects one.
+		/// </summary>
 		static int EnumKeyedLength(Type element)
 		{
+			if (typeof(Object).IsAssignableFrom(element))
+				return 1;
 			FieldInfo label = EnumKey(element);
-			return label != null ? Enum.GetValues(label.FieldType).Length : 1;
+			return label != null ? Enum.GetValues(label.FieldType).Length : 0;
 		}
 
 		static FieldInfo EnumKey(Type element)
@@ -177,8 +208,9 @@ namespace Player
 				if (depth >= MaxDepth)
 					return null;
 				GameObject holder = owner != null ? Child(owner.gameObject, name) : new GameObject(name);
-				Component component = holder.AddComponent(type);
+				Component component = AddWithCompanions(holder, type);
 				Fill(component, depth + 1);
+				Link(component);
 				return component;
 			}
 			return Asset(type, name);

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
 using UnityEngine;
 using Xunit;
 
@@ -10,11 +13,68 @@ namespace Game.Tests
 	/// <summary>Starts the game through the Player's scene, with its persistent data in a fresh folder.</summary>
 	public static class GameRun
 	{
-		public static string Start()
+		/// <summary>
+		/// Runs a static test body in a fresh load of the game, the engine stand-in and the Player, as a new start of the
+		/// program would: the game keeps static state across its one scene, so each run gets its own copy.
+		/// </summary>
+		public static void Isolated(System.Action body)
 		{
-			string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(data);
+			Run(body.Method, null);
+		}
+
+		/// <summary>The same, for a body that takes a string from the previous run and hands one on (the data folder).</summary>
+		public static string Isolated(Func<string, string> body, string argument = null)
+		{
+			return (string)Run(body.Method, new object[] { argument });
+		}
+
+		static object Run(MethodInfo body, object[] arguments)
+		{
+			var context = new ProgramContext();
+			Assembly tests = context.LoadFromAssemblyPath(typeof(GameRun).Assembly.Location);
+			MethodInfo method = tests.GetType(body.DeclaringType.FullName)
+				.GetMethod(body.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+			try
+			{
+				return method.Invoke(null, arguments);
+			}
+			catch (TargetInvocationException e)
+			{
+				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				return null;
+			}
+		}
+
+		/// <summary>Loads the program's own assemblies anew; the framework, the test framework and the database driver are shared.</summary>
+		sealed class ProgramContext : AssemblyLoadContext
+		{
+			static readonly string[] Own = { "Game.Tests", "Player", "Assembly-CSharp", "UnityEngine", "Plugins" };
+
+			protected override Assembly Load(AssemblyName name)
+			{
+				if (Array.IndexOf(Own, name.Name) < 0)
+					return null;
+				return LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll"));
+			}
+		}
+
+		public static string Start(string data = null)
+		{
+			if (data == null)
+			{
+				data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(data);
+			}
+			Debug.Quiet = true;
 			Player.Scene.Build(data);
+			return data;
+		}
+
+		/// <summary>Starts the game and runs frames until the main menu is up.</summary>
+		public static string StartToMainMenu(string data = null)
+		{
+			data = Start(data);
+			RunUntil(() => GameStateManager.IsGameStateActive<MainMenuGameState>());
 			return data;
 		}
 
@@ -24,6 +84,12 @@ namespace Game.Tests
 			for (int i = 0; i < limit && !condition(); i++)
 				EngineLoop.RunFrame();
 			Assert.True(condition(), "condition not reached in " + limit + " frames");
+		}
+
+		/// <summary>A left click on the named object's handler, as the interface manager delivers it.</summary>
+		public static void Click<T>(string name) where T : ViewControlInputHandler
+		{
+			GameObject.Find(name).GetComponent<T>().ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
 		}
 	}
 }

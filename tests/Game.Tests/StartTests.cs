@@ -4,15 +4,53 @@ using Xunit;
 
 namespace Game.Tests
 {
+	/// <summary>The start: boot to the main menu, the menu's buttons and notices, and quitting.</summary>
 	public class StartTests
 	{
 		[Fact]
-		public void BootStartsInTheStartupState()
-		{
-			GameRun.Start();
-			EngineLoop.RunFrame();
+		public void BootReachesTheMainMenuWithNoSave() => GameRun.Isolated(Boot);
 
-			Assert.IsType<StartupGameState>(Singleton<GameStateManager>.Instance.GetGameStateStack().Last());
+		static void Boot()
+		{
+			GameRun.StartToMainMenu();
+
+			Assert.Equal(new[] { "MainMenuGameState", "StartupGameState" }, Singleton<GameStateManager>.Instance.GetGameStateStack().Select(s => s.GetType().Name));
+			Assert.NotNull(GameObject.Find("ContinueButtonDisabled"));
+			Assert.Null(GameObject.Find("ContinueButtonEnabled"));
+			Assert.NotNull(GameObject.Find("RosterButtonEnabled"));
+			Assert.Equal(Steam.SteamStates.OK, Steam.SteamState);
+			Assert.Equal(0, Debug.ErrorCount);
+		}
+
+		[Fact]
+		public void NewsFromTheFeedShowsOncePerMessage()
+		{
+			string data = GameRun.Isolated(NewsShown);
+			Assert.Equal("hidden", GameRun.Isolated(NewsShown, data));
+		}
+
+		static string NewsShown(string data)
+		{
+			data = GameRun.StartToMainMenu(data);
+			var holder = Object.FindObjectOfType<MainMenuUIHolder>();
+			if (!holder.NewsFrame.gameObject.activeSelf)
+				return "hidden";
+			Assert.StartsWith("Welcome aboard", holder.NewsTextLabel.Text);
+			return data;
+		}
+
+		[Fact]
+		public void ExitFromTheMainMenuQuits() => GameRun.Isolated(Exit);
+
+		static void Exit()
+		{
+			GameRun.StartToMainMenu();
+			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
+
+			GameRun.Click<ExitGameMenuButton>("ExitButton");
+			EngineLoop.Run(5);
+
+			Assert.True(EngineLoop.QuitRequested);
 		}
 	}
 }
