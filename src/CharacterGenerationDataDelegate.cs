@@ -98,7 +98,7 @@ public class CharacterGenerationDataDelegate : DataDelegate {
         // this to run first.
         instance = this;
 
-        CreateDataDelegate("charGenChildhoodOptions", CharacterGenerationGameState.GetCurrentPhaseOptions);
+        CreateDataDelegate<object[]>("charGenChildhoodOptions", CharacterGenerationGameState.GetCurrentPhaseOptions);
         // The method group binds to the string returned by GetPointsRemaining at this moment, so
         // this feed keeps sending that first value; the counter below calls it on every update.
         CreateDataDelegate("charGenPointsRemaining", CharacterGenerationGameState.GetPointsRemaining().ToString);

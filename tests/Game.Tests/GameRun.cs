@@ -43,6 +43,10 @@ namespace Game.Tests
 				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				return null;
 			}
+			finally
+			{
+				tests.GetType(typeof(GameRun).FullName).GetMethod(nameof(Stop), BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			}
 		}
 
 		/// <summary>Loads the program's own assemblies anew; the framework, the test framework and the database driver are shared.</summary>
@@ -78,12 +82,26 @@ namespace Game.Tests
 			return data;
 		}
 
-		/// <summary>Runs frames until the condition holds; fails after the limit.</summary>
-		public static void RunUntil(Func<bool> condition, int limit = 600)
+		/// <summary>
+		/// Runs frames until the condition holds; fails after the time limit (work on the game's worker threads, such as
+		/// loading the templates, takes time rather than frames).
+		/// </summary>
+		public static void RunUntil(Func<bool> condition, double seconds = 30)
 		{
-			for (int i = 0; i < limit && !condition(); i++)
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			for (int frame = 0; !condition() && clock.Elapsed.TotalSeconds < seconds; frame++)
+			{
 				EngineLoop.RunFrame();
-			Assert.True(condition(), "condition not reached in " + limit + " frames");
+				if (frame > 100)
+					System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(condition(), "condition not reached in " + seconds + " s");
+		}
+
+		/// <summary>Ends the run as quitting the program does, so its connections and worker threads stop.</summary>
+		static void Stop()
+		{
+			EngineLoop.Shutdown();
 		}
 
 		/// <summary>A left click on the named object's handler, as the interface manager delivers it.</summary>

@@ -1,0 +1,356 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The crew roster: character generation from the main menu, kept in the User database.</summary>
+	public class RosterTests
+	{
+		static readonly System.Collections.Generic.List<string> Errors = new System.Collections.Generic.List<string>();
+
+		static void NoErrors()
+		{
+			Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+		}
+
+		/// <summary>Boots to the main menu and opens the roster screen through its button.</summary>
+		static string OpenRoster(string data = null)
+		{
+			Debug.Logged += (type, text) =>
+			{
+				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+					Errors.Add(text);
+			};
+			data = GameRun.StartToMainMenu(data);
+			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning && !CameraManager.IsWorldCameraRotating);
+			GameRun.Click<CrewRosterMenuButton>("RosterButtonEnabled");
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<CharacterGenerationGameState>() && !CameraManager.IsWorldCameraRotating);
+			EngineLoop.Run(5);
+			return data;
+		}
+
+		[Fact]
+		public void RosterScreenOpensFromTheMainMenu() => GameRun.Isolated(Open);
+
+		static void Open()
+		{
+			OpenRoster();
+			Assert.Empty(CrewBoxContainerViewControl.LinkedGenerators);
+			Assert.Null(CharacterGenerationGameState.CurrentCharacter);
+			NoErrors();
+		}
+	
+		[Fact]
+		public void NewCharacterIsABlankSlateOnTheRoster() => GameRun.Isolated(CreateNew);
+
+		static void CreateNew()
+		{
+			OpenRoster();
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			EngineLoop.Run(5);
+
+			CharacterGenerator created = Assert.Single(CrewBoxContainerViewControl.LinkedGenerators);
+			Assert.Same(created, CharacterGenerationGameState.CurrentCharacter);
+			Assert.Equal(AgentTemplate.Genders.FEMALE, created.DeadnautInProgress.gender);
+			Assert.Equal("Enter Name", created.DeadnautInProgress.FullName);
+			Assert.Single(Singleton<RootTemplateManager>.Instance.rosterManager.GetRoster());
+			Assert.Contains("Name is not valid.", CharacterGenerationGameState.GetRequirements());
+			Assert.False(CharacterGenerationGameState.IsValidCharacter(created));
+			Assert.Equal(CharacterGenerationGameState.Phases.Birth, CharacterGenerationGameState.CurrentPhase);
+			NoErrors();
+		}
+	
+		/// <summary>Opens the roster screen and creates a character, which becomes the current one when it is alone.</summary>
+		static CharacterGenerator OpenAndCreate(string data = null)
+		{
+			OpenRoster(data);
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			EngineLoop.Run(2);
+			return CharacterGenerationGameState.CurrentCharacter;
+		}
+
+		/// <summary>Types into the name field as the player would: clears it, types the text and presses Return.</summary>
+		static void TypeName(string text)
+		{
+			GameRun.Click<CharGenEditName>("CharGenEditName");
+			EngineLoop.Run(1);
+			Input.SetInputString(new string('\b', 40) + text + "\n");
+			EngineLoop.Run(2);
+		}
+
+		static RosterManager Roster => Singleton<RootTemplateManager>.Instance.rosterManager;
+
+		[Fact]
+		public void RenameNormalisesTheNameAndGenderToggles() => GameRun.Isolated(Rename);
+
+		static void Rename()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+
+			TypeName("  mary ann smith ");
+			Assert.Equal("Mary", gen.DeadnautInProgress.FirstName);
+			Assert.Equal("Ann Smith", gen.DeadnautInProgress.SecondName);
+			Assert.Equal("Mary Ann Smith", GameObject.Find("CharGenEditName").GetComponent<ButtonViewControl>().Label.Text);
+			Assert.False(TextInputViewControl.EditInProgress);
+
+			TypeName("zED");
+			Assert.True(gen.DeadnautInProgress.IsMononymous);
+			Assert.Equal("Zed", gen.DeadnautInProgress.FullName);
+
+			GameRun.Click<CharGenChangeGender>("CharGenChangeGender");
+			Assert.Equal(AgentTemplate.Genders.MALE, gen.DeadnautInProgress.gender);
+			GameRun.Click<CharGenChangeGender>("CharGenChangeGender");
+			Assert.Equal(AgentTemplate.Genders.FEMALE, gen.DeadnautInProgress.gender);
+			NoErrors();
+		}
+
+		[Fact]
+		public void DeleteTakesTwoClicks() => GameRun.Isolated(Delete);
+
+		static void Delete()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+			GameRun.Click<CharGenDelete>("CharGenDelete");
+			Assert.Equal("Click to confirm deletion", GameObject.Find("CharGenDelete").GetComponent<ButtonViewControl>().Text);
+			Assert.Single(Roster.GetRoster());
+
+			GameRun.Click<CharGenDelete>("CharGenDelete");
+			Assert.Empty(Roster.GetRoster());
+			Assert.Empty(CrewBoxContainerViewControl.LinkedGenerators);
+			Assert.Null(CharacterGenerationGameState.CurrentCharacter);
+			NoErrors();
+		}
+	
+		/// <summary>The current phase's option list, as the screen shows it.</summary>
+		static ContainerViewControl PhaseOptions()
+		{
+			var world = Object.FindObjectOfType<CharacterGenerationWorldControl>();
+			var phases = (System.Array)typeof(CharacterGenerationWorldControl).GetField("phases", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(world);
+			return phases.Cast<CharacterGenerationWorldControl.PhaseUserInterface>().Single(p => p.Phase == CharacterGenerationGameState.CurrentPhase).OptionContainer;
+		}
+
+		/// <summary>Points at the first shown option that matches, and clicks it.</summary>
+		static BackstoryOption PickOption(System.Func<BackstoryOption, bool> match)
+		{
+			EngineLoop.Run(10);
+			ContainerViewControl options = PhaseOptions();
+			var shown = options.ControlsToObjects.First(kv => kv.Key.gameObject.activeSelf && kv.Value is BackstoryOption o && match(o));
+			options.OnViewControlMouseOver(shown.Key);
+			options.GetComponent<CharacterGenerationChildhoodOptions>().ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
+			EngineLoop.Run(2);
+			return (BackstoryOption)shown.Value;
+		}
+
+		static void NextPhase()
+		{
+			GameRun.Click<CharGenNextPhaseButton>("CharGenNextPhaseButton");
+			EngineLoop.Run(2);
+		}
+
+		/// <summary>Names the character and takes it to Early Career with a trainer: a valid character.</summary>
+		static void MakeValid(string name)
+		{
+			TypeName(name);
+			NextPhase();
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
+			PickOption(o => o is BackstoryTrainer && CharacterGenerationGameState.GetOptionState(o) == CharacterGenerationGameState.OptionStates.Available);
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.EarlyCareer, CharacterGenerationGameState.CurrentPhase);
+			PickOption(o => o is BackstoryTrainer && CharacterGenerationGameState.GetOptionState(o) == CharacterGenerationGameState.OptionStates.Available);
+			Assert.True(CharacterGenerationGameState.IsValidCharacter(CharacterGenerationGameState.CurrentCharacter));
+		}
+
+		static void Leave()
+		{
+			GameRun.Click<CharGenToMainMenuButton>("CharGenToMainMenuButton");
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<MainMenuGameState>() && !CameraManager.IsWorldCameraRotating);
+		}
+
+		[Fact]
+		public void LeavingPrunesInvalidCharactersAndARestartShowsTheSameRoster()
+		{
+			string data = GameRun.Isolated(BuildRoster);
+			Assert.Equal("Ada Vance", GameRun.Isolated(ReopenRoster, data));
+		}
+
+		static string BuildRoster(string data)
+		{
+			data = OpenRoster(data);
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			MakeValid("ada vance");
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			EngineLoop.Run(2);
+			Assert.Equal(2, Roster.GetRoster().Count);
+
+			Leave();
+			Assert.Equal("Ada Vance", Assert.Single(Roster.GetRoster()).FullName);
+			NoErrors();
+			return data;
+		}
+
+		static string ReopenRoster(string data)
+		{
+			OpenRoster(data);
+			CharacterGenerator gen = Assert.Single(CrewBoxContainerViewControl.LinkedGenerators);
+			Assert.Equal("early career", gen.GetCurrentPhase().name.ToLower());
+			Assert.True(CharacterGenerationGameState.IsValidCharacter(gen));
+			NoErrors();
+			return gen.DeadnautInProgress.FullName;
+		}
+	
+		static int Points => CharacterGenerationGameState.GetPointsRemaining();
+
+		[Fact]
+		public void PointsAreSpentWithinTheBudget() => GameRun.Isolated(SpendPoints);
+
+		static void SpendPoints()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+			Assert.Equal(30, Points);
+
+			// An attribute point costs two (each change also adds an affordable backstory option of the phase).
+			int vigor = CharacterGenerationGameState.GetStat(CharacterGenerationGameState.Stats.Vigor);
+			GameRun.Click<CharGenChangeStat>("CharGenChangeStat Vigor +");
+			Assert.Equal(vigor + 1, CharacterGenerationGameState.GetStat(CharacterGenerationGameState.Stats.Vigor));
+			Assert.InRange(Points, 0, 28);
+			GameRun.Click<CharGenChangeStat>("CharGenChangeStat Vigor -");
+			Assert.Equal(vigor, CharacterGenerationGameState.GetStat(CharacterGenerationGameState.Stats.Vigor));
+
+			// A situation preference costs a point; going back to neutral returns it.
+			int before = Points;
+			GameRun.Click<CharGenStabilityOption>("CharGenStabilityOption COMBAT Positive");
+			Assert.Equal(1, gen.DeadnautInProgress.SituationPreference[AgentManager.SituationFactors.COMBAT]);
+			Assert.True(Points < before);
+			int spent = Points;
+			GameRun.Click<CharGenStabilityOption>("CharGenStabilityOption COMBAT Neutral");
+			Assert.Equal(-1, gen.DeadnautInProgress.SituationPreference[AgentManager.SituationFactors.COMBAT]);
+			Assert.Equal(spent + 1, Points);
+
+			// Raising every attribute as far as it goes never overspends, nor passes the template's limits.
+			foreach (CharacterGenerationGameState.Stats stat in System.Enum.GetValues(typeof(CharacterGenerationGameState.Stats)))
+				for (int i = 0; i < 20; i++)
+				{
+					GameRun.Click<CharGenChangeStat>("CharGenChangeStat " + stat + " +");
+					Assert.InRange(Points, 0, 30);
+				}
+			foreach (var limits in gen.DeadnautInProgress.template.MinMaxAttributes)
+				Assert.InRange(gen.DeadnautInProgress.VAWGBase[limits.Key], limits.Value[0], limits.Value[1]);
+			NoErrors();
+		}
+
+		[Fact]
+		public void PhasesNeedATrainerToMoveOnAndCanBeRewound() => GameRun.Isolated(Phases);
+
+		static void Phases()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+			TypeName("ada vance");
+			NextPhase();
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
+			Assert.False(CharacterGenerationGameState.CanMoveToNextPhase);
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
+			Assert.False(CharacterGenerationGameState.IsValidCharacter(gen));
+
+			BackstoryOption trainer = PickOption(o => o is BackstoryTrainer && CharacterGenerationGameState.GetOptionState(o) == CharacterGenerationGameState.OptionStates.Available);
+			Assert.Same(trainer, CharacterGenerationGameState.CurrentTrainerForPhase);
+			int age = gen.DeadnautInProgress.age;
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.EarlyCareer, CharacterGenerationGameState.CurrentPhase);
+			Assert.True(gen.DeadnautInProgress.age > age);
+			Assert.Contains("Select an Early Career option.", CharacterGenerationGameState.GetRequirements());
+
+			GameRun.Click<CharGenPreviousPhaseButton>("CharGenPreviousPhaseButton");
+			EngineLoop.Run(2);
+			Assert.Equal(CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
+			NoErrors();
+		}
+
+		static CrewBoxViewControl BoxOf(CharacterGenerator gen)
+		{
+			return Object.FindObjectsOfType<CrewBoxViewControl>().Single(b => b.LinkedCharacterGenerator == gen);
+		}
+
+		[Fact]
+		public void CrewBoxesSelectAndMarkActiveAndNamesStayUnique() => GameRun.Isolated(CrewBoxes);
+
+		static void CrewBoxes()
+		{
+			CharacterGenerator first = OpenAndCreate();
+			TypeName("ada vance");
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			EngineLoop.Run(2);
+			CharacterGenerator second = CrewBoxContainerViewControl.LinkedGenerators.Single(g => g != first);
+			Assert.Same(first, CharacterGenerationGameState.CurrentCharacter);
+
+			// Selecting the second box makes it the one edited.
+			CrewBoxContainerViewControl container = CharacterGenerationWorldControl.CrewBoxContainer;
+			var click = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
+			container.OnViewControlMouseButtonDown(click, BoxOf(second));
+			Assert.Same(second, CharacterGenerationGameState.CurrentCharacter);
+
+			// A first or second name already on the roster is refused (without regard to case).
+			TypeName("ADA smith");
+			Assert.Equal("Enter", second.DeadnautInProgress.FirstName);
+			Assert.Equal("Smith", second.DeadnautInProgress.SecondName);
+			TypeName("bo vance");
+			Assert.Equal("Bo", second.DeadnautInProgress.FirstName);
+			Assert.Equal("Smith", second.DeadnautInProgress.SecondName);
+
+			// The active toggle flips the roster flag and its label.
+			CrewBoxViewControl box = BoxOf(first);
+			var activeButton = (ButtonViewControl)typeof(CrewBoxViewControl).GetField("activeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
+			Assert.True(Roster.IsActive(first.DeadnautInProgress));
+			box.OnViewControlMouseButtonDown(click, activeButton);
+			EngineLoop.Run(2);
+			Assert.False(Roster.IsActive(first.DeadnautInProgress));
+			Assert.Equal("Inactive", activeButton.Text);
+			box.OnViewControlMouseButtonDown(click, activeButton);
+			EngineLoop.Run(2);
+			Assert.True(Roster.IsActive(first.DeadnautInProgress));
+			Assert.Equal("Active", activeButton.Text);
+			NoErrors();
+		}
+
+		static long Rows(string data, string table)
+		{
+			using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + System.IO.Path.Combine(data, "User.db")))
+			{
+				connection.Open();
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "SELECT COUNT(*) FROM " + table;
+					return (long)command.ExecuteScalar();
+				}
+			}
+		}
+
+		[Fact]
+		public void DeletingACharacterDeletesItsBackstoryRows() => GameRun.Isolated(DeleteCascades);
+
+		static void DeleteCascades()
+		{
+			string data = OpenRoster();
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			MakeValid("ada vance");
+			Leave();
+			Assert.Equal(1, Rows(data, "rostered_crew"));
+			Assert.True(Rows(data, "rostered_crew_backstory_trainers") >= 2);
+
+			GameRun.Click<CrewRosterMenuButton>("RosterButtonEnabled");
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<CharacterGenerationGameState>() && !CameraManager.IsWorldCameraRotating);
+			CharacterGenerator gen = Assert.Single(CrewBoxContainerViewControl.LinkedGenerators);
+			CharacterGenerationWorldControl.CrewBoxContainer.OnViewControlMouseButtonDown(new UserInterfaceObject.MouseInputState { LeftMouseButton = true }, BoxOf(gen));
+			GameRun.Click<CharGenDelete>("CharGenDelete");
+			GameRun.Click<CharGenDelete>("CharGenDelete");
+
+			Assert.Equal(0, Rows(data, "rostered_crew"));
+			foreach (string table in new[] { "trainers", "flaws", "relmods", "attrib_adj", "situation_adj" })
+				Assert.Equal(0, Rows(data, "rostered_crew_backstory_" + table));
+			NoErrors();
+		}
+	}
+}
