@@ -15,6 +15,7 @@ namespace Player
 			// The name field edits text through a text mesh; a situation toggle is a button.
 			Blanks.Companions[typeof(TextInputViewControl)] = go => Once<TMPro.TextMeshPro>(go);
 			Blanks.Skipped.Add("CharacterGenerationWorldControl.stabilityButtons");
+			Blanks.Skipped.Add("CharacterGenerationWorldControl.cropPortraitButton");
 
 			Blanks.Links[typeof(CharacterGenerationWorldControl)] = c =>
 			{
@@ -56,6 +57,7 @@ namespace Player
 				Button(ui, "CharGenPreviousPhaseButton", typeof(CharGenPreviousPhaseButton));
 				Button(ui, "CharGenDelete", typeof(CharGenDelete));
 				Button(ui, "CharGenToMainMenuButton", typeof(CharGenToMainMenuButton));
+				Portrait(c);
 				foreach (CharacterGenerationGameState.Stats stat in Enum.GetValues(typeof(CharacterGenerationGameState.Stats)))
 					foreach (bool decrease in new[] { false, true })
 					{
@@ -65,6 +67,42 @@ namespace Player
 						Field(handler, "decrease", decrease);
 					}
 			};
+		}
+
+		/// <summary>
+		/// The portrait: import and crop buttons in the character window; the file browser window, shown in its place,
+		/// with the list of the current folder (fed by the screen's data delegate), the selected file's label and its
+		/// import, back and cancel buttons.
+		/// </summary>
+		static void Portrait(Component world)
+		{
+			var browser = (ViewControl)Get(world, "fileBrowserWindow");
+			var charGen = (ViewControl)Get(world, "characterGenWindow");
+			browser.gameObject.SetActive(false);
+
+			Handler(Button(charGen.gameObject, "CharGenImportPictureButton", null), typeof(CharGenImportPictureButton), browser, charGen);
+			Field(world, "cropPortraitButton", Button(charGen.gameObject, "CharGenCropPictureButton", typeof(CharGenCropPictureButton)));
+
+			var list = Blanks.Add<ContainerViewControl>(Blanks.Child(browser.gameObject, "FileBrowserListBox"));
+			list.worldControlDataProvider = (WorldControl)world;
+			list.dataProviderName = "fileBrowserCurrentPath";
+			Blanks.Add<FileBrowserListBox>(list.gameObject);
+			((GameObject)Get(list, "templateLabelViewControl")).AddComponent<BoxCollider>();
+			var selected = Blanks.Add<LabelViewControl>(Blanks.Child(browser.gameObject, "FileBrowserSelectedFile"));
+			selected.worldControlDataProvider = (WorldControl)world;
+			selected.dataProviderName = "fileBrowserSelectedFile";
+
+			Handler(Button(browser.gameObject, "FileBrowserImportButton", null), typeof(FileBrowserImportButton), browser, charGen);
+			Button(browser.gameObject, "FileBrowserBackButton", typeof(FileBrowserBackButton));
+			Button(browser.gameObject, "FileBrowserCancelButton", typeof(FileBrowserCancelButton));
+		}
+
+		/// <summary>A handler that swaps the two windows, linked to them.</summary>
+		static void Handler(ButtonViewControl button, Type type, ViewControl browser, ViewControl charGen)
+		{
+			Component handler = Blanks.AddWithCompanions(button.gameObject, type);
+			Field(handler, "fileBrowserWindow", browser);
+			Field(handler, "charGenWindow", charGen);
 		}
 	}
 }

@@ -352,5 +352,136 @@ namespace Game.Tests
 				Assert.Equal(0, Rows(data, "rostered_crew_backstory_" + table));
 			NoErrors();
 		}
+
+		/// <summary>A fresh folder on disk with a small picture, a text file and a sub-folder.</summary>
+		static string Pictures(string data)
+		{
+			string folder = System.IO.Path.Combine(data, "Pictures");
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Holiday"));
+			var picture = new Texture2D(6, 4);
+			picture.SetPixels32(Enumerable.Repeat(new Color32(200, 40, 10, 255), 24).ToArray());
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "face.png"), picture.EncodeToPNG());
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "photo.JPG"), picture.EncodeToPNG());
+			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "notes.txt"), "not a picture");
+			return folder;
+		}
+
+		static ContainerViewControl BrowserList => GameObject.Find("FileBrowserListBox").GetComponent<ContainerViewControl>();
+
+		static string[] Listed => BrowserList.ControlsToObjects.Values.Select(o => o.ToString()).ToArray();
+
+		/// <summary>
+		/// A fresh data folder with the pictures in it, its saved preferences pointing the file browser at them (as a
+		/// previous session leaves them).
+		/// </summary>
+		static string DataWithPictures()
+		{
+			string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(data);
+			Application.persistentDataPath = data;
+			PlayerPrefs.SetString("LastFileBrowserPath", Pictures(data));
+			PlayerPrefs.Save();
+			return data;
+		}
+
+		/// <summary>Opens the file browser from the character window and waits for its listing.</summary>
+		static void OpenBrowser()
+		{
+			GameRun.Click<CharGenImportPictureButton>("CharGenImportPictureButton");
+			GameRun.RunUntil(() => Listed.Contains("face.png"));
+		}
+
+		/// <summary>Points at the listed entry and clicks it, then waits for the listing to show the expected entry.</summary>
+		static void Browse(string entry, string then)
+		{
+			ContainerViewControl list = BrowserList;
+			ViewControl shown = list.ControlsToObjects.First(kv => kv.Value.ToString() == entry).Key;
+			list.GetComponent<FileBrowserListBox>().ProcessMouseOver();
+			list.OnViewControlMouseOver(shown);
+			GameRun.Click<FileBrowserListBox>("FileBrowserListBox");
+			GameRun.RunUntil(() => then == null ? Listed.Length == 0 : Listed.Contains(then));
+		}
+
+		[Fact]
+		public void FileBrowserListsFoldersAndPicturesOnly() => GameRun.Isolated(BrowseFolders);
+
+		static void BrowseFolders()
+		{
+			OpenRoster(DataWithPictures());
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			OpenBrowser();
+			Assert.True(CharacterGenerationWorldControl.IsFileBrowserWindowVisible);
+			Assert.Equal(new[] { "[Holiday]", "face.png", "photo.JPG" }, Listed.OrderBy(x => x, System.StringComparer.Ordinal));
+
+			// A folder opens; back returns to where it was entered from; a folder is not a picture to import.
+			Browse("[Holiday]", null);
+			GameRun.Click<FileBrowserBackButton>("FileBrowserBackButton");
+			GameRun.RunUntil(() => Listed.Contains("face.png"));
+			GameRun.Click<FileBrowserImportButton>("FileBrowserImportButton");
+			Assert.True(CharacterGenerationWorldControl.IsFileBrowserWindowVisible);
+			Assert.Equal("", CharacterGenerationGameState.CurrentCharacter.GetPortraitFilename());
+
+			GameRun.Click<FileBrowserCancelButton>("FileBrowserCancelButton");
+			Assert.False(CharacterGenerationWorldControl.IsFileBrowserWindowVisible);
+			NoErrors();
+		}
+
+		[Fact]
+		public void ImportedAndCroppedPortraitComesBackAfterARestart()
+		{
+			string data = GameRun.Isolated(ImportPortrait, null);
+			GameRun.Isolated(ReopenPortrait, data);
+		}
+
+		static string ImportPortrait(string data)
+		{
+			data = OpenRoster(DataWithPictures());
+			GameRun.Click<CharGenCreateNew>("CharGenCreateNew");
+			MakeValid("ada vance");
+			CharacterGenerator gen = CharacterGenerationGameState.CurrentCharacter;
+			OpenBrowser();
+			Browse("face.png", "face.png");
+			GameRun.Click<FileBrowserImportButton>("FileBrowserImportButton");
+			Assert.False(CharacterGenerationWorldControl.IsFileBrowserWindowVisible);
+			string key = gen.GetPortraitFilename();
+			Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(data, "UserResources"), key + "_userresource.*"));
+
+			// Crop: the crop button starts editing, a drag on the preview pans the picture, the button again keeps it.
+			GameRun.RunUntil(() => GameObject.Find("CharGenCropPictureButton") != null);
+			GameRun.Click<CharGenCropPictureButton>("CharGenCropPictureButton");
+			Assert.True(CharacterGenerationWorldControl.IsEditingPortrait);
+			PortraitViewControl preview = CharacterGenerationWorldControl.PortraitPreviewViewControl;
+			var left = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
+			Input.SetMousePosition(new Vector3(100, 100, 0));
+			preview.OnViewControlMouseButtonDown(left);
+			Input.SetMousePosition(new Vector3(60, 80, 0));
+			EngineLoop.Run(2);
+			preview.OnViewControlMouseButtonUp(left);
+			GameRun.Click<CharGenCropPictureButton>("CharGenCropPictureButton");
+			Assert.False(CharacterGenerationWorldControl.IsEditingPortrait);
+			Vector4 edit;
+			string file;
+			CharacterGenerationGameState.ParsePortraitFilename(gen.GetPortraitFilename(), out file, out edit);
+			Assert.Equal(key, file);
+			Assert.Equal(0.2f, edit.z, 3);
+			Assert.Equal(0.1f, edit.w, 3);
+
+			Leave();
+			NoErrors();
+			return data;
+		}
+
+		static string ReopenPortrait(string data)
+		{
+			OpenRoster(data);
+			CrewBoxViewControl box = BoxOf(Assert.Single(CrewBoxContainerViewControl.LinkedGenerators));
+			Texture2D portrait = box.LinkedCharacterPortrait;
+			Assert.Equal(6, portrait.width);
+			Assert.Equal(4, portrait.height);
+			Assert.Equal(200, portrait.GetPixels32()[0].r);
+			Assert.Equal(0.2f, box.PortraitControl.GetImageEditData().z, 3);
+			NoErrors();
+			return data;
+		}
 	}
 }
