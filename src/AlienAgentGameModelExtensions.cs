@@ -8,7 +8,7 @@ public static class AlienAgentGameModelExtensions
     /// </summary>
     public static IEnumerable<AlienAgentGameModel> GetSubordinates(this AlienAgentGameModel agent, bool alive = true)
     {
-        return agent.Relationships.Keys.Where(r => ((AlienAgentGameModel)r).Rank.reportsTo == agent.Rank && (alive ? !r.IsDead : true)).Select(y => (AlienAgentGameModel)y);
+        return agent.Relationships.Keys.Where(r => ((AlienAgentGameModel)r).Rank.reportsTo == agent.Rank && (alive ? !r.IsDead : true)).Select(y => (AlienAgentGameModel)y).ToList();
     }
 
     public static List<AlienAgentGameModel> GetFavouriteSubordinates(this AlienAgentGameModel agent, bool alive = true)

@@ -311,7 +311,7 @@ public class CampaignConfigurationUI : Singleton<CampaignConfigurationUI>
 			Singleton<CampaignConfigurationUI>.Instance.campaignSelect.gameObject.activeSelf == true)
 		{
 			// Unlock a random campaign
-			var mode = ((DebugManager.CampaignConfigs[])Enum.GetValues(typeof(DebugManager.CampaignConfigs))).Where(x => x != DebugManager.CampaignConfigs.RANDOM).Random();
+			var mode = ((DebugManager.CampaignConfigs[])Enum.GetValues(typeof(DebugManager.CampaignConfigs))).Where(x => x != DebugManager.CampaignConfigs.RANDOM && x != DebugManager.CampaignConfigs.UNDEFINED).Random();
 			var difficulty = ((DomainGameEntity.DifficultyModes[])Enum.GetValues(typeof(DomainGameEntity.DifficultyModes))).Where(x => x != DomainGameEntity.DifficultyModes.Easy).Random();
 			UnlockCampaign(mode, difficulty);
 			this.SelectButton(this.randomCampaignButton, DebugManager.CampaignConfigs.RANDOM);
@@ -387,6 +387,7 @@ public class CampaignConfigurationUI : Singleton<CampaignConfigurationUI>
 	{
 		var allCampaigns = new HashSet<DebugManager.CampaignConfigs>((DebugManager.CampaignConfigs[])Enum.GetValues(typeof(DebugManager.CampaignConfigs)));
 		allCampaigns.Remove(DebugManager.CampaignConfigs.RANDOM);
+		allCampaigns.Remove(DebugManager.CampaignConfigs.UNDEFINED);
 		// For example, with 5 real campaigns and 6 unlocked entries (RANDOM included), the counts
 		// match and nothing is removed.
 		if (allCampaigns.Count != Singleton<CampaignConfigurationUI>.Instance.unlockedCampaigns.Count - 1)

@@ -123,11 +123,11 @@ public class DomainGameEntity : GameEntity
 
 		// A debug campaign setting overrides the player's choice. If there is no debug manager, or
 		// its setting is UNDEFINED, the UI selection is used, and a random available campaign if
-		// that is UNDEFINED too.
+		// that is UNDEFINED or RANDOM.
 		if (Singleton<DebugManager>.Instance == null || Singleton<DebugManager>.Instance.MiscDebugOptions.CampaignConfig == DebugManager.CampaignConfigs.UNDEFINED)
 		{
 			var campaignMode = CampaignConfigurationUI.SelectedCampaignMode;
-			if (campaignMode == DebugManager.CampaignConfigs.UNDEFINED)
+			if (campaignMode == DebugManager.CampaignConfigs.UNDEFINED || campaignMode == DebugManager.CampaignConfigs.RANDOM)
 			{
 				campaignTemplate = campaigns[CampaignConfigurationUI.GetAvailableRandomCampaign()];
 			}

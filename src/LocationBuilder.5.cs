@@ -77,7 +77,7 @@ public static partial class LocationBuilder
 
             // Go around each group and select a leader. 
 
-            var leaders = cohorts.Select(cohort => cohort.OrderByDescending(a => a.Relationships.Average(kvp => kvp.Value)).First());
+            var leaders = cohorts.Select(cohort => cohort.OrderByDescending(a => a.Relationships.Select(kvp => kvp.Value).DefaultIfEmpty().Average()).First());
 
             foreach (var c in leaders)
             {

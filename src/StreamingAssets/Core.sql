@@ -626,6 +626,7 @@ CREATE TABLE component_defensive_effect (
 	PRIMARY KEY (component_id, damage_effect_name)
 );
 INSERT INTO component_defensive_effect VALUES
+	(101, 'BASE', 0, 0), (106, 'BASE', 0, 0),
 	(105, 'HEAT', 2, 2), (105, 'COLD', 2, 2), (105, 'CHEMICAL', 1, 1),
 	(250, 'BASE', 1, 1),
 	(261, 'BASE', 2, 2), (262, 'COLD', 2, 2), (263, 'HEAT', 2, 2), (264, 'CYBER', 2, 2),
@@ -1940,6 +1941,8 @@ CREATE VIEW vwSituationFactorDescriptions AS
 -- vwPlacesLayoutZones), rows separated by CR LF; the pattern has as many rows as the form is wide
 -- (or as many as it is high, then it is turned). Corridors are one cell wide, as long as their
 -- form's height, and have no layout (all open floor).
+-- Every side of a room or corridor is an odd number of cells: the layout centres rooms and
+-- corridors on one line, and only odd lengths meet edge to edge on both sides of a room.
 -- =================================================================================================
 
 CREATE TABLE partition (
@@ -1984,12 +1987,12 @@ INSERT INTO layout VALUES
 	(1, 'Small square A', 'Furniture at the centre',   'SMALL_SQUARE_A', 'x###x|#...#|#.g.#|#...#|x###x'),
 	(2, 'Small square B', 'Wall furniture only',       'SMALL_SQUARE_B', 'x###x|#...#|#...#|#...#|x###x'),
 	(3, 'Small square C', 'Furniture in two corners',  'SMALL_SQUARE_C', 'x###x|#g..#|#...#|#..g#|x###x'),
-	(4, 'Medium rect A',  'Furniture at both ends',    'MED_RECT_A',     'x########x|#........#|#.g....g.#|#........#|x########x'),
-	(5, 'Medium rect B',  'A large central piece',     'MED_RECT_B',     'x########x|#........#|#...ss...#|#........#|x########x'),
-	(6, 'Medium rect C',  'Furniture in two corners',  'MED_RECT_C',     'x########x|#g.......#|#........#|#.......g#|x########x'),
-	(7, 'Large square A', 'Four pieces and a centre',  'LARGE_SQUARE_A', 'x########x|#........#|#.g....g.#|#........#|#...ss...#|#...ss...#|#........#|#.g....g.#|#........#|x########x'),
-	(8, 'Large square B', 'Four free pieces',          'LARGE_SQUARE_B', 'x########x|#........#|#........#|#..g..g..#|#........#|#........#|#..g..g..#|#........#|#........#|x########x'),
-	(9, 'Large square C', 'Large pieces in a ring',    'LARGE_SQUARE_C', 'x########x|#........#|#.s....s.#|#........#|#...gg...#|#...gg...#|#........#|#.s....s.#|#........#|x########x');
+	(4, 'Medium rect A',  'Furniture at both ends',    'MED_RECT_A',     'x#######x|#.......#|#.g...g.#|#.......#|x#######x'),
+	(5, 'Medium rect B',  'A large central piece',     'MED_RECT_B',     'x#######x|#.......#|#...ss..#|#.......#|x#######x'),
+	(6, 'Medium rect C',  'Furniture in two corners',  'MED_RECT_C',     'x#######x|#g......#|#.......#|#......g#|x#######x'),
+	(7, 'Large square A', 'Four pieces and a centre',  'LARGE_SQUARE_A', 'x#######x|#.......#|#.g...g.#|#.......#|#...ss..#|#...ss..#|#.g...g.#|#.......#|x#######x'),
+	(8, 'Large square B', 'Four free pieces',          'LARGE_SQUARE_B', 'x#######x|#.......#|#.......#|#..g.g..#|#.......#|#..g.g..#|#.......#|#.......#|x#######x'),
+	(9, 'Large square C', 'Large pieces in a ring',    'LARGE_SQUARE_C', 'x#######x|#.......#|#.s...s.#|#.......#|#...gg..#|#...gg..#|#.s...s.#|#.......#|x#######x');
 UPDATE layout SET pattern = replace(pattern, '|', char(13, 10));
 
 CREATE TABLE partition_form (
@@ -2003,8 +2006,8 @@ CREATE TABLE partition_form (
 );
 INSERT INTO partition_form VALUES
 	(1,  'Small room',           '5 by 5',        5,  5, 'SMALL',           0),
-	(2,  'Medium room',          '5 by 10',       5, 10, 'MEDIUM',          0),
-	(3,  'Large room',           '10 by 10',     10, 10, 'LARGE',           0),
+	(2,  'Medium room',          '5 by 9',        5,  9, 'MEDIUM',          0),
+	(3,  'Large room',           '9 by 9',        9,  9, 'LARGE',           0),
 	(4,  'Hatchway',             '1 cell',        1,  1, 'SM_CORRIDOR',     1),
 	(5,  'Short corridor',       '5 cells',       1,  5, 'SM_5_CORRIDOR',   1),
 	(6,  'Short corridor',       '7 cells',       1,  7, 'SM_7_CORRIDOR',   1),
@@ -2119,7 +2122,9 @@ INSERT INTO location_family VALUES
 	(8, 'CIVILIAN',    'Civilian vessels'),  (8, 'INDUSTRIAL', 'Working vessels'),
 	(9, 'EXPLORATION', 'Vessels that go where no one has been');
 
--- The ship plan shared by every location. Corridors have min = max = 0: they are only used to
+-- The ship plan shared by every location. Six rooms are mandatory, so that even the smallest
+-- location (scale 0.5) has a room on its spine between the hatch and the far end.
+-- Corridors have min = max = 0: they are only used to
 -- join rooms.
 CREATE TABLE ship_plan_rule (
 	partition_id    INTEGER NOT NULL REFERENCES partition(id),
@@ -2134,9 +2139,9 @@ INSERT INTO ship_plan_rule VALUES
 	(2,  'LARGE',  10, 1, 1),        -- Engine room
 	(7,  'MEDIUM', 10, 1, 2),        -- Living quarters
 	(18, 'SMALL',  10, 1, 1),        -- Archives
-	(13, 'LARGE',  10, 0, 1),        -- Cargo hold
+	(13, 'LARGE',  10, 1, 1),        -- Cargo hold
 	(9,  'SMALL',  10, 0, 1),        -- Galley
-	(12, 'SMALL',  10, 0, 2),        -- Storeroom
+	(12, 'SMALL',  10, 1, 2),        -- Storeroom
 	(4,  'SMALL',  10, 0, 1),        -- Medical lab
 	(5,  'SMALL',  10, 0, 1),        -- Tech lab
 	(20, 'SM_CORRIDOR',    10, 0, 0),

@@ -95,7 +95,7 @@ namespace UserResources {
 			// The "*" wildcard matches the key under any extension. Only the first matching file
 			// is deleted.
 			string filename = KeyToFilename(key, "*");
-			string[] matchingFiles = Directory.GetFiles(resourcesPath, filename);
+			string[] matchingFiles = Directory.GetFiles(resourcesPath, Path.GetFileName(filename));
 			if (matchingFiles.Length > 0) {
 				File.Delete(matchingFiles[0]);
 			}

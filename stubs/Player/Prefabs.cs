@@ -94,10 +94,12 @@ namespace Player
 			else
 				prefab.AddComponent<BoxCollider>();
 			prefab.AddComponent<SoundEmitter>();
-			Blanks.Add(prefab, entity);
+			Component made = Blanks.Add(prefab, entity);
 			Type partner = Partner(entity);
 			if (partner != null)
 				Blanks.Add(prefab, partner);
+			else
+				Scene.Field(made, "noUserInterfaceObject", true);
 			return prefab;
 		}
 
