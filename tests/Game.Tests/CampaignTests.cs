@@ -14,7 +14,7 @@ namespace Game.Tests
 		/// <summary>The errors logged in this run, with their first lines, so a failure says what went wrong.</summary>
 		static readonly List<string> Errors = new List<string>();
 
-		static void WatchErrors()
+		internal static void WatchErrors()
 		{
 			Errors.Clear();
 			Debug.Logged += (type, message) =>
@@ -24,13 +24,13 @@ namespace Game.Tests
 			};
 		}
 
-		static void AssertNoErrors()
+		internal static void AssertNoErrors()
 		{
 			Assert.True(Debug.ErrorCount == 0, Debug.ErrorCount + " errors:\n" + string.Join("\n----\n", Errors.Distinct().Take(5)));
 		}
 
 		/// <summary>Boots to the main menu and opens the campaign set-up panels with the new-game button.</summary>
-		static string OpenSetUp(string data = null)
+		internal static string OpenSetUp(string data = null)
 		{
 			WatchErrors();
 			data = GameRun.StartToMainMenu(data);
@@ -41,7 +41,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Starts the configured campaign and runs until the first mission's screen is up.</summary>
-		static void StartConfigured()
+		internal static void StartConfigured()
 		{
 			GameRun.Click<StartConfiguredCampaignButton>("StartConfiguredCampaignButton");
 			for (int i = 0; i < 300 && !OnFirstMission(); i++)
