@@ -378,8 +378,8 @@ public static partial class LocationBuilder
 
                 var roomPoints = locModel.PointsToPartitions
                     .Where(pointAtRoom => pointAtRoom.Value == room)
-                    .OrderBy(pointAtRoom => Guid.NewGuid())
-                    .ThenBy(pointAtRoom => locModel.ArtifactPositions.ContainsKey(pointAtRoom.Key))
+                    .OrderBy(pointAtRoom => locModel.ArtifactPositions.ContainsKey(pointAtRoom.Key))
+                    .ThenBy(pointAtRoom => Guid.NewGuid())
                     .Select(pointAtRoom => pointAtRoom.Key);
 
                 if (!roomPoints.Any()) { throw new Exception("Could not find room points"); }
