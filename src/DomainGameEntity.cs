@@ -239,7 +239,7 @@ public class DomainGameEntity : GameEntity
         {
 			throw new Exception("Cannot create enemy variant; base template is not an ENEMY class");
         }
-		return EvolveAgent(baseTemplate);
+		return EvolveAgent(baseTemplate, true, AgentTemplate.Morphologies.TYPE_A);
     }
 
 	/// <summary>

@@ -591,6 +591,9 @@ INSERT INTO component_action_bonus VALUES
 	(250, 'PROTECT', 1, 1),
 	(251, 'PROTECT', 2, 2),
 	(107, 'DETECT', 1, 1);
+-- A threat's natural weapons (claws, fangs, spines) are what it attacks with when one is its arm.
+INSERT INTO component_action_bonus VALUES
+	(102, 'ATTACK', 1, 2), (103, 'ATTACK', 1, 2), (108, 'ATTACK', 1, 2);
 
 CREATE TABLE component_stimulant (
 	component  INTEGER NOT NULL REFERENCES component(component_id),
@@ -1430,6 +1433,16 @@ INSERT INTO agent_characteristic_bias VALUES
 	(7, 'HORROR', 'GENERATE'), (7, 'MYSTERY', 'LOW'),
 	(8, 'HOSTILITY', 'GENERATE'), (8, 'BRUTALITY', 'GENERATE'), (8, 'VULNERABILITY', 'HIGH'), (8, 'HORROR', 'HIGH'),
 	(8, 'MYSTERY', 'HIGH'), (8, 'RESURRECTION', 'GENERATE');
+-- Every agent that can fight has a bias for every dimension (its combat profile reads them all): the traits a
+-- threat lacks are low.
+INSERT INTO agent_characteristic_bias VALUES
+	(2, 'BRUTALITY', 'LOW'), (2, 'COORDINATION', 'LOW'), (2, 'CONTROL', 'LOW'), (2, 'VULNERABILITY', 'LOW'), (2, 'HORROR', 'LOW'), (2, 'DRAGGING', 'LOW'), (2, 'REGENERATION', 'LOW'), (2, 'RESURRECTION', 'LOW'),
+	(3, 'CONTROL', 'LOW'), (3, 'VULNERABILITY', 'LOW'), (3, 'PATTERN', 'LOW'), (3, 'DRAGGING', 'LOW'), (3, 'RESURRECTION', 'LOW'),
+	(4, 'CONTROL', 'LOW'), (4, 'PATTERN', 'LOW'), (4, 'DRAGGING', 'LOW'), (4, 'REGENERATION', 'LOW'), (4, 'RESURRECTION', 'LOW'),
+	(5, 'COORDINATION', 'LOW'), (5, 'VULNERABILITY', 'LOW'), (5, 'PATTERN', 'LOW'), (5, 'REGENERATION', 'LOW'), (5, 'RESURRECTION', 'LOW'),
+	(6, 'COORDINATION', 'LOW'), (6, 'CONTROL', 'LOW'), (6, 'VULNERABILITY', 'LOW'), (6, 'PATTERN', 'LOW'), (6, 'RESURRECTION', 'LOW'),
+	(7, 'CONTROL', 'LOW'), (7, 'VULNERABILITY', 'LOW'), (7, 'DRAGGING', 'LOW'), (7, 'REGENERATION', 'LOW'), (7, 'RESURRECTION', 'LOW'),
+	(8, 'COORDINATION', 'LOW'), (8, 'CONTROL', 'LOW'), (8, 'PATTERN', 'LOW'), (8, 'DRAGGING', 'LOW'), (8, 'REGENERATION', 'LOW');
 
 CREATE TABLE agent_body_size (
 	agent_id   INTEGER NOT NULL REFERENCES agent_template(agent_id),

@@ -16,7 +16,7 @@ namespace Player
 		/// <summary>Furniture artifacts with their own prefab, by the prefab name the code forms (spaces removed).</summary>
 		public static readonly string[] Furniture =
 		{
-			"Dummy", "Bridgecomputer", "Console", "Locker", "Shelf", "Bunk", "Table", "Storagecrate", "Labbench",
+			"Dummy", "Bridgecomputer", "Console", "Locker", "Shelf", "Bunk", "Table", "Storagecrate", "Labbench", "Hatch",
 		};
 
 		static readonly string[] MaterialNames =
@@ -24,7 +24,8 @@ namespace Player
 			"AgentBuffArrowMaterial", "AgentSelectionMaterial", "ArcWaveMaterial", "ArrowTextureMaterial", "ClueMaterial",
 			"DisconnectMaterial", "DragMaterial", "DropdownArrowMaterial", "LeapShadowMaterial", "MineFlashMaterial", "PingMaterial",
 			"PingPassiveMaterial", "ScannerMaterial", "ShieldLineMaterial", "ShockwaveMaterial", "ShockwaveMineRingMaterial",
-			"WaypointMaterial", "PortraitMaterial",
+			"WaypointMaterial", "PortraitMaterial", "ShieldMaterial", "ShieldDebuffMaterial", "ShieldAlternateMaterial",
+			"ProjectileMaterial",
 		};
 
 		static readonly string[] TextureNames = { "opendoor", "closedoor", "cover" };
@@ -56,6 +57,7 @@ namespace Player
 				made["Prefabs/" + furniture + "ArtifactPrefab"] = Entity(furniture + "ArtifactPrefab", typeof(ArtifactGameEntity));
 
 			made["Prefabs/Partitions/Corridor"] = Entity("Corridor", typeof(PartitionGameEntity));
+			Scene.Field(((GameObject)made["Prefabs/Partitions/Corridor"]).GetComponent<PartitionGameEntity>(), "isCorridor", true);
 			for (int w = 2; w <= LargestRoom; w++)
 				for (int h = w; h <= LargestRoom; h++)
 				{
@@ -63,9 +65,6 @@ namespace Player
 					made["Prefabs/Partitions/" + name] = Entity(name, typeof(PartitionGameEntity));
 				}
 
-			GameObject watcher = Resources.CreatePrefab("WatcherPrefab");
-			watcher.AddComponent<SkinnedMeshRenderer>();
-			made["Prefabs/WatcherPrefab"] = watcher;
 
 			foreach (string material in MaterialNames)
 				made["Materials/" + material] = Blanks.Asset(typeof(Material), material);
@@ -79,8 +78,14 @@ namespace Player
 		static GameObject Entity(string name, Type entity)
 		{
 			GameObject prefab = Resources.CreatePrefab(name);
-			prefab.AddComponent<MeshFilter>();
-			prefab.AddComponent<MeshRenderer>();
+			// The watcher's body is a skinned mesh (its interface object bends it; network nodes copy it).
+			if (entity == typeof(WatcherGameEntity))
+				prefab.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh { name = name };
+			else
+			{
+				prefab.AddComponent<MeshFilter>();
+				prefab.AddComponent<MeshRenderer>();
+			}
 			if (typeof(AgentGameEntity).IsAssignableFrom(entity))
 			{
 				prefab.layer = LayerMask.NameToLayer("Agents");

@@ -1,0 +1,203 @@
+// Stand-in for the ship's part of the first scene: the between-missions console (MFD tabs and buttons), the library's
+// category buttons and plot-course button, and the deploy and equip buttons, all blank art.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+	public static partial class Scene
+	{
+		/// <summary>The MFD's mode buttons, one per tab, in the tabs' order.</summary>
+		static readonly MFDWorldControl.MFDModes[] MFDButtons =
+		{
+			MFDWorldControl.MFDModes.Mission, MFDWorldControl.MFDModes.Location, MFDWorldControl.MFDModes.Security,
+			MFDWorldControl.MFDModes.Power, MFDWorldControl.MFDModes.NoData,
+		};
+
+		/// <summary>Adds a link after the ones already set for the type.</summary>
+		static void AddLink(Type type, Action<Component> link)
+		{
+			Action<Component> before;
+			if (Blanks.Links.TryGetValue(type, out before))
+				Blanks.Links[type] = c => { before(c); link(c); };
+			else
+				Blanks.Links[type] = link;
+		}
+
+		/// <summary>Names the view control's object and puts the handler script beside it, with a collider to be clicked.</summary>
+		static void Handle(ViewControl view, string name, Type handler)
+		{
+			view.gameObject.name = name;
+			Blanks.Add(view.gameObject, handler);
+			if (view.GetComponent<Collider>() == null)
+				view.gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// Binds the list to the world control's data; its labels are clicked through their colliders, which the list
+		/// turns off outside its view.
+		/// </summary>
+		static void Bind(ViewControl view, string data, Component provider)
+		{
+			view.dataProviderName = data;
+			view.worldControlDataProvider = (WorldControl)provider;
+			if (view is ContainerViewControl)
+			{
+				var template = (GameObject)Get(view, "templateLabelViewControl");
+				if (template.GetComponent<Collider>() == null)
+					template.AddComponent<BoxCollider>();
+			}
+		}
+
+		/// <summary>A world-control button with its interaction script, in a radio group when one is named.</summary>
+		static ButtonWorldControl WorldButton(GameObject parent, string name, Type handler, string group = null)
+		{
+			GameObject button = Blanks.Child(parent, name);
+			var control = Blanks.Add<ButtonWorldControl>(button);
+			Blanks.Add(button, handler);
+			if (group != null)
+			{
+				Field(control, "buttonType", ButtonWorldControl.ButtonTypes.Radio);
+				Field(control, "buttonGroupName", group);
+			}
+			return control;
+		}
+
+		/// <summary>
+		/// The console's deploy and equip buttons carry their handlers; the MFD has one radio button per tab; the library
+		/// has a category button per category (the campaign one is the library's own) and the plot-course button.
+		/// </summary>
+		static partial void ConfigureShip()
+		{
+			AddLink(typeof(MFDWorldControl), c =>
+			{
+				Handle((ButtonViewControl)Get(c, "deployButton"), "DeployDeadnautsButton", typeof(DeployDeadnautsButton));
+				Handle((ButtonViewControl)Get(c, "equipButton"), "EquipCrewButton", typeof(EquipCrewButton));
+				var buttons = new List<ButtonWorldControl>();
+				foreach (MFDWorldControl.MFDModes mode in MFDButtons)
+				{
+					ButtonWorldControl button = WorldButton(c.gameObject, "MFDButton" + mode, typeof(MFDButtonInteractionHandler), "mfdButtons");
+					Field(button.GetComponent<MFDButtonInteractionHandler>(), "mfdMode", mode);
+					buttons.Add(button);
+				}
+				Field(buttons[0], "buttonGroup", buttons.ToArray());
+			});
+			AddLink(typeof(CharacterBezelWorldControl), ConfigureBench);
+			// The cards' bio switch turns between the bio and the stats side.
+			AddLink(typeof(CardViewControl), c => DialPositions((DialWorldControl)Get(c, "bioSwitch"), "Bio", "Stats"));
+			// A console light shows through its base's renderer.
+			AddLink(typeof(LightWorldControl), c => Once<MeshRenderer>((GameObject)Get(c, "lightBase")));
+			AddLink(typeof(LibraryWorldControl), c =>
+			{
+				var campaign = (ButtonWorldControl)Get(c, "campaignLibraryButton");
+				campaign.gameObject.name = "LibraryCampaignButton";
+				Field(Blanks.Add<LibraryButtonInteractionHandler>(campaign.gameObject), "category", LibraryWorldControl.Categories.Campaign);
+				foreach (LibraryWorldControl.Categories category in Enum.GetValues(typeof(LibraryWorldControl.Categories)))
+					if (category != LibraryWorldControl.Categories.None && category != LibraryWorldControl.Categories.Campaign)
+						Field(WorldButton(c.gameObject, "Library" + category + "Button", typeof(LibraryButtonInteractionHandler)).GetComponent<LibraryButtonInteractionHandler>(), "category", category);
+				Handle((ButtonViewControl)Get(c, "plotCourseButton"), "PlotCourseButton", typeof(PlotCourseButton));
+				ConfigureComms(c);
+				GameObject locations = CategoryView(c, LibraryWorldControl.Categories.Locations);
+				Bind(Blanks.Add<LabelViewControl>(Blanks.Child(locations, "ShipNameLabel")), "shipName", c);
+				Handle(Blanks.Add<DropDownButtonViewControl>(Blanks.Child(locations, "LocationDropDown")), "LocationDropDown", typeof(LocationDropDown));
+			});
+		}
+
+		/// <summary>The bench's equipment slots: each has a select button and an unequip ("X") button.</summary>
+		static readonly (ArtifactTemplateManager.EquipTypes slot, int number)[] EquipSlots =
+		{
+			(ArtifactTemplateManager.EquipTypes.SUIT, 0), (ArtifactTemplateManager.EquipTypes.PRIMARY, 0),
+			(ArtifactTemplateManager.EquipTypes.SIDE_ARM, 0), (ArtifactTemplateManager.EquipTypes.PASSIVE, 0),
+			(ArtifactTemplateManager.EquipTypes.STIM, 0), (ArtifactTemplateManager.EquipTypes.STIM, 1),
+		};
+
+		/// <summary>
+		/// The bench: the slot buttons in the mid-mission equip frame, and the available-items list bound to the selected
+		/// crew member's known items for the slot, clicked through its handler.
+		/// </summary>
+		static void ConfigureBench(Component c)
+		{
+			var frame = (GameObject)Get(c, "equipItemFrameMidMission");
+			foreach (var (slot, number) in EquipSlots)
+				foreach (bool unequip in new[] { false, true })
+				{
+					ButtonViewControl button = Button(frame, (unequip ? "UnequipSlot" : "EquipSlot") + slot + number, typeof(ChangeEquipmentSlotButton));
+					button.gameObject.AddComponent<BoxCollider>();
+					var handler = button.GetComponent<ChangeEquipmentSlotButton>();
+					Field(handler, "slotType", slot);
+					Field(handler, "slotNumber", number);
+					Field(handler, "isUnEquip", unequip);
+				}
+			var items = (ContainerViewControl)Get(c, "availableItemsContainer");
+			Bind(items, "equipViewAvailableEquipment", c);
+			Handle(items, "EquipViewAvailableItemsContainer", typeof(EquipViewAvailableItemsContainer));
+		}
+
+		/// <summary>The library's view for the category.</summary>
+		static GameObject CategoryView(Component library, LibraryWorldControl.Categories category)
+		{
+			foreach (object link in (Array)Get(library, "categories"))
+				if ((LibraryWorldControl.Categories)Get(link, "category") == category)
+				{
+					var view = (ViewControl)Get(link, "categoryViewControl");
+					view.gameObject.name = category + "View";
+					return view.gameObject;
+				}
+			throw new MissingFieldException(category.ToString());
+		}
+
+		/// <summary>
+		/// The communications view: the market list and the order list (both clicked through the market handler), the
+		/// clear and transmit buttons, the dead crew list and the clone button.
+		/// </summary>
+		static void ConfigureComms(Component library)
+		{
+			GameObject comms = CategoryView(library, LibraryWorldControl.Categories.Communications);
+			foreach (var (field, data, name) in new[] { ("marketItemsContainer", "commsItemsList", "MarketListBox"), ("orderedItemsContainer", "commsOrderedItemsList", "OrderedListBox") })
+			{
+				var list = (ContainerViewControl)Get(library, field);
+				list.transform.parent = comms.transform;
+				Bind(list, data, library);
+				Handle(list, name, typeof(MarketListBox));
+			}
+			// The controls a transmission locks are clickable ones.
+			foreach (ViewControl locked in (ViewControl[])Get(library, "transmitControlsToDisable"))
+				if (locked.GetComponent<Collider>() == null)
+					locked.gameObject.AddComponent<BoxCollider>();
+			Button(comms, "ClearOrderButton", typeof(ClearOrderButton)).gameObject.AddComponent<BoxCollider>();
+			Button(comms, "TransmitOrderButton", typeof(TransmitOrderButton)).gameObject.AddComponent<BoxCollider>();
+			var dead = Blanks.Add<ContainerViewControl>(Blanks.Child(comms, "DeadCharacterListBox"));
+			Bind(dead, "commsDeadCharacterList", library);
+			Handle(dead, "DeadCharacterListBox", typeof(DeadCharacterListBox));
+			Button(comms, "InitiateCloneButton", typeof(InitiateCloneButton)).gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>Sets the dial's named positions, 45 degrees apart.</summary>
+		static void DialPositions(DialWorldControl dial, params string[] names)
+		{
+			FieldInfo positions = typeof(DialWorldControl).GetField("dialPositions", BindingFlags.Instance | BindingFlags.NonPublic);
+			Array array = Array.CreateInstance(positions.FieldType.GetElementType(), names.Length);
+			for (int i = 0; i < names.Length; i++)
+			{
+				object position = Activator.CreateInstance(positions.FieldType.GetElementType(), true);
+				position.GetType().GetField("Name").SetValue(position, names[i]);
+				position.GetType().GetField("Rotation").SetValue(position, i * 45f);
+				array.SetValue(position, i);
+			}
+			positions.SetValue(dial, array);
+		}
+
+		/// <summary>The console's signals dial: three positions (audio, video, data), each with its boost light.</summary>
+		static partial void BuildShip(Dictionary<string, GameObject> roots)
+		{
+			GameObject console = roots["MidMissionGameState"].transform.Find("1. World").gameObject;
+			GameObject dialObject = Blanks.Child(console, "SignalsDial");
+			var dial = Blanks.Add<DialWorldControl>(dialObject);
+			DialPositions(dial, "Audio", "Video", "Data");
+			Blanks.ArrayLengths["SignalsDialInteractionHandler.boostLights"] = 3;
+			Blanks.Add<SignalsDialInteractionHandler>(dialObject);
+		}
+	}
+}

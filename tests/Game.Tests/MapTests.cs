@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The mission map: the location prepared on deployment, crew selection and orders, doors, clues, power;
+	/// enemies and combat by running frames; the rules of paths, orders, door locks, hits and hull integrity.</summary>
+	public class MapTests
+	{
+		/// <summary>A new campaign, deployed to its first derelict: runs until the map is up and the deployment is over.</summary>
+		internal static void Deploy()
+		{
+			CampaignTests.OpenSetUp();
+			CampaignTests.StartConfigured();
+			// The new campaign's introduction is dismissed; the ship arrives and scans, then the deploy button sends the crew.
+			if (GameStateManager.IsGameStateActive<PopupGameState>())
+			{
+				GameRun.RunUntil(() => !TransitionManager.IsTransitionRunning("blursat"));
+				EngineLoop.Run(20);
+				Press(KeyCode.Backspace);
+			}
+			GameRun.RunUntil(() => TransitionManager.AtDestination && !TransitionManager.AreTransitionsRunning, 120);
+			GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
+			Assert.True(TransitionManager.DoingDeployment);
+			for (int i = 0; i < 3000 && !(OnMap() && !TransitionManager.DoingDeployment); i++)
+				EngineLoop.RunFrame();
+			CampaignTests.AssertNoErrors();
+			Assert.True(OnMap(), "not on the map: " + string.Join(",", Singleton<GameStateManager>.Instance.GetGameStateStack().Select(s => s.GetType().Name)) + " deploying " + TransitionManager.DoingDeployment + " stage " + TransitionManager.DeploymentStage);
+			EngineLoop.Run(30);
+		}
+
+		/// <summary>The map is up, maybe under its help popup.</summary>
+		static bool OnMap() => Singleton<GameStateManager>.Instance.GetGameStateStack().SkipWhile(s => s is PopupGameState).FirstOrDefault() is MapGameState;
+
+		static LocationGameEntity Location => LocationGameEntity.CurrentLocation;
+
+		static List<DeadnautAgentGameEntity> Crew => EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
+
+		/// <summary>A key pressed for one frame and released the next, as the engine delivers it.</summary>
+		internal static void Press(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineLoop.RunFrame();
+			Input.SetKey(key, false);
+			EngineLoop.RunFrame();
+		}
+
+		/// <summary>Dismisses the first-visit map help with a key press once it takes input.</summary>
+		internal static void DismissHelp()
+		{
+			EngineLoop.Run(30);
+			Press(KeyCode.Backspace);
+			EngineLoop.Run(2);
+			Assert.True(GameStateManager.IsGameStateActive<MapGameState>());
+		}
+
+		/// <summary>A right click on a room at a world position, delivered to its interface object's mouse handler.</summary>
+		internal static void RightClick(PartitionGameEntity room, Vector3 world)
+		{
+			var state = new UserInterfaceObject.MouseInputState { RightMouseButton = true, WorldInputPosition = world };
+			typeof(PartitionUserInterfaceObject).GetMethod("OnUserInterfaceObjectMouseButtonDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(room.GetComponent<PartitionUserInterfaceObject>(), new object[] { state });
+		}
+
+		[Fact]
+		public void DeploymentPreparesTheMissionMap() => GameRun.Isolated(Prepare);
+
+		static void Prepare()
+		{
+			Deploy();
+			Assert.True(LocationGameEntity.IsLocationLoaded);
+			var partitions = Location.Partitions.Values.ToList();
+			Assert.Contains(partitions, p => p.IsCorridor);
+			Assert.Contains(partitions, p => !p.IsCorridor);
+			Assert.NotEmpty(EntityManager.GetEntitiesOfType<DoorGameEntity>());
+			Assert.NotEmpty(EntityManager.GetEntitiesOfType<ArtifactGameEntity>());
+			Assert.NotEmpty(EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>());
+			Assert.NotEmpty(EntityManager.GetEntitiesOfType<WatcherGameEntity>());
+
+			// The crew stand in the start room, the only room explored; a hatch waits there.
+			Assert.Equal(5, Crew.Count);
+			Assert.All(Crew, c => Assert.Same(Location.StartingPartition, c.OccupiedPartition));
+			Assert.Equal(PartitionGameEntity.ExplorationStates.Explored, Location.StartingPartition.ExplorationState);
+			Assert.Contains(Location.StartingPartition.GetEntitiesInPartition(typeof(ArtifactGameEntity)), a => a.name.StartsWith("Hatch"));
+
+			// The first visit shows the map help over the map; a key dismisses it, and it does not come back.
+			Assert.Equal("PopupGameState", Singleton<GameStateManager>.Instance.GetGameStateStack().First().GetType().Name);
+			Assert.True(GameObject.Find("MapHelp").activeInHierarchy);
+			DismissHelp();
+			Assert.Equal(1, PlayerPrefs.GetInt("ShowMapHelp", 0));
+			CampaignTests.AssertNoErrors();
+		}
+
+		[Fact]
+		public void SelectedCrewMoveToTheClickedCell() => GameRun.Isolated(MoveOrder);
+
+		static void MoveOrder()
+		{
+			Deploy();
+			DismissHelp();
+
+			// Key 1 selects the first card's crew member alone.
+			Press(KeyCode.Alpha1);
+			var selected = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>();
+			Assert.Single(selected);
+			DeadnautAgentGameEntity mover = selected[0];
+
+			// A right click on a free cell of the start room, as the room's interface object receives it.
+			PartitionGameEntity room = Location.StartingPartition;
+			Point from = Location.WorldToModelPosition(mover.transform.position);
+			Point target = Location.GetAvailableCellsInPartition(room).OrderByDescending(c => Math.Abs(c.X - from.X) + Math.Abs(c.Y - from.Y)).First();
+			Vector3 world = Location.ModelToWorldPosition(target);
+			RightClick(room, world);
+			Assert.True(mover.Activities.Any(a => a is MoveActivity), "no move order");
+
+			GameRun.RunUntil(() => Location.WorldToModelPosition(mover.transform.position) == target, 60);
+			CampaignTests.AssertNoErrors();
+		}
+
+
+		[Fact]
+		public void CrewOpenAndCloseADoorCountingDownItsLock() => GameRun.Isolated(Doors);
+
+		static void Doors()
+		{
+			Deploy();
+			DismissHelp();
+			// ` selects the whole squad.
+			Press(KeyCode.BackQuote);
+			Assert.Equal(5, UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Count);
+
+			var closed = EntityManager.GetEntitiesOfType<DoorGameEntity>()
+				.Where(d => d.DoorState == DoorGameEntity.DoorStates.Closed && !d.IsDisabled)
+				.OrderBy(d => Vector3.Distance(d.transform.position, Crew[0].transform.position)).ToList();
+
+			// Below the audio signal threshold no door order is obeyed.
+			GlitchManager.SetSignalOverride(GlitchManager.IgnoreOrdersSignalThreshold - 0.01f);
+			foreach (DoorGameEntity candidate in closed)
+				((IGameEntityInteractable)candidate).ProcessInteractionOption("OPEN");
+			Assert.DoesNotContain(Crew, c => c.Activities.Any(a => a is OpenDoorActivity || a is MoveActivity));
+
+			// At the threshold the nearest closed door the squad can reach takes the order through its tag's option.
+			GlitchManager.SetSignalOverride(GlitchManager.IgnoreOrdersSignalThreshold);
+			DoorGameEntity door = null;
+			foreach (DoorGameEntity candidate in closed)
+			{
+				((IGameEntityInteractable)candidate).ProcessInteractionOption("OPEN");
+				if (Crew.Any(c => c.Activities.Any(a => a is OpenDoorActivity)))
+				{
+					door = candidate;
+					break;
+				}
+			}
+			Assert.NotNull(door);
+
+			// A locked (sealed) door is unlocked by a countdown in game time before it opens.
+			if (!door.IsLocked)
+				door.SealDoor();
+			Assert.Equal(DoorGameEntity.DoorStates.Closed, door.DoorState);
+			float last = float.MaxValue;
+			bool counted = false;
+			GameRun.RunUntil(() =>
+			{
+				if (door.IsBeingManuallyHacked)
+				{
+					Assert.True(door.UnlockTime <= last);
+					counted |= door.UnlockTime < last && last != float.MaxValue;
+					last = door.UnlockTime;
+				}
+				return door.DoorState == DoorGameEntity.DoorStates.Open;
+			}, 60);
+			Assert.True(counted, "no unlock countdown");
+			Assert.False(door.IsLocked);
+
+			// The open door closes on the next order.
+			GlitchManager.SetSignalOverride();
+			((IGameEntityInteractable)door).ProcessInteractionOption("CLOSE");
+			Assert.Contains(Crew, c => c.Activities.Any(a => a is CloseDoorActivity));
+			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Closed, 60);
+			CampaignTests.AssertNoErrors();
+		}
+
+		[Fact]
+		public void PathsGoAroundBlockedCells() => GameRun.Isolated(Paths);
+
+		static void Paths()
+		{
+			// A 5 by 5 grid with a wall down column 2 from the top, open only at the bottom row.
+			var grid = new bool[5, 5];
+			for (int x = 0; x < 5; x++)
+				for (int y = 0; y < 5; y++)
+					grid[x, y] = !(x == 2 && y < 4);
+			var finder = new PathFinder { CollisionGrid = grid };
+			List<Point> path = finder.CreatePath(new Point(0, 0), new Point(4, 0), false).ToList();
+			Assert.Equal(new Point(4, 0), path.Last());
+			Assert.DoesNotContain(path, p => !grid[p.X, p.Y]);
+			Assert.Contains(new Point(2, 4), path);
+			for (int i = 1; i < path.Count; i++)
+				Assert.True(Math.Abs(path[i].X - path[i - 1].X) <= 1 && Math.Abs(path[i].Y - path[i - 1].Y) <= 1, "path jumps");
+
+			// A cell blocked for this search only (another agent standing there) is also avoided.
+			var taken = new HashSet<Point> { new Point(2, 4) };
+			var blocked = finder.CreatePath(new Point(0, 0), new Point(4, 0), false, taken);
+			if (blocked != null)
+				Assert.DoesNotContain(new Point(2, 4), blocked);
+		}
+
+		[Fact]
+		public void AnEnemyInTheStartRoomFightsTheCrewByRunningFrames() => GameRun.Isolated(Fight);
+
+		static void Fight()
+		{
+			Deploy();
+			DismissHelp();
+			// An enemy steps into the start room, next to the crew.
+			EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().First(e => !e.IsDead);
+			PartitionGameEntity room = Location.StartingPartition;
+			Point crewCell = Location.WorldToModelPosition(Crew[0].transform.position);
+			Point cell = Location.GetAvailableCellsInPartition(room).OrderBy(c => Math.Abs(c.X - crewCell.X) + Math.Abs(c.Y - crewCell.Y)).First();
+			enemy.transform.position = Location.ModelToWorldPosition(cell);
+			float crewHealth = Crew.Sum(c => c.Health), enemyHealth = enemy.Health;
+
+			// Frames run: attacks are resolved and logged, and health falls on one side or both.
+			GameRun.RunUntil(() => Combat.Encounter.Log.Records.Any(r => r.AttackerAsAgent == enemy || r.TargetAsAgent == enemy), 60);
+			GameRun.RunUntil(() => Crew.Sum(c => c.Health) < crewHealth || enemy.Health < enemyHealth, 30);
+			var record = Combat.Encounter.Log.Records.First(r => r.AttackerAsAgent == enemy || r.TargetAsAgent == enemy);
+			Assert.True(record.Damage >= 0);
+			CampaignTests.AssertNoErrors();
+		}
+
+		[Fact]
+		public void HullDamageSoundsTheAlarmAtTwentyAndDestroysTheShipAtTen() => GameRun.Isolated(Hull);
+
+		static void Hull()
+		{
+			Deploy();
+			DismissHelp();
+			var model = Location.GetGameModel<LocationGameModel>();
+			var rooms = Location.Partitions.Values.Where(p => !p.IsCorridor).ToList();
+			var alarm = Singleton<UserInterfaceManager>.Instance;
+
+			// Blasts wear the rooms down; above 20 on average no alarm sounds.
+			while (model.AverageStructuralIntegrity > 24)
+				foreach (PartitionGameEntity room in rooms)
+					room.DoStructuralDamage(ArtifactTemplateManager.DamageMethods.BLAST);
+			EngineLoop.Run(15);
+			Assert.False((bool)Player.Scene.Get(alarm, "playStuctureAlarm"));
+
+			// At 20 or below the alarm sounds, and the mission goes on.
+			while (model.AverageStructuralIntegrity > 20)
+				rooms.First(r => r.GetGameModel<PartitionGameModel>().StructuralIntegrity > 1).DoStructuralDamage(ArtifactTemplateManager.DamageMethods.BALLISTIC);
+			Assert.True(model.AverageStructuralIntegrity > 10);
+			EngineLoop.Run(15);
+			Assert.True((bool)Player.Scene.Get(alarm, "playStuctureAlarm"));
+			Assert.True(GameStateManager.IsGameStateActive<MapGameState>());
+
+			// At 10 or below the ship breaks up and the game is over.
+			while (model.AverageStructuralIntegrity > 10)
+				foreach (PartitionGameEntity room in rooms)
+					room.DoStructuralDamage(ArtifactTemplateManager.DamageMethods.BLAST);
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 60);
+			CampaignTests.AssertNoErrors();
+		}
+	}
+}
