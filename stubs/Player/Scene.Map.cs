@@ -1,5 +1,6 @@
-// Stand-in for the mission map's part of the first scene and of its prefabs: the cameras' mouse position providers
-// the door prefab's hatches and the sentinel's turret and base, all blank art.
+// Stand-in for the mission map's part of the first scene and of its prefabs: the cameras' mouse position providers,
+// the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
+// all blank art.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

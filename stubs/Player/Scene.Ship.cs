@@ -1,5 +1,6 @@
-// Stand-in for the ship's part of the first scene: the between-missions console (MFD tabs and buttons), the library's
-// category buttons and plot-course button, and the deploy and equip buttons, all blank art.
+// Stand-in for the ship's part of the first scene: the between-missions console (MFD buttons, deploy and equip buttons,
+// signals dial), the library (category buttons, plot course, locations, market, order and cloning), the equipment bench
+// and the cards' bio switch, all blank art.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -85,6 +86,9 @@ namespace Player
 				Field(buttons[0], "buttonGroup", buttons.ToArray());
 			});
 			AddLink(typeof(CharacterBezelWorldControl), ConfigureBench);
+			// The market's filter buttons link to each other and to the market list, set with the list.
+			Blanks.Skipped.Add("FilterMarketButton.allFilterButtons");
+			Blanks.Skipped.Add("FilterMarketButton.marketContainerViewControl");
 			// The cards' bio switch turns between the bio and the stats side.
 			AddLink(typeof(CardViewControl), c => DialPositions((DialWorldControl)Get(c, "bioSwitch"), "Bio", "Stats"));
 			// A console light shows through its base's renderer.
@@ -162,6 +166,20 @@ namespace Player
 				Bind(list, data, library);
 				Handle(list, name, typeof(MarketListBox));
 			}
+			// The category drop-down and one filter button per attachment type, over the market list.
+			Handle(Blanks.Add<DropDownButtonViewControl>(Blanks.Child(comms, "MarketCategoryDropDown")), "MarketCategoryDropDown", typeof(MarketCategoryDropDown));
+			var filters = new List<FilterMarketButton>();
+			foreach (ArtifactTemplateManager.AttachmentTypes type in Enum.GetValues(typeof(ArtifactTemplateManager.AttachmentTypes)))
+			{
+				var icon = Blanks.Add<TextureViewControl>(Blanks.Child(comms, "FilterMarket" + type));
+				Handle(icon, icon.gameObject.name, typeof(FilterMarketButton));
+				var filter = icon.GetComponent<FilterMarketButton>();
+				Field(filter, "attachmentFilter", type);
+				Field(filter, "marketContainerViewControl", Get(library, "marketItemsContainer"));
+				filters.Add(filter);
+			}
+			foreach (FilterMarketButton filter in filters)
+				Field(filter, "allFilterButtons", filters.ToArray());
 			// The controls a transmission locks are clickable ones.
 			foreach (ViewControl locked in (ViewControl[])Get(library, "transmitControlsToDisable"))
 				if (locked.GetComponent<Collider>() == null)

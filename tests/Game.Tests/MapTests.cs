@@ -264,5 +264,65 @@ namespace Game.Tests
 			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 60);
 			CampaignTests.AssertNoErrors();
 		}
+
+		[Fact]
+		public void CrewInvestigateAClue() => GameRun.Isolated(Clue);
+
+		static void Clue()
+		{
+			Deploy();
+			DismissHelp();
+			Press(KeyCode.Alpha1);
+			DeadnautAgentGameEntity searcher = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Single();
+
+			// An artifact holding clues, with the selected crew member standing beside it (past any closed door).
+			ArtifactGameEntity artifact = EntityManager.GetEntitiesOfType<ArtifactGameEntity>()
+				.Where(a => a.GetGameModel<ArtifactGameModel>()?.GetClues().Count > 0 && ((IGameEntityInteractable)a).UpdateInteractionText() != null)
+				.OrderBy(a => Vector3.Distance(a.transform.position, searcher.transform.position)).First();
+			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(artifact.transform.position), false).First();
+			searcher.transform.position = Location.ModelToWorldPosition(spot);
+			EngineLoop.Run(5);
+
+			// The order goes through the artifact's tag option.
+			var interactable = (IGameEntityInteractable)artifact;
+			interactable.ProcessInteractionOption(interactable.UpdateInteractionText());
+			Assert.Contains(searcher.Activities, a => a is InvestigateClueActivity);
+			Assert.False((bool)Player.Scene.Get(artifact, "investigated"));
+
+			// The crew member searches it: the clues are tried and the artifact is done with.
+			GameRun.RunUntil(() => (bool)Player.Scene.Get(artifact, "investigated"), 60);
+			Assert.DoesNotContain(searcher.Activities, a => a is InvestigateClueActivity);
+			CampaignTests.AssertNoErrors();
+		}
+
+		[Fact]
+		public void CrewChangeARoomsPowerAtItsController() => GameRun.Isolated(Power);
+
+		static void Power()
+		{
+			Deploy();
+			DismissHelp();
+			Press(KeyCode.Alpha1);
+			DeadnautAgentGameEntity engineer = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Single();
+
+			// The crew member stands beside a power controller; its tag offers the power options.
+			PowerControllerGameEntity controller = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>().First();
+			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(controller.transform.position), false).First();
+			engineer.transform.position = Location.ModelToWorldPosition(spot);
+			EngineLoop.Run(5);
+			var interactable = (IGameEntityInteractable)controller;
+			string[] options = interactable.ProcessInteractionOption("power");
+			Assert.NotNull(options);
+			string choice = options.Contains("increase") ? "increase" : "decrease";
+			Assert.Contains(choice, options);
+
+			// The order walks there and changes the power in the room's core, up or down by the choice.
+			PartitionGameEntity room = Location.GetPartitionForWorldPosition(controller.transform.position);
+			int before = Location.GetPowerInCore(room);
+			interactable.ProcessInteractionOption(choice);
+			GameRun.RunUntil(() => Location.GetPowerInCore(room) != before, 60);
+			Assert.Equal(choice == "increase", Location.GetPowerInCore(room) > before);
+			CampaignTests.AssertNoErrors();
+		}
 	}
 }

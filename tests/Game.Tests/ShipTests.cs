@@ -198,6 +198,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MarketBrowsesByCategoryAndFiltersByAttachment() => GameRun.Isolated(MarketBrowse);
+
+		static void MarketBrowse()
+		{
+			NewCampaignAtDestination();
+			Knowledge.GenerateNewItems(2);
+			OpenLibrary(LibraryWorldControl.Categories.Communications);
+			var dropDown = GameObject.Find("MarketCategoryDropDown");
+			Player.Scene.Field(dropDown.GetComponent<DropDownButtonViewControl>(), "selectedOption", 1);
+			dropDown.GetComponent<MarketCategoryDropDown>().ProcessMouseDownInput(Left);
+			EngineLoop.Run(10);
+			Assert.Equal(ArtifactTemplateManager.EquipTypes.PRIMARY, LibraryWorldControl.ActiveMarketCategory);
+			var list = GameObject.Find("MarketListBox").GetComponent<ContainerViewControl>();
+			Assert.NotEmpty(list.ControlsToObjects);
+			Assert.All(list.ControlsToObjects.Values, o => Assert.Contains(ArtifactTemplateManager.EquipTypes.PRIMARY, ItemOf(o).EquippableTypes));
+
+			// Outside suits one filter at a time: a second one turns the first off; a click again clears it.
+			GameRun.Click<FilterMarketButton>("FilterMarketWEAPONS");
+			Assert.True(list.HasItemFilter("WEAPONS"));
+			GameRun.Click<FilterMarketButton>("FilterMarketTECH");
+			Assert.True(list.HasItemFilter("TECH"));
+			Assert.False(list.HasItemFilter("WEAPONS"));
+			GameRun.Click<FilterMarketButton>("FilterMarketTECH");
+			Assert.False(list.HasItemFilter("TECH"));
+			CampaignTests.AssertNoErrors();
+		}
+
+		[Fact]
 		public void CloningADeadCrewMemberIsPaidFromKnowledgeAndDocksTheCloneOnTheCard() => GameRun.Isolated(Clone);
 
 		static void Clone()
