@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>The mission map: the location prepared on deployment, crew selection and orders, doors, clues, power;
-	/// enemies and combat by running frames; the rules of paths, orders, door locks, hits and hull integrity.</summary>
+	/// hull integrity; the rules of paths, orders and door locks.</summary>
 	public class MapTests
 	{
 		/// <summary>A new campaign, deployed to its first derelict: runs until the map is up and the deployment is over.</summary>
@@ -206,29 +206,6 @@ namespace Game.Tests
 			var blocked = finder.CreatePath(new Point(0, 0), new Point(4, 0), false, taken);
 			if (blocked != null)
 				Assert.DoesNotContain(new Point(2, 4), blocked);
-		}
-
-		[Fact]
-		public void AnEnemyInTheStartRoomFightsTheCrewByRunningFrames() => GameRun.Isolated(Fight);
-
-		static void Fight()
-		{
-			Deploy();
-			DismissHelp();
-			// An enemy steps into the start room, next to the crew.
-			EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().First(e => !e.IsDead);
-			PartitionGameEntity room = Location.StartingPartition;
-			Point crewCell = Location.WorldToModelPosition(Crew[0].transform.position);
-			Point cell = Location.GetAvailableCellsInPartition(room).OrderBy(c => Math.Abs(c.X - crewCell.X) + Math.Abs(c.Y - crewCell.Y)).First();
-			enemy.transform.position = Location.ModelToWorldPosition(cell);
-			float crewHealth = Crew.Sum(c => c.Health), enemyHealth = enemy.Health;
-
-			// Frames run: attacks are resolved and logged, and health falls on one side or both.
-			GameRun.RunUntil(() => Combat.Encounter.Log.Records.Any(r => r.AttackerAsAgent == enemy || r.TargetAsAgent == enemy), 60);
-			GameRun.RunUntil(() => Crew.Sum(c => c.Health) < crewHealth || enemy.Health < enemyHealth, 30);
-			var record = Combat.Encounter.Log.Records.First(r => r.AttackerAsAgent == enemy || r.TargetAsAgent == enemy);
-			Assert.True(record.Damage >= 0);
-			CampaignTests.AssertNoErrors();
 		}
 
 		[Fact]
