@@ -11,28 +11,10 @@ namespace Game.Tests
 	/// campaign kind's story; abandon; unlocks; the difficulty rules.</summary>
 	public class CampaignTests
 	{
-		/// <summary>The errors logged in this run, with their first lines, so a failure says what went wrong.</summary>
-		static readonly List<string> Errors = new List<string>();
-
-		internal static void WatchErrors()
-		{
-			Errors.Clear();
-			Debug.Logged += (type, message) =>
-			{
-				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-					Errors.Add(string.Join("\n", message.Split('\n').Take(4)));
-			};
-		}
-
-		internal static void AssertNoErrors()
-		{
-			Assert.True(Debug.ErrorCount == 0, Debug.ErrorCount + " errors:\n" + string.Join("\n----\n", Errors.Distinct().Take(5)));
-		}
-
 		/// <summary>Boots to the main menu and opens the campaign set-up panels with the new-game button.</summary>
 		internal static string OpenSetUp(string data = null)
 		{
-			WatchErrors();
+			GameRun.WatchErrors();
 			data = GameRun.StartToMainMenu(data);
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			GameRun.Click<StartGameMenuButton>("NewGameButton");
@@ -46,7 +28,7 @@ namespace Game.Tests
 			GameRun.Click<StartConfiguredCampaignButton>("StartConfiguredCampaignButton");
 			for (int i = 0; i < 300 && !OnFirstMission(); i++)
 				EngineLoop.RunFrame();
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 			Assert.True(OnFirstMission(), "not on the first mission: " + string.Join(",", States()));
 			EngineLoop.Run(30);
 		}
@@ -79,7 +61,7 @@ namespace Game.Tests
 			GameRun.Click<CancelConfiguredCampaignButton>("CancelConfiguredCampaignButton");
 			Assert.Null(GameObject.Find("randomCampaignButton"));
 			Assert.True(GameStateManager.IsGameStateActive<MainMenuGameState>());
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -110,7 +92,7 @@ namespace Game.Tests
 				Assert.Equal(crew.GetGameModel<DeadnautAgentGameModel>().GetHash(), DomainGameEntity.GetGameStateData("card" + i));
 			}
 			Assert.Equal(5, domain.sectors.SelectMany(s => s.AllDeadnauts).Distinct().Count());
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 			/// <summary>The campaign kinds of the set-up, with the campaign story each one plays.</summary>
 		public static readonly TheoryData<string, string, string> Kinds = new TheoryData<string, string, string>
@@ -154,7 +136,7 @@ namespace Game.Tests
 				Assert.NotEmpty(mission.ShipLog);
 				Assert.Contains(mission.Location.Crew, c => c.CrewLog != null);
 			}
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -230,7 +212,7 @@ namespace Game.Tests
 			// An unlocked campaign can be chosen.
 			GameRun.Click<CampaignSelectButton>("horrorCampaignButton");
 			Assert.Equal(DebugManager.CampaignConfigs.HORROR, CampaignConfigurationUI.SelectedCampaignMode);
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -241,7 +223,7 @@ namespace Game.Tests
 			Assert.False(CampaignConfigurationUI.IsCampaignModeUnlocked(DebugManager.CampaignConfigs.PORTAL));
 			Assert.Equal(((int)DomainGameEntity.DifficultyModes.Hard).ToString(), DomainGameEntity.GetUserStateData("unlocked_campaign_HORROR"));
 			Assert.Equal("HORRORS", GameObject.Find("horrorCampaignButton").GetComponent<ButtonViewControl>().Label.Text);
-			AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return "kept";
 		}
 	}

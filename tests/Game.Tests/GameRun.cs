@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
@@ -102,6 +104,24 @@ namespace Game.Tests
 		static void Stop()
 		{
 			EngineLoop.Shutdown();
+		}
+
+		/// <summary>The errors logged in this run, with their first lines, so a failure says what went wrong.</summary>
+		static readonly List<string> Errors = new List<string>();
+
+		public static void WatchErrors()
+		{
+			Errors.Clear();
+			Debug.Logged += (type, message) =>
+			{
+				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+					Errors.Add(string.Join("\n", message.Split('\n').Take(4)));
+			};
+		}
+
+		public static void AssertNoErrors()
+		{
+			Assert.True(Debug.ErrorCount == 0, Debug.ErrorCount + " errors:\n" + string.Join("\n----\n", Errors.Distinct().Take(5)));
 		}
 
 		/// <summary>A left click on the named object's handler, as the interface manager delivers it.</summary>

@@ -27,7 +27,7 @@ namespace Game.Tests
 			Assert.True(TransitionManager.DoingDeployment);
 			for (int i = 0; i < 3000 && !(OnMap() && !TransitionManager.DoingDeployment); i++)
 				EngineLoop.RunFrame();
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			Assert.True(OnMap(), "not on the map: " + string.Join(",", Singleton<GameStateManager>.Instance.GetGameStateStack().Select(s => s.GetType().Name)) + " deploying " + TransitionManager.DoingDeployment + " stage " + TransitionManager.DeploymentStage);
 			EngineLoop.Run(30);
 		}
@@ -91,7 +91,7 @@ namespace Game.Tests
 			Assert.True(GameObject.Find("MapHelp").activeInHierarchy);
 			DismissHelp();
 			Assert.Equal(1, PlayerPrefs.GetInt("ShowMapHelp", 0));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -117,7 +117,7 @@ namespace Game.Tests
 			Assert.True(mover.Activities.Any(a => a is MoveActivity), "no move order");
 
 			GameRun.RunUntil(() => Location.WorldToModelPosition(mover.transform.position) == target, 60);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 
@@ -180,7 +180,7 @@ namespace Game.Tests
 			((IGameEntityInteractable)door).ProcessInteractionOption("CLOSE");
 			Assert.Contains(Crew, c => c.Activities.Any(a => a is CloseDoorActivity));
 			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Closed, 60);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -239,7 +239,7 @@ namespace Game.Tests
 				foreach (PartitionGameEntity room in rooms)
 					room.DoStructuralDamage(ArtifactTemplateManager.DamageMethods.BLAST);
 			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 60);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -269,7 +269,7 @@ namespace Game.Tests
 			// The crew member searches it: the clues are tried and the artifact is done with.
 			GameRun.RunUntil(() => (bool)Player.Scene.Get(artifact, "investigated"), 60);
 			Assert.DoesNotContain(searcher.Activities, a => a is InvestigateClueActivity);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -299,7 +299,7 @@ namespace Game.Tests
 			interactable.ProcessInteractionOption(choice);
 			GameRun.RunUntil(() => Location.GetPowerInCore(room) != before, 60);
 			Assert.Equal(choice == "increase", Location.GetPowerInCore(room) > before);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 	}
 }

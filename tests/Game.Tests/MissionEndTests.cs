@@ -19,7 +19,7 @@ namespace Game.Tests
 			data = CampaignTests.OpenSetUp(data);
 			CampaignTests.StartConfigured();
 			Singleton<RootTemplateManager>.Instance.FullSave(Domain);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -62,14 +62,14 @@ namespace Game.Tests
 
 		static string ContinueAndShape(string data)
 		{
-			CampaignTests.WatchErrors();
+			GameRun.WatchErrors();
 			GameRun.StartToMainMenu(data);
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			Assert.True(GameObject.Find("ContinueButtonEnabled").activeSelf);
 			GameRun.Click<ContineGameMenuButton>("ContinueButtonEnabled");
 			GameRun.RunUntil(() => States().SkipWhile(s => s == "PopupGameState").FirstOrDefault() == "MidMissionGameState" || Debug.ErrorCount > 0);
 			EngineLoop.Run(30);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			Assert.Equal(4, DomainGameEntity.CurrentDomain.CurrentCampaign.Missions.Count);
 			Assert.Single(Domain.sectors);
 			Assert.Equal(4, Domain.sectors.First().locations.Count);
@@ -107,11 +107,11 @@ namespace Game.Tests
 		/// <summary>Restarts and tells whether the main menu offers to continue (the save's file).</summary>
 		static string MainMenuOffers(string data)
 		{
-			CampaignTests.WatchErrors();
+			GameRun.WatchErrors();
 			GameRun.StartToMainMenu(data);
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			string label = GameObject.Find("NewGameButton").GetComponent<ButtonViewControl>().Label.Text;
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return (ContinueOffered ? "continue" : "no continue") + ", " + label;
 		}
 
@@ -171,7 +171,7 @@ namespace Game.Tests
 			Assert.Null(DomainGameEntity.CurrentDomain);
 			Assert.Empty(EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>());
 			Assert.False(ContinueOffered);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -224,7 +224,7 @@ namespace Game.Tests
 			GameRun.Click<ExitGameMenuButton>("EscapeMenuExitButton");
 			EngineLoop.Run(5);
 			Assert.True(EngineLoop.QuitRequested);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		/// <summary>Ends the current mission as a successful extraction does between missions (the location is not loaded here).</summary>
@@ -279,7 +279,7 @@ namespace Game.Tests
 			for (int i = 0; i < 3; i++)
 				EndMissionBetweenMissions();
 			Assert.Equal(3, DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMissionIndex);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 
 			// The most damaging crew member, alive and unmutated, is the campaign's MVP.
 			var crew = Domain.sectors.SelectMany(s => s.AllDeadnauts).Distinct().ToList();
@@ -291,7 +291,7 @@ namespace Game.Tests
 			var report = ReportReceivers();
 			GameStateManager.SetGameState<GameWinGameState>(true, false);
 			EngineLoop.Run(30);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			Assert.True(GameStateManager.IsGameStateActive<GameWinGameState>());
 			Assert.Equal(RootTemplateManager.SaveGameStates.ERROR_NO_GAME_IN_PROGRESS, Singleton<RootTemplateManager>.Instance.GetSaveGameState());
 			Assert.Empty(EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>());
@@ -311,7 +311,7 @@ namespace Game.Tests
 			Assert.Null(DomainGameEntity.CurrentDomain);
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			Assert.False(ContinueOffered);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -330,7 +330,7 @@ namespace Game.Tests
 			var crew = Domain.sectors.SelectMany(s => s.AllDeadnauts).Distinct().ToList();
 			DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker.AddToStat(crew[2], StatTracker.Stats.DAMAGE_ON_ENEMY, 25f);
 			EndMissionBetweenMissions();
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data + "\n" + Shape();
 		}
 
@@ -365,7 +365,7 @@ namespace Game.Tests
 			Assert.Equal("[terrible] | [poor] | [poor]", FinalRating(false));
 			// Everything found and every corpse investigated.
 			Assert.Equal("[perfect] | [perfect] | [perfect]", FinalRating(true));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 		/// <summary>Deploys the squad to the current mission's derelict, as the deploy button does.</summary>
 		static void ToMap()
@@ -401,7 +401,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "MainMenuGameState", "StartupGameState" }, States());
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			Assert.False(ContinueOffered);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -448,7 +448,7 @@ namespace Game.Tests
 			Assert.Equal(RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS, Singleton<RootTemplateManager>.Instance.GetSaveGameState());
 			Assert.True(GameStateManager.IsGameStateActive<PopupGameState>());
 			Assert.Equal(1, PlayerPrefs.GetInt("ShowAutoSaveHelp", 0));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -478,7 +478,7 @@ namespace Game.Tests
 			Assert.False(LocationGameEntity.IsLocationLoaded);
 			Assert.Null(DomainGameEntity.CurrentDomain);
 			Assert.Equal(new[] { "MainMenuGameState", "StartupGameState" }, States());
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 }

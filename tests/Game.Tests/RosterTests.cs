@@ -7,21 +7,10 @@ namespace Game.Tests
 	/// <summary>The crew roster: character generation from the main menu, kept in the User database.</summary>
 	public class RosterTests
 	{
-		static readonly System.Collections.Generic.List<string> Errors = new System.Collections.Generic.List<string>();
-
-		static void NoErrors()
-		{
-			Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-		}
-
 		/// <summary>Boots to the main menu and opens the roster screen through its button.</summary>
 		static string OpenRoster(string data = null)
 		{
-			Debug.Logged += (type, text) =>
-			{
-				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-					Errors.Add(text);
-			};
+			GameRun.WatchErrors();
 			data = GameRun.StartToMainMenu(data);
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning && !CameraManager.IsWorldCameraRotating);
 			GameRun.Click<CrewRosterMenuButton>("RosterButtonEnabled");
@@ -38,7 +27,7 @@ namespace Game.Tests
 			OpenRoster();
 			Assert.Empty(CrewBoxContainerViewControl.LinkedGenerators);
 			Assert.Null(CharacterGenerationGameState.CurrentCharacter);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 	
 		[Fact]
@@ -58,7 +47,7 @@ namespace Game.Tests
 			Assert.Contains("Name is not valid.", CharacterGenerationGameState.GetRequirements());
 			Assert.False(CharacterGenerationGameState.IsValidCharacter(created));
 			Assert.Equal(CharacterGenerationGameState.Phases.Birth, CharacterGenerationGameState.CurrentPhase);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 	
 		/// <summary>Opens the roster screen and creates a character, which becomes the current one when it is alone.</summary>
@@ -102,7 +91,7 @@ namespace Game.Tests
 			Assert.Equal(AgentTemplate.Genders.MALE, gen.DeadnautInProgress.gender);
 			GameRun.Click<CharGenChangeGender>("CharGenChangeGender");
 			Assert.Equal(AgentTemplate.Genders.FEMALE, gen.DeadnautInProgress.gender);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -119,7 +108,7 @@ namespace Game.Tests
 			Assert.Empty(Roster.GetRoster());
 			Assert.Empty(CrewBoxContainerViewControl.LinkedGenerators);
 			Assert.Null(CharacterGenerationGameState.CurrentCharacter);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 	
 		/// <summary>The current phase's option list, as the screen shows it.</summary>
@@ -186,7 +175,7 @@ namespace Game.Tests
 
 			Leave();
 			Assert.Equal("Ada Vance", Assert.Single(Roster.GetRoster()).FullName);
-			NoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -196,7 +185,7 @@ namespace Game.Tests
 			CharacterGenerator gen = Assert.Single(CrewBoxContainerViewControl.LinkedGenerators);
 			Assert.Equal("early career", gen.GetCurrentPhase().name.ToLower());
 			Assert.True(CharacterGenerationGameState.IsValidCharacter(gen));
-			NoErrors();
+			GameRun.AssertNoErrors();
 			return gen.DeadnautInProgress.FullName;
 		}
 	
@@ -237,7 +226,7 @@ namespace Game.Tests
 				}
 			foreach (var limits in gen.DeadnautInProgress.template.MinMaxAttributes)
 				Assert.InRange(gen.DeadnautInProgress.VAWGBase[limits.Key], limits.Value[0], limits.Value[1]);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -266,7 +255,7 @@ namespace Game.Tests
 			GameRun.Click<CharGenPreviousPhaseButton>("CharGenPreviousPhaseButton");
 			EngineLoop.Run(2);
 			Assert.Equal(CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		static CrewBoxViewControl BoxOf(CharacterGenerator gen)
@@ -312,7 +301,7 @@ namespace Game.Tests
 			EngineLoop.Run(2);
 			Assert.True(Roster.IsActive(first.DeadnautInProgress));
 			Assert.Equal("Active", activeButton.Text);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		static long Rows(string data, string table)
@@ -350,7 +339,7 @@ namespace Game.Tests
 			Assert.Equal(0, Rows(data, "rostered_crew"));
 			foreach (string table in new[] { "trainers", "flaws", "relmods", "attrib_adj", "situation_adj" })
 				Assert.Equal(0, Rows(data, "rostered_crew_backstory_" + table));
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		/// <summary>A fresh folder on disk with a small picture, a text file and a sub-folder.</summary>
@@ -423,7 +412,7 @@ namespace Game.Tests
 
 			GameRun.Click<FileBrowserCancelButton>("FileBrowserCancelButton");
 			Assert.False(CharacterGenerationWorldControl.IsFileBrowserWindowVisible);
-			NoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -467,7 +456,7 @@ namespace Game.Tests
 			Assert.Equal(0.1f, edit.w, 3);
 
 			Leave();
-			NoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -480,7 +469,7 @@ namespace Game.Tests
 			Assert.Equal(4, portrait.height);
 			Assert.Equal(200, portrait.GetPixels32()[0].r);
 			Assert.Equal(0.2f, box.PortraitControl.GetImageEditData().z, 3);
-			NoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 	}

@@ -87,7 +87,7 @@ namespace Game.Tests
 				DismissPopup();
 			}
 			Assert.True(GameStateManager.IsGameStateActive<MidMissionGameState>());
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			return data;
 		}
 
@@ -113,7 +113,7 @@ namespace Game.Tests
 			// Equipped again from the bench, the squad deploys onto the mission's derelict.
 			EquipFromBench(ArtifactTemplateManager.EquipTypes.PRIMARY, "Light rifle");
 			Assert.True(third.CanBeDeployed(out reason));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 			ClickDeploy();
 			Assert.True(TransitionManager.DoingDeployment);
 			// The map's own help popup may sit over it on the first visit.
@@ -194,7 +194,7 @@ namespace Game.Tests
 			Assert.Contains(cheap, Knowledge.GetKnownItems());
 			Assert.DoesNotContain(cheap, Knowledge.GetMarketItems());
 			Assert.Equal(available - cheap.Cost, Knowledge.KnowledgeAvailable);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -222,7 +222,7 @@ namespace Game.Tests
 			Assert.False(list.HasItemFilter("WEAPONS"));
 			GameRun.Click<FilterMarketButton>("FilterMarketTECH");
 			Assert.False(list.HasItemFilter("TECH"));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -255,7 +255,7 @@ namespace Game.Tests
 			Assert.False(clone.gameObject.activeSelf);
 			Assert.False(model.IsDead);
 			Assert.Empty(Knowledge.GetDeadDeanauts());
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -275,7 +275,7 @@ namespace Game.Tests
 			// The "X" button unequips too, but not while the squad deploys.
 			GameRun.Click<ChangeEquipmentSlotButton>("UnequipSlotSIDE_ARM0");
 			Assert.Null(items[ArtifactTemplateManager.EquipTypes.SIDE_ARM]);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -340,7 +340,7 @@ namespace Game.Tests
 			GameRun.Click<ChangeEquipmentSlotButton>("EquipSlotPRIMARY0");
 			CharacterBezelWorldControl.EquipItemForSelectedDeadnaut(rifle);
 			Assert.True(first.CanBeDeployed(out reason));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -368,7 +368,7 @@ namespace Game.Tests
 			EngineLoop.Run(300);
 			strengths[GlitchManager.SignalTypes.Audio] = 0.3f;
 			Assert.True(GlitchManager.CanDeadnautReceiveOrders(first));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -395,7 +395,7 @@ namespace Game.Tests
 			EngineLoop.Run(10);
 			Assert.Equal(1, LibraryWorldControl.ActiveLocationIndex);
 			Assert.True(string.IsNullOrEmpty(label.Text));
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -424,7 +424,7 @@ namespace Game.Tests
 			EngineLoop.Run(10);
 			Assert.True(tabs[(int)MFDWorldControl.MFDModes.Mission].gameObject.activeSelf);
 			Assert.False(tabs[(int)MFDWorldControl.MFDModes.NoData].gameObject.activeSelf);
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 
 		[Fact]
@@ -452,7 +452,7 @@ namespace Game.Tests
 			ClickDeploy();
 			Assert.False(TransitionManager.PerformingScan);
 			Assert.True(Scanned());
-			CampaignTests.AssertNoErrors();
+			GameRun.AssertNoErrors();
 		}
 	}
 }
