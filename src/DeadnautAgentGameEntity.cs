@@ -2124,6 +2124,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
             var pos = location.ModelToWorldPosition(points[r]);
             pos.y = location.EntityAnchor.transform.position.y;
             ent.transform.position = pos;
+            ent.UpdateModelPosition(points[r], location);
             points.RemoveAt(r);
 
             ent.gameObject.hideFlags = HideFlags.None;

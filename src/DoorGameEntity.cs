@@ -158,6 +158,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
         connections.Clear();
         this.gridConnections = null;
         this.visibilityPositions = null;
+        this.networkPartition = null;
         this.canInteract = true;
         this.GetUserInterfaceObject<DoorUserInterfaceObject>().SetDoorsToEnabledColour();
     }
@@ -955,7 +956,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
     /// <summary>
     /// Picks the nearest non-corridor room beside the door, preferring one that has a network node.
     /// If none has a node, the first non-corridor connected partition is used. The result is kept
-    /// for the life of the entity.
+    /// until ResetGameEntity clears it.
     /// </summary>
     PartitionGameEntity IGameEntityHackable.OccupiedPartition
     {

@@ -584,6 +584,8 @@ CREATE TABLE component_action_bonus (
 INSERT INTO component_action_bonus VALUES
 	(211, 'ATTACK', 1, 2),
 	(213, 'ATTACK', 1, 2),
+	(215, 'ATTACK', 1, 2),                  -- a launcher is aimed by hand (the manual blast shot)
+	(220, 'ATTACK', 1, 1),                  -- a mine is the active attack item that is placed
 	(280, 'HACK', 2, 3),
 	(290, 'PING', 2, 2),
 	(290, 'DETECT', 1, 1),
@@ -996,8 +998,9 @@ INSERT INTO artifact_equip_type VALUES
 	(603, 'PRIMARY'), (604, 'SIDE_ARM'), (605, 'PRIMARY'), (606, 'SIDE_ARM'), (607, 'PRIMARY'),
 	(608, 'SIDE_ARM'), (609, 'PRIMARY'), (610, 'SIDE_ARM'), (611, 'PRIMARY'), (612, 'PRIMARY'),
 	(613, 'STIM'), (614, 'STIM'), (615, 'STIM'), (616, 'STIM'),
-	(617, 'PASSIVE'), (618, 'PASSIVE'), (619, 'PASSIVE'), (620, 'PASSIVE'), (621, 'PASSIVE'),
-	(622, 'PASSIVE'), (623, 'PASSIVE'), (624, 'PASSIVE'), (625, 'PASSIVE'),
+	-- the active devices (field, repulsor, projector, active sensor) are used from the primary slot
+	(617, 'PASSIVE'), (618, 'PRIMARY'), (619, 'PRIMARY'), (620, 'PRIMARY'), (621, 'PASSIVE'),
+	(622, 'PRIMARY'), (623, 'PASSIVE'), (624, 'PASSIVE'), (625, 'PASSIVE'),
 	(626, 'PRIMARY');
 
 CREATE TABLE artifact_equipment_label (
@@ -1631,6 +1634,7 @@ CREATE TABLE agent_accessible_artifact (
 INSERT INTO agent_accessible_artifact VALUES
 	(601, 1, 100),                                  -- Standard suit
 	(603, 1, 100),                                  -- Light rifle
+	(607, 1, 50),                                   -- Light launcher (manual blast shot)
 	(626, 1, 50),                                   -- Proximity mine
 	(604, 1, 100), (610, 1, 100), (608, 1, 50),     -- Light pistol, Combat knife, Grenade
 	(613, 1, 50), (614, 1, 50), (615, 1, 50), (616, 1, 50),   -- stims
@@ -1638,6 +1642,7 @@ INSERT INTO agent_accessible_artifact VALUES
 	(620, 1, 50),                                   -- Base projector (lure)
 	(619, 1, 50),                                   -- Base repulsor
 	(617, 1, 50),                                   -- Base shield
+	(618, 1, 50),                                   -- Base field
 	(624, 1, 50);                                   -- Base hack tool
 
 CREATE VIEW vwSituationFactors AS SELECT id, name, "desc", short_name FROM situation_factor ORDER BY id;

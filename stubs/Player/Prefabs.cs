@@ -104,7 +104,11 @@ namespace Player
 			if (partner != null)
 				Blanks.Add(prefab, partner);
 			else
+			{
+				// Without an interface object the entity cannot be reset for reuse, so it is not pooled.
 				Scene.Field(made, "noUserInterfaceObject", true);
+				Scene.Field(made, "destroyOnRecycle", true);
+			}
 			return prefab;
 		}
 

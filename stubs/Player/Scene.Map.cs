@@ -1,4 +1,5 @@
-// Stand-in for the mission map's part of the first scene and of its prefabs: the cameras' mouse position providers,
+// Stand-in for the mission map's part of the first scene and of its prefabs: the game and world cameras' poses, the
+// virtual screen's quad with the cameras' mouse position providers, the origin tag,
 // the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
 // all blank art.
 using System;
@@ -17,13 +18,30 @@ namespace Player
 		{
 			Chain(typeof(CameraManager), c =>
 			{
+				// The game camera looks down on the map at the scene's angle; the world camera films the virtual screen,
+				// away from the map, and the screen's quad fills its view one unit ahead, so a hit's texture coordinate
+				// is the mouse's viewport position.
+				Transform game = ((Camera)Get(c, "defaultCamera")).transform;
+				game.rotation = Quaternion.Euler(55f, 0f, 0f);
+				game.position = new Vector3(0f, 6f, -4.2f);
+				Camera world = (Camera)Get(c, "worldCamera");
+				world.transform.position = new Vector3(0f, -500f, 0f);
+				float halfHeight = (float)Math.Tan(world.fieldOfView * 0.5f * Math.PI / 180.0), halfWidth = halfHeight * world.aspect;
+				var quad = new Mesh { name = "screen" };
+				quad.vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 1, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
+				quad.triangles = new[] { 0, 1, 2, 0, 3, 1 };
 				foreach (string field in new[] { "defaultCameraMousePositionProvider", "uiCameraMousePositionProvider", "worldCameraMousePositionProvider" })
 				{
-					GameObject screen = Blanks.Child(c.gameObject, field);
+					GameObject screen = Blanks.Child(world.gameObject, field);
+					screen.transform.localPosition = new Vector3(-halfWidth, -halfHeight, 1f);
+					screen.transform.localScale = new Vector3(2f * halfWidth, 2f * halfHeight, 1f);
+					screen.AddComponent<MeshFilter>().sharedMesh = quad;
 					screen.AddComponent<MeshCollider>();
 					Field(c, field, screen.AddComponent<ScreenMouseHandler>());
 				}
 			});
+			// An enemy's skin shows its morphology, one texture each for TYPE_A to TYPE_D.
+			Blanks.ArrayLengths["EnemyAgentUserInterfaceObject.enemyTypeTextures"] = 4;
 			// The chatter box speaks each line through its own audio source.
 			Blanks.Companions[typeof(ChatterboxWorldControl)] = go => Once<AudioSource>(go);
 			Chain(typeof(SentinelUserInterfaceObject), c =>
@@ -60,6 +78,11 @@ namespace Player
 
 		static partial void BuildMap(Dictionary<string, GameObject> roots)
 		{
+			// The origin tag that the tags of seen entities are cloned from, with the renderer and mesh each clone reads.
+			GameObject tag = Blanks.Child(Interface(roots["MapGameState"]), "TagViewControl");
+			Once<MeshRenderer>(tag);
+			Once<MeshFilter>(tag);
+			Blanks.Add<TagViewControl>(tag);
 		}
 	}
 }

@@ -106,6 +106,8 @@ namespace Player
 				GameObject locations = CategoryView(c, LibraryWorldControl.Categories.Locations);
 				Bind(Blanks.Add<LabelViewControl>(Blanks.Child(locations, "ShipNameLabel")), "shipName", c);
 				Handle(Blanks.Add<DropDownButtonViewControl>(Blanks.Child(locations, "LocationDropDown")), "LocationDropDown", typeof(LocationDropDown));
+				ConfigureThreats(c);
+				ConfigureCrewLogs(c);
 			});
 		}
 
@@ -190,6 +192,71 @@ namespace Player
 			Bind(dead, "commsDeadCharacterList", library);
 			Handle(dead, "DeadCharacterListBox", typeof(DeadCharacterListBox));
 			Button(comms, "InitiateCloneButton", typeof(InitiateCloneButton)).gameObject.AddComponent<BoxCollider>();
+			// The market tab and the cloning tab, each showing its own lists.
+			var market = new ViewControl[] { (ViewControl)Get(library, "marketItemsContainer"), (ViewControl)Get(library, "orderedItemsContainer") };
+			var cloning = new ViewControl[] { dead };
+			TabButton(comms, "CommsMarketTab", typeof(CommsTabButton), cloning, market);
+			TabButton(comms, "CommsCloningTab", typeof(CommsTabButton), market, cloning);
+		}
+
+		/// <summary>A library drop-down bound to its list of options, taking clicks on itself and on its options.</summary>
+		static DropDownButtonViewControl DropDown(GameObject parent, string name, string data, Component library, Type handler)
+		{
+			var dropDown = Blanks.Add<DropDownButtonViewControl>(Blanks.Child(parent, name));
+			Bind(dropDown, data, library);
+			Handle(dropDown, name, handler);
+			dropDown.CollisionType = ViewControl.CollisionTypes.InputOnly;
+			dropDown.ChildInputHandling = ViewControl.ChildInputHandlingTypes.MouseOverAndInputs;
+			return dropDown;
+		}
+
+		/// <summary>A label bound to the library's data.</summary>
+		static LabelViewControl BoundLabel(GameObject parent, string name, string data, Component library)
+		{
+			var label = Blanks.Add<LabelViewControl>(Blanks.Child(parent, name));
+			Bind(label, data, library);
+			return label;
+		}
+
+		/// <summary>A tab button of the handler's kind: it hides the one group of panels and shows the other.</summary>
+		static void TabButton(GameObject parent, string name, Type handler, ViewControl[] hide, ViewControl[] show)
+		{
+			ButtonViewControl button = Button(parent, name, handler);
+			button.gameObject.AddComponent<BoxCollider>();
+			button.CollisionType = ViewControl.CollisionTypes.InputOnly;
+			var tab = button.GetComponent<ViewControlInputHandler>();
+			Field(tab, "elementsToHide", hide);
+			Field(tab, "elementsToShow", show);
+		}
+
+		/// <summary>
+		/// The threats view: the drop-down of known species, their description, and the attack and defence panels
+		/// switched by their tab buttons.
+		/// </summary>
+		static void ConfigureThreats(Component library)
+		{
+			GameObject threats = CategoryView(library, LibraryWorldControl.Categories.Threats);
+			DropDown(threats, "ThreatsDropDown", "threatsList", library, typeof(ThreatsDropDown));
+			BoundLabel(threats, "ThreatDescriptionLabel", "threatBaseDescription", library);
+			var attack = Blanks.Add<FrameViewControl>(Blanks.Child(threats, "ThreatAttackPanel"));
+			BoundLabel(attack.gameObject, "ThreatAttackMeleeLabel", "threatAttackMeleeLabel", library);
+			var defence = Blanks.Add<FrameViewControl>(Blanks.Child(threats, "ThreatDefensePanel"));
+			BoundLabel(defence.gameObject, "ThreatDefenseMeleeLabel", "threatDefenseMeleeLabel", library);
+			defence.gameObject.SetActive(false);
+			TabButton(threats, "ThreatAttackTabButton", typeof(AttackDefenseTabButton), new ViewControl[] { defence }, new ViewControl[] { attack });
+			TabButton(threats, "ThreatDefenseTabButton", typeof(AttackDefenseTabButton), new ViewControl[] { attack }, new ViewControl[] { defence });
+		}
+
+		/// <summary>The crew manifests: the drop-down of ships with known crew, the crew list and the chosen member's log.</summary>
+		static void ConfigureCrewLogs(Component library)
+		{
+			GameObject aliens = CategoryView(library, LibraryWorldControl.Categories.Aliens);
+			DropDown(aliens, "CrewListDropDown", "alienShipsForManifests", library, typeof(CrewListDropDown));
+			var crew = Blanks.Add<ContainerViewControl>(Blanks.Child(aliens, "CrewListBox"));
+			Bind(crew, "alienCrewList", library);
+			Handle(crew, "CrewListBox", typeof(CrewListBox));
+			BoundLabel(aliens, "AlienCrewMemberNameLabel", "alienCrewMemberName", library);
+			BoundLabel(aliens, "AlienCrewLogLabel", "alienCrewLog", library);
 		}
 
 		/// <summary>Sets the dial's named positions, 45 degrees apart.</summary>

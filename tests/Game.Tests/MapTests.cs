@@ -10,8 +10,9 @@ namespace Game.Tests
 	/// hull integrity; the rules of paths, orders and door locks.</summary>
 	public class MapTests
 	{
-		/// <summary>A new campaign, deployed to its first derelict: runs until the map is up and the deployment is over.</summary>
-		internal static void Deploy()
+		/// <summary>A new campaign, deployed to its first derelict: runs until the map is up and the deployment is over. The
+		/// optional step runs aboard the ship before the deploy button is clicked.</summary>
+		internal static void Deploy(System.Action aboard = null)
 		{
 			CampaignTests.OpenSetUp();
 			CampaignTests.StartConfigured();
@@ -23,6 +24,7 @@ namespace Game.Tests
 				Press(KeyCode.Backspace);
 			}
 			GameRun.RunUntil(() => TransitionManager.AtDestination && !TransitionManager.AreTransitionsRunning, 120);
+			aboard?.Invoke();
 			GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
 			Assert.True(TransitionManager.DoingDeployment);
 			for (int i = 0; i < 3000 && !(OnMap() && !TransitionManager.DoingDeployment); i++)

@@ -275,10 +275,14 @@ namespace Game.Tests
 			CampaignConfigurationUI.SetCampaign(DebugManager.CampaignConfigs.DISEASED);
 			GameRun.Click<DifficultySelectButton>("hardDifficultyButton");
 			CampaignTests.StartConfigured();
-			DismissPopups();
+			// Three missions, each reached by the jump and the scan and ended by extraction; the fourth is deployed to.
 			for (int i = 0; i < 3; i++)
-				EndMissionBetweenMissions();
-			Assert.Equal(3, DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMissionIndex);
+			{
+				ToMap();
+				ExtractFromMap();
+				Assert.Equal(i + 1, DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMissionIndex);
+			}
+			ToMap();
 			GameRun.AssertNoErrors();
 
 			// The most damaging crew member, alive and unmutated, is the campaign's MVP.
@@ -287,9 +291,9 @@ namespace Game.Tests
 			stats.AddToStat(crew[1], StatTracker.Stats.DAMAGE_ON_ENEMY, 40f);
 			stats.AddToStat(crew[3], StatTracker.Stats.DAMAGE_ON_ENEMY, 90f);
 
-			// Extraction from the fourth mission wins the campaign (the state the extraction's clean-up sets).
+			// Extraction from the fourth mission wins the campaign.
 			var report = ReportReceivers();
-			GameStateManager.SetGameState<GameWinGameState>(true, false);
+			ExtractFromMap();
 			EngineLoop.Run(30);
 			GameRun.AssertNoErrors();
 			Assert.True(GameStateManager.IsGameStateActive<GameWinGameState>());
@@ -367,14 +371,47 @@ namespace Game.Tests
 			Assert.Equal("[perfect] | [perfect] | [perfect]", FinalRating(true));
 			GameRun.AssertNoErrors();
 		}
-		/// <summary>Deploys the squad to the current mission's derelict, as the deploy button does.</summary>
+		/// <summary>
+		/// Deploys the squad to the current mission's derelict, as the deploy button does; after a mission's end the button
+		/// first turns to the star map, where the mission's waypoint plots the course, then jumps, and skips the scan.
+		/// </summary>
 		static void ToMap()
 		{
 			DismissPopups();
+			if (TransitionManager.MissionCompleted)
+			{
+				GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
+				int mission = DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMissionIndex;
+				UnityEngine.Object.FindObjectsOfType<CampaignWaypointClick>().Single(w => (int)Player.Scene.Get(w, "waypointIndex") == mission)
+					.ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
+				GameRun.Click<PlotCourseButton>("PlotCourseButton");
+				GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
+				GameRun.RunUntil(() => TransitionManager.PerformingScan, 60);
+				GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
+			}
 			TransitionManager.DoDeadnautDeployment();
 			GameRun.RunUntil(() => States().SkipWhile(s => s == "PopupGameState").First() == "MapGameState" && LocationGameEntity.IsLocationLoaded && !TransitionManager.DoingDeployment, 60);
 			DismissPopups();
 			Assert.True(GameStateManager.IsGameStateActive<MapGameState>());
+		}
+
+		/// <summary>The mission's goals are met.</summary>
+		static void MeetGoals()
+		{
+			var mission = DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission;
+			mission.KillAllPortals = mission.KillAllArtifacts = mission.KillAllThreats = mission.RecoverShipLog = mission.InvestigateAllClues = mission.Purify = false;
+			mission.KnowledgeTarget = null;
+			mission.EnterRooms.Clear();
+			mission.KillSpecificEnemy.Clear();
+			GameRun.RunUntil(() => MapGameState.CanDeadnautsBeExtracted);
+		}
+
+		/// <summary>Meets the goals and extracts the squad, until the ship's screen (or the game win) is back.</summary>
+		static void ExtractFromMap()
+		{
+			MeetGoals();
+			GameRun.Click<ExtractDeadnautsButton>("extractButton");
+			GameRun.RunUntil(() => States().SkipWhile(s => s == "PopupGameState").FirstOrDefault() is "MidMissionGameState" or "GameWinGameState" && !TransitionManager.DoingExtraction, 60);
 		}
 
 		[Fact]
@@ -417,13 +454,7 @@ namespace Game.Tests
 			data = CampaignTests.OpenSetUp(data);
 			CampaignTests.StartConfigured();
 			ToMap();
-			var mission = DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission;
-			// The mission's goals are met.
-			mission.KillAllPortals = mission.KillAllArtifacts = mission.KillAllThreats = mission.RecoverShipLog = mission.InvestigateAllClues = mission.Purify = false;
-			mission.KnowledgeTarget = null;
-			mission.EnterRooms.Clear();
-			mission.KillSpecificEnemy.Clear();
-			GameRun.RunUntil(() => MapGameState.CanDeadnautsBeExtracted);
+			MeetGoals();
 
 			// One crew member walks off to a room with no hatch.
 			var location = LocationGameEntity.CurrentLocation;

@@ -12,19 +12,19 @@ namespace Game.Tests
 	{
 		static IEnumerable<string> States() => Singleton<GameStateManager>.Instance.GetGameStateStack().Select(s => s.GetType().Name);
 
-		static KnowledgeManager Knowledge => DomainGameEntity.CurrentDomain.KnowledgeManager;
+		internal static KnowledgeManager Knowledge => DomainGameEntity.CurrentDomain.KnowledgeManager;
 
-		static Mission CurrentMission => DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission;
+		internal static Mission CurrentMission => DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission;
 
-		static List<CardViewControl> Cards() =>
+		internal static List<CardViewControl> Cards() =>
 			GameObject.FindGameObjectsWithTag("Cards").Select(c => c.GetComponent<CardViewControl>()).OrderBy(c => c.OrderID).ToList();
 
-		static List<DeadnautAgentGameEntity> Crew() => Cards().Select(c => c.DockedGameObject.GetComponent<DeadnautAgentGameEntity>()).ToList();
+		internal static List<DeadnautAgentGameEntity> Crew() => Cards().Select(c => c.DockedGameObject.GetComponent<DeadnautAgentGameEntity>()).ToList();
 
-		static readonly UserInterfaceObject.MouseInputState Left = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
+		internal static readonly UserInterfaceObject.MouseInputState Left = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
 
 		/// <summary>A new campaign, its help popup dismissed, until the intro jump has arrived and the scan is done.</summary>
-		static void NewCampaignAtDestination()
+		internal static void NewCampaignAtDestination()
 		{
 			CampaignTests.OpenSetUp();
 			CampaignTests.StartConfigured();
@@ -133,7 +133,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Turns the library to the category with its button.</summary>
-		static void OpenLibrary(LibraryWorldControl.Categories category)
+		internal static void OpenLibrary(LibraryWorldControl.Categories category)
 		{
 			GameObject.Find("Library" + category + "Button").GetComponent<ButtonWorldControl>().SendButtonDown();
 			EngineLoop.Run(10);
@@ -141,7 +141,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Hovers the list's label of the object the condition picks, and clicks it through the list's handler.</summary>
-		static void ClickInList<T>(string list, Func<object, bool> pick) where T : ViewControlInputHandler
+		internal static void ClickInList<T>(string list, Func<object, bool> pick) where T : ViewControlInputHandler
 		{
 			var container = GameObject.Find(list).GetComponent<ContainerViewControl>();
 			container.OnViewControlMouseOver(container.ControlsToObjects.First(p => pick(p.Value)).Key);
