@@ -131,8 +131,9 @@ public class CapturedDeadnautAgentGameEntity : AgentGameEntity
         newDeadnaut.GenerateDeadnaut(this.capturedModel);
         newDeadnaut.RefreshPowerState(false);
 
-        // The captured Deadnaut is not as healthy as they were before.
-        newDeadnaut.StartingHealthPenaltyAsPercentage = 0.5f;
+        // The captured Deadnaut is not as healthy as they were before (a pooled entity has already started).
+        if (newDeadnaut.Activities == null) newDeadnaut.StartingHealthPenaltyAsPercentage = 0.5f;
+        else newDeadnaut.SetHealth(newDeadnaut.Health * 0.5f);
         
         // Make sure the card for this dude gets revealed.
         var card = CardViewControl.GetCardViewControlForDeadnautModel(this.capturedModel);

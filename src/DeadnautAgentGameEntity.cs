@@ -1351,11 +1351,12 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         var helpAct = new DeadanutHelpFriendActivity();
         Activities.Add(helpAct, 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
 
-        // Scales health by the given fraction: 0.75 leaves 75% of current health. Values of 0 or
+        // Scales health once by the given fraction: 0.75 leaves 75% of current health. Values of 0 or
         // below are ignored.
         if (StartingHealthPenaltyAsPercentage > 0f)
         {
             currentHealth *= StartingHealthPenaltyAsPercentage;
+            StartingHealthPenaltyAsPercentage = -1f;
         }
     }
 

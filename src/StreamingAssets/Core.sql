@@ -413,7 +413,8 @@ INSERT INTO component (component_id, component_name, component_desc) VALUES
 	(105, 'Resistant membrane', 'A slick layer that shrugs off heat, cold and acid'),
 	(106, 'Chameleon cells',    'Skin that takes on the colour around it'),
 	(107, 'Keen senses',        'An organ tuned to sight and smell'),
-	(108, 'Bony spines',        'Rows of sharpened bone');
+	(108, 'Bony spines',        'Rows of sharpened bone'),
+	(109, 'Sense organs',       'Eyes, ears and nose');
 
 -- Suit parts: the shell powers the suit, the mounts give it attachment points
 INSERT INTO component (component_id, component_name, component_desc, power_generation_min, power_generation_max, power_generation_recharge) VALUES
@@ -695,7 +696,8 @@ INSERT INTO component_detection VALUES
 	(290, 'OPTICAL', 2, 2), (290, 'THERMAL', 2, 2), (290, 'SOUND', 2, 2),
 	(292, 'OPTICAL', 5, 5), (293, 'THERMAL', 5, 5), (294, 'SOUND', 5, 5),
 	(295, 'SCENT', 5, 5),   (296, 'RADIO', 5, 5),   (297, 'SPECTRAL', 5, 5),
-	(414, 'OPTICAL', 2, 2);
+	(414, 'OPTICAL', 2, 2),
+	(109, 'OPTICAL', 4, 4), (109, 'SOUND', 3, 3), (109, 'SCENT', 3, 3);   -- every head sees, hears and smells
 
 CREATE TABLE component_stealth (
 	component_id       INTEGER NOT NULL REFERENCES component(component_id),
@@ -708,7 +710,10 @@ INSERT INTO component_stealth VALUES
 	(106, 'OPTICAL', -3, -3), (106, 'THERMAL', -1, -1),
 	(291, 'OPTICAL', -1, -1), (291, 'THERMAL', -1, -1),
 	(301, 'OPTICAL', -3, -3), (302, 'THERMAL', -3, -3), (303, 'SOUND', -3, -3),
-	(304, 'SCENT', -3, -3),   (305, 'RADIO', -3, -3),   (306, 'SPECTRAL', -3, -3);
+	(304, 'SCENT', -3, -3),   (305, 'RADIO', -3, -3),   (306, 'SPECTRAL', -3, -3),
+	-- positive values give the wearer away: bare tissue, and a powered suit (which covers the body's own)
+	(101, 'OPTICAL', 2, 2), (101, 'THERMAL', 2, 2), (101, 'SOUND', 1, 1), (101, 'SCENT', 2, 2),
+	(201, 'OPTICAL', 5, 5), (201, 'THERMAL', 5, 5), (201, 'SOUND', 4, 4), (201, 'RADIO', 3, 3);
 
 -- One row gives both the slots a component needs and the slots it provides. Every row counts as a
 -- provided entry even when it provides 0, so the one-mount "Base suit" below has exactly one row.
@@ -964,6 +969,7 @@ INSERT INTO artifact_component VALUES
 	(501, 101, 1), (502, 101, 1), (503, 101, 1), (504, 101, 1), (505, 101, 1), (506, 101, 1),
 	(507, 101, 1), (508, 104, 1), (509, 105, 1), (510, 106, 1), (511, 102, 1), (512, 103, 1),
 	(513, 107, 1), (514, 108, 1), (515, 101, 1), (516, 101, 1), (517, 101, 1), (518, 101, 1),
+	(502, 109, 2), (512, 109, 2),
 	(601, 201, 1), (601, 202, 2), (601, 202, 3), (601, 202, 4), (601, 203, 5), (601, 203, 6),
 	(601, 204, 7), (601, 204, 8), (601, 205, 9), (601, 205, 10),
 	(602, 201, 1), (602, 202, 2),
@@ -993,7 +999,7 @@ CREATE TABLE artifact_equip_type (
 	PRIMARY KEY (artifact, equip_short_name)
 );
 INSERT INTO artifact_equip_type VALUES
-	(514, 'PRIMARY'),
+	(511, 'PRIMARY'), (512, 'PRIMARY'), (514, 'PRIMARY'),   -- natural weapons an enemy fights with
 	(601, 'SUIT'), (602, 'SUIT'),
 	(603, 'PRIMARY'), (604, 'SIDE_ARM'), (605, 'PRIMARY'), (606, 'SIDE_ARM'), (607, 'PRIMARY'),
 	(608, 'SIDE_ARM'), (609, 'PRIMARY'), (610, 'SIDE_ARM'), (611, 'PRIMARY'), (612, 'PRIMARY'),

@@ -89,12 +89,18 @@ namespace Player
 			if (typeof(AgentGameEntity).IsAssignableFrom(entity))
 			{
 				prefab.layer = LayerMask.NameToLayer("Agents");
-				prefab.AddComponent<SphereCollider>().radius = 0.5f;
+				// An agent fills its grid cell (0.2 world units across).
+				prefab.AddComponent<SphereCollider>().radius = 0.1f;
 			}
 			else if (typeof(DoorGameEntity).IsAssignableFrom(entity))
 			{
-				Blanks.Child(prefab, "Door Left").AddComponent<BoxCollider>();
-				Blanks.Child(prefab, "Door Right").AddComponent<BoxCollider>();
+				// Each hatch closes its half of the door's cell, thin along the corridor.
+				foreach (string hatch in new[] { "Door Left", "Door Right" })
+				{
+					var box = Blanks.Child(prefab, hatch).AddComponent<BoxCollider>();
+					box.size = new Vector3(0.1f, 0.5f, 0.05f);
+					box.center = new Vector3(hatch == "Door Left" ? -0.05f : 0.05f, 0, 0);
+				}
 			}
 			else
 				prefab.AddComponent<BoxCollider>();

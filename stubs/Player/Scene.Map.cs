@@ -1,6 +1,6 @@
 // Stand-in for the mission map's part of the first scene and of its prefabs: the game and world cameras' poses, the
 // virtual screen's quad with the cameras' mouse position providers, the origin tag,
-// the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
+// the ghost prefab's visibility checks, the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
 // all blank art.
 using System;
 using System.Collections.Generic;
@@ -42,6 +42,8 @@ namespace Player
 			});
 			// An enemy's skin shows its morphology, one texture each for TYPE_A to TYPE_D.
 			Blanks.ArrayLengths["EnemyAgentUserInterfaceObject.enemyTypeTextures"] = 4;
+			// A ghost's interface object checks its entity's visibility, which brings the first sighting by the crew.
+			Chain(typeof(GhostAgentUserInterfaceObject), c => Field(c, "enableVisibilityUpdates", true));
 			// The chatter box speaks each line through its own audio source.
 			Blanks.Companions[typeof(ChatterboxWorldControl)] = go => Once<AudioSource>(go);
 			Chain(typeof(SentinelUserInterfaceObject), c =>
@@ -78,8 +80,9 @@ namespace Player
 
 		static partial void BuildMap(Dictionary<string, GameObject> roots)
 		{
-			// The origin tag that the tags of seen entities are cloned from, with the renderer and mesh each clone reads.
+			// The origin tag that the tags of seen entities are cloned from, with the collider, renderer and mesh each clone reads.
 			GameObject tag = Blanks.Child(Interface(roots["MapGameState"]), "TagViewControl");
+			Once<BoxCollider>(tag);
 			Once<MeshRenderer>(tag);
 			Once<MeshFilter>(tag);
 			Blanks.Add<TagViewControl>(tag);
