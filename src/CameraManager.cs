@@ -178,7 +178,8 @@ public class CameraManager : Singleton<CameraManager>
 
 	public static void StopAllCameraMovement()
 	{
-		Instance.SnapCurrentKeyboardRotation();
+		if (Instance.keyboardRotating)
+			Instance.SnapCurrentKeyboardRotation();
 		Instance.keyboardPanInputs = Vector2.zero;
 		Instance.xDeltaPos = Vector3.zero;
 		Instance.yDeltaPos = Vector3.zero;

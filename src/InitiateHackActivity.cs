@@ -53,7 +53,7 @@ public class InitiateHackActivity : Activity<AgentGameEntity>
 			MapHackingGameState.SetHackSource (artifactToHack);
 			// The cast means only a Deadnaut agent may run this activity.
 			MapHackingGameState.SetHackingDeadnaut((DeadnautAgentGameEntity)activityTarget);
-			GameStateManager.SetGameState<MapHackingGameState>(true);
+			GameStateManager.SetGameState<MapHackingGameState>(true, true);
 		}
         
 		return true;

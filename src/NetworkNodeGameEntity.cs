@@ -92,13 +92,13 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable
 					}
 					else
 					{
-						float skillMod = HackerAgent.GetActionBonus(ActionManager.ACTIONS.HACK) / 100;
+						float skillMod = HackerAgent.GetActionBonus(ActionManager.ACTIONS.HACK) / 100f;
 						ArtifactGameModel itemArtifact = HackerAgent.GetActiveItemUsedForAction(ActionManager.ACTIONS.HACK);
 						float modifier = skillMod;
 						float scrambleMod = 0;
 						if (itemArtifact != null)
 						{
-							scrambleMod = itemArtifact.GetHackingTravelSpeed() / 10;
+							scrambleMod = itemArtifact.GetHackingTravelSpeed() / 10f;
 							modifier += scrambleMod;
 						}
 						
@@ -351,15 +351,15 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable
 							}
 							
 							ArtifactGameModel itemArtifact = hack.HackerAgent.GetActiveItemUsedForAction(ActionManager.ACTIONS.HACK);
-							float skillModifier = hack.HackerAgent.GetActionBonus(ActionManager.ACTIONS.HACK) / 100;
+							float skillModifier = hack.HackerAgent.GetActionBonus(ActionManager.ACTIONS.HACK) / 100f;
 							float scrambleModifier = 0;
 							resistanceFactor = skillModifier;
 							if (itemArtifact != null)
 							{
-								scrambleModifier = itemArtifact.GetScrambleBonus() / 10;
+								scrambleModifier = itemArtifact.GetScrambleBonus() / 10f;
 								if (hack.HackEntity is NetworkNodeGameEntity)
 								{
-									resistanceFactor += itemArtifact.GetFirewallBonus() / 10;
+									resistanceFactor += itemArtifact.GetFirewallBonus() / 10f;
 								}
 							}
 

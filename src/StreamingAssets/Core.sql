@@ -767,7 +767,7 @@ INSERT INTO component_manipulation VALUES
 	(403, 'DOWNLOAD', 2),
 	(404, 'HACK', 2),
 	(405, 'INVESTIGATE', 1),
-	(406, 'DOWNLOAD', 2),
+	(406, 'HACK', 2),
 	(409, 'INVESTIGATE', 1),
 	(410, 'DOWNLOAD', 3),
 	(411, 'INVESTIGATE', 1),
@@ -945,7 +945,7 @@ INSERT INTO artifact VALUES
 	(701, 'Door',              'Doors',              'A pressure door'),
 	(702, 'Bridge computer',   'Bridge computers',   'The ship''s main computer, which holds the ship''s log'),
 	(703, 'Power controller',  'Power controllers',  'Routes power to this part of the ship'),
-	(704, 'Console',           'Consoles',           'A wall console with records worth downloading'),
+	(704, 'Console',           'Consoles',           'A wall console on the ship''s network'),
 	(705, 'Locker',            'Lockers',            'A storage locker'),
 	(706, 'Bunk',              'Bunks',              'A crew bunk'),
 	(707, 'Table',             'Tables',             'A table'),
@@ -1004,9 +1004,9 @@ INSERT INTO artifact_equip_type VALUES
 	(603, 'PRIMARY'), (604, 'SIDE_ARM'), (605, 'PRIMARY'), (606, 'SIDE_ARM'), (607, 'PRIMARY'),
 	(608, 'SIDE_ARM'), (609, 'PRIMARY'), (610, 'SIDE_ARM'), (611, 'PRIMARY'), (612, 'PRIMARY'),
 	(613, 'STIM'), (614, 'STIM'), (615, 'STIM'), (616, 'STIM'),
-	-- the active devices (field, repulsor, projector, active sensor) are used from the primary slot
+	-- the active devices (field, repulsor, projector, active sensor, hack tool) are used from the primary slot
 	(617, 'PASSIVE'), (618, 'PRIMARY'), (619, 'PRIMARY'), (620, 'PRIMARY'), (621, 'PASSIVE'),
-	(622, 'PRIMARY'), (623, 'PASSIVE'), (624, 'PASSIVE'), (625, 'PASSIVE'),
+	(622, 'PRIMARY'), (623, 'PASSIVE'), (624, 'PRIMARY'), (625, 'PASSIVE'),
 	(626, 'PRIMARY');
 
 CREATE TABLE artifact_equipment_label (

@@ -55,6 +55,8 @@ namespace Player
 			}
 			foreach (string furniture in Furniture)
 				made["Prefabs/" + furniture + "ArtifactPrefab"] = Entity(furniture + "ArtifactPrefab", typeof(ArtifactGameEntity));
+			// A wall console is worked from a cell beside it, not stood on.
+			Scene.Field(((GameObject)made["Prefabs/ConsoleArtifactPrefab"]).GetComponent<ArtifactGameEntity>(), "isCollidableArtifact", true);
 
 			made["Prefabs/Partitions/Corridor"] = Entity("Corridor", typeof(PartitionGameEntity));
 			Scene.Field(((GameObject)made["Prefabs/Partitions/Corridor"]).GetComponent<PartitionGameEntity>(), "isCorridor", true);

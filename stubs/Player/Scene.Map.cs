@@ -1,5 +1,5 @@
 // Stand-in for the mission map's part of the first scene and of its prefabs: the game and world cameras' poses, the
-// virtual screen's quad with the cameras' mouse position providers, the origin tag,
+// virtual screen's quad with the cameras' mouse position providers, the origin tag, the network's height, the hacking view's exit button,
 // the ghost prefab's visibility checks, the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
 // all blank art.
 using System;
@@ -59,6 +59,8 @@ namespace Player
 				quad.triangles = new[] { 0, 1, 2, 0, 3, 1 };
 				Field(c, "baseExteriorMesh", quad);
 			});
+			// The ship's network lies at the height the watchers travel it (0.55), where a hack line meets them.
+			Chain(typeof(LocationGameEntity), c => ((GameObject)Get(c, "nodeAnchor")).transform.localPosition = new Vector3(0f, 0.55f, 0f));
 			Chain(typeof(DoorUserInterfaceObject), c =>
 			{
 				foreach (string side in new[] { "leftHatch", "rightHatch" })
@@ -85,7 +87,12 @@ namespace Player
 			Once<BoxCollider>(tag);
 			Once<MeshRenderer>(tag);
 			Once<MeshFilter>(tag);
-			Blanks.Add<TagViewControl>(tag);
+			// Each tag's collider is shaped to its text and bounds it on the screen.
+			Once<BoxCollider>(tag);
+			// It labels nothing itself: the tags cloned from it attach to what they label.
+			Field(Blanks.Add<TagViewControl>(tag), "attachedGameObject", null);
+			// The hacking view's button back to the map.
+			Button(Interface(roots["MapHackingGameState"]), "ExitHackModeButton", typeof(ExitHackModeButtonButton));
 		}
 	}
 }

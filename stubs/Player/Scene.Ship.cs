@@ -1,6 +1,7 @@
 // Stand-in for the ship's part of the first scene: the between-missions console (MFD buttons, deploy and equip buttons,
-// signals dial), the library (category buttons, plot course, locations, market, order and cloning), the equipment bench
-// and the cards' bio switch, all blank art.
+// map overlays and navigation, signals dial and direct signal buttons), the library (category buttons, plot course,
+// locations, threats, crew manifests, market, order, cloning and their tabs), the equipment bench, the character panels'
+// controls and the cards' bio switch and squelch button, all blank art.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -84,13 +85,34 @@ namespace Player
 					buttons.Add(button);
 				}
 				Field(buttons[0], "buttonGroup", buttons.ToArray());
+				// The map overlays' toggle buttons and the map navigation buttons.
+				foreach (OverlaysInteractionHandler.Overlays overlay in Enum.GetValues(typeof(OverlaysInteractionHandler.Overlays)))
+					if (overlay != OverlaysInteractionHandler.Overlays.None)
+					{
+						ButtonWorldControl button = WorldButton(c.gameObject, "Overlay" + overlay + "Button", typeof(OverlaysInteractionHandler));
+						Field(button, "buttonType", ButtonWorldControl.ButtonTypes.Toggle);
+						Field(button.GetComponent<OverlaysInteractionHandler>(), "overlayMode", overlay);
+					}
+				foreach (MapNavigationInteractionHandler.NavigationCommands command in Enum.GetValues(typeof(MapNavigationInteractionHandler.NavigationCommands)))
+					if (command != MapNavigationInteractionHandler.NavigationCommands.None)
+						Field(WorldButton(c.gameObject, "MapNavigation" + command + "Button", typeof(MapNavigationInteractionHandler)).GetComponent<MapNavigationInteractionHandler>(), "navigationCommand", command);
 			});
 			AddLink(typeof(CharacterBezelWorldControl), ConfigureBench);
+			AddLink(typeof(CharacterBezelWorldControl), ConfigurePanels);
 			// The market's filter buttons link to each other and to the market list, set with the list.
 			Blanks.Skipped.Add("FilterMarketButton.allFilterButtons");
 			Blanks.Skipped.Add("FilterMarketButton.marketContainerViewControl");
 			// The cards' bio switch turns between the bio and the stats side.
 			AddLink(typeof(CardViewControl), c => DialPositions((DialWorldControl)Get(c, "bioSwitch"), "Bio", "Stats"));
+			// The card's squelch button silences its own card's health alert.
+			Blanks.Skipped.Add("SquelchAlertButton.deadnautCard");
+			AddLink(typeof(CardViewControl), c =>
+			{
+				var squelch = (ButtonViewControl)Get(c, "squelchButton");
+				Handle(squelch, "SquelchAlertButton", typeof(SquelchAlertButton));
+				squelch.CollisionType = ViewControl.CollisionTypes.InputOnly;
+				Field(squelch.GetComponent<SquelchAlertButton>(), "deadnautCard", c);
+			});
 			// A console light shows through its base's renderer.
 			AddLink(typeof(LightWorldControl), c => Once<MeshRenderer>((GameObject)Get(c, "lightBase")));
 			AddLink(typeof(LibraryWorldControl), c =>
@@ -139,6 +161,24 @@ namespace Player
 			var items = (ContainerViewControl)Get(c, "availableItemsContainer");
 			Bind(items, "equipViewAvailableEquipment", c);
 			Handle(items, "EquipViewAvailableItemsContainer", typeof(EquipViewAvailableItemsContainer));
+		}
+
+		/// <summary>
+		/// The character panels' controls: a button per panel, the two-way switch between the physical and mental panel
+		/// and the relationships, and the dial between the backstory and the skills.
+		/// </summary>
+		static void ConfigurePanels(Component bezel)
+		{
+			foreach (CharacterBezelWorldControl.CharacterPanelModes mode in Enum.GetValues(typeof(CharacterBezelWorldControl.CharacterPanelModes)))
+				Field(WorldButton(bezel.gameObject, "CharacterPanel" + mode + "Button", typeof(CharacterPanelButtonInteractionHandler)).GetComponent<CharacterPanelButtonInteractionHandler>(), "linkedPanelMode", mode);
+			GameObject modeSwitch = Blanks.Child(bezel.gameObject, "CharacterPanelModeSwitch");
+			modeSwitch.AddComponent<BoxCollider>();
+			Blanks.Add<GaugeWorldControl>(modeSwitch);
+			Blanks.Add<CharacterPanelModeInteractionHandler>(modeSwitch);
+			GameObject dial = Blanks.Child(bezel.gameObject, "HistoryAndSkillsDial");
+			dial.AddComponent<BoxCollider>();
+			DialPositions(Blanks.Add<DialWorldControl>(dial), "History", "Skills");
+			Blanks.Add<HistoryAndSkillsInteractionHandler>(dial);
 		}
 
 		/// <summary>The library's view for the category.</summary>
@@ -274,7 +314,10 @@ namespace Player
 			positions.SetValue(dial, array);
 		}
 
-		/// <summary>The console's signals dial: three positions (audio, video, data), each with its boost light.</summary>
+		/// <summary>
+		/// The console's signals dial: three positions (audio, video, data), each with its boost light, and the direct
+		/// signal buttons.
+		/// </summary>
 		static partial void BuildShip(Dictionary<string, GameObject> roots)
 		{
 			GameObject console = roots["MidMissionGameState"].transform.Find("1. World").gameObject;
@@ -283,6 +326,14 @@ namespace Player
 			DialPositions(dial, "Audio", "Video", "Data");
 			Blanks.ArrayLengths["SignalsDialInteractionHandler.boostLights"] = 3;
 			Blanks.Add<SignalsDialInteractionHandler>(dialObject);
+			// A button beside the dial for each signal turns the dial straight to it.
+			Blanks.Skipped.Add("DirectSignalsInteractionHandler.signalsDial");
+			foreach (GlitchManager.SignalTypes signal in new[] { GlitchManager.SignalTypes.Audio, GlitchManager.SignalTypes.Video, GlitchManager.SignalTypes.Data })
+			{
+				var direct = WorldButton(console, "DirectSignal" + signal + "Button", typeof(DirectSignalsInteractionHandler)).GetComponent<DirectSignalsInteractionHandler>();
+				Field(direct, "signalType", signal);
+				Field(direct, "signalsDial", dial);
+			}
 		}
 	}
 }

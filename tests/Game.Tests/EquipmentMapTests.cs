@@ -87,7 +87,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void APingFromTheActiveSensorSweepsTheCursorSpot() => GameRun.Isolated(Ping);
+		public void APingFromTheActiveSensorIsCountedAndPaidForUntilThePowerRunsOut() => GameRun.Isolated(Ping);
 
 		static void Ping()
 		{
@@ -137,7 +137,7 @@ namespace Game.Tests
 		static EnemyAgentGameEntity EnemyBeside(DeadnautAgentGameEntity user, out Vector3 at)
 		{
 			EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().First(e => !e.IsDead);
-			at = FreeSpot(user, 0.3f);
+			at = FreeSpot(user, 0.45f);
 			enemy.transform.position = at;
 			return enemy;
 		}
@@ -168,7 +168,7 @@ namespace Game.Tests
 		{
 			DeadnautAgentGameEntity miner = DeployWith("Proximity mine");
 			ArtifactGameModel mine = miner.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK);
-			Vector3 spot = FreeSpot(miner, 0.3f);
+			Vector3 spot = FreeSpot(miner, 0.45f);
 			PointAt(spot);
 			Arm();
 			Assert.True(GameEntityInteractionsRenderer.IsInteractionModeActive<PlaceMineInteractionMode>());
@@ -245,8 +245,10 @@ namespace Game.Tests
 		static void Field()
 		{
 			DeadnautAgentGameEntity caster = DeployWith("Base field");
-			DeadnautAgentGameEntity mate = Crew.Where(c => c != caster && Location.AreWorldPointsVisible(caster.transform.position, c.transform.position, out bool diagonal) && !diagonal)
-				.OrderBy(c => Vector3.Distance(c.transform.position, caster.transform.position)).First();
+			// A crew mate stands on a free cell beside the caster, in sight.
+			DeadnautAgentGameEntity mate = Crew.First(c => c != caster);
+			mate.transform.position = FreeSpot(caster, 0.45f);
+			EngineLoop.Run(2);
 			CtrlClickOn(mate);
 			Assert.True(caster.Activities.IsPerformingActivity<CastFieldsActivity>());
 			GameRun.RunUntil(() => Player.Scene.Get(mate, "fieldThrownBy") == caster, 5);

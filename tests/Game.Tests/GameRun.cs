@@ -72,6 +72,8 @@ namespace Game.Tests
 				Directory.CreateDirectory(data);
 			}
 			Debug.Quiet = true;
+			// The game finds its own assembly among those loaded; a test process holds one copy per run, so it is shown this run's.
+			typeof(ReflectionUtilities).GetField("gameAssembly", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, typeof(GameState).Assembly);
 			Player.Scene.Build(data);
 			return data;
 		}
