@@ -41,20 +41,23 @@ namespace Game.Tests
 		static void GiveFlaw(DeadnautAgentGameEntity dn, FLAWS flaw) =>
 			dn.GetGameModel<AgentGameModel>().BackstoryOptions.First().Value.Add(Singleton<RootTemplateManager>.Instance.backstory.FlawData[flaw]);
 
-		/// <summary>Runs frames of a tenth of a second (as a slow machine would) until the condition holds, for waits of many
-		/// game seconds (the chaos manager polls once a game minute, a watcher crosses the ship slowly).</summary>
-		static void RunCoarselyUntil(Func<bool> condition)
+		/// <summary>Runs frames of a tenth of a second (as a slow machine would) until the condition holds, within a span of
+		/// game time: for waits of many game seconds (the chaos manager polls once a game minute, a watcher crosses the ship
+		/// slowly).</summary>
+		static void RunCoarselyUntil(Func<bool> condition, float gameSeconds)
 		{
 			float step = EngineLoop.FrameStep;
 			EngineLoop.FrameStep = 0.1f;
 			try
 			{
-				GameRun.RunUntil(condition, 10);
+				for (int frame = 0; frame < gameSeconds * 10 && !condition(); frame++)
+					EngineLoop.RunFrame();
 			}
 			finally
 			{
 				EngineLoop.FrameStep = step;
 			}
+			Assert.True(condition(), "condition not reached in " + gameSeconds + " game seconds");
 		}
 
 		[Fact]
@@ -100,14 +103,14 @@ namespace Game.Tests
 			MapTests.Deploy();
 			MapTests.DismissHelp();
 
-			// A turret is set up among the squad in the start room, as mission events place them: on a free cell from which
+			// A turret is set up among the squad in the start room, as mission events place them: on an empty cell from which
 			// most of the squad are in sight and range (furniture blocks sight), the farthest such from the aliens.
 			List<DeadnautAgentGameEntity> crew = Crew;
 			var enemies = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Select(e => e.transform.position).ToList();
 			Func<Point, int> inSight = c => crew.Count(dn => Vector3.Distance(dn.transform.position, Location.ModelToWorldPosition(c)) <= 2f
 				&& Location.AreWorldPointsVisible(Location.ModelToWorldPosition(c), dn.transform.position, out bool diagonal) && !diagonal);
 			Point cell = Location.GetAvailableCellsInPartition(Location.StartingPartition)
-				.Where(c => crew.All(dn => Vector3.Distance(dn.transform.position, Location.ModelToWorldPosition(c)) > 0.1f))
+				.Where(c => !LocationModel.ArtifactPositions.ContainsKey(c) && crew.All(dn => Vector3.Distance(dn.transform.position, Location.ModelToWorldPosition(c)) > 0.1f))
 				.OrderByDescending(inSight)
 				.ThenByDescending(c => enemies.Select(e => Vector3.Distance(e, Location.ModelToWorldPosition(c))).DefaultIfEmpty(99f).Min()).First();
 			var model = new ArtifactGameModel();
@@ -145,14 +148,14 @@ namespace Game.Tests
 			// On patrol it travels the network from room to room.
 			Vector3 from = watcher.transform.position;
 			PartitionGameEntity room = Location.StartingPartition;
-			RunCoarselyUntil(() => Vector3.Distance(watcher.transform.position, from) > 1f && Location.GetPartitionForWorldPosition(watcher.transform.position) != room);
+			RunCoarselyUntil(() => Vector3.Distance(watcher.transform.position, from) > 1f && Location.GetPartitionForWorldPosition(watcher.transform.position) != room, 60);
 
 			// Heading for the squad's room (a patrol stop), it dampens that room's main signal when it arrives.
 			GlitchManager.SignalTypes signal = room.PrimarySignal == PlacesTemplateManager.SignalFactors.AUDIO ? GlitchManager.SignalTypes.Audio
 				: room.PrimarySignal == PlacesTemplateManager.SignalFactors.DATA ? GlitchManager.SignalTypes.Data : GlitchManager.SignalTypes.Video;
 			float before = GlitchManager.GetSignalStrength(signal);
 			watcher.Activities.Add(new WatcherMoveActivity(room), 0, ActivityList<WatcherGameEntity>.AddActivityRules.UniqueAndOverwrite);
-			RunCoarselyUntil(() => GlitchManager.GetSignalStrength(signal) < before - 0.1f);
+			RunCoarselyUntil(() => GlitchManager.GetSignalStrength(signal) < before - 0.1f, 60);
 			Assert.Same(room, Location.GetPartitionForWorldPosition(watcher.transform.position));
 			GameRun.AssertNoErrors();
 		}
@@ -171,7 +174,7 @@ namespace Game.Tests
 
 			// The only flaw in the squad is picked by the chaos manager's next poll: the crew member goes deaf and says so.
 			GiveFlaw(deaf, FLAWS.SELECTIVE_DEAFNESS);
-			RunCoarselyUntil(() => model.Buffs.Any(b => b is DeafBuff));
+			RunCoarselyUntil(() => model.Buffs.Any(b => b is DeafBuff), 75);
 			Assert.Contains(deaf.Activities, a => a is FlawSelectiveDeafnessActivity);
 			Assert.True(Spoke(deaf, lines));
 
@@ -183,7 +186,7 @@ namespace Game.Tests
 			Assert.Equal(activities, deaf.Activities.ToList());
 
 			// After 20 to 25 s the deafness ends at a heartbeat and the same order is obeyed.
-			RunCoarselyUntil(() => !model.Buffs.Any(b => b is DeafBuff) && !deaf.Activities.Any(a => a is FlawSelectiveDeafnessActivity));
+			RunCoarselyUntil(() => !model.Buffs.Any(b => b is DeafBuff) && !deaf.Activities.Any(a => a is FlawSelectiveDeafnessActivity), 30);
 			MapTests.RightClick(room, Location.ModelToWorldPosition(target));
 			Assert.Contains(deaf.Activities, a => a is MoveActivity);
 			GameRun.AssertNoErrors();
