@@ -84,7 +84,6 @@ namespace Player
 		{
 			// The origin tag that the tags of seen entities are cloned from, with the collider, renderer and mesh each clone reads.
 			GameObject tag = Blanks.Child(Interface(roots["MapGameState"]), "TagViewControl");
-			Once<BoxCollider>(tag);
 			Once<MeshRenderer>(tag);
 			Once<MeshFilter>(tag);
 			// Each tag's collider is shaped to its text and bounds it on the screen.

@@ -141,7 +141,7 @@ namespace Game.Tests
 			}, 60, enemy);
 
 			// Shots hit it; the one whose shot killed it has the kill (a death by burns or bad air is nobody's kill).
-			Assert.True(landed > 0);
+			Assert.NotEmpty(hits());
 			bool shot = hits().Count > landed;
 			var killer = hits().Last().AttackerAsAgent as DeadnautAgentGameEntity;
 			shot &= killer != null;

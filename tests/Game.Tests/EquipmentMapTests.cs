@@ -274,10 +274,19 @@ namespace Game.Tests
 			MapTests.Deploy();
 			MapTests.DismissHelp();
 			MapTests.Press(KeyCode.BackQuote);
-			// A door the crew can see is a combat target; the first entity on its cell.
+			// A shut door the crew can see is a combat target; the first entity on its cell. The map decides whether the
+			// crew sees a door from the start room and whether it stands open (an open door is no target), so a crew member
+			// steps beside the nearest door when none is in sight, and the door is sealed shut.
 			DoorGameEntity door = EntityManager.GetEntitiesOfType<DoorGameEntity>()
-				.Where(d => d.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible)
-				.First(d => Location.GetGameEntityAtPosition(Location.WorldToModelPosition(d.transform.position), Ground) == d);
+				.Where(d => Location.GetGameEntityAtPosition(Location.WorldToModelPosition(d.transform.position), Ground) == d)
+				.Where(d => ((Combat.ICombatTarget)d).IsValidTarget || d.CanDoorBeClosed())
+				.OrderByDescending(d => d.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible)
+				.ThenByDescending(d => ((Combat.ICombatTarget)d).IsValidTarget)
+				.ThenBy(d => Vector3.Distance(d.transform.position, Crew[0].transform.position)).First();
+			if (door.GetVisibilityToEntityType<DeadnautAgentGameEntity>() != GameEntity.GameEntityVisibilityStates.Visible)
+				Crew[0].transform.position = Location.ModelToWorldPosition(Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(door.transform.position), false).First());
+			door.SealDoor();
+			GameRun.RunUntil(() => ((Combat.ICombatTarget)door).IsValidTarget && door.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible, 10);
 			PointAt(Location.ModelToWorldPosition(Location.WorldToModelPosition(door.transform.position)));
 			RightClick();
 			Assert.All(Crew, c => Assert.Same(door, c.Activities.GetPerformingActivity<RememberPreferredCombatTargetActivity>()?.PreferredTarget));

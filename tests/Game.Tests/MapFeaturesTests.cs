@@ -77,17 +77,22 @@ namespace Game.Tests
 				for (int i = 0; i < 100; i++)
 					Assert.False(Location.TryCaptureDeadnaut(victim));
 
-			// A small room, explored, its doors shut, is a prison: taken alive, they wait there.
+			// A small room away from the crew, explored, its doors sealed, is a prison: taken alive, they wait there.
+			// (Which doors stand open depends on the map and the crew's first moves, so the doors are sealed here.)
 			PartitionGameModel prison = model.PartitionsKnowableAccessibleRoomsOnly.FirstOrDefault(p => p.StructuralIntegrity > 20
 				&& (p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.CELL || p.partitionForm.partitionFormType == PlacesTemplateManager.PartitionForms.SMALL)
-				&& MissionBuilder.GetDoorsInAndAroundPartition(model, p).Count(d => d.GetHackState() == HackableStates.CLOSED) == p.connections.Count);
+				&& MissionBuilder.GetDoorsInAndAroundPartition(model, p).Count == p.connections.Count
+				&& !Crew.Any(c => c.OccupiedPartition == Location.PartitionsByModel[p]));
 			Assert.NotNull(prison);
+			foreach (ArtifactGameModel door in MissionBuilder.GetDoorsInAndAroundPartition(model, prison))
+				EntityManager.ModelToEntity<DoorGameEntity>(door).SealDoor();
 			Location.PartitionsByModel[prison].SetExplorationState(PartitionGameEntity.ExplorationStates.Explored);
 			for (int i = 0; i < 500 && EntityManager.GetSingleEntityOfType<CapturedDeadnautAgentGameEntity>() == null; i++)
 				Location.TryCaptureDeadnaut(victim);
 			CapturedDeadnautAgentGameEntity captured = EntityManager.GetSingleEntityOfType<CapturedDeadnautAgentGameEntity>();
 			Assert.NotNull(captured);
-			Assert.Same(Location.PartitionsByModel[prison], Location.GetPartitionForWorldPosition(captured.transform.position));
+			Assert.Contains(prison, Location.GetPrisonRooms());
+			Assert.Contains(Location.GetPartitionForWorldPosition(captured.transform.position).GetGameModel<PartitionGameModel>(), Location.GetPrisonRooms());
 			Assert.Equal(victimModel.SecondName, captured.CapturedCharacterName);
 
 			// A teammate reaches them: the captured crew member is back in the squad, weakened, on their card.

@@ -274,6 +274,10 @@ namespace Game.Tests
 			GameRun.AssertNoErrors();
 		}
 
+		/// <summary>The aliens and sentinels in a room.</summary>
+		static IEnumerable<GameEntity> Enemies(PartitionGameEntity room) => EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>()
+			.Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).Where(e => Location.GetPartitionForWorldPosition(e.transform.position) == room);
+
 		[Fact]
 		public void CrewChangeARoomsPowerAtItsController() => GameRun.Isolated(Power);
 
@@ -284,8 +288,12 @@ namespace Game.Tests
 			Press(KeyCode.Alpha1);
 			DeadnautAgentGameEntity engineer = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Single();
 
-			// The crew member stands beside a power controller; its tag offers the power options.
-			PowerControllerGameEntity controller = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>().First();
+			// The crew member stands beside a power controller, its room cleared of enemies (the map often puts aliens there,
+			// and a fight breaks off the order); its tag offers the power options.
+			PowerControllerGameEntity controller = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>()
+				.OrderBy(c => Enemies(Location.GetPartitionForWorldPosition(c.transform.position)).Count()).First();
+			foreach (GameEntity enemy in Enemies(Location.GetPartitionForWorldPosition(controller.transform.position)).ToList())
+				enemy.Delete();
 			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(controller.transform.position), false).First();
 			engineer.transform.position = Location.ModelToWorldPosition(spot);
 			EngineLoop.Run(5);
