@@ -18,18 +18,7 @@ namespace Game.Tests
 		/// <summary>A new campaign of the given kind, deployed to its first derelict, the map help dismissed.</summary>
 		static void Deploy(DebugManager.CampaignConfigs kind)
 		{
-			CampaignTests.OpenSetUp();
-			CampaignConfigurationUI.SetCampaign(kind);
-			CampaignTests.StartConfigured();
-			if (GameStateManager.IsGameStateActive<PopupGameState>())
-			{
-				GameRun.RunUntil(() => !TransitionManager.IsTransitionRunning("blursat"));
-				EngineLoop.Run(20);
-				MapTests.Press(KeyCode.Backspace);
-			}
-			GameRun.RunUntil(() => TransitionManager.AtDestination && !TransitionManager.AreTransitionsRunning, 120);
-			GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
-			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<MapGameState>() || (GameStateManager.IsGameStateActive<PopupGameState>() && LocationGameEntity.IsLocationLoaded && !TransitionManager.DoingDeployment), 60);
+			MapTests.Deploy(configure: () => CampaignConfigurationUI.SetCampaign(kind));
 			MapTests.DismissHelp();
 			GameRun.AssertNoErrors();
 		}

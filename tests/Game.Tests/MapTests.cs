@@ -11,10 +11,12 @@ namespace Game.Tests
 	public class MapTests
 	{
 		/// <summary>A new campaign, deployed to its first derelict: runs until the map is up and the deployment is over. The
-		/// optional step runs aboard the ship before the deploy button is clicked.</summary>
-		internal static void Deploy(System.Action aboard = null)
+		/// optional steps run aboard the ship before the deploy button is clicked, and on the set-up panels before the
+		/// campaign starts.</summary>
+		internal static void Deploy(System.Action aboard = null, System.Action configure = null)
 		{
 			CampaignTests.OpenSetUp();
+			configure?.Invoke();
 			CampaignTests.StartConfigured();
 			// The new campaign's introduction is dismissed; the ship arrives and scans, then the deploy button sends the crew.
 			if (GameStateManager.IsGameStateActive<PopupGameState>())
