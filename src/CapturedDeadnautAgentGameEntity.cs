@@ -132,8 +132,14 @@ public class CapturedDeadnautAgentGameEntity : AgentGameEntity
         newDeadnaut.RefreshPowerState(false);
 
         // The captured Deadnaut is not as healthy as they were before (a pooled entity has already started).
-        if (newDeadnaut.Activities == null) newDeadnaut.StartingHealthPenaltyAsPercentage = 0.5f;
-        else newDeadnaut.SetHealth(newDeadnaut.Health * 0.5f);
+        if (newDeadnaut.Activities == null)
+        {
+            newDeadnaut.StartingHealthPenaltyAsPercentage = 0.5f;
+        }
+        else
+        {
+            newDeadnaut.SetHealth(newDeadnaut.Health * 0.5f);
+        }
         
         // Make sure the card for this dude gets revealed.
         var card = CardViewControl.GetCardViewControlForDeadnautModel(this.capturedModel);

@@ -134,7 +134,7 @@ public class MainMenuGameState : GameState
 					break;
 				}
 
-			// Recovered, Broken and any other state are all handled as having no usable campaign.
+			// A completed campaign leaves no usable campaign: the roster opens and a new one may start.
 			case RootTemplateManager.SaveGameStates.ERROR_CAMPAIGN_COMPLETE:
 				{
 					continueButtonEnabled.gameObject.SetActive(false);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -23,12 +21,6 @@ public class RosterManager
     private readonly Dictionary<int, DeadnautAgentGameModel> rosterIdLookup = new Dictionary<int, DeadnautAgentGameModel>();
     private readonly Dictionary<DeadnautAgentGameModel, int> rosterIds = new Dictionary<DeadnautAgentGameModel, int>();
     private readonly HashSet<DeadnautAgentGameModel> activeMembers = new HashSet<DeadnautAgentGameModel>();
-
-    /// <summary>
-    /// What each model looked like when it was last written, so an unchanged character is not
-    /// written again by the roster screen's periodic save.
-    /// </summary>
-    private readonly Dictionary<DeadnautAgentGameModel, string> savedSnapshots = new Dictionary<DeadnautAgentGameModel, string>();
 
     /// <summary>
     /// The list itself, in the order the members were rostered.
@@ -58,7 +50,6 @@ public class RosterManager
 
         SetRosterId(dn, rosterId);
         SetActiveFlag(dn, active);
-        savedSnapshots[dn] = null;
     }
 
     /// <summary>
@@ -90,18 +81,11 @@ public class RosterManager
     }
 
     /// <summary>
-    /// Writes the model again when it has changed since it was last written. A model that is not on
-    /// the roster is ignored.
+    /// Writes the model again. A model that is not on the roster is ignored.
     /// </summary>
     public void UpdateRosteredDN(DeadnautAgentGameModel dn)
     {
         if (!roster.Contains(dn))
-        {
-            return;
-        }
-
-        string snapshot;
-        if (rosterIds.ContainsKey(dn) && savedSnapshots.TryGetValue(dn, out snapshot) && snapshot == TakeSnapshot(dn))
         {
             return;
         }
@@ -135,7 +119,6 @@ public class RosterManager
 
         roster.Remove(dn);
         activeMembers.Remove(dn);
-        savedSnapshots.Remove(dn);
     }
 
     public bool IsActive(DeadnautAgentGameModel dn)
@@ -232,7 +215,6 @@ public class RosterManager
 
         int newId = Singleton<RootTemplateManager>.Instance.SaveRosteredDN(dn, IsActive(dn));
         SetRosterId(dn, newId);
-        savedSnapshots[dn] = TakeSnapshot(dn);
     }
 
     private void SetRosterId(DeadnautAgentGameModel dn, int rosterId)
@@ -251,39 +233,5 @@ public class RosterManager
         {
             activeMembers.Remove(dn);
         }
-    }
-
-    /// <summary>
-    /// Everything SaveRosteredDN writes, as one string.
-    /// </summary>
-    private static string TakeSnapshot(DeadnautAgentGameModel dn)
-    {
-        StringBuilder sb = new StringBuilder();
-        sb.Append(dn.template == null ? -1 : dn.template.id).Append('|');
-        sb.Append(dn.FirstName).Append('|').Append(dn.SecondName).Append('|');
-        sb.Append(dn.age).Append('|').Append(dn.gender).Append('|');
-        sb.Append(dn.PortraitFileName).Append('|');
-
-        foreach (AgentTemplate.Attributes attribute in Enum.GetValues(typeof(AgentTemplate.Attributes)))
-        {
-            sb.Append(dn.VAWGBase[attribute]).Append(',');
-        }
-
-        foreach (AgentManager.SituationFactors factor in Enum.GetValues(typeof(AgentManager.SituationFactors)))
-        {
-            sb.Append(dn.SituationPreference[factor]).Append(',');
-        }
-
-        foreach (var phaseOptions in dn.BackstoryOptions.OrderBy(kvp => kvp.Key.phaseId))
-        {
-            sb.Append('|').Append(phaseOptions.Key.phaseId).Append(':');
-            foreach (BackstoryOption option in phaseOptions.Value)
-            {
-                // Backstory options are the manager's registered objects, so identity names them.
-                sb.Append(option.GetType().Name).Append(RuntimeHelpers.GetHashCode(option)).Append(',');
-            }
-        }
-
-        return sb.ToString();
     }
 }

@@ -338,8 +338,7 @@ public class SentinelGameEntity : GameEntity, IGameEntityInteractable, IGameEnti
     void IGameEntityHackable.OnSuccessfulHack(float hackSkill)
     {
         HackableStates currentState = this.GetGameModel<ArtifactGameModel>().GetHackState();
-        // A hack does not switch sides directly; it sets a BROKEN_TO_ state, so IsHacked stays
-        // false until the model completes the transition.
+        // A hack switches the sentinel's side directly, so IsHacked follows at once.
         this.GetGameModel<ArtifactGameModel>().SetHackState(currentState == HackableStates.NOT_FRIENDLY ? HackableStates.FRIENDLY : HackableStates.NOT_FRIENDLY, false);
     }
 

@@ -1,1 +1,0 @@
-public class MonoBehaviourBase : UnityEngine.MonoBehaviour { }
