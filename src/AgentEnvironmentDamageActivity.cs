@@ -1,21 +1,10 @@
 /// <summary>
-/// Ticks once per second and hurts an agent standing in a room that is falling apart. Below 50
-/// structural integrity the room deals damage that grows as the integrity drops, up to 2% of
-/// maximum health per tick at 0, scaled by the difficulty's environment damage modifier.
+/// Ticks once per second and hurts an agent standing in a room that is falling apart: the
+/// room's health impact (PartitionGameEntity.GetHealthImpact, none above 10 integrity) as a
+/// percentage of maximum health per tick, scaled by the difficulty's environment damage modifier.
 /// </summary>
 public class AgentEnvironmentDamageActivity : Activity<AgentGameEntity>
 {
-	/// <summary>
-	/// Integrity below which a room hurts its occupants, the same level at which the room is
-	/// shown as damaged.
-	/// </summary>
-	private const float damagingIntegrity = 50f;
-
-	/// <summary>
-	/// A fraction of maximum health, dealt per tick in a room with no integrity left.
-	/// </summary>
-	private const float maximumDamageRate = 0.02f;
-
 	private bool tookDamage;
 
 	/// <summary>
@@ -45,14 +34,7 @@ public class AgentEnvironmentDamageActivity : Activity<AgentGameEntity>
 			return false;
 		}
 
-		float integrity = partition.GetGameModel<PartitionGameModel>().StructuralIntegrity;
-		if (integrity >= damagingIntegrity)
-		{
-			return false;
-		}
-
-		// 25 integrity gives half the maximum rate: 1% of maximum health per tick.
-		float damage = activityTarget.MaximumHealth * maximumDamageRate * (1f - UnityEngine.Mathf.Max(0f, integrity) / damagingIntegrity);
+		float damage = activityTarget.MaximumHealth * partition.GetHealthImpact() / 100f;
 		CampaignConfigurationUI.ApplyEnvironmentDamageModifer(ref damage);
 		if (damage <= 0f)
 		{

@@ -329,6 +329,12 @@ public static class ChaosManager
                 break;
         }
 
+        if (success)
+        {
+            flawHistory[flaw] = flawHistory.GetValueOrDefault(flaw) + 1;
+            lastFlawInSecondsSinceStart = TimeManager.Time;
+        }
+
         return success;
     }
 

@@ -314,7 +314,6 @@ public class CharacterGenerator
             return;
         }
 
-        DeadnautInProgress.age = previousPhase.minAge;
         if (DeadnautInProgress.BackstoryOptions.ContainsKey(phase))
         {
             // Iterates over a copy because RemoveOption can change the phase list.
@@ -325,6 +324,7 @@ public class CharacterGenerator
 
             DeadnautInProgress.BackstoryOptions.Remove(phase);
         }
+        DeadnautInProgress.age = previousPhase.minAge;
     }
 
     public void RewindHistory()

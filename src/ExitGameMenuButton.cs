@@ -38,12 +38,12 @@ public class ExitGameMenuButton : ViewControlInputHandler
 			UserInterfaceManager.PlayUserInterfaceClickSoundEffect();
 
 			if (GameStateManager.IsGameStateActive<GameOverGameState>() ||
-				GameStateManager.WasPreviousGameState<MidMissionGameState>() ||
+				Singleton<GameStateManager>.Instance.GetGameStateStack()[1] is MidMissionGameState ||
 				GameStateManager.IsGameStateActive<MainMenuGameState>())
 			{
 				UnityEvents.Quit();
             }
-			else if (GameStateManager.WasPreviousGameState<MapGameState>())
+			else if (Singleton<GameStateManager>.Instance.GetGameStateStack()[1] is MapGameState)
 			{
 				// The first click only asks for confirmation; a second click inside the window
 				// does the abandon.

@@ -91,9 +91,6 @@ public class LightingManager : Singleton<LightingManager>
     /// </summary>
     void Start()
     {
-        // Default to the medium quality light
-        Instance.MainLight = MainLightMediumQuality;
-
         // Setup using reflection - to avoid the Start() method of derived classes from screwing with things
         System.Reflection.FieldInfo[] fields = GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
         foreach (var field in fields)

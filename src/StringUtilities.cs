@@ -61,8 +61,7 @@ public static class StringUtilities
 
     public static string SentenceToTitleCase(this string sentence, char separator = ' ')
     {
-        // Consecutive separators create empty pieces, which make StringToTitleCase throw.
-        return sentence.Split(separator).Select(substring => StringToTitleCase(substring)).ToList()
+        return sentence.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries).Select(substring => StringToTitleCase(substring)).ToList()
             .JoinAsString<string>(Convert.ToString(separator), false);
     }
     #endregion

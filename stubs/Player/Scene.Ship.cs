@@ -102,8 +102,14 @@ namespace Player
 			// The market's filter buttons link to each other and to the market list, set with the list.
 			Blanks.Skipped.Add("FilterMarketButton.allFilterButtons");
 			Blanks.Skipped.Add("FilterMarketButton.marketContainerViewControl");
-			// The cards' bio switch turns between the bio and the stats side.
-			AddLink(typeof(CardViewControl), c => DialPositions((DialWorldControl)Get(c, "bioSwitch"), "Bio", "Stats"));
+			// The cards' bio switch turns between the bio and the stats side, flipping the cards.
+			AddLink(typeof(CardViewControl), c =>
+			{
+				var bioSwitch = (DialWorldControl)Get(c, "bioSwitch");
+				DialPositions(bioSwitch, "Bio", "Stats");
+				bioSwitch.gameObject.AddComponent<BoxCollider>();
+				Blanks.Add<BioSwitchInteractionHandler>(bioSwitch.gameObject);
+			});
 			// The card's squelch button silences its own card's health alert.
 			Blanks.Skipped.Add("SquelchAlertButton.deadnautCard");
 			AddLink(typeof(CardViewControl), c =>
@@ -127,7 +133,7 @@ namespace Player
 				ConfigureComms(c);
 				GameObject locations = CategoryView(c, LibraryWorldControl.Categories.Locations);
 				Bind(Blanks.Add<LabelViewControl>(Blanks.Child(locations, "ShipNameLabel")), "shipName", c);
-				Handle(Blanks.Add<DropDownButtonViewControl>(Blanks.Child(locations, "LocationDropDown")), "LocationDropDown", typeof(LocationDropDown));
+				DropDown(locations, "LocationDropDown", "locationsList", c, typeof(LocationDropDown));
 				ConfigureThreats(c);
 				ConfigureCrewLogs(c);
 			});
@@ -322,6 +328,7 @@ namespace Player
 		{
 			GameObject console = roots["MidMissionGameState"].transform.Find("1. World").gameObject;
 			GameObject dialObject = Blanks.Child(console, "SignalsDial");
+			dialObject.AddComponent<BoxCollider>();
 			var dial = Blanks.Add<DialWorldControl>(dialObject);
 			DialPositions(dial, "Audio", "Video", "Data");
 			Blanks.ArrayLengths["SignalsDialInteractionHandler.boostLights"] = 3;

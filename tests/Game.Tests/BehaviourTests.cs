@@ -41,6 +41,9 @@ namespace Game.Tests
 		static void GiveFlaw(DeadnautAgentGameEntity dn, FLAWS flaw) =>
 			dn.GetGameModel<AgentGameModel>().BackstoryOptions.First().Value.Add(Singleton<RootTemplateManager>.Instance.backstory.FlawData[flaw]);
 
+		static void DropFlaw(DeadnautAgentGameEntity dn, FLAWS flaw) =>
+			dn.GetGameModel<AgentGameModel>().BackstoryOptions.First().Value.Remove(Singleton<RootTemplateManager>.Instance.backstory.FlawData[flaw]);
+
 		/// <summary>Runs frames of a tenth of a second (as a slow machine would) until the condition holds, within a span of
 		/// game time: for waits of many game seconds (the chaos manager polls once a game minute, a watcher crosses the ship
 		/// slowly).</summary>
@@ -92,6 +95,34 @@ namespace Game.Tests
 				Assert.True(likes ? after >= before[dn] : after < before[dn] || before[dn] == 0f, dn.FullName + " likes collapse " + likes + ": " + before[dn] + " -> " + after);
 			}
 
+			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
+		public void OnlyARoomFallingApartHurtsTheCrewAndSoundsTheAlarm() => GameRun.Isolated(RoomDamage);
+
+		static void RoomDamage()
+		{
+			MapTests.Deploy();
+			MapTests.DismissHelp();
+			PartitionGameEntity room = Location.StartingPartition;
+			List<DeadnautAgentGameEntity> inside = Crew.Where(dn => dn.OccupiedPartition == room).ToList();
+			List<AudioClip> heard = CameraManager.Camera.GetComponent<AudioSource>().oneShots;
+			Func<int> alarms = () => heard.Count(clip => clip.name == "environmentDamageAlarm");
+
+			// Idle in the start room (above 10 integrity) the crew keep their health for half a minute, and no alarm sounds.
+			var health = inside.Select(dn => dn.Health).ToList();
+			float end = TimeManager.Time + 30;
+			RunCoarselyUntil(() => TimeManager.Time >= end, 35);
+			Assert.Equal(health, inside.Select(dn => dn.Health));
+			Assert.Equal(0, alarms());
+
+			// At 10 or below the room hurts those inside, and the alarm sounds.
+			while (room.GetGameModel<PartitionGameModel>().StructuralIntegrity > 10)
+				room.DoStructuralDamage(ArtifactTemplateManager.DamageMethods.BALLISTIC);
+			EngineLoop.Run(90);
+			Assert.All(inside, dn => Assert.True(dn.Health < health[inside.IndexOf(dn)]));
+			Assert.NotEqual(0, alarms());
 			GameRun.AssertNoErrors();
 		}
 
@@ -214,30 +245,13 @@ namespace Game.Tests
 				finally
 				{
 					foreach (var (dn, flaw) in flaws)
-						dn.GetGameModel<AgentGameModel>().BackstoryOptions.First().Value.Remove(Singleton<RootTemplateManager>.Instance.backstory.FlawData[flaw]);
+						DropFlaw(dn, flaw);
 				}
 			};
-
-			// Only flaws someone carries are chosen; one used three times more is picked a quarter as often.
 			Type chaos = typeof(ChaosManager);
 			chaos.GetMethod("Initialise").Invoke(null, null);
-			var history = (Dictionary<FLAWS, int>)chaos.GetField("flawHistory", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			MethodInfo choose = chaos.GetMethod("ChooseNextFlaw", BindingFlags.NonPublic | BindingFlags.Static);
-			Func<FLAWS?> next = () => (FLAWS?)choose.Invoke(null, null);
-			withFlaws(() =>
-			{
-				history[FLAWS.SIPHON] = 3;
-				history[FLAWS.SUSPICION] = 0;
-				history[FLAWS.MEMORY_LAPSE] = 9;
-				var picks = Enumerable.Range(0, 4000).Select(_ => next()).ToList();
-				Assert.False(history.ContainsKey(FLAWS.MEMORY_LAPSE));
-				Assert.All(picks, f => Assert.True(f == FLAWS.SIPHON || f == FLAWS.SUSPICION));
-				Assert.InRange(picks.Count(f => f == FLAWS.SUSPICION) / 4000f, 0.70f, 0.80f);
-				// With equal use they are even.
-				history[FLAWS.SIPHON] = 2;
-				history[FLAWS.SUSPICION] = 2;
-				Assert.InRange(Enumerable.Range(0, 4000).Count(_ => next() == FLAWS.SUSPICION) / 4000f, 0.45f, 0.55f);
-			});
+			Func<float> suspicionShare = () => Enumerable.Range(0, 4000).Count(_ => (FLAWS?)choose.Invoke(null, null) == FLAWS.SUSPICION) / 4000f;
 
 			// A siphon with others looking on is called off; one of them remarks on it.
 			KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
@@ -261,6 +275,22 @@ namespace Game.Tests
 			withFlaws(() => Assert.True(ChaosManager.TriggerFlaw(FLAWS.SIPHON)));
 			int taken = knowledge.Siphoned - siphoned;
 			Assert.InRange(taken, (int)(Mathf.Min(500f, available * 0.05f) * 0.5f), (int)Mathf.Min(500f, available * 0.05f));
+
+			// A flaw that triggers is counted and closes the window again: one siphon leaves the two flaws even (no weight
+			// drops below 1), three make the siphon a quarter as likely, and once no one carries it, it is never picked.
+			withFlaws(() => Assert.InRange(suspicionShare(), 0.45f, 0.55f));
+			withFlaws(() => Assert.False(ChaosManager.TriggerFlaw(FLAWS.SIPHON)));
+			for (int i = 0; i < 2; i++)
+			{
+				EngineLoop.Run(5);
+				withFlaws(() => Assert.True(ChaosManager.TriggerFlaw(FLAWS.SIPHON)));
+			}
+			withFlaws(() =>
+			{
+				Assert.InRange(suspicionShare(), 0.70f, 0.80f);
+				DropFlaw(crew[0], FLAWS.SIPHON);
+				Assert.Equal(1f, suspicionShare());
+			});
 
 			// A trap set for the start (negative minutes) fires at the next chaos check and is used up: a lockdown closes
 			// every door, even one hacked open; one set at minute 0 never fires.

@@ -6,9 +6,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The ship's console and panels: the library's threats, crew manifests and tabs, the crew cards' alert and
-	/// character panels, the map overlays, the direct signal buttons and the map navigation; the rules of the knowledge
-	/// siphon and of occupied equipment slots.</summary>
+	/// <summary>The ship's console and panels: the library's locations, threats, crew manifests and tabs, the crew cards'
+	/// bio switch, alert and character panels, the map overlays, the signals dial and direct signal buttons and the map
+	/// navigation; the rules of the knowledge siphon and of occupied equipment slots.</summary>
 	public class ConsoleTests
 	{
 		static KnowledgeManager Knowledge => ShipTests.Knowledge;
@@ -78,6 +78,27 @@ namespace Game.Tests
 			EngineLoop.Run(10);
 			Assert.Equal("No information available.", Text("ThreatDescriptionLabel"));
 			Assert.Equal("<#666666>Melee</color>", Text("ThreatAttackMeleeLabel"));
+			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
+		public void LibraryLocationChosenInTheDropDownShowsItsShip() => GameRun.Isolated(Locations);
+
+		static void Locations()
+		{
+			ShipTests.NewCampaignAtDestination();
+			ShipTests.OpenLibrary(LibraryWorldControl.Categories.Locations);
+			// The next mission's derelict, once named, joins the scanned one in the drop-down; chosen, its name shows.
+			Campaign campaign = DomainGameEntity.CurrentDomain.CurrentCampaign;
+			LocationGameModel next = campaign.Missions[campaign.CurrentMissionIndex + 1].Location;
+			Knowledge.Locations[next].SetKnownAll();
+			LibraryWorldControl.UpdateDataDelegate();
+			EngineLoop.Run(10);
+			Assert.Equal(2, Options("LocationDropDown").Count);
+			Choose("LocationDropDown", Options("LocationDropDown")[1]);
+			Assert.Equal(1, LibraryWorldControl.ActiveLocationIndex);
+			EngineLoop.Run(10);
+			Assert.Equal(next.Name, Text("ShipNameLabel"));
 			GameRun.AssertNoErrors();
 		}
 
@@ -173,6 +194,24 @@ namespace Game.Tests
 			EngineLoop.Run(30);
 			Assert.False((bool)Player.Scene.Get(card, "playingAlert"));
 			Assert.False(squelch.gameObject.activeSelf);
+			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
+		public void BioSwitchFlipsTheCards() => GameRun.Isolated(BioSwitch);
+
+		static void BioSwitch()
+		{
+			ShipTests.NewCampaignAtDestination();
+			// The switch turns to the stats and flips every card; turned back, they show the bio again.
+			var bioSwitch = (DialWorldControl)Player.Scene.Get(ShipTests.Cards()[0], "bioSwitch");
+			ClickOn(bioSwitch);
+			Assert.Equal(1, bioSwitch.CurrentDialPosition);
+			Assert.True(CardViewControl.AreCardsFlipped());
+			GameRun.RunUntil(() => !bioSwitch.IsAnimating, 5);
+			ClickOn(bioSwitch);
+			Assert.Equal(0, bioSwitch.CurrentDialPosition);
+			Assert.False(CardViewControl.AreCardsFlipped());
 			GameRun.AssertNoErrors();
 		}
 
@@ -288,8 +327,8 @@ namespace Game.Tests
 			strengths[GlitchManager.SignalTypes.Audio] = 0.3f;
 			Assert.False(GlitchManager.CanDeadnautReceiveOrders(first));
 
-			// The audio button, once the dial has stopped, boosts audio over the threshold.
-			ClickOn("DirectSignalAudioButton");
+			// A click on the dial, once it has stopped, turns it back to audio and boosts audio over the threshold.
+			ClickOn("SignalsDial");
 			Assert.Equal(0, dial.CurrentDialPosition);
 			Assert.Equal(GlitchManager.SignalTypes.Audio, Player.Scene.Get(glitch, "boostedSignal"));
 			EngineLoop.Run(300);

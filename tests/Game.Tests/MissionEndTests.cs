@@ -214,12 +214,7 @@ namespace Game.Tests
 			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<EscapeMenuGameState>());
 			Assert.True(TimeManager.IsTimePaused);
 
-			// Exit from the between-missions screen quits (the menu opened afresh: after the options it waits for that).
-			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
-			Press(KeyCode.Escape);
-			Assert.True(GameStateManager.IsGameStateActive<MidMissionGameState>());
-			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
-			Press(KeyCode.Escape);
+			// Exit from the between-missions screen quits, after the options too.
 			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
 			GameRun.Click<ExitGameMenuButton>("EscapeMenuExitButton");
 			EngineLoop.Run(5);
@@ -500,7 +495,12 @@ namespace Game.Tests
 			Assert.False(GameObject.Find("EscapeMenuAbandonButton") != null && GameObject.Find("EscapeMenuAbandonButton").activeSelf);
 			var exit = GameObject.Find("EscapeMenuExitButton").GetComponent<ButtonViewControl>();
 			Assert.Equal("ABANDON GAME", exit.Label.Text);
-			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning);
+			// The options opened over the menu leave it acting for the map.
+			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning && !CameraManager.IsWorldCameraRotating);
+			GameRun.Click<OptionsMenuButton>("EscapeMenuOptionsButton");
+			GameRun.RunUntil(() => !TransitionManager.AreTransitionsRunning && !CameraManager.IsWorldCameraRotating);
+			Press(KeyCode.Escape);
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<EscapeMenuGameState>() && !TransitionManager.AreTransitionsRunning);
 			GameRun.Click<ExitGameMenuButton>("EscapeMenuExitButton");
 			Assert.Equal("ARE YOU SURE?", exit.Label.Text);
 			GameRun.Click<ExitGameMenuButton>("EscapeMenuExitButton");

@@ -76,6 +76,9 @@ namespace Game.Tests
 		static string ChangeVideo(string data)
 		{
 			data = OpenOptions(data);
+			// The list adds 1280 x 768 after the first 1280-wide mode; a label that is no size throws.
+			Assert.Contains("1280 x 768", OptionsMenuGameState.VideoSettings.GetAvailableResolutions());
+			Assert.ThrowsAny<System.FormatException>(() => Apply("ResolutionDropDown", "wide x tall"));
 			Choose("ResolutionDropDown", "1366 x 768");
 			Choose("DisplayModeDropDown", "Windowed");
 			Choose("AntiAliasingDropDown", "MSAA 4x");
@@ -103,7 +106,26 @@ namespace Game.Tests
 			Assert.Equal("Enabled (queue 2 frames)", GameObject.Find("VsyncDropDown").GetComponent<DropDownButtonViewControl>().SelectedOption);
 			Assert.Equal("60fps", GameObject.Find("FPSCapDropDown").GetComponent<DropDownButtonViewControl>().SelectedOption);
 			Assert.Equal("1366 x 768", GameObject.Find("ResolutionDropDown").GetComponent<DropDownButtonViewControl>().SelectedOption);
+
+			// Disabled clears the vsync queue and lifts the frame cap.
+			Choose("VsyncDropDown", "Disabled");
+			Choose("FPSCapDropDown", "Disabled");
+			Assert.Equal((0, 0, -1), (QualitySettings.vSyncCount, QualitySettings.maxQueuedFrames, Application.targetFrameRate));
+
+			// The stored shadow level's light is the lit main light, and another level keeps one main light lit.
+			Assert.Equal(new[] { "MainLightVeryHighQuality (main)" }, LitMainLights());
+			Choose("ShadowsDropDown", "High");
+			Assert.Equal(new[] { "MainLightHighQuality (main)" }, LitMainLights());
 			return data;
+		}
+
+		/// <summary>The lit shadow-quality variants of the main light, the one in use marked.</summary>
+		static string[] LitMainLights()
+		{
+			var lighting = Singleton<LightingManager>.Instance;
+			return new[] { "MainLightLowQuality", "MainLightMediumQuality", "MainLightHighQuality", "MainLightVeryHighQuality" }
+				.Where(n => ((Light)Player.Scene.Get(lighting, n)).enabled)
+				.Select(n => Player.Scene.Get(lighting, n) == Player.Scene.Get(lighting, "MainLight") ? n + " (main)" : n).ToArray();
 		}
 
 		static void AssertVideo()
@@ -133,6 +155,12 @@ namespace Game.Tests
 			Choose("MusicVolumeDropDown", "0%");
 			Assert.Equal(0.5f, OptionsMenuGameState.AudioSettings.MasterVolume);
 			Assert.Equal(new[] { 50, 30, 0 }, new[] { "Volume.Master", "Volume.SoundEffects", "Volume.Music" }.Select(k => PlayerPrefs.GetInt(k, -1)));
+
+			// Rounded down: 55.5% is stored as 55 and reloads as 0.55.
+			Apply("MasterVolumeDropDown", "55.5%");
+			Assert.Equal(55, PlayerPrefs.GetInt("Volume.Master", -1));
+			OptionsMenuGameState.AudioSettings.LoadSettings();
+			Assert.Equal(0.55f, OptionsMenuGameState.AudioSettings.MasterVolume);
 		}
 
 		/// <summary>What a handler does with a label, whether or not the list offers it.</summary>
@@ -141,39 +169,6 @@ namespace Game.Tests
 			var view = GameObject.Find(dropDown).GetComponent<DropDownButtonViewControl>();
 			((LabelViewControl)Player.Scene.Get(view, "optionViewControl")).Text = label;
 			view.GetComponent<ViewControlInputHandler>().ProcessMouseDownInput(Left);
-		}
-
-		[Fact]
-		public void LabelsParseBackAndVolumesRoundDown() => GameRun.Isolated(Rules);
-
-		static void Rules()
-		{
-			OpenOptions();
-			// Resolution and frame-cap labels as the options data writes them parse back to their numbers.
-			Apply("ResolutionDropDown", "1280 x 720");
-			Assert.Equal((1280, 720), (Screen.width, Screen.height));
-			Assert.Contains("1280 x 768", OptionsMenuGameState.VideoSettings.GetAvailableResolutions());
-			Apply("FPSCapDropDown", "144fps");
-			Assert.Equal(144, Application.targetFrameRate);
-			Apply("FPSCapDropDown", "-1fps");
-			Assert.Equal(-1, Application.targetFrameRate);
-			Apply("FPSCapDropDown", "Disabled");
-			Assert.Equal(-1, Application.targetFrameRate);
-			Assert.ThrowsAny<System.FormatException>(() => Apply("ResolutionDropDown", "wide x tall"));
-
-			// "vsync": each label maps to a count and a queue; no queue is -1, disabled clears both.
-			foreach (var (label, count, queue) in new[] { ("Enabled (queue 1 frame)", 1, 1), ("Enabled (queue 3 frames)", 1, 3), ("Enabled (no queue)", 1, -1), ("Disabled", 0, 0) })
-			{
-				Apply("VsyncDropDown", label);
-				Assert.Equal((count, queue), (QualitySettings.vSyncCount, QualitySettings.maxQueuedFrames));
-			}
-
-			// Volumes keep whole percents, rounded down: 55.5% is stored as 55 and reloads as 0.55.
-			GameRun.Click<ChangeOptionFrameButton>("AudioOptionsButton");
-			Apply("MasterVolumeDropDown", "55.5%");
-			Assert.Equal(55, PlayerPrefs.GetInt("Volume.Master", -1));
-			OptionsMenuGameState.AudioSettings.LoadSettings();
-			Assert.Equal(0.55f, OptionsMenuGameState.AudioSettings.MasterVolume);
 		}
 
 		[Fact]

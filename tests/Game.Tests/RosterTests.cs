@@ -71,13 +71,31 @@ namespace Game.Tests
 		static RosterManager Roster => Singleton<RootTemplateManager>.Instance.rosterManager;
 
 		[Fact]
+		public void EscapeWhileTypingANameCancelsTheTypingAndKeepsTheCharacter() => GameRun.Isolated(EscapeTyping);
+
+		static void EscapeTyping()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+			GameRun.Click<CharGenEditName>("CharGenEditName");
+			EngineLoop.Run(1);
+			Input.SetInputString("ines");
+			MapTests.Press(KeyCode.Escape);
+
+			Assert.False(TextInputViewControl.EditInProgress);
+			Assert.True(GameStateManager.IsGameStateActive<CharacterGenerationGameState>());
+			Assert.Same(gen, Assert.Single(CrewBoxContainerViewControl.LinkedGenerators));
+			Assert.Equal("Enter Name", gen.DeadnautInProgress.FullName);
+			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
 		public void RenameNormalisesTheNameAndGenderToggles() => GameRun.Isolated(Rename);
 
 		static void Rename()
 		{
 			CharacterGenerator gen = OpenAndCreate();
 
-			TypeName("  mary ann smith ");
+			TypeName("  mary  ann smith ");
 			Assert.Equal("Mary", gen.DeadnautInProgress.FirstName);
 			Assert.Equal("Ann Smith", gen.DeadnautInProgress.SecondName);
 			Assert.Equal("Mary Ann Smith", GameObject.Find("CharGenEditName").GetComponent<ButtonViewControl>().Label.Text);
@@ -149,6 +167,26 @@ namespace Game.Tests
 			Assert.Equal(CharacterGenerationGameState.Phases.EarlyCareer, CharacterGenerationGameState.CurrentPhase);
 			PickOption(o => o is BackstoryTrainer && CharacterGenerationGameState.GetOptionState(o) == CharacterGenerationGameState.OptionStates.Available);
 			Assert.True(CharacterGenerationGameState.IsValidCharacter(CharacterGenerationGameState.CurrentCharacter));
+		}
+
+		[Fact]
+		public void RewindingLateCareerKeepsTheEarlyCareerOption() => GameRun.Isolated(RewindLateCareer);
+
+		static void RewindLateCareer()
+		{
+			CharacterGenerator gen = OpenAndCreate();
+			MakeValid("ines varga");
+			BackstoryOption career = CharacterGenerationGameState.CurrentTrainerForPhase;
+			NextPhase();
+			Assert.Equal(CharacterGenerationGameState.Phases.LateCareer, CharacterGenerationGameState.CurrentPhase);
+			PickOption(o => o == career);
+
+			GameRun.Click<CharGenPreviousPhaseButton>("CharGenPreviousPhaseButton");
+			EngineLoop.Run(2);
+			Assert.Equal(CharacterGenerationGameState.Phases.EarlyCareer, CharacterGenerationGameState.CurrentPhase);
+			Assert.Contains(career, gen.DeadnautInProgress.BackstoryOptions[gen.GetCurrentPhase()]);
+			Assert.True(CharacterGenerationGameState.IsValidCharacter(gen));
+			GameRun.AssertNoErrors();
 		}
 
 		static void Leave()

@@ -40,6 +40,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void NewerVersionInTheFeedOffersTheUpdate() => GameRun.Isolated(Outdated);
+
+		static void Outdated()
+		{
+			GameRun.Start();
+			// The tests' namespace hides the game's Game class: its scene instance is given a build that reads the feed.
+			Component game = Player.Blanks.SceneComponents[typeof(GameState).Assembly.GetType("Game")];
+			Player.Scene.Field(game, "build", System.Enum.Parse(Player.Scene.ShippedBuild.GetType(), "Standalone"));
+			GameRun.RunUntil(() => GameStateManager.IsGameStateActive<MainMenuGameState>());
+			EngineLoop.Run(1);
+
+			Assert.True(Object.FindObjectOfType<MainMenuUIHolder>().UpdateAvailableButton.gameObject.activeSelf);
+			Assert.EndsWith(" (outdated)", Object.FindObjectOfType<VersionTextUpdater>().GetComponent<LabelViewControl>().Text);
+			GameRun.Click<UpdateButton>("updateAvailableButton");
+			Assert.True(EngineLoop.QuitRequested);
+		}
+
+		[Fact]
 		public void ExitFromTheMainMenuQuits() => GameRun.Isolated(Exit);
 
 		static void Exit()

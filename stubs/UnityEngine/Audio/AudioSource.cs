@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AudioSource: playback settings held, and a playing state that runs for the clip's
-// length in game time; no sound is made.
+// length in game time, and the clips played once; no sound is made.
 namespace UnityEngine
 {
 	/// <summary>
@@ -58,8 +58,11 @@ namespace UnityEngine
 			startOffset = 0f;
 		}
 
-		/// <summary>Plays a clip once over whatever is playing; nothing is held.</summary>
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
+		/// <summary>The clips played once, in order.</summary>
+		public readonly System.Collections.Generic.List<AudioClip> oneShots = new System.Collections.Generic.List<AudioClip>();
+
+		/// <summary>Plays a clip once over whatever is playing; only the clip is kept, in oneShots.</summary>
+		public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add(clip); }
 
 		public void PlayOneShot(AudioClip clip) { }
 	}

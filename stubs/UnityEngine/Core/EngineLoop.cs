@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop: runs frames (Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, end of frame, destroys).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -9,7 +10,8 @@ namespace UnityEngine
 	/// Start for scripts not yet started; FixedUpdate as many times as the fixed clock is behind; Update; resume
 	/// coroutines waiting on a frame, on time or on another coroutine; due Invoke timers; LateUpdate; resume
 	/// coroutines waiting for the end of the frame; destroy what Destroy marked. After Application.Quit the loop
-	/// sends OnApplicationQuit, saves PlayerPrefs and runs no more frames.
+	/// sends OnApplicationQuit, saves PlayerPrefs and runs no more frames. Scripts get each message in the project's
+	/// script order (ScriptOrder), in creation order where it does not rank them.
 	/// </summary>
 	public static class EngineLoop
 	{
@@ -22,7 +24,11 @@ namespace UnityEngine
 		/// <summary>Frames run since the start or the last Reset.</summary>
 		public static int FrameCount { get { return Time.frameCount; } }
 
+		/// <summary>The project's script execution order: a listed script type runs before (negative) or after (positive) the unlisted ones, at 0.</summary>
+		public static readonly Dictionary<Type, int> ScriptOrder = new Dictionary<Type, int>();
+
 		static bool shutDown;
+		static MonoBehaviour[] orderedFrom, ordered;
 		const int MaxFixedStepsPerFrame = 10;
 
 		/// <summary>Runs one frame (nothing once the application has quit).</summary>
@@ -82,7 +88,7 @@ namespace UnityEngine
 			if (shutDown)
 				return;
 			shutDown = true;
-			foreach (MonoBehaviour b in SceneRegistry.AllBehaviours())
+			foreach (MonoBehaviour b in InScriptOrder())
 				if (!b.isDestroyed && b.awoken)
 					MessageDispatcher.Send(b, "OnApplicationQuit");
 			try
@@ -121,7 +127,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 10; pass++)
 			{
 				bool any = false;
-				foreach (MonoBehaviour b in SceneRegistry.AllBehaviours())
+				foreach (MonoBehaviour b in InScriptOrder())
 				{
 					if (b.started || !b.enableSent || b.isDestroyed)
 						continue;
@@ -134,9 +140,21 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The live scripts in script order (a stable sort of the creation order), kept until the scripts change.</summary>
+		static MonoBehaviour[] InScriptOrder()
+		{
+			MonoBehaviour[] all = SceneRegistry.AllBehaviours();
+			if (all != orderedFrom)
+			{
+				orderedFrom = all;
+				ordered = all.OrderBy(b => ScriptOrder.TryGetValue(b.GetType(), out int order) ? order : 0).ToArray();
+			}
+			return ordered;
+		}
+
 		static void ForEachRunning(Func<MonoBehaviour, Action> pick)
 		{
-			foreach (MonoBehaviour b in SceneRegistry.AllBehaviours())
+			foreach (MonoBehaviour b in InScriptOrder())
 			{
 				if (!b.started || !b.enableSent || b.isDestroyed)
 					continue;
