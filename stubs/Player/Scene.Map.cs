@@ -1,6 +1,6 @@
 // Stand-in for the mission map's part of the first scene and of its prefabs: the game and world cameras' poses, the
 // virtual screen's quad with the cameras' mouse position providers, the origin tag, the network's height, the hacking view's exit button,
-// the ghost prefab's visibility checks, the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base and the hull's base quad,
+// the visibility checks of the ghost, door, artifact, power controller and sentinel prefabs, the chatter box's audio source, the door prefab's hatches, the sentinel's turret and base with their interface objects and the hull's base quad,
 // all blank art.
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace Player
 	{
 		/// <summary>
 		/// The game, interface and world cameras each read the mouse through a screen handler on the virtual screen's
-		/// collider; a door's two hatches carry the hatch interface objects the door fades and measures; a sentinel's turret and base have their meshes; the location's hull starts from a quad.
+		/// collider; a door's two hatches carry the hatch interface objects the door fades and measures; a sentinel's turret and base have their meshes and interface objects; the location's hull starts from a quad.
 		/// </summary>
 		static partial void ConfigureMap()
 		{
@@ -42,14 +42,20 @@ namespace Player
 			});
 			// An enemy's skin shows its morphology, one texture each for TYPE_A to TYPE_D.
 			Blanks.ArrayLengths["EnemyAgentUserInterfaceObject.enemyTypeTextures"] = 4;
-			// A ghost's interface object checks its entity's visibility, which brings the first sighting by the crew.
-			Chain(typeof(GhostAgentUserInterfaceObject), c => Field(c, "enableVisibilityUpdates", true));
+			// The interface objects of a ghost and of what the crew can tag check their entity's visibility, which brings the
+			// first sighting by the crew, and with it the tag.
+			foreach (Type type in new[] { typeof(GhostAgentUserInterfaceObject), typeof(DoorUserInterfaceObject), typeof(ArtifactUserInterfaceObject), typeof(PowerControllerUserInterfaceObject), typeof(SentinelUserInterfaceObject) })
+				Chain(type, c => Field(c, "enableVisibilityUpdates", true));
 			// The chatter box speaks each line through its own audio source.
 			Blanks.Companions[typeof(ChatterboxWorldControl)] = go => Once<AudioSource>(go);
 			Chain(typeof(SentinelUserInterfaceObject), c =>
 			{
 				foreach (string part in new[] { "sentinelTurret", "sentinelBase" })
+				{
 					Once<MeshFilter>((GameObject)Get(c, part));
+					// Each part fades in at the first sighting.
+					Once<GenericUserInterfaceObject>((GameObject)Get(c, part));
+				}
 			});
 			// The hull is built from copies of a quad whose first four corners are moved.
 			Chain(typeof(LocationUserInterfaceObject), c =>

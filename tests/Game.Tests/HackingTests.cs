@@ -44,16 +44,17 @@ namespace Game.Tests
 				.OrderBy(a => Vector3.Distance(a.transform.position, hacker.transform.position)).First();
 			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(console.transform.position), false).First();
 			hacker.transform.position = Location.ModelToWorldPosition(spot);
-			EngineLoop.Run(5);
+			// Once seen, the console shows its tag.
+			GameObject tagged = console.gameObject;
+			GameRun.RunUntil(() => TagOf(tagged) != null, 5);
 			return hacker;
 		}
 
-		/// <summary>The console's tag option orders the hack; the hacker works the console and the hacking view opens.</summary>
+		/// <summary>The console's tag orders the hack; the hacker works the console and the hacking view opens.</summary>
 		static void EnterHacking(DeadnautAgentGameEntity hacker, ArtifactGameEntity console)
 		{
-			var interactable = (IGameEntityInteractable)console;
-			Assert.StartsWith("Hack", interactable.UpdateInteractionText());
-			interactable.ProcessInteractionOption(interactable.UpdateInteractionText());
+			Assert.StartsWith("Hack", TagOf(console.gameObject).Text);
+			MapTests.Click(TagOf(console.gameObject));
 			Assert.Contains(hacker.Activities, a => a is InitiateHackActivity);
 			GameRun.RunUntil(() => Hacking, 20);
 			Assert.Same(console, MapHackingGameState.HackSource);
@@ -114,7 +115,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The tag the interface shows on an object.</summary>
-		static TagViewControl TagOf(GameObject go)
+		internal static TagViewControl TagOf(GameObject go)
 		{
 			var tags = (IDictionary)typeof(TagViewControl).GetField("currentTaggedGameObjects", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			return (TagViewControl)tags[go];
@@ -217,8 +218,7 @@ namespace Game.Tests
 			MapTests.Press(KeyCode.Alpha2);
 			DeadnautAgentGameEntity other = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Single();
 			Assert.Null(other.GetActiveItemUsedForAction(ActionManager.ACTIONS.HACK));
-			var interactable = (IGameEntityInteractable)console;
-			interactable.ProcessInteractionOption(interactable.UpdateInteractionText());
+			MapTests.Click(TagOf(console.gameObject));
 			Assert.DoesNotContain(other.Activities, a => a is InitiateHackActivity || a is MoveActivity);
 			MapTests.Press(KeyCode.Alpha1);
 			EnterHacking(hacker, console);

@@ -69,6 +69,13 @@ namespace Game.Tests
 				.Invoke(room.GetComponent<PartitionUserInterfaceObject>(), new object[] { state });
 		}
 
+		/// <summary>A left click on a tag, as the tag receives it; returns the option tags it opens.</summary>
+		internal static List<TagViewControl> Click(TagViewControl tag)
+		{
+			tag.OnViewControlMouseButtonDown(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
+			return ((List<TagViewControl>)Player.Scene.Get(tag, "childTags"))?.ToList();
+		}
+
 		[Fact]
 		public void DeploymentPreparesTheMissionMap() => GameRun.Isolated(Prepare);
 
@@ -136,33 +143,23 @@ namespace Game.Tests
 			Press(KeyCode.BackQuote);
 			Assert.Equal(5, UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Count);
 
-			var closed = EntityManager.GetEntitiesOfType<DoorGameEntity>()
-				.Where(d => d.DoorState == DoorGameEntity.DoorStates.Closed && !d.IsDisabled)
-				.OrderBy(d => Vector3.Distance(d.transform.position, Crew[0].transform.position)).ToList();
+			// A door of the start room, sealed shut, with a crew member beside it: once seen, its tag offers to unlock it.
+			DoorGameEntity door = EntityManager.GetEntitiesOfType<DoorGameEntity>().First(d => !d.IsDisabled && d.ConnectedPartitions.Contains(Location.StartingPartition));
+			door.SealDoor();
+			Crew[0].transform.position = Location.ModelToWorldPosition(Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(door.transform.position), false)
+				.OrderBy(p => Vector3.Distance(Location.ModelToWorldPosition(p), Crew[0].transform.position)).First());
+			GameRun.RunUntil(() => HackingTests.TagOf(door.gameObject)?.Text == "UNLOCK", 5);
+			TagViewControl tag = HackingTests.TagOf(door.gameObject);
 
-			// Below the audio signal threshold no door order is obeyed.
+			// Below the audio signal threshold the order clicked on the tag is not obeyed; at the threshold it is.
 			GlitchManager.SetSignalOverride(GlitchManager.IgnoreOrdersSignalThreshold - 0.01f);
-			foreach (DoorGameEntity candidate in closed)
-				((IGameEntityInteractable)candidate).ProcessInteractionOption("OPEN");
+			Click(tag);
 			Assert.DoesNotContain(Crew, c => c.Activities.Any(a => a is OpenDoorActivity || a is MoveActivity));
-
-			// At the threshold the nearest closed door the squad can reach takes the order through its tag's option.
 			GlitchManager.SetSignalOverride(GlitchManager.IgnoreOrdersSignalThreshold);
-			DoorGameEntity door = null;
-			foreach (DoorGameEntity candidate in closed)
-			{
-				((IGameEntityInteractable)candidate).ProcessInteractionOption("OPEN");
-				if (Crew.Any(c => c.Activities.Any(a => a is OpenDoorActivity)))
-				{
-					door = candidate;
-					break;
-				}
-			}
-			Assert.NotNull(door);
+			Click(tag);
+			Assert.Contains(Crew, c => c.Activities.Any(a => a is OpenDoorActivity));
 
-			// A locked (sealed) door is unlocked by a countdown in game time before it opens.
-			if (!door.IsLocked)
-				door.SealDoor();
+			// The sealed door is unlocked by a countdown in game time before it opens.
 			Assert.Equal(DoorGameEntity.DoorStates.Closed, door.DoorState);
 			float last = float.MaxValue;
 			bool counted = false;
@@ -179,9 +176,10 @@ namespace Game.Tests
 			Assert.True(counted, "no unlock countdown");
 			Assert.False(door.IsLocked);
 
-			// The open door closes on the next order.
+			// The open door's tag offers to close it, and closes it on a click.
 			GlitchManager.SetSignalOverride();
-			((IGameEntityInteractable)door).ProcessInteractionOption("CLOSE");
+			GameRun.RunUntil(() => tag.Text == "CLOSE", 5);
+			Click(tag);
 			Assert.Contains(Crew, c => c.Activities.Any(a => a is CloseDoorActivity));
 			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Closed, 60);
 			GameRun.AssertNoErrors();
@@ -199,17 +197,18 @@ namespace Game.Tests
 					grid[x, y] = !(x == 2 && y < 4);
 			var finder = new PathFinder { CollisionGrid = grid };
 			List<Point> path = finder.CreatePath(new Point(0, 0), new Point(4, 0), false).ToList();
+			// From the start the shortest way round, cutting no corner: four steps to the open row, two along it, four to the end.
+			Assert.Equal(new Point(0, 0), path.First());
 			Assert.Equal(new Point(4, 0), path.Last());
+			Assert.Equal(11, path.Count);
 			Assert.DoesNotContain(path, p => !grid[p.X, p.Y]);
 			Assert.Contains(new Point(2, 4), path);
 			for (int i = 1; i < path.Count; i++)
 				Assert.True(Math.Abs(path[i].X - path[i - 1].X) <= 1 && Math.Abs(path[i].Y - path[i - 1].Y) <= 1, "path jumps");
 
-			// A cell blocked for this search only (another agent standing there) is also avoided.
+			// A cell blocked for this search only (another agent standing in the gap) leaves no way through.
 			var taken = new HashSet<Point> { new Point(2, 4) };
-			var blocked = finder.CreatePath(new Point(0, 0), new Point(4, 0), false, taken);
-			if (blocked != null)
-				Assert.DoesNotContain(new Point(2, 4), blocked);
+			Assert.Empty(finder.CreatePath(new Point(0, 0), new Point(4, 0), false, taken));
 		}
 
 		[Fact]
@@ -262,11 +261,10 @@ namespace Game.Tests
 				.OrderBy(a => Vector3.Distance(a.transform.position, searcher.transform.position)).First();
 			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(artifact.transform.position), false).First();
 			searcher.transform.position = Location.ModelToWorldPosition(spot);
-			EngineLoop.Run(5);
 
-			// The order goes through the artifact's tag option.
-			var interactable = (IGameEntityInteractable)artifact;
-			interactable.ProcessInteractionOption(interactable.UpdateInteractionText());
+			// Once seen, the artifact shows its tag, and the order is clicked on it.
+			GameRun.RunUntil(() => HackingTests.TagOf(artifact.gameObject) != null, 5);
+			Click(HackingTests.TagOf(artifact.gameObject));
 			Assert.Contains(searcher.Activities, a => a is InvestigateClueActivity);
 			Assert.False((bool)Player.Scene.Get(artifact, "investigated"));
 
@@ -298,19 +296,18 @@ namespace Game.Tests
 				enemy.Delete();
 			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(controller.transform.position), false).First();
 			engineer.transform.position = Location.ModelToWorldPosition(spot);
-			EngineLoop.Run(5);
-			var interactable = (IGameEntityInteractable)controller;
-			string[] options = interactable.ProcessInteractionOption("power");
-			Assert.NotNull(options);
-			string choice = options.Contains("increase") ? "increase" : "decrease";
-			Assert.Contains(choice, options);
+			GameRun.RunUntil(() => HackingTests.TagOf(controller.gameObject) != null, 5);
+			List<TagViewControl> options = Click(HackingTests.TagOf(controller.gameObject));
+			TagViewControl choice = options.Find(o => o.Text == "increase") ?? options.Find(o => o.Text == "decrease");
+			Assert.NotNull(choice);
 
-			// The order walks there and changes the power in the room's core, up or down by the choice.
+			// The option clicked walks there and changes the power in the room's core, up or down by the choice.
 			PartitionGameEntity room = Location.GetPartitionForWorldPosition(controller.transform.position);
 			int before = Location.GetPowerInCore(room);
-			interactable.ProcessInteractionOption(choice);
+			bool increase = choice.Text == "increase";
+			Click(choice);
 			GameRun.RunUntil(() => Location.GetPowerInCore(room) != before, 60);
-			Assert.Equal(choice == "increase", Location.GetPowerInCore(room) > before);
+			Assert.Equal(increase, Location.GetPowerInCore(room) > before);
 			GameRun.AssertNoErrors();
 		}
 	}
