@@ -111,7 +111,8 @@ public static partial class LocationBuilder
                 }
             }
 
-            // Write orphaned nodes into active core where possible
+            // Write orphaned nodes into active core where possible; passes repeat, as an orphan may reach a core only through another orphan
+            for (int pass = 0; pass < allPartitions.Count; pass++)
             foreach (var orphanedNode in allPartitions.Where(p => !powered.Contains(p) && !p.InAccessible))
             {
                 var poweredConnector = orphanedNode.connections.Where(c => powered.Contains(c)).FirstOrDefault();
@@ -131,6 +132,7 @@ public static partial class LocationBuilder
                 var adjacentCore = powerMap.Where(kvp => kvp.Value.Contains(poweredConnector)).First().Key;
 
                 powerMap[adjacentCore].Add(orphanedNode);
+                powered.Add(orphanedNode);
                 continue;
             }
 

@@ -10,27 +10,11 @@ namespace Game.Tests
 	/// kills an enemy; the rules of hits, damage modifiers, critical effects and the combat stats.</summary>
 	public class CombatTests
 	{
-		/// <summary>
-		/// A new campaign of the diseased kind (its shambling melee enemies; the random campaign plays the one kind not
-		/// yet unlocked), deployed to its first derelict as MapTests.Deploy does, with the map help dismissed.
-		/// </summary>
+		/// <summary>A new campaign of the diseased kind (its shambling melee enemies), deployed to its first derelict, with the
+		/// map help dismissed.</summary>
 		static void Deploy()
 		{
-			CampaignTests.OpenSetUp();
-			foreach (var kind in new[] { DebugManager.CampaignConfigs.HORROR, DebugManager.CampaignConfigs.SPECTRE, DebugManager.CampaignConfigs.PORTAL, DebugManager.CampaignConfigs.ENHANCED })
-				CampaignConfigurationUI.UnlockCampaign(kind, DomainGameEntity.DifficultyModes.Normal);
-			CampaignTests.StartConfigured();
-			if (GameStateManager.IsGameStateActive<PopupGameState>())
-			{
-				GameRun.RunUntil(() => !TransitionManager.IsTransitionRunning("blursat"));
-				EngineLoop.Run(20);
-				MapTests.Press(KeyCode.Backspace);
-			}
-			GameRun.RunUntil(() => TransitionManager.AtDestination && !TransitionManager.AreTransitionsRunning, 120);
-			GameRun.Click<DeployDeadnautsButton>("DeployDeadnautsButton");
-			for (int i = 0; i < 3000 && TransitionManager.DoingDeployment; i++)
-				EngineLoop.RunFrame();
-			GameRun.AssertNoErrors();
+			MapTests.Deploy(configure: () => CampaignConfigurationUI.SetCampaign(DebugManager.CampaignConfigs.DISEASED));
 			MapTests.DismissHelp();
 			Assert.Equal(AgentTemplate.AgentVariants.DISEASED, Enemies.First().GetGameModel<AgentGameModel>().template.baseVariantType);
 		}
@@ -71,7 +55,7 @@ namespace Game.Tests
 			for (int frame = 0; frame < seconds / EngineLoop.FrameStep && !condition(); frame++)
 				EngineLoop.RunFrame();
 			Assert.True(condition(), "not reached in " + seconds + " s of game time; enemy " + enemy.ModelPosition + " health " + enemy.Health + " doing "
-				+ string.Join(",", enemy.Activities.Select(a => a.GetType().Name)) + " sees " + string.Join(",", enemy.GetGameEntitiesVisibleTo().Select(e => e.GetType().Name))
+				+ string.Join(",", enemy.Activities.Select(a => a.GetType().Name)) + " sees " + string.Join(",", enemy.GetVisibleGameEntities().Select(e => e.GetType().Name))
 				+ "; crew " + string.Join(",", Crew.Select(c => c.ModelPosition + ":" + c.Health + ":" + string.Join("/", c.Activities.Select(a => a.GetType().Name)))) + "; records " + Combat.Encounter.Log.Records.Count);
 		}
 
@@ -93,21 +77,33 @@ namespace Game.Tests
 		{
 			Deploy();
 			// The squad holds its fire; an enemy comes into the start room out of reach of its claws.
-			// It comes in sight of the crew member it can make out best (the least stealthy).
+			// It comes in sight of a crew member whose stealth mutations have cut to 10 at most (a squad all of stealth experts
+			// it would not make out for minutes; an expert's skill, shown capped at 100, takes a few cuts).
 			SquadReaction(0);
-			var thresholds = Enemies.First().GetDetectionThreshold();
-			EnemyAgentGameEntity enemy = BringEnemy(3, Crew.OrderByDescending(c => AgentGameEntity.GetDetectionRate(thresholds, c)).First());
+			DeadnautAgentGameEntity loud = Crew[0];
+			AgentGameModel model = loud.GetGameModel<AgentGameModel>();
+			BackstorySkill stealth = model.SkillBonuses.Keys.First(k => k.label == Skills.STEALTH);
+			while (model.SkillBonuses[stealth] > 10)
+			{
+				model.ApplySkillMutation(stealth, 0.1f);
+				model.InvalidateSkillBonusCache();
+			}
+			loud.FlushBonusCache();
+			EnemyAgentGameEntity enemy = BringEnemy(3, loud);
 			float crewHealth = Crew.Sum(c => c.Health);
 			var seen = new HashSet<string>();
+			bool sighted = false;
 			Func<Combat.Encounter.Log.Record, bool> blow = r => r.AttackerAsAgent == enemy && r.TargetAsAgent is DeadnautAgentGameEntity;
 
-			// It notices the crew by sight, closes in if it must (walking or leaping) and strikes.
+			// It notices the crew by sight (whether or not they have made it out yet), closes in if it must (walking or
+			// leaping) and strikes.
 			Until(() =>
 			{
 				seen.UnionWith(enemy.Activities.Select(a => a.GetType().Name));
+				sighted |= enemy.GetVisibleGameEntities().Any(e => e is DeadnautAgentGameEntity);
 				return Combat.Encounter.Log.Records.Any(blow);
 			}, 30, enemy);
-			Assert.Contains(enemy.GetGameEntitiesVisibleTo(), e => e is DeadnautAgentGameEntity);
+			Assert.True(sighted);
 			Assert.Contains("AttackActivity", seen);
 			var victim = (DeadnautAgentGameEntity)Combat.Encounter.Log.Records.First(blow).TargetAsAgent;
 			Assert.True(Crew.Sum(c => c.Health) < crewHealth);
@@ -127,8 +123,10 @@ namespace Game.Tests
 		static void CrewKill()
 		{
 			Deploy();
-			// A wounded enemy in the start room, a few cells from the squad, which fires on sight.
+			// A wounded enemy in the start room, a few cells from the squad, which fires on sight; it stays off its patrol,
+			// which could take it out of sight before the squad makes it out.
 			EnemyAgentGameEntity enemy = BringEnemy(3, Crew[0]);
+			enemy.Activities.RemoveAllActivitiesOfType<PatrolActivity>();
 			((Combat.ICombatTarget)enemy).TakeDamage(enemy.Health * 0.9f);
 			Func<List<Combat.Encounter.Log.Record>> hits = () => Combat.Encounter.Log.Records.Where(r => r.TargetAsAgent == enemy).ToList();
 			int landed = 0;
@@ -148,8 +146,8 @@ namespace Game.Tests
 			if (shot)
 				Assert.Equal(1, Stat(killer, StatTracker.Stats.ENEMIES_KILLED));
 			Assert.Equal(shot ? 1 : 0, Crew.Sum(c => Stat(c, StatTracker.Stats.ENEMIES_KILLED)));
-			// The squad has all the damage its shots did.
-			Near(hits().Where(r => r.AttackerAsAgent is DeadnautAgentGameEntity).Sum(r => r.Damage), Crew.Sum(c => Stat(c, StatTracker.Stats.DAMAGE_ON_ENEMY)));
+			// The squad has all the damage its shots did (on it, or on a turret or another alien they fired on meanwhile).
+			Near(Combat.Encounter.Log.Records.Where(r => r.AttackerAsAgent is DeadnautAgentGameEntity).Sum(r => r.Damage), Crew.Sum(c => Stat(c, StatTracker.Stats.DAMAGE_ON_ENEMY)));
 			GameRun.AssertNoErrors();
 		}
 

@@ -22,7 +22,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// Deploys with the first card's crew member carrying the base hack tool as primary (equipped on the ship's bench),
-		/// selects that crew member with key 1 and stands them beside the nearest console on the network.
+		/// selects that crew member with key 1 and stands them beside the nearest console on the network. The aliens
+		/// aboard are cleared: the map may put some where they would kill the hacker mid-hack.
 		/// </summary>
 		static DeadnautAgentGameEntity DeployHacker(out ArtifactGameEntity console)
 		{
@@ -42,6 +43,8 @@ namespace Game.Tests
 			console = EntityManager.GetEntitiesOfType<ArtifactGameEntity>()
 				.Where(a => a.GetGameModel<ArtifactGameModel>()?.name == "Console" && ((IGameEntityInteractable)a).IsInteractable && NodeOf(a.OccupiedPartition) != null)
 				.OrderBy(a => Vector3.Distance(a.transform.position, hacker.transform.position)).First();
+			foreach (EnemyAgentGameEntity enemy in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().ToList())
+				enemy.Delete();
 			Point spot = Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(console.transform.position), false).First();
 			hacker.transform.position = Location.ModelToWorldPosition(spot);
 			// Once seen, the console shows its tag.

@@ -108,20 +108,28 @@ namespace Game.Tests
 		static void Teleport()
 		{
 			Deploy(DebugManager.CampaignConfigs.PORTAL);
-			// The portal nearest the start room; the rooms around it are explored and free of enemies.
+			// The portal nearest the start room; the rooms around it, its own among them (any of them may be the landing
+			// room), are explored and cleared of enemies.
 			PortalGameEntity portal = EntityManager.GetEntitiesOfType<PortalGameEntity>()
 				.OrderBy(p => Vector3.Distance(p.transform.position, Location.StartingPartition.transform.position)).First();
-			PartitionGameEntity portalRoom = Location.GetPartitionForWorldPosition(portal.transform.position);
-			var enemyRooms = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Select(e => e.OccupiedPartition).ToList();
-			var near = Location.Partitions.Values.Where(p => p != portalRoom && !p.IsCorridor && p.IsAccessible && !enemyRooms.Contains(p)
+			var near = Location.Partitions.Values.Where(p => !p.IsCorridor && p.IsAccessible
 				&& Vector3.Distance(p.transform.position, portal.transform.position) <= 8f).ToList();
 			foreach (PartitionGameEntity room in near)
 				room.SetExplorationState(PartitionGameEntity.ExplorationStates.Explored);
+			foreach (EnemyAgentGameEntity enemy in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Where(e => near.Contains(e.OccupiedPartition)).ToList())
+				enemy.Delete();
 
-			// A crew member steps on it; within moments they stand in another explored room.
+			// A crew member steps on it; within moments they leap from it in one frame (no walk) and stand in an explored room.
 			DeadnautAgentGameEntity traveller = Crew[0];
 			traveller.transform.position = portal.transform.position;
-			GameRun.RunUntil(() => Vector3.Distance(traveller.transform.position, portal.transform.position) > 0.5f, 30);
+			Vector3 was = traveller.transform.position;
+			bool leapt = false;
+			GameRun.RunUntil(() =>
+			{
+				leapt |= Vector3.Distance(traveller.transform.position, was) > 0.5f;
+				was = traveller.transform.position;
+				return leapt;
+			}, 30);
 			EngineLoop.Run(15);
 			PartitionGameEntity landed = traveller.OccupiedPartition;
 			Assert.Contains(landed, near);

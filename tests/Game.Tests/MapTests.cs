@@ -212,6 +212,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void EveryReachableCorridorJoinsAPowerCore()
+		{
+			// A room, then a run of four corridors; the far two lie beyond the room's reach and come first in the layout.
+			var location = new LocationGameModel();
+			var room = new PartitionGameModel { partitionForm = new PartitionForm() };
+			var corridors = Enumerable.Range(0, 4).Select(i => new PartitionGameModel { partitionForm = new PartitionForm { IsJoiningPartition = true } }).ToList();
+			var chain = new[] { room }.Concat(corridors).ToList();
+			for (int i = 1; i < chain.Count; i++)
+			{
+				chain[i].connections.Add(chain[i - 1]);
+				chain[i - 1].connections.Add(chain[i]);
+			}
+			foreach (var partition in new[] { corridors[3], corridors[2], room, corridors[0], corridors[1] })
+				location.Partitions.Add(partition);
+
+			var grid = LocationBuilder.GraphGenerator.BuildPowerGrid(location);
+			Assert.All(chain, p => Assert.Contains(grid, core => core.Value.Contains(p)));
+		}
+
+		[Fact]
 		public void HullDamageSoundsTheAlarmAtTwentyAndDestroysTheShipAtTen() => GameRun.Isolated(Hull);
 
 		static void Hull()
@@ -283,7 +303,8 @@ namespace Game.Tests
 
 		static void Power()
 		{
-			Deploy();
+			// Not the diseased campaign, whose controllers are all down and offer only a repair.
+			Deploy(configure: () => CampaignConfigurationUI.SetCampaign(DebugManager.CampaignConfigs.PORTAL));
 			DismissHelp();
 			Press(KeyCode.Alpha1);
 			DeadnautAgentGameEntity engineer = UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Single();
