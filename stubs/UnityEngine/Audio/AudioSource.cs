@@ -64,6 +64,6 @@ namespace UnityEngine
 		/// <summary>Plays a clip once over whatever is playing; only the clip is kept, in oneShots.</summary>
 		public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add(clip); }
 
-		public void PlayOneShot(AudioClip clip) { }
+		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 	}
 }
