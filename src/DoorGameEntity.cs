@@ -746,7 +746,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
             if (hacking == false)
             {
                 MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(agentClosestPoint));
-                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 0);
 
                 OpenDoorActivity openDoorActivity = new OpenDoorActivity(this);
                 // The move is queued first and the door activity second, both replacing existing
@@ -769,7 +769,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
                     return null;
                 }
                 MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(agentClosestPoint));
-                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+                agent.Activities.Add(moveActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 0);
 
                 CloseDoorActivity closeDoorActivity = new CloseDoorActivity(this);
                 agent.Activities.Add(closeDoorActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);

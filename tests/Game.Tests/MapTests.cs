@@ -143,11 +143,10 @@ namespace Game.Tests
 			Press(KeyCode.BackQuote);
 			Assert.Equal(5, UserInterfaceManager.GetSelectedGameEntities<DeadnautAgentGameEntity>().Count);
 
-			// A door of the start room, sealed shut, with a crew member beside it: once seen, its tag offers to unlock it.
+			// A door of the start room, sealed shut, with the crew at least two cells from it: once seen, its tag offers to unlock it.
 			DoorGameEntity door = EntityManager.GetEntitiesOfType<DoorGameEntity>().First(d => !d.IsDisabled && d.ConnectedPartitions.Contains(Location.StartingPartition));
 			door.SealDoor();
-			Crew[0].transform.position = Location.ModelToWorldPosition(Location.GetAccessiblePointsAroundPoint(Location.WorldToModelPosition(door.transform.position), false)
-				.OrderBy(p => Vector3.Distance(Location.ModelToWorldPosition(p), Crew[0].transform.position)).First());
+			StepAwayFrom(door);
 			GameRun.RunUntil(() => HackingTests.TagOf(door.gameObject)?.Text == "UNLOCK", 5);
 			TagViewControl tag = HackingTests.TagOf(door.gameObject);
 
@@ -157,9 +156,9 @@ namespace Game.Tests
 			Assert.DoesNotContain(Crew, c => c.Activities.Any(a => a is OpenDoorActivity || a is MoveActivity));
 			GlitchManager.SetSignalOverride(GlitchManager.IgnoreOrdersSignalThreshold);
 			Click(tag);
-			Assert.Contains(Crew, c => c.Activities.Any(a => a is OpenDoorActivity));
+			DeadnautAgentGameEntity opener = Crew.Single(c => c.Activities.Any(a => a is OpenDoorActivity));
 
-			// The sealed door is unlocked by a countdown in game time before it opens.
+			// The opener walks to the door; the sealed door is unlocked there by a countdown in game time before it opens.
 			Assert.Equal(DoorGameEntity.DoorStates.Closed, door.DoorState);
 			float last = float.MaxValue;
 			bool counted = false;
@@ -167,6 +166,7 @@ namespace Game.Tests
 			{
 				if (door.IsBeingManuallyHacked)
 				{
+					Assert.True(Beside(opener, door), "unlocking from " + opener.ModelPosition);
 					Assert.True(door.UnlockTime <= last);
 					counted |= door.UnlockTime < last && last != float.MaxValue;
 					last = door.UnlockTime;
@@ -176,13 +176,49 @@ namespace Game.Tests
 			Assert.True(counted, "no unlock countdown");
 			Assert.False(door.IsLocked);
 
-			// The open door's tag offers to close it, and closes it on a click.
+			// The open door's tag offers to close it; clicked with the crew away from it, the closer walks back before it swings.
 			GlitchManager.SetSignalOverride();
+			StepAwayFrom(door);
 			GameRun.RunUntil(() => tag.Text == "CLOSE", 5);
 			Click(tag);
-			Assert.Contains(Crew, c => c.Activities.Any(a => a is CloseDoorActivity));
-			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Closed, 60);
+			DeadnautAgentGameEntity closer = Crew.Single(c => c.Activities.Any(a => a is CloseDoorActivity));
+			GameRun.RunUntil(() =>
+			{
+				bool swinging = door.GetUserInterfaceObject<DoorUserInterfaceObject>().IsAnimating || door.DoorState == DoorGameEntity.DoorStates.Closed;
+				Assert.True(!swinging || Beside(closer, door), "closing from " + closer.ModelPosition);
+				return door.DoorState == DoorGameEntity.DoorStates.Closed;
+			}, 60);
 			GameRun.AssertNoErrors();
+		}
+
+		/// <summary>A crew member in a cell next to the door's.</summary>
+		static bool Beside(DeadnautAgentGameEntity crew, DoorGameEntity door)
+		{
+			Point at = Location.WorldToModelPosition(door.transform.position);
+			return Math.Max(Math.Abs(crew.ModelPosition.X - at.X), Math.Abs(crew.ModelPosition.Y - at.Y)) <= 1;
+		}
+
+		/// <summary>Each crew member alone is ordered to a cell of the start room: the first two cells from the door, in sight
+		/// of its cell on that side, the others at least three cells away and apart; the test waits until everyone stands
+		/// there still and the door is seen, then selects the squad again.</summary>
+		static void StepAwayFrom(DoorGameEntity door)
+		{
+			Point at = Location.WorldToModelPosition(door.transform.position);
+			Point inside = Location.WorldToModelPosition(door.GetPointsVisibleFrom().Skip(1).First(v => Location.GetPartitionForWorldPosition(v) == Location.StartingPartition));
+			Func<Point, Point, int> cellsApart = (a, b) => Math.Max(Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
+			var cells = Location.GetAvailableCellsInPartition(Location.StartingPartition).ToList();
+			bool diagonal = false;
+			var targets = new List<Point> { cells.First(c => cellsApart(c, at) == 2 && Location.AreModelPointsVisible(c, inside, out diagonal) && !diagonal) };
+			foreach (Point cell in cells.Where(c => cellsApart(c, at) >= 3).OrderByDescending(c => cellsApart(c, at)))
+				if (targets.Count < 5 && targets.All(t => cellsApart(t, cell) >= 2))
+					targets.Add(cell);
+			for (int i = 0; i < 5; i++)
+			{
+				Press(KeyCode.Alpha1 + i);
+				RightClick(Location.StartingPartition, Location.ModelToWorldPosition(targets[i]));
+			}
+			GameRun.RunUntil(() => Crew.All(c => cellsApart(c.ModelPosition, at) >= 2 && !c.Activities.Any(a => a is MoveActivity)) && door.Visibility == GameEntity.GameEntityVisibilityStates.Visible, 30);
+			Press(KeyCode.BackQuote);
 		}
 
 		[Fact]
