@@ -87,9 +87,8 @@ public static class NumericUtilities
         if (collectionSize == 1)
             return items.First();
 
-        // The float Range has an inclusive max, so this index can equal collectionSize only if
-        // Random returns exactly the max.
-        int randomIndex = (int)UnityEngine.Random.Range(0f, collectionSize);
+        // The int Range excludes its max, so the index stays below collectionSize.
+        int randomIndex = UnityEngine.Random.Range(0, (int)collectionSize);
 
         return items.ElementAt(randomIndex);
     }
