@@ -112,11 +112,12 @@ namespace Player
 			if (partner != null)
 				Blanks.Add(prefab, partner);
 			else
-			{
 				// Without an interface object the entity cannot be reset for reuse, so it is not pooled.
 				Scene.Field(made, "noUserInterfaceObject", true);
+			// Nor is one with only GameEntity's default reset, which warns that it is not meant for reuse; but a fallen crew
+			// member's recycled body stays docked on their card, which a load otherwise takes for a free card.
+			if (partner == null || entity.GetMethod("ResetGameEntity").DeclaringType == typeof(GameEntity) && entity != typeof(DeadnautAgentGameEntity))
 				Scene.Field(made, "destroyOnRecycle", true);
-			}
 			return prefab;
 		}
 

@@ -172,20 +172,14 @@ namespace Game.Tests
 			GameRun.AssertNoErrors();
 		}
 
-		[Fact]
-		public void ARelicRaisesItsFallenEnemyUntilShotDown() => GameRun.Isolated(Relic);
-
-		static void Relic()
+		/// <summary>A relic with an enemy aboard: one of its enemies falls and within a minute stands again beside it.</summary>
+		static MysteriousArtifactGameEntity RaisesItsFallenEnemy()
 		{
-			Deploy(DebugManager.CampaignConfigs.SPECTRE);
 			var model = Location.GetGameModel<LocationGameModel>();
 			MysteriousArtifactGameEntity relic = EntityManager.GetEntitiesOfType<MysteriousArtifactGameEntity>()
 				.First(r => r.GetGameModel<ArtifactGameModel>().GetControlledEnemies().Any(e => model.Enemies.ContainsKey(e)));
-			var relicModel = relic.GetGameModel<ArtifactGameModel>();
 			Point relicAt = Location.WorldToModelPosition(relic.transform.position);
-
-			// One of its enemies falls; within a minute it stands again beside the relic.
-			EnemyAgentGameModel bound = relicModel.GetControlledEnemies().First(e => model.Enemies.ContainsKey(e));
+			EnemyAgentGameModel bound = relic.GetGameModel<ArtifactGameModel>().GetControlledEnemies().First(e => model.Enemies.ContainsKey(e));
 			((ICombatTarget)EntityManager.ModelToEntity<EnemyAgentGameEntity>(bound)).TakeDamage(10000f);
 			Assert.True(bound.IsDead);
 			Assert.False(model.Enemies.ContainsKey(bound));
@@ -194,6 +188,17 @@ namespace Game.Tests
 			Point at = model.Enemies[bound];
 			Assert.True(Math.Max(Math.Abs(relicAt.X - at.X), Math.Abs(relicAt.Y - at.Y)) == 1, at + " not beside " + relicAt);
 			Assert.NotNull(EntityManager.ModelToEntity<EnemyAgentGameEntity>(bound));
+			return relic;
+		}
+
+		[Fact]
+		public void ARelicRaisesItsFallenEnemyUntilShotDown() => GameRun.Isolated(Relic);
+
+		static void Relic()
+		{
+			Deploy(DebugManager.CampaignConfigs.SPECTRE);
+			MysteriousArtifactGameEntity relic = RaisesItsFallenEnemy();
+			var relicModel = relic.GetGameModel<ArtifactGameModel>();
 
 			// Shot down, the relic leaves the derelict and raises no one.
 			for (int i = 0; i < 50 && ((ICombatTarget)relic).IsValidTarget; i++)
@@ -202,6 +207,28 @@ namespace Game.Tests
 			Assert.DoesNotContain(relicModel, Location.GetMysteriousArtifactsAtPoints().Values);
 			Assert.DoesNotContain(relic, EntityManager.GetEntitiesOfType<MysteriousArtifactGameEntity>());
 			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
+		public void ARelicOfALaterMissionRaisesOnlyItsOwnEnemies() => GameRun.Isolated(RelicLater);
+
+		static void RelicLater()
+		{
+			// The relics' enemies fall in the first mission, which ends by extraction; the next mission is deployed to.
+			Deploy(DebugManager.CampaignConfigs.SPECTRE);
+			var first = Location.GetGameModel<LocationGameModel>();
+			var fallen = EntityManager.GetEntitiesOfType<MysteriousArtifactGameEntity>()
+				.SelectMany(r => r.GetGameModel<ArtifactGameModel>().GetControlledEnemies()).Where(e => first.Enemies.ContainsKey(e)).ToList();
+			Assert.NotEmpty(fallen);
+			foreach (var enemy in fallen)
+				((ICombatTarget)EntityManager.ModelToEntity<EnemyAgentGameEntity>(enemy)).TakeDamage(10000f);
+			MissionEndTests.ExtractFromMap();
+			MissionEndTests.ToMap();
+
+			// There a relic raises its own fallen enemy; the first mission's stay down.
+			RaisesItsFallenEnemy();
+			GameRun.AssertNoErrors();
+			Assert.All(fallen, e => Assert.True(e.IsDead));
 		}
 
 		[Fact]

@@ -370,7 +370,7 @@ namespace Game.Tests
 		/// Deploys the squad to the current mission's derelict, as the deploy button does; after a mission's end the button
 		/// first turns to the star map, where the mission's waypoint plots the course, then jumps, and skips the scan.
 		/// </summary>
-		static void ToMap()
+		internal static void ToMap()
 		{
 			DismissPopups();
 			if (TransitionManager.MissionCompleted)
@@ -402,7 +402,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Meets the goals and extracts the squad, until the ship's screen (or the game win) is back.</summary>
-		static void ExtractFromMap()
+		internal static void ExtractFromMap()
 		{
 			MeetGoals();
 			GameRun.Click<ExtractDeadnautsButton>("extractButton");
