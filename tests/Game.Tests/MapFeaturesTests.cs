@@ -253,7 +253,9 @@ namespace Game.Tests
 			EngineLoop.Run(30);
 			Assert.Null(ghost.Activities.GetPerformingActivity<FollowActivity>());
 
-			// A crew member comes upon it: from then on it follows them.
+			// A crew member comes upon it: from then on it follows them (the derelict's enemies gone, so none strikes them down).
+			foreach (EnemyAgentGameEntity enemy in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().ToList())
+				enemy.Delete();
 			DeadnautAgentGameEntity seer = Crew[0];
 			StandBeside(seer, Location.WorldToModelPosition(ghost.transform.position));
 			GameRun.RunUntil(() => ghost.Activities.GetPerformingActivity<FollowActivity>() != null, 20);
