@@ -42,7 +42,7 @@ namespace Game.Tests
 				return Location.AreWorldPointsVisible(Location.ModelToWorldPosition(c), d.transform.position, out blocked) && !blocked;
 			};
 			Point cell = Location.GetAvailableCellsInPartition(Location.StartingPartition).Where(c => !taken.Contains(c) && sight(c, toward))
-				.OrderBy(c => Math.Abs(Math.Max(Math.Abs(c.X - toward.ModelPosition.X), Math.Abs(c.Y - toward.ModelPosition.Y)) - cells))
+				.OrderBy(c => Math.Abs(MapTests.CellsApart(c, toward.ModelPosition) - cells))
 				.ThenByDescending(c => Crew.Count(d => sight(c, d))).First();
 			enemy.Activities.RemoveAllActivitiesOfType<MoveActivity>();
 			enemy.transform.position = Location.ModelToWorldPosition(cell);

@@ -159,7 +159,7 @@ namespace Game.Tests
 			Assert.Empty(model.Enemies);
 			GameRun.RunUntil(() => model.Enemies.Count > 0, 20);
 			Point at = model.Enemies.Values.Single();
-			Assert.True(spawners.Any(s => Math.Max(Math.Abs(s.X - at.X), Math.Abs(s.Y - at.Y)) == 1), at + " not beside " + string.Join(",", spawners));
+			Assert.True(spawners.Any(s => MapTests.CellsApart(s, at) == 1), at + " not beside " + string.Join(",", spawners));
 
 			// A portal shot down leaves the derelict and no longer spawns.
 			PortalGameEntity portal = EntityManager.GetEntitiesOfType<PortalGameEntity>().First();
@@ -186,7 +186,7 @@ namespace Game.Tests
 			Wait(() => model.Enemies.ContainsKey(bound), 62);
 			Assert.False(bound.IsDead);
 			Point at = model.Enemies[bound];
-			Assert.True(Math.Max(Math.Abs(relicAt.X - at.X), Math.Abs(relicAt.Y - at.Y)) == 1, at + " not beside " + relicAt);
+			Assert.True(MapTests.CellsApart(relicAt, at) == 1, at + " not beside " + relicAt);
 			Assert.NotNull(EntityManager.ModelToEntity<EnemyAgentGameEntity>(bound));
 			return relic;
 		}

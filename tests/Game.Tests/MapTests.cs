@@ -191,12 +191,11 @@ namespace Game.Tests
 			GameRun.AssertNoErrors();
 		}
 
+		/// <summary>How many cells apart two cells are, a diagonal step counting as one.</summary>
+		internal static int CellsApart(Point a, Point b) => Math.Max(Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
+
 		/// <summary>A crew member in a cell next to the door's.</summary>
-		static bool Beside(DeadnautAgentGameEntity crew, DoorGameEntity door)
-		{
-			Point at = Location.WorldToModelPosition(door.transform.position);
-			return Math.Max(Math.Abs(crew.ModelPosition.X - at.X), Math.Abs(crew.ModelPosition.Y - at.Y)) <= 1;
-		}
+		static bool Beside(DeadnautAgentGameEntity crew, DoorGameEntity door) => CellsApart(crew.ModelPosition, Location.WorldToModelPosition(door.transform.position)) <= 1;
 
 		/// <summary>Each crew member alone is ordered to a cell of the start room: the first two cells from the door, in sight
 		/// of its cell on that side, the others at least three cells away and apart; the test waits until everyone stands
@@ -205,19 +204,18 @@ namespace Game.Tests
 		{
 			Point at = Location.WorldToModelPosition(door.transform.position);
 			Point inside = Location.WorldToModelPosition(door.GetPointsVisibleFrom().Skip(1).First(v => Location.GetPartitionForWorldPosition(v) == Location.StartingPartition));
-			Func<Point, Point, int> cellsApart = (a, b) => Math.Max(Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
 			var cells = Location.GetAvailableCellsInPartition(Location.StartingPartition).ToList();
 			bool diagonal = false;
-			var targets = new List<Point> { cells.First(c => cellsApart(c, at) == 2 && Location.AreModelPointsVisible(c, inside, out diagonal) && !diagonal) };
-			foreach (Point cell in cells.Where(c => cellsApart(c, at) >= 3).OrderByDescending(c => cellsApart(c, at)))
-				if (targets.Count < 5 && targets.All(t => cellsApart(t, cell) >= 2))
+			var targets = new List<Point> { cells.First(c => CellsApart(c, at) == 2 && Location.AreModelPointsVisible(c, inside, out diagonal) && !diagonal) };
+			foreach (Point cell in cells.Where(c => CellsApart(c, at) >= 3).OrderByDescending(c => CellsApart(c, at)))
+				if (targets.Count < 5 && targets.All(t => CellsApart(t, cell) >= 2))
 					targets.Add(cell);
 			for (int i = 0; i < 5; i++)
 			{
 				Press(KeyCode.Alpha1 + i);
 				RightClick(Location.StartingPartition, Location.ModelToWorldPosition(targets[i]));
 			}
-			GameRun.RunUntil(() => Crew.All(c => cellsApart(c.ModelPosition, at) >= 2 && !c.Activities.Any(a => a is MoveActivity)) && door.Visibility == GameEntity.GameEntityVisibilityStates.Visible, 30);
+			GameRun.RunUntil(() => Crew.All(c => CellsApart(c.ModelPosition, at) >= 2 && !c.Activities.Any(a => a is MoveActivity)) && door.Visibility == GameEntity.GameEntityVisibilityStates.Visible, 30);
 			Press(KeyCode.BackQuote);
 		}
 
