@@ -118,9 +118,9 @@ public class AgentConversation
             {
                 string chatter = chatterLines[i];
                 Say(dn, chatter);
-                // The delay is the text length divided by 13.5 times the modifier, with a floor of
+                // The delay is the text length divided by 13.5, multiplied by the modifier, with a floor of
                 // 1 second. A 54-character line at modifier 1 waits 4 seconds.
-                float delay = Mathf.Max(1, chatter.Length / (baseDelay * delayModifier));
+                float delay = Mathf.Max(1, chatter.Length / baseDelay * delayModifier);
                 yield return new WaitForSeconds(delay);
             }
             else yield return null;
