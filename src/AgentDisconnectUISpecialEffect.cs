@@ -86,7 +86,10 @@ public class AgentDisconnectUISpecialEffect : Activity<UserInterfaceObject>
                 this.disconnected = true;
                 // UniqueDontOverwrite keeps a cooldown that is already running rather than
                 // restarting it.
-                deadnautUIObject.Entity.Activities.Add(new IgnoreOrderCooldownActivity(5.0f, 3.0f), 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueDontOverwrite, -1);
+                if (deadnautUIObject.Entity.Activities != null)
+                {
+                    deadnautUIObject.Entity.Activities.Add(new IgnoreOrderCooldownActivity(5.0f, 3.0f), 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueDontOverwrite, -1);
+                }
             }
 
             //No point continuing if they are reconnected. Save some time here. The alternative is we move the if check above higher but it's not as clean.
