@@ -1191,24 +1191,26 @@ public class AgentGameEntity : GameEntity
     public bool EquipItem(ArtifactTemplateManager.EquipTypes equipType, ArtifactGameModel item)
     {
         FlushBonusCache();
-        // Power is recalculated from the items equipped before this change; RefreshPowerState only
-        // reads EquippedItems, so the new item is not yet counted.
+        var equipped = this.GetGameModel<AgentGameModel>().EquipItem(equipType, item, true);
+        // Power is recalculated after the model changes, so the new item is counted.
         RefreshPowerState();
-        return this.GetGameModel<AgentGameModel>().EquipItem(equipType, item, true);
+        return equipped;
     }
 
     public bool EquipItem(ArtifactTemplateManager.EquipTypes equipType, ArtifactGameModel item, int position)
     {
         FlushBonusCache();
+        var equipped = GetGameModel<AgentGameModel>().EquipItem(equipType, item, position, true);
         RefreshPowerState();
-        return GetGameModel<AgentGameModel>().EquipItem(equipType, item, position, true);
+        return equipped;
     }
 
     public bool UnEquipItem(ArtifactGameModel item)
     {
         FlushBonusCache();
+        var unequipped = this.GetGameModel<AgentGameModel>().UnEquipItem(item);
         RefreshPowerState();
-        return this.GetGameModel<AgentGameModel>().UnEquipItem(item);
+        return unequipped;
     }
     #endregion
 
@@ -2548,9 +2550,8 @@ public class AgentGameEntity : GameEntity
                 {
                     (result as Combat.BlastAttack).IsHorrorBlastAttack = true;
 
-                    // Passes the cached ranged dictionaries, which are only filled if they have
-                    // already been calculated.
-                    result.SetAttackPenetrationAndDamage(this.damagePenetrations, this.damageEffects);
+                    // Passes copies, so a later flush of the bonus cache does not empty them.
+                    result.SetAttackPenetrationAndDamage(new Dictionary<ArtifactTemplateManager.DamageMethods, int>(penetrations), new Dictionary<ArtifactTemplateManager.DamageEffects, int>(physical));
                     projectiles = 1;
                     baseDelay = 40;
                 }
@@ -2566,7 +2567,7 @@ public class AgentGameEntity : GameEntity
 
             if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)
             {
-                result.SetAttackPenetrationAndDamage(damagePenetrations, damageEffects);
+                result.SetAttackPenetrationAndDamage(new Dictionary<ArtifactTemplateManager.DamageMethods, int>(penetrations), new Dictionary<ArtifactTemplateManager.DamageEffects, int>(physical));
             }
 
             foreach (var p in physical)
