@@ -705,12 +705,12 @@ public class AgentGameModel : GameModel
         }
 
         // This query is lazy and is filtered against names already used by othersCreated. If every
-        // listed name is in use, the weighted draw below gets an empty set.
+        // listed name is in use, a new first name is generated below.
         var availableFirstNames = template.firstNamesByGender[gender].Where( nameWeight => !fNamesInUse.Contains( nameWeight.Key ) );
 
-        // The fallback only triggers when the template has no first names at all for this gender,
-        // not when they are all in use.
-        if ( template.firstNamesByGender[gender].Count == 0 )
+        // The fallback triggers when no listed first name for this gender is free, including when
+        // the template has none at all.
+        if ( !availableFirstNames.Any() )
         {
             if ( template.DefiningCultureAspectPrimary != null )
             {
@@ -728,7 +728,7 @@ public class AgentGameModel : GameModel
 
         var availableSecondiNames = template.secondNames.Where( nameWeight => !sNamesInUse.Contains( nameWeight.Key ) );
 
-        // Here, unlike first names, a new surname is generated when all listed ones are taken.
+        // Here, as with first names, a new surname is generated when all listed ones are taken.
         // This keeps surnames unique within othersCreated.
         if ( availableSecondiNames.Count() == 0 )
         {
@@ -756,12 +756,14 @@ public class AgentGameModel : GameModel
             VAWGBase[vawg.Key] = vawg.Value[0];
         }
         
+        var attributeBiases = template.AttributeBiases.ToDictionary( kvp => kvp.Key, kvp => kvp.Value );
+        
         //Give passed preference the highest bias if not null
         if ( preference.HasValue )
         {
-            // This writes into the shared template's biases, not into this agent. Every later
-            // agent generated from the same template sees the HIGH bias too.
-            template.AttributeBiases[preference.Value] = AgentTemplate.Biases.HIGH;
+            // This writes into a copy of the template's biases, so only this agent sees the HIGH
+            // bias.
+            attributeBiases[preference.Value] = AgentTemplate.Biases.HIGH;
         }
         
 
@@ -781,7 +783,7 @@ public class AgentGameModel : GameModel
             infLoopguard--;
             
             //Get a VAWG, modified by it's bias
-            var VAWGtoIncrease = notMaxedAttributes.RandomElementByWeight(vawg => (int) template.AttributeBiases[vawg]);
+            var VAWGtoIncrease = notMaxedAttributes.RandomElementByWeight(vawg => (int) attributeBiases[vawg]);
             
             //Start this pass at 0
             var thisPassAllocation = 0;
@@ -790,7 +792,7 @@ public class AgentGameModel : GameModel
             var attributeSpace = template.MinMaxAttributes[VAWGtoIncrease][1] - VAWGBase[VAWGtoIncrease];
             
             //Increase depending on bias: ANY adds 1, HIGH is at least half the free space, LOW is 0 or 1
-            switch ( template.AttributeBiases[VAWGtoIncrease] )
+            switch ( attributeBiases[VAWGtoIncrease] )
             {
                 case AgentTemplate.Biases.ANY:
                     thisPassAllocation += 1;
