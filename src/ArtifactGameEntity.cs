@@ -200,6 +200,8 @@ public class ArtifactGameEntity : GameEntity, IGameEntityPathCollider, IGameEnti
         interactorText = null;
         isInteractable = false;
         placed = false;
+        isActionCached = false;
+        cachedAction = default(ActionManager.ACTIONS);
     }
 
     Point cachedPosition;
