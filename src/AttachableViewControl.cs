@@ -172,7 +172,7 @@ public abstract class AttachableViewControl:ViewControl
 			{
 				// This runs in late update so the control moves after objects have moved this
 				// frame and does not trail a frame behind.
-				cachedTransform.position = attachedGameObjectWorldPosition;
+				transform.position = attachedGameObjectWorldPosition;
 			}
 		}
 
@@ -228,7 +228,7 @@ public abstract class AttachableViewControl:ViewControl
 	public void DetachFromGameObject()
 	{
 		// A second detach, or one with nothing attached, does nothing and raises no callback.
-		if(attachedGameObject != null)
+		if(isAttached==true || attachedGameObject != null)
 		{
 			// The reference is kept before the fields are cleared so the callback still receives
 			// the object that was detached.
