@@ -48,8 +48,8 @@ public class BackstoryAttribAdj : BackstoryOption
     }
 
     /// <summary>
-    /// Only makes sure the phase has a list. The option itself is never added here, so
-    /// RemoveBackstoryOption finds it only if other code added it.
+    /// Makes sure the phase has a list and records this option in it, so
+    /// RemoveBackstoryOption can find it later.
     /// </summary>
     public override void ApplyBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut)
     {
@@ -57,6 +57,7 @@ public class BackstoryAttribAdj : BackstoryOption
         {
             deadnaut.BackstoryOptions.Add(phase, new List<BackstoryOption>());
         }
+        deadnaut.BackstoryOptions[phase].Add(this);
     }
     public override void RemoveBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut)
     {
