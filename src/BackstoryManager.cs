@@ -236,7 +236,7 @@ public class BackstoryManager
 
     /// <summary>
     /// Assumes at least three phases with options; indexes 1 and 2 are read unguarded and throw on
-    /// shorter histories, while indexes 4 and 5 are checked.
+    /// shorter histories, while indexes 3, 4 and 5 are checked.
     /// </summary>
     public static string GenerateBackstoryDescription(AgentGameModel m)
     {
@@ -308,27 +308,30 @@ public class BackstoryManager
 
         /// CAREER 1
         string lastCareer = null;
-        int fourthEraBase = birthYear + backstoryPhases[3].Key.maxAge;
-        int fourthEraIndex = 1 - (backstoryPhases[3].Value.Count());
-
-        foreach (BackstoryOption opt in backstoryPhases[3].Value.Shuffle())
+        if (backstoryPhases.Count > 3)
         {
-            string additional = "";
-            if (opt is BackstoryTrainer)
+            int fourthEraBase = birthYear + backstoryPhases[3].Key.maxAge;
+            int fourthEraIndex = 1 - (backstoryPhases[3].Value.Count());
+
+            foreach (BackstoryOption opt in backstoryPhases[3].Value.Shuffle())
             {
-                additional = "Early " + GetCareerDescription(opt as BackstoryTrainer);
-                lastCareer = (opt as BackstoryTrainer).name;
+                string additional = "";
+                if (opt is BackstoryTrainer)
+                {
+                    additional = "Early " + GetCareerDescription(opt as BackstoryTrainer);
+                    lastCareer = (opt as BackstoryTrainer).name;
+                }
+                else if (opt is BackstoryFlaw)
+                {
+                    additional = GetFlawDescription(opt as BackstoryFlaw);
+                }
+                else if (opt is BackstoryRelMod)
+                {
+                    additional = GetRelModDescription(opt as BackstoryRelMod);
+                }
+                sb.AppendFormat("[{0}] " + additional + "\n\n", fourthEraBase + fourthEraIndex);
+                fourthEraIndex++;
             }
-            else if (opt is BackstoryFlaw)
-            {
-                additional = GetFlawDescription(opt as BackstoryFlaw);
-            }
-            else if (opt is BackstoryRelMod)
-            {
-                additional = GetRelModDescription(opt as BackstoryRelMod);
-            }
-            sb.AppendFormat("[{0}] " + additional + "\n\n", fourthEraBase + fourthEraIndex);
-            fourthEraIndex++;
         }
 
 
