@@ -185,7 +185,7 @@ public class BackstorySituationAdjustment : BackstoryOption
     }
 
     /// <summary>
-    /// Only makes sure the phase key exists; the adjustment itself is not added to the list.
+    /// Makes sure the phase key exists and adds the adjustment to its list.
     /// </summary>
     public override void ApplyBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut)
     {
@@ -193,6 +193,7 @@ public class BackstorySituationAdjustment : BackstoryOption
         {
             deadnaut.BackstoryOptions.Add(phase, new List<BackstoryOption>());
         }
+        deadnaut.BackstoryOptions[phase].Add(this);
     }
 
     public override void RemoveBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut)
