@@ -44,7 +44,8 @@ public class ButtonWorldControl : WorldControl
 
     /// <summary>
     /// Static registry shared by every button: the first radio button to start with a non-empty
-    /// group claims the name, and later buttons with the same name reuse that array.
+    /// group claims the name (replacing an entry whose buttons have been destroyed), and later
+    /// buttons with the same name reuse that array.
     /// </summary>
     static Dictionary<string, ButtonWorldControl[]> buttonGroups = new Dictionary<string, ButtonWorldControl[]>();
 
@@ -102,13 +103,16 @@ public class ButtonWorldControl : WorldControl
             gameObject.AddComponent<BoxCollider>();
         }
 
+        ButtonWorldControl[] registeredGroup;
+
         if (buttonType == ButtonTypes.Radio &&
             !string.IsNullOrEmpty(buttonGroupName) &&
             buttonGroup != null &&
             buttonGroup.Length > 0 &&
-            !buttonGroups.ContainsKey(buttonGroupName))
+            (!buttonGroups.TryGetValue(buttonGroupName, out registeredGroup) ||
+             registeredGroup.Length == 0 || registeredGroup[0] == null))
         {
-            buttonGroups.Add(buttonGroupName, buttonGroup);
+            buttonGroups[buttonGroupName] = buttonGroup;
         }
 
         onInteractionHandler = GetComponent<WorldControlInteractionScript>();
@@ -374,9 +378,9 @@ public class ButtonWorldControl : WorldControl
         {
             waiting = true;
 
-            // Block this press only while both a sequence and an animation are running; once
-            // either flag clears, fall through to the checks below.
-            while (processingAnimations == true && animating == true)
+            // Block this press while either a sequence or an animation is running; once both
+            // flags clear, fall through to the checks below.
+            while (processingAnimations == true || animating == true)
             {
                 yield return null;
             }
