@@ -685,11 +685,14 @@ public class Campaign
         }
 
         // collect validroomcandidates (occupied rooms that are accessible)
-        var validRoomCandidates = occupiedPartitions.Where(r => !r.InAccessible);
+        var validRoomCandidates = occupiedPartitions.Where(r => !r.InAccessible).ToList();
         occupiedPartitions.Add(mission.Location.MissionOrigin);
         occupiedPartitions.Add(mission.Location.MissionDestination);
 
         // place the remaining enemies in the valid rooms
+        if (validRoomCandidates.Count == 0)
+            return;
+
         foreach (var kvp in remainingMorphologies.OrderBy(x => x.Value).ToList())
         {
             AgentTemplate template = DomainGameEntity.CurrentDomain.GetEnemyTemplate(kvp.Key);
@@ -829,9 +832,9 @@ public class Campaign
         for (int i = 0; i < count; i++)
         {
             // Recounted each iteration after the previous add. A room takes more markers while
-            // below max(2, area*perRoomSq). A 20x10 room at 0.02 allows up to 4. The partitions
-            // argument is not used; rooms come from all partitions.
-            IEnumerable<KeyValuePair<PartitionGameModel, int>> validrooms = GetEnemyStartMarkersPerRoom(location).Where(room => room.Value < Mathf.Max(2, ((room.Key.w * room.Key.h) *perRoomSq)));
+            // below max(2, area*perRoomSq). A 20x10 room at 0.02 allows up to 4. Only rooms in
+            // the partitions argument are considered.
+            IEnumerable<KeyValuePair<PartitionGameModel, int>> validrooms = GetEnemyStartMarkersPerRoom(location).Where(room => partitions.Contains(room.Key) && room.Value < Mathf.Max(2, ((room.Key.w * room.Key.h) *perRoomSq)));
 
             if (!validrooms.Any())
                 return;
