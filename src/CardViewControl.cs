@@ -370,9 +370,15 @@ public class CardViewControl : ViewControl
             this.portraitViewControl.Tint = UserInterfaceManager.Colours.Grey;
             this.ecgViewControl.Health = 0f;
             this.eegViewControl.gameObject.SetActive(false);
-            // Unlike SetCardState, this branch does not null-check the suit icon or buffs text.
-            this.suitIconViewControl.gameObject.SetActive(false);
-            this.buffsAndDebuffsText.gameObject.SetActive(false);
+            // As in SetCardState, the suit icon and buffs text are optional.
+            if (this.suitIconViewControl != null)
+            {
+                this.suitIconViewControl.gameObject.SetActive(false);
+            }
+            if (this.buffsAndDebuffsText != null)
+            {
+                this.buffsAndDebuffsText.gameObject.SetActive(false);
+            }
             this.chatLight.ResetLight(0.01f);
             this.chatLight.TurnLightOff(1f);
             this.deadnautAgent = null;
