@@ -212,8 +212,7 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
 	}
 
 	/// <summary>
-	/// Returns the answer from the first squad member found with a field item and an active cast,
-	/// without checking any others.
+	/// Returns true if any squad member with a field item and an active cast is fielding the entity.
 	/// </summary>
 	public static bool IsEntityFielded(AgentGameEntity entity)
 	{
@@ -230,7 +229,10 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
 					continue;
 				}
 
-				return castFieldForAgent.IsCurrentFieldTarget(entity);
+				if (castFieldForAgent.IsCurrentFieldTarget(entity))
+				{
+					return true;
+				}
 			}
 		}
 
