@@ -61,15 +61,13 @@ public class CharacterBezelWorldControl : WorldControlDataDelegate<CharacterBeze
 			else if (deadnaut.GetGameModel<DeadnautAgentGameModel>().EquippedItems.ContainsKey(equipSlot)){
 				selectedItem = deadnautModel.EquippedItems[equipSlot];
 			}
-            currentItem = selectedItem;
-
             // With an empty slot the equipment preview is cleared and the description reset,
             // because no item will be shown later.
-            if (currentItem == null)
+            if (selectedItem == null)
             {
                 EquipmentCamera.ClearActiveEquipment();
-                UpdateDescriptionWithItem(null);
             }
+            UpdateDescriptionWithItem(selectedItem);
 		}
 		DataDelegate.Update();
 		Instance.UpdateContainer();
@@ -86,8 +84,8 @@ public class CharacterBezelWorldControl : WorldControlDataDelegate<CharacterBeze
 
 	/// <summary>
 	/// Returns early when the item is already current, so the slot textures are only restyled on a
-	/// change. SetCurrentEquipSlot assigns currentItem before calling this with null, so an empty
-	/// slot skips the reset below.
+	/// change. SetCurrentEquipSlot sets currentItem through this, so a slot whose item differs
+	/// (or is empty) gets the restyle below.
 	/// </summary>
 	public static void UpdateDescriptionWithItem(ArtifactGameModel item) {
 
