@@ -99,9 +99,8 @@ public class CharacterGenerationDataDelegate : DataDelegate {
         instance = this;
 
         CreateDataDelegate<object[]>("charGenChildhoodOptions", CharacterGenerationGameState.GetCurrentPhaseOptions);
-        // The method group binds to the string returned by GetPointsRemaining at this moment, so
-        // this feed keeps sending that first value; the counter below calls it on every update.
-        CreateDataDelegate("charGenPointsRemaining", CharacterGenerationGameState.GetPointsRemaining().ToString);
+        // GetPointsRemaining is called on every update here, as in the counter below.
+        CreateDataDelegate("charGenPointsRemaining", () => CharacterGenerationGameState.GetPointsRemaining().ToString());
         CreateDataDelegate("charGenPointsMaximum", () => CharacterGenerationGameState.GetMaximumPoints().ToString(), true);
         CreateDataDelegate("charGenPointsCounter", () =>
             $"Points: {CharacterGenerationGameState.GetPointsRemaining()}");
