@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 
 using UnityEngine;
 using UserResources;
@@ -347,7 +348,7 @@ public class CharacterGenerationGameState : GameState
 				{
 					// More than five entries would index past w and throw, which the catch turns
 					// into a false result.
-					imageEditData[i - 1] = Convert.ToSingle(split[i]);
+					imageEditData[i - 1] = Convert.ToSingle(split[i], CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -371,13 +372,13 @@ public class CharacterGenerationGameState : GameState
 			// name is replaced, keeping exactly five entries.
 			if (rosterSplit.Length == 1)
 			{
-				currentCharacter.AssignPortraitFilename(string.Format("{0},{1},{2},{3},{4}", rosterFileName, editData.x, editData.y, editData.z, editData.w));
+				currentCharacter.AssignPortraitFilename(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", rosterFileName, editData.x, editData.y, editData.z, editData.w));
 			}
 			else
 			{
 				// Shouldn't be more than five entries, but if we're here, the roster already contains the image file name,
 				// so we just have to replace the tailing edit data
-				currentCharacter.AssignPortraitFilename(string.Format("{0},{1},{2},{3},{4}", rosterSplit[0], editData.x, editData.y, editData.z, editData.w));
+				currentCharacter.AssignPortraitFilename(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", rosterSplit[0], editData.x, editData.y, editData.z, editData.w));
 			}
 		}
 	}
