@@ -759,13 +759,13 @@ public class ChatterBox
         // list.
         var unusedTemplates = suitableTemplates.Where(t => !ChatTemplateHistory[entry.ChatType].Contains(t));
 
-        // Every suitable template has been used. The oldest one in the history is reused and the
-        // history restarts, so the cycle begins again.
+        // Every suitable template has been used. The oldest suitable one in the history is reused
+        // and the history restarts, so the cycle begins again.
         if (unusedTemplates.Count() == 0)
         {
-            // The history holds templates from earlier entries with different counts too. The
-            // template taken here can come from any of them.
-            selectedTemplate = ChatTemplateHistory[entry.ChatType].First();
+            // The history holds templates from earlier entries with different counts too. Only
+            // those suitable for this entry are taken here.
+            selectedTemplate = ChatTemplateHistory[entry.ChatType].First(t => suitableTemplates.Contains(t));
             ChatTemplateHistory[entry.ChatType] = new List<ChatTemplate>();
         }
         else
