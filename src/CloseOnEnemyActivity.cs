@@ -84,6 +84,10 @@ public class CloseOnEnemyActivity : Activity<AgentGameEntity>
 		}
 
 		bool hasLoS = attacker.HasLineOfSight(target);
+		if (hasLoS)
+		{
+			lastTargetPoint = location.WorldToModelPosition(target.Position);
+		}
 		// Player-controlled chases keep closing without sight; only AI switches to searching.
 		if (!hasLoS && !isPlayerControlled)
 		{
