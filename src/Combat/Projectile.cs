@@ -427,7 +427,7 @@ namespace Combat
                         penetration = Mathf.Max(0.1f, 1 - Mathf.Abs(penetration) * 0.1f);
                     }
 
-                    else if (penetration > 0)
+                    else
                     {
                         penetration = Mathf.Min(1.9f, 1f + (penetration * 0.1f));
                     }
