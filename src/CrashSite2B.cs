@@ -46,12 +46,11 @@ public class CrashSite2B : EventCardTemplate
 
         eventCard.EventCardText = paragraphBuilder.ToString();
 
-        // Indexing [1] needs at least two non-author crew; with only one it throws, even on the
-        // branch that never uses this member.
-        var secondCrewMember = crewAvailable[1];
-
-        if (Coin.Toss())
+        if (crewAvailable.Count > 1 && Coin.Toss())
         {
+            // Indexing [1] needs at least two non-author crew, so this branch is only taken then.
+            var secondCrewMember = crewAvailable[1];
+
             // The log opens one minute after the event and the entry is stamped at minute 12, so
             // it always sorts after the report.
             firstCrewMember.OpenCrewLog(eventCard.Date.AddMinutes(1)).LoadLogEvent(eventCard.Date.AddMinutes(12),
