@@ -74,7 +74,7 @@ public class CrewBoxViewControl : ViewControl
             // Try to guess at what they actually wanted for a name.
             string firstName = linkedCharacterGenerator.DeadnautInProgress.FirstName.Trim();
             string secondName = linkedCharacterGenerator.DeadnautInProgress.SecondName.Trim();
-            if (firstName != secondName && firstName.Length > 0)
+            if (firstName != secondName && firstName.Length > 0 && secondName.Length > 0)
                 nameControl.Text = string.Format("{0}, {1}.", secondName, firstName.Substring(0, 1));
             else
                 nameControl.Text = firstName.Length > 0 ? firstName : secondName;
