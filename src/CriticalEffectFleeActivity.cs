@@ -60,6 +60,7 @@ public class CriticalEffectFleeActivity : Activity<AgentGameEntity>
 	}
 	public override void OnRemove(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget)
 	{
+		list.SetLaneState(0, true);
 		if (activityTarget as DeadnautAgentGameEntity != null)
 		{
 			(activityTarget as DeadnautAgentGameEntity).GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().SetCriticalEffect(ArtifactTemplateManager.DamageCriticals.PANIC, false);
