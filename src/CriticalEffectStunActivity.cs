@@ -52,6 +52,7 @@ public class CriticalEffectStunActivity : Activity<AgentGameEntity>
 	}
 	public override void OnRemove(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget)
 	{
+		list.SetLaneState(0, true);
 		if (activityTarget as DeadnautAgentGameEntity != null)
 		{
 			(activityTarget as DeadnautAgentGameEntity).GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().SetCriticalEffect(ArtifactTemplateManager.DamageCriticals.STUN, false);
