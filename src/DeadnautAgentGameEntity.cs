@@ -1111,7 +1111,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
     /// </summary>
     private ChatTones GetStabilityAsChatTone()
     {
-        var stability = GetStability();
+        var stability = GetStability() * 100f;
 
         if (stability < 20f)
         {
