@@ -75,6 +75,9 @@ public class DijkstraSolver<T> where T : class
 
         while (queue.Count > 0)
         {
+            current = queue.Dequeue();
+            closed.Add(current);
+
             if (current == endNode)
             {
                 routeFound = true;
@@ -87,18 +90,17 @@ public class DijkstraSolver<T> where T : class
                 T neighbour = neighbours[i];
                 if (!closed.Contains(neighbour))
                 {
-                    // Priority is the distance function measured from the start node, not an
-                    // accumulated route cost, so the order depends entirely on what getDistance
-                    // returns.
-                    int distance = distanceFunction(startNode, neighbour);
-                    queue.Enqueue(neighbour, distance);
-                    distancesCache[neighbour] = distance;
-                    previousCache[neighbour] = current;
+                    // Priority is the accumulated route cost from the start node through the
+                    // current node, using getDistance for each edge.
+                    int distance = distancesCache[current] + distanceFunction(current, neighbour);
+                    if (distance < distancesCache[neighbour])
+                    {
+                        queue.Enqueue(neighbour, distance);
+                        distancesCache[neighbour] = distance;
+                        previousCache[neighbour] = current;
+                    }
                 }
             }
-
-            current = queue.Dequeue();
-            closed.Add(current);
         }
 
         if (!routeFound)
