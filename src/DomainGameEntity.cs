@@ -259,7 +259,7 @@ public class DomainGameEntity : GameEntity
 			genderWeights = baseTemplate.genderWeights,
 			id = baseTemplate.id,
 			maxVAWGAllocation = baseTemplate.maxVAWGAllocation,
-			MinMaxAttributes = baseTemplate.MinMaxAttributes,
+			MinMaxAttributes = baseTemplate.MinMaxAttributes.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToArray()),
 			activeActions = baseTemplate.activeActions,
 			passiveActions = baseTemplate.passiveActions,
 			canWieldArtifacts = baseTemplate.canWieldArtifacts,
@@ -1316,8 +1316,8 @@ public class DomainGameEntity : GameEntity
 				if (t.AttributeBiases[kvp] == AgentTemplate.Biases.LOW || t.AttributeBiases[kvp] == AgentTemplate.Biases.GENERATE)
 				{
 					t.AttributeBiases[kvp] = AgentTemplate.Biases.HIGH;
-					// MinMaxAttributes may be shared with the base template, since EvolveAgent
-					// copies the reference.
+					// MinMaxAttributes is a per-template copy, since EvolveAgent copies the
+					// arrays.
 					t.MinMaxAttributes[kvp][0] = Mathf.CeilToInt(t.MinMaxAttributes[kvp][0] * 1.25f);
 					t.MinMaxAttributes[kvp][1] = Mathf.CeilToInt(t.MinMaxAttributes[kvp][1] * 1.25f);
 					t.maxVAWGAllocation = Mathf.CeilToInt(t.maxVAWGAllocation * 1.25f);
