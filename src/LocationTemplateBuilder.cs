@@ -16,9 +16,8 @@ public class LocationTemplateBuilder : MonoBehaviour // Attaches to TemplateMana
 
         using (SQLiteCommand command = con.CreateCommand()) // First get the base template for this location
         {
-            command.CommandText = "select * from vwTemplateSectorLocations WHERE sector_id = @sector_id AND (location_package_id = @package_ids)";
+            command.CommandText = "select * from vwTemplateSectorLocations WHERE sector_id = @sector_id AND (location_package_id IN (" + AddPackageIdParameters(command, packageIds) + "))";
             command.Parameters.AddWithValue("sector_id", sectorId);
-            command.Parameters.AddWithValue("package_ids", (packageIds).JoinAsString(" OR "));
 
             using (DataTable dt = new DataTable())
             {
@@ -46,9 +45,8 @@ public class LocationTemplateBuilder : MonoBehaviour // Attaches to TemplateMana
         using (SQLiteCommand command = con.CreateCommand()) // Next, get a suitable geometry to match that template
         {
             // The location id is bound here, so the first query must have set it already.
-            command.CommandText = "select * from vwTemplateLocationLayouts WHERE location_id = @location_id AND (form_package_id = @package_ids)";
+            command.CommandText = "select * from vwTemplateLocationLayouts WHERE location_id = @location_id AND (form_package_id IN (" + AddPackageIdParameters(command, packageIds) + "))";
             command.Parameters.AddWithValue("location_id", location.id);
-            command.Parameters.AddWithValue("package_ids", (packageIds).JoinAsString(" OR "));
 
             using (DataTable dt = new DataTable())
             {
@@ -66,5 +64,17 @@ public class LocationTemplateBuilder : MonoBehaviour // Attaches to TemplateMana
         }
 
         return location;
+    }
+
+    internal static string AddPackageIdParameters(SQLiteCommand command, HashSet<int> packageIds)
+    {
+        List<string> names = new List<string>();
+        foreach (int id in packageIds)
+        {
+            string name = "package_id_" + names.Count;
+            command.Parameters.AddWithValue(name, id);
+            names.Add("@" + name);
+        }
+        return string.Join(",", names.ToArray());
     }
 }
