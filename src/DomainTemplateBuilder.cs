@@ -16,8 +16,7 @@ public class DomainTemplateBuilder : MonoBehaviour // Attaches to TemplateManage
 
         using (SQLiteCommand command = con.CreateCommand())
         {
-            command.CommandText = "Select * FROM vwTemplatePackageDomains WHERE domain_package_id = @package_ids";
-            command.Parameters.AddWithValue("package_ids", (packageIds).JoinAsString(" OR "));
+            command.CommandText = "Select * FROM vwTemplatePackageDomains WHERE domain_package_id IN (" + LocationTemplateBuilder.AddPackageIdParameters(command, packageIds) + ")";
 
             using (DataTable dt = new DataTable())
             {
