@@ -79,7 +79,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
     {
         get
         {
-            // Built on first read rather than at generation, so it always reflects the partition
+            // Built on first read only when generation recorded no links, from the partition
             // found under the door's current world position.
             if (connections.Count == 0)
             {
@@ -98,11 +98,12 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
     }
 
     /// <summary>
-    /// Kept empty, so the calls made during level generation change nothing. ConnectedPartitions
-    /// works the links out from the grid by itself.
+    /// Records a partition linked during level generation. ConnectedPartitions only works the
+    /// links out from the grid when none were recorded.
     /// </summary>
     public void AddConnection(PartitionGameEntity connection)
     {
+        connections.Add(connection);
     }
 
     private HashSet<PartitionGameEntity> connections = new HashSet<PartitionGameEntity>();
@@ -155,6 +156,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
         doorState = DoorStates.Closed;
         isLocked = true;
         cachedDefence = null;
+        doorStrength = 100;
         connections.Clear();
         this.gridConnections = null;
         this.visibilityPositions = null;
