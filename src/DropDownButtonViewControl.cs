@@ -149,13 +149,14 @@ public class DropDownButtonViewControl : ViewControl {
 		optionIndexes.Clear();
 
 		// Ensures that the default option is not out of range
-		defaultOption = Mathf.Clamp(defaultOption, 0, options.Length - 1);
+		if(defaultOption >= 0) { defaultOption = Mathf.Clamp(defaultOption, 0, options.Length - 1); }
 
 		for(int i = 0; i < optionControls.Count; i++) {
 			LabelViewControl op = optionControls[i];
 			if(i < options.Length) {
 				if(defaultOption >= 0 && i == defaultOption) {
 					optionViewControl.Text = options[i];
+					selectedOption = i;
 				}
 				op.Renderer.sharedMaterial = optionMaterial;
 				op.Text = options[i];
