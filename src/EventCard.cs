@@ -22,6 +22,7 @@ public class EventCard
     public EventCard(Mission mission, EventCardTemplate eventCardTemplate, EventCard PrecededBy)
     {
         Mission = mission;
+        this.PrecededBy = PrecededBy;
         if (PrecededBy != null)
         {
             Date = PrecededBy.Date.Add(eventCardTemplate.TimeToAdd);
