@@ -103,9 +103,9 @@ public class GraveRob2A : EventCardTemplate {
 
         var otherCrew = crewList.First();
 
-        // crewList[1] needs at least two non-author crew, yet this card never names or changes it.
-        // Removing the line would let the card run with a single spare crew member.
-        var otherCrew2 = crewList[1];
+        // ElementAtOrDefault(1) gives the default when there is no second non-author crew; this
+        // card never names or changes it, so the card runs with a single spare crew member.
+        var otherCrew2 = crewList.ElementAtOrDefault(1);
 
         if (Coin.Toss()) {
             eventCardText.AppendLine($"The crew brought some items back with them. ");

@@ -26,11 +26,11 @@ public class GraveRob1AA : EventCardTemplate
         // Generating key components
         EventCard myNewEventCard = new EventCard(mission, this, predecessorEvent);
         StringBuilder outputText = new StringBuilder();
-        // The author is excluded, so the team must hold two or more crew for the picks below.
+        // The author is excluded, so the team must hold one or more crew for the picks below.
         List<AlienAgentGameModel> team = mission.Location.CrewAvailable.Where(c => c != myNewEventCard.Author).Shuffle<AlienAgentGameModel>().ToList();
         AlienAgentGameModel securityOfficer = team.First();
-        // medic is assigned but never used; fewer than two non-author crew makes this throw.
-        AlienAgentGameModel medic = team[1];
+        // medic is assigned but never used, so it may be missing.
+        AlienAgentGameModel medic = team.ElementAtOrDefault(1);
 
         // Adding the content to the output text
         if (Coin.Toss())

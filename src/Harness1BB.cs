@@ -17,11 +17,10 @@ public class Harness1BB: EventCardTemplate
         var card = new EventCard(mission,this, predecessorEvent);
         var cardTextBuilder = new StringBuilder();
 
-        // Needs at least two non-author crew even though only the first is named; with fewer, the
-        // indexer throws.
+        // Needs one non-author crew member, the one named; the second is optional.
         var crewMemberExperimenting = mission.Location.CrewAvailable.Where(c => c != card.Author).Shuffle().ToList();
         var crewMemberExperimenting1 = crewMemberExperimenting.First();
-        var crewMemberExperimenting2 = crewMemberExperimenting[1];
+        var crewMemberExperimenting2 = crewMemberExperimenting.ElementAtOrDefault(1);
 
         if (Coin.Toss())
         {

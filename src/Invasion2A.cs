@@ -18,11 +18,11 @@ public class Invasion2A : EventCardTemplate
         StringBuilder sb = new StringBuilder();
 
         List<PartitionGameModel> priorityPartitions = mission.Location.PartitionsAccessibleRoomsOnly.Shuffle().ToList(); // use only accessible partitions (no corridors or bulkheads)
-        // Unlike sibling cards this list comes from GetKnownOrAnyCrewMembers and is shuffled; it
-        // still needs two entries for [1].
+        // Unlike sibling cards this list comes from GetKnownOrAnyCrewMembers and is shuffled;
+        // neither first nor second is used, so fewer than two entries are tolerated.
         List<AlienAgentGameModel> knownCrewmembers = MissionBuilder.GetKnownOrAnyCrewMembers(eventCard.Author, mission.Location.CrewAvailable, null, true).Shuffle().ToList();
-        AlienAgentGameModel first = knownCrewmembers.First();
-        var second = knownCrewmembers[1];
+        AlienAgentGameModel first = knownCrewmembers.FirstOrDefault();
+        var second = knownCrewmembers.ElementAtOrDefault(1);
 
         if (Coin.Toss())
             sb.AppendLine($"They're all over the place. We're losing ground. ");

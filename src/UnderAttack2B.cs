@@ -23,7 +23,7 @@ public class UnderAttack2B : EventCardTemplate
         var textBuilder = new StringBuilder();
 
 
-        // Throws unless at least two non-author crew are available, because [1] is read below.
+        // Throws unless at least one non-author crew member is available, because First() is read.
         var crewAvail = mission.Location.CrewAvailable
             .Where(c => c != newEvent.Author).Shuffle().ToList();
         var crewPresident = crewAvail.First();
@@ -83,9 +83,9 @@ public class UnderAttack2B : EventCardTemplate
         }
 
         newEvent.EventCardText = textBuilder.ToString();
-        // Read only to keep the two-crew requirement; only crewPresident writes a log in this
-        // card.
-        var crewLeadAttacker = crewAvail[1];
+        // Not used; only crewPresident writes a log in this card, so a second crew member is
+        // optional.
+        var crewLeadAttacker = crewAvail.ElementAtOrDefault(1);
         if (Coin.Toss())
         {
             // Exactly one log entry, at 12 minutes; the text is already set above.
