@@ -151,7 +151,7 @@ public class GhostAgentGameEntity : AgentGameEntity
           IEnumerable<DeadnautAgentGameEntity> source = Enumerable.Where<DeadnautAgentGameEntity>((IEnumerable<DeadnautAgentGameEntity>) EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>(), (Func<DeadnautAgentGameEntity, bool>) (x =>
           {
             bool checkDoorsAndDynamicObstacles = false;
-            if ((double) Vector3.Distance(x.transform.position, this.transform.position) <= 3.0)
+            if (!x.IsDead && (double) Vector3.Distance(x.transform.position, this.transform.position) <= 3.0)
               return location.AreWorldPointsVisible(x.transform.position, this.transform.position, out checkDoorsAndDynamicObstacles);
             return false;
           }));
