@@ -18,11 +18,11 @@ public class Harness2B: EventCardTemplate
         var card = new EventCard(mission,this, predecessorEvent);
         var cardTextBuilder = new StringBuilder();
 
-        // Two non-author crew are required, or First() and [1] throw, even though only the first
-        // appears in the text.
+        // One non-author crew member is required, or First() throws; the second is optional and
+        // does not appear in the text.
         var crewMemberExperimenting = mission.Location.CrewAvailable.Where(c => c != card.Author).Shuffle().ToList();
         var crewMemberExperimenting1 = crewMemberExperimenting.First();
-        var crewMemberExperimenting2 = crewMemberExperimenting[1];
+        var crewMemberExperimenting2 = crewMemberExperimenting.ElementAtOrDefault(1);
 
         if (Coin.Toss())
         {
