@@ -18,11 +18,11 @@ public class Invasion2B : EventCardTemplate
         StringBuilder sb = new StringBuilder();
 
         List<PartitionGameModel> priorityPartitions = mission.Location.PartitionsAccessibleRoomsOnly.Shuffle().ToList(); // use only accessible partitions (no corridors or bulkheads)
-        // Needs at least two crew for [1], even though neither first nor second is used
+        // Tolerates fewer than two crew, since neither first nor second is used
         // afterwards.
         List<AlienAgentGameModel> knownCrewmembers = MissionBuilder.GetKnownSubordinatesOrAny(eventCard.Author, mission.Location.CrewAvailable); // get all crew (other than author) that is either known by narrator, or any crew if it's not known by author
-        AlienAgentGameModel first = knownCrewmembers.First();
-        var second = knownCrewmembers[1];
+        AlienAgentGameModel first = knownCrewmembers.FirstOrDefault();
+        var second = knownCrewmembers.ElementAtOrDefault(1);
 
         if (Coin.Toss())
             sb.AppendLine($"They're tearing the ship apart. Soon they'll get to us. ");
