@@ -265,11 +265,11 @@ public class KnowledgeManager
         _scoreCache.Add(typeof(PartitionMirror), GetTotalKnowledge(Partitions.Values));
         _scoreCache.Add(typeof(MissionMirror), GetTotalKnowledge(Missions.Values));
 
-        // Incidental knowledge is folded into earned here, and KnowledgeAvailable adds
-        // IncidentalKnowledge on top of earned. After a rebuild, incidental points count twice:
-        // with 1000 from mirrors and 200 incidental, earned is 1200 and available before costs is
-        // 1400.
-        earned = _scoreCache.Values.Sum() + _incidentalKnowledge;
+        // Incidental knowledge is kept out of earned here, because KnowledgeAvailable adds
+        // IncidentalKnowledge on top of earned. After a rebuild, incidental points count once:
+        // with 1000 from mirrors and 200 incidental, earned is 1000 and available before costs is
+        // 1200.
+        earned = _scoreCache.Values.Sum();
         // Spent is always recomputed from the arsenal's recorded prices, never accumulated, so it
         // stays consistent with whatever the arsenal holds.
         spent = Arsenal.Values.Sum();

@@ -287,17 +287,17 @@ namespace Game.Tests
 			NewCampaignAtDestination();
 			KnowledgeManager k = Knowledge;
 
-			// Available = earned + incidental - (spent + cloning bill + siphoned); a rebuild folds incidental into earned,
-			// so it counts twice from then on.
+			// Available = earned + incidental - (spent + cloning bill + siphoned); a rebuild keeps incidental out of earned,
+			// so it counts once.
 			int start = k.KnowledgeAvailable;
 			Assert.Equal(k.KnowledgeEarned + k.IncidentalKnowledge - (k.KnowledgeSpent + k.CloningBill + k.Siphoned), start);
 			k.ReceiveIncidentalKnowledge(200);
 			Assert.Equal(start + 200, k.KnowledgeAvailable);
 			k.BuildScoreCache();
-			Assert.Equal(start + 400, k.KnowledgeAvailable);
+			Assert.Equal(start + 200, k.KnowledgeAvailable);
 			k.CreateCloningBillWithBalance(k.CloningBill + 100);
 			k.SetSiphoned(k.Siphoned + 50);
-			Assert.Equal(start + 250, k.KnowledgeAvailable);
+			Assert.Equal(start + 50, k.KnowledgeAvailable);
 
 			// A purchase beyond the knowledge available is silently skipped; within it, the item joins the arsenal.
 			k.GenerateNewItems(2);
