@@ -118,4 +118,12 @@ public class LEDWorldControl : WorldControl {
 
 		animating = false;
 	}	
+
+	protected override void OnUserInterfaceDisable()
+	{
+		base.OnUserInterfaceDisable();
+		// Deactivating the object ends its coroutines, so the running fade is gone.
+		if(!gameObject.activeInHierarchy)
+			animating = false;
+	}
 }
