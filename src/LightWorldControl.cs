@@ -160,7 +160,7 @@ public class LightWorldControl : WorldControl {
 		while(true) {
 			// Flicker only starts between animations, since it reuses the same animating flag and
 			// lerp fields as normal state changes.
-			if (!animating) //no flickering while changing state
+			if (!animating && !blinking) //no flickering while changing state or blinking
 			{
 				if (flickerIntensity > 0f || flickering) //if we have a flicker intensity or we're forcing a flicker
 				{
@@ -205,6 +205,7 @@ public class LightWorldControl : WorldControl {
 	}
 	IEnumerator AnimateLightBlink(float speed) {
 		blinking = true;
+		while(animating) yield return null; //wait for any running change or flicker to finish
 		// A blink flips the light and then flips it back, so isLightOn ends where it started.
 		isLightOn = !isLightOn;
 
@@ -286,5 +287,15 @@ public class LightWorldControl : WorldControl {
 		// to end the loop.
 		animating = false;
 		overrideState = false;
+	}
+
+	protected override void OnUserInterfaceDisable() {
+		base.OnUserInterfaceDisable();
+		// Deactivating the object ends its coroutines, so a running change, flicker or blink is gone.
+		if (!gameObject.activeInHierarchy) {
+			animating = false;
+			blinking = false;
+			overrideState = false;
+		}
 	}
 }
