@@ -330,7 +330,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
             {
                 // A deadnaut joins a group when it shares a partition or passes the visibility
                 // check within 5 cells. At 0.2 per cell, that is 1.0 world unit.
-                bool visible = CanSeeGameEntity(dn2) && (Vector3.Distance(transform.position, dn2.transform.position) <= sphereCheckRadius);
+                bool visible = dn.CanSeeGameEntity(dn2) && (Vector3.Distance(dn.transform.position, dn2.transform.position) <= sphereCheckRadius);
                 if (dn.OccupiedPartitionIdentifier == dn2.OccupiedPartitionIdentifier || visible)
                 {
                     dnVis.Add(dn2);
@@ -924,8 +924,8 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
                 partitionsWithDamagedPower.UnionWith(damagedPartitions.Select(x => PartitionsByModel[x]));
             }
 
-            // Once no damaged partition is found, the flag makes every later call return false
-            // without querying the model again.
+            // Once no damaged partition is found, the flag makes later calls return false
+            // without querying the model again, until UpdateCaches clears it.
             if (partitionsWithDamagedPower.Count == 0)
             {
                 noDamagedPowerPartitions = true;
@@ -953,7 +953,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         // Per-model penetration data takes priority, using the first penetration's damage method.
         // Otherwise the method follows the attack class, and unknown or missing attacks count as
         // melee.
-        if (projectile.SourceAttack.HasSeparateModelAttackData && projectile.SourceAttack.ModelPenetrations.Count > 0)
+        if (projectile.SourceAttack != null && projectile.SourceAttack.HasSeparateModelAttackData && projectile.SourceAttack.ModelPenetrations.Count > 0)
         {
             type = projectile.SourceAttack.ModelPenetrations.First().Key;
         }
@@ -1180,6 +1180,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
             }
 
             partitionsWithDamagedPower.Clear();
+            noDamagedPowerPartitions = false;
 
             yield return wfs;
         }
@@ -1383,6 +1384,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
             }
 
             cachedValue[0] = pathFinder.IsVisible(from, to, out throughDiagonal, visionOcclusionProvider.GetOccludedPoints());
+            cachedValue[1] = throughDiagonal;
             cachedVisibilityPoints.Add(pp, cachedValue);
         }
         else
