@@ -738,7 +738,7 @@ public class LocationGameModel : GameModel
     public void AdjustPowerCoreDistribution(PartitionGameModel core, int adjustment)
     {
         // The call is ignored when the partition is not a core.
-        if (!PowerGraph.Keys.Contains(core))
+        if (core == null || !PowerGraph.Keys.Contains(core))
         {
             return;
         }
