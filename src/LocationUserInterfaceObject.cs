@@ -179,6 +179,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
         // unvisited neighbour in the order up, left, right, down, so it follows one connected
         // outline and stops at a dead end.
         Point currentPoint = partitionEdges.First();
+        Point startPoint = currentPoint;
+        int firstEdge = 0;
 
         Point[] neighbours = new Point[]
         {
@@ -216,6 +218,11 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 {
                     walkedEdges.Add(nextPoint);
 
+                    if (currentEdge == 0)
+                    {
+                        firstEdge = edgeDirection;
+                    }
+
                     // Edge changed
                     if (currentEdge != 0 && edgeDirection != currentEdge)
                     {
@@ -230,6 +237,12 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 }
             }
         } while (walking);
+
+        // A walk that closed back on its start cell adds that cell when it is a corner.
+        if (currentPoint.Equals(startPoint) && currentEdge != firstEdge)
+        {
+            positions.Add(worldPositionMethod(startPoint));
+        }
 
         var finalPositions = PooledList<Vector3>.GetFreeCollection(positions.Count);
 
