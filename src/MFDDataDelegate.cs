@@ -335,7 +335,11 @@ public class MFDDataDelegate : DataDelegate
     protected override void OnPreUpdate()
     {
         if (!LocationGameEntity.IsLocationLoaded)
+        {
+            if (lastUsedLocation != null)
+                ClearMissionCache();
             return;
+        }
         
         if (lastUsedLocation != LocationGameEntity.CurrentLocation)
         {
