@@ -52,12 +52,12 @@ public class Manhattan1AB : EventCardTemplate
 
         List<AlienAgentGameModel> crewMembers = mission.Location.CrewAvailable.Where(c => c != newEvent.Author).ToList().Shuffle().ToList();
         AlienAgentGameModel aboutCrewMemberA = crewMembers.First();
-        // Indexing [1] needs at least two crew other than the author, and B is always a different
-        // person from A. It is read even in the branch that does not name B.
-        AlienAgentGameModel aboutCrewMemberB = crewMembers[1];
+        // B is a different person from A when at least two crew other than the author are
+        // available; otherwise only the branch that does not name B is used.
+        AlienAgentGameModel aboutCrewMemberB = crewMembers.Count > 1 ? crewMembers[1] : null;
 
 
-        if (Coin.Toss())
+        if (aboutCrewMemberB == null || Coin.Toss())
         {
             aboutCrewMemberA.OpenCrewLog(newEvent.Date.AddMinutes(1)).LoadLogEvent(newEvent.Date.AddMinutes(12), $"Spent an hour getting grilled by {newEvent.Author.SecondNameAndRank}. What's he talking about? I haven't received any messages. ");
         }
