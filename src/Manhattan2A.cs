@@ -46,10 +46,15 @@ public class Manhattan2A : EventCardTemplate
         newEvent.EventCardText = stringBuilder.ToString();
 
         List<AlienAgentGameModel> crewMembers = mission.Location.CrewAvailable.Where(c => c != newEvent.Author).ToList().Shuffle().ToList();
+        if (crewMembers.Count < 5)
+        {
+            MissionBuilder.AdjustDoorsAroundPartition(mission.Location, appropriatePartitions.First(), 20);
+            return newEvent;
+        }
         AlienAgentGameModel aboutCrewMemberA = crewMembers.First();
         AlienAgentGameModel aboutCrewMemberB = crewMembers[1];
-        // Indexing up to [4] needs at least five crew besides the author, or this throws
-        // ArgumentOutOfRangeException. B to E are distinct because they come from one shuffled
+        // Indexing up to [4] needs at least five crew besides the author; with fewer, the card
+        // keeps its text and the locked doors. B to E are distinct because they come from one shuffled
         // list.
         AlienAgentGameModel aboutCrewMemberC = crewMembers[2];
         AlienAgentGameModel aboutCrewMemberD = crewMembers[3];
