@@ -794,7 +794,7 @@ public static class MarketManager {
 		int averageTechSlots = Mathf.RoundToInt((float)minMaxTechSlots.Average());
 		
 		// The base's own required slots count toward the target. Example: a MED roll of 8 with a
-		// base using 2 gives a target of 6. slotsUsed is the whole artifact total, base included.
+		// base using 2 gives a target of 6. slotsUsed counts only the added components, base excluded.
 		int slotsUsedByBase = newBase.GetAttachPointsRequired().Values.Sum();
 
 		int targetSlots = 0;
@@ -823,7 +823,7 @@ public static class MarketManager {
 			c.FromTemplate(requestedComponent);
 			
 			newBase.AddComponent(c);
-			slotsUsed = newBase.GetAttachPointsRequired().Values.Sum();
+			slotsUsed = newBase.GetAttachPointsRequired().Values.Sum() - slotsUsedByBase;
 		}
 		
 		string effectLabel = "firewaller";
