@@ -234,15 +234,15 @@ public class MineExplosionSpecialEffect : SpecialEffect
                     // Each target is hit at most once per blast, even though the radius keeps
                     // growing.
                     hitEntities.Add(entity);
+                    float damage = tokenDamage;
                     if (entity is EnemyAgentGameEntity ||
                        entity is SentinelGameEntity)
                     {
-                        // The modifier changes the shared damage value, so each later enemy or
-                        // sentinel in the same blast is given the damage already modified by every
-                        // earlier one.
-                        CampaignConfigurationUI.ApplyDeadnautDamageModifer(ref tokenDamage);
+                        // The modifier changes a per-target copy of the damage value, so every
+                        // enemy or sentinel in the same blast is given the same modified damage.
+                        CampaignConfigurationUI.ApplyDeadnautDamageModifer(ref damage);
                     }
-                    entity.TakeDamage(tokenDamage);
+                    entity.TakeDamage(damage);
                     // Crits are applied only to targets that survive the damage.
                     if(entity.IsValidTarget)
                     {
