@@ -78,6 +78,7 @@ public class Mirror : IKnowledgeMirror {
 
 			if(!knownProps.Contains(prop)) {
 				knownProps.Add(initialProp);
+				initialProp = null;
 				changed = true;
 				this.KnowledgeManager.EarnKnowledge(this.GetType(),knowables[prop]);
 				DoDiscovererBonus(discoveredBy, knowables[prop]);
