@@ -53,11 +53,11 @@ static public class MissionBuilder
         }
 
         // With checkExisting, an existing corpse of the same crew member either blocks placement
-        // or is removed first when replaceExisting is set. Removal happens while ArtifactPositions
-        // is being enumerated.
+        // or is removed first when replaceExisting is set. Removal happens while a snapshot of
+        // ArtifactPositions is being enumerated.
         if (checkExisting)
         {
-            foreach (var pow in locModel.ArtifactPositions)
+            foreach (var pow in locModel.ArtifactPositions.ToList())
             {
                 if (pow.Value.HasComponentProperty(typeof(CorpseProperty)))
                 {
@@ -465,10 +465,10 @@ static public class MissionBuilder
     public static void AdjustSecurity(LocationGameModel locModel, PlacesTemplateManager.SecurityFactors factor, float multiplier)
     {
         var originalValue = locModel.SecurityFactors[factor];
-        // Unlike the power overload, the delta passed here is originalValue * multiplier, not the
-        // change from the original value. A value of 40 with multiplier 1.5 passes 60, not 20.
+        // As in the power overload, the delta passed here is the change from the original value.
+        // A value of 40 with multiplier 1.5 passes 20.
         // Results are bounded by 20 and 80.
-        locModel.SecurityFactors.AdjustValuesProportionally(factor, Mathf.CeilToInt(originalValue * multiplier), 20, 80);
+        locModel.SecurityFactors.AdjustValuesProportionally(factor, Mathf.CeilToInt(originalValue * multiplier - originalValue), 20, 80);
     }
 
     public static void AdjustPower(LocationGameModel locModel, PartitionGameModel partition, int adjustment)
