@@ -19,6 +19,10 @@ public class MissionClock : MonoBehaviourBase {
 
     private static bool timeInitialised = false;
 
+    private static MissionClock timeOwner;
+    private Coroutine timeCoroutine;
+    private Coroutine displayCoroutine;
+
     /// <summary>
     /// Refreshes every clock immediately so the reset shows even while paused.
     /// </summary>
@@ -61,14 +65,51 @@ public class MissionClock : MonoBehaviourBase {
     public int digitOrder = 0;
 
     private void Start() {
-        // Only the first clock to start runs the accumulator, otherwise time would advance once
+        // Only one clock at a time runs the accumulator, otherwise time would advance once
         // per clock.
         if (!timeInitialised) {
-            StartCoroutine(UpdateTime());
+            TakeOverTime();
         }
         missionClocks.Add(this);
-        StartCoroutine(ChangeTime());
+        displayCoroutine = StartCoroutine(ChangeTime());
         timeInitialised = true;
+    }
+
+    private void TakeOverTime() {
+        timeOwner = this;
+        timeCoroutine = StartCoroutine(UpdateTime());
+        timeInitialised = true;
+    }
+
+    private void OnEnable() {
+        if (!timeInitialised && missionClocks.Contains(this)) {
+            TakeOverTime();
+        }
+        if (displayCoroutine == null && missionClocks.Contains(this)) {
+            displayCoroutine = StartCoroutine(ChangeTime());
+        }
+    }
+
+    private void OnDisable() {
+        if (displayCoroutine != null) {
+            StopCoroutine(displayCoroutine);
+            displayCoroutine = null;
+        }
+        if (timeOwner != this) {
+            return;
+        }
+        if (timeCoroutine != null) {
+            StopCoroutine(timeCoroutine);
+            timeCoroutine = null;
+        }
+        timeOwner = null;
+        timeInitialised = false;
+        foreach (MissionClock otherClock in missionClocks) {
+            if (otherClock != null && otherClock != this && otherClock.isActiveAndEnabled) {
+                otherClock.TakeOverTime();
+                break;
+            }
+        }
     }
 
     IEnumerator ChangeTime() {

@@ -20,6 +20,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Enabled, and its game object active in the hierarchy.</summary>
+		public bool isActiveAndEnabled
+		{
+			get { return enabledFlag && gameObject != null && gameObject.activeInHierarchy; }
+		}
+
 		internal virtual void OnEnabledChanged() { }
 
 		/// <summary>Sets the flag without sending messages (used while copying a hierarchy).</summary>

@@ -105,6 +105,12 @@ namespace UnityEngine
 					c.Stop();
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null)
+				routine.Stop();
+		}
+
 		/// <summary>Stops coroutines started by method name; none is ever started that way, so nothing stops.</summary>
 		public void StopCoroutine(string methodName)
 		{
