@@ -62,8 +62,8 @@ public class MysteriousArtifactUserInterfaceObject : GameEntityUserInterfaceObje
     } 
 
     /// <summary>
-    /// Every 0.02 s, finds the nearest crew member; within 0.75 the colour pulses between white and
-    /// red and the mesh shakes, stronger when closer.
+    /// Every 0.02 s, finds the nearest crew member; within 0.75 the colour pulses between the start
+    /// colour and red and the mesh shakes, stronger when closer.
     /// </summary>
     IEnumerator DoArtifactEffects() {
 
@@ -88,7 +88,7 @@ public class MysteriousArtifactUserInterfaceObject : GameEntityUserInterfaceObje
             } else {
                 pulseLerp = 0f;
             }
-            Color usedHighlight = Color.Lerp(UserInterfaceManager.Colours.White, UserInterfaceManager.Colours.Red, pulseLerp);
+            Color usedHighlight = Color.Lerp(startColour, UserInterfaceManager.Colours.Red, pulseLerp);
 
             ApplyPerMaterialProperty("_Color", usedHighlight);
             ApplyPerMaterialProperty("_Alpha", 0.75f);
