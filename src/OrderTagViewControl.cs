@@ -120,7 +120,7 @@ public class OrderTagViewControl : ViewControl
 
         // Fills the pool only once; GetAndPrepareTag throws rather than growing it, so at most 16
         // tags can be shown at a time.
-        if (availableOrderTags.Count == 0)
+        if (nextTagLineIndex == 0)
         {
             for (int i = 0; i < maximumOrderTags; i++)
             {
@@ -335,14 +335,14 @@ public class OrderTagViewControl : ViewControl
             }
 
             // merge duplicate points
-            HashList<Vector3> mergedVertices = new HashList<Vector3>();
+            List<Vector3> mergedVertices = new List<Vector3>();
             for (int i = 0; i < lineVerticies.Count; i++)
             {
                 Vector3 vertex = lineVerticies[i];
                 // Height is dropped before the duplicate check, so points that differ only in y
                 // merge and the path is flat on y = 0.
                 vertex.y = 0.0f;
-                if (!mergedVertices.Contains(vertex))
+                if (mergedVertices.Count == 0 || !mergedVertices[mergedVertices.Count - 1].Equals(vertex))
                 {
                     mergedVertices.Add(vertex);
                 }
