@@ -126,9 +126,9 @@ public class PartitionGameEntity : GameEntity
         if (cur > levelToDoDamage)
             return 0;
 
-        // The impact is largest at integrity 10, where 10 / 10 * 5 gives 5, and smallest at 1,
+        // The impact is largest at integrity 1, where 10 / 10 * 5 gives 5, and smallest at 10,
         // where it gives 0.5.
-        return ((float)cur / levelToDoDamage) * deadnautHealthImpact;
+        return ((levelToDoDamage + 1f - cur) / levelToDoDamage) * deadnautHealthImpact;
 
     }
 
