@@ -17,9 +17,8 @@ public class PartitionTemplateBuilder : MonoBehaviour // Attaches to TemplateMan
 
         using (SQLiteCommand command = con.CreateCommand())
         {
-            command.CommandText = "select * from vwTemplateLocationPartitions WHERE location_id = @location_id AND (partition_package_id = @package_ids)";
+            command.CommandText = "select * from vwTemplateLocationPartitions WHERE location_id = @location_id AND (partition_package_id IN (" + LocationTemplateBuilder.AddPackageIdParameters(command, packageIds) + "))";
             command.Parameters.AddWithValue("location_id", location_id);
-            command.Parameters.AddWithValue("package_ids", (packageIds).JoinAsString(" OR "));
 
             using (DataTable dt = new DataTable())
             {
@@ -119,9 +118,8 @@ public class PartitionTemplateBuilder : MonoBehaviour // Attaches to TemplateMan
 
         using (SQLiteCommand command = con.CreateCommand())
         {
-            command.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id = @package_ids)";
+            command.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id IN (" + LocationTemplateBuilder.AddPackageIdParameters(command, packageIds) + "))";
             command.Parameters.AddWithValue("location_id", location_id);
-            command.Parameters.AddWithValue("package_ids", (packageIds).JoinAsString(" OR "));
 
             using (DataTable dt = new DataTable())
             {
