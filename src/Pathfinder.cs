@@ -26,6 +26,8 @@ public class PathFinder
 
 			cachedXBound = collisionGrid.GetUpperBound(0);
 			cachedYBound = collisionGrid.GetUpperBound(1);
+			recentPaths.Clear();
+			oldestPaths.Clear();
 		    // Dynamic layer starts all walkable; it is only consulted while usingDynamicPoints is
 		    // set.
 		    dynamicCollisionGrid = new bool[cachedXBound + 1, cachedYBound + 1];
@@ -844,15 +846,20 @@ public class PathFinder
             throw new Exception("A collision update was not initiated!");
         }
 
-        // Cached routes in recentPaths are not cleared, so routes found before the change can
-        // still be returned.
+        // Cached routes in recentPaths are cleared, so routes found before the change are not
+        // returned.
         foreach (var p in cachedCollisionChanges.Keys)
         {
             bool unblocked = cachedCollisionChanges[p];
             collisionGrid[p.X, p.Y] = unblocked;
         }
+        recentPaths.Clear();
+        oldestPaths.Clear();
 
+        bool wasUsingDynamicPoints = usingDynamicPoints;
+        usingDynamicPoints = false;
         PathNode.RebuildNeighbourCaches(this);
+        usingDynamicPoints = wasUsingDynamicPoints;
 
         updatingCollision = false;
     }
