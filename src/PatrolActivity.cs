@@ -52,8 +52,8 @@ public class PatrolActivity : Activity<AgentGameEntity>
         {
             var availableCells = new HashSet<Point>(location.GetAvailableCellsInPartition(partitionToPatrol, false));
             availableCells.Remove(activityTarget.ModelPosition);
-            // Assumes the room has at least three free cells besides the agent's own.
-            for (var index = 0; index < patrolPointLimit; index++)
+            // Takes up to three free cells besides the agent's own.
+            for (var index = 0; index < patrolPointLimit && availableCells.Count > 0; index++)
             {
                 var cell = NumericUtilities.Random<Point>(availableCells);
                 patrolPositions.Add(location.ModelToWorldPosition(cell));
@@ -102,7 +102,7 @@ public class PatrolActivity : Activity<AgentGameEntity>
         }
 
         // patrolCooldown starts at -1, so the first patrol move is issued on the first tick.
-        if (time >= patrolCooldown)
+        if (time >= patrolCooldown && patrolPositions.Count > 0)
         {
             if (patrolPositionsIndex >= patrolPositions.Count)
             {
