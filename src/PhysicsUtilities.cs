@@ -12,10 +12,11 @@ public static class PhysicsUtilities
     {
         var ray = new Ray(origin, direction);
 
-        // If the ray misses the plane, Raycast sets the distance to 0 or to a negative value, so
-        // the result is the origin or a point behind it, not 2048 along the ray.
+        // If the ray misses the plane, the result is a point 2048 along the ray.
         var intersectionDistance = 2048f;
-        WorldPlane.Raycast(ray, out intersectionDistance);
+        float hitDistance;
+        if (WorldPlane.Raycast(ray, out hitDistance))
+            intersectionDistance = hitDistance;
 
         return ray.GetPoint(intersectionDistance);
     }
