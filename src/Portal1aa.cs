@@ -47,8 +47,8 @@ public class Portal1aa : EventCardTemplate
         var vanishingTeamMember = team.Random();
         var startRoom = mission.Location.Partitions.Random();
         // Excluding startRoom keeps "woke up in" a different place. With only one partition this
-        // picks from an empty set.
-        var endRoom = mission.Location.Partitions.Where(r => r != startRoom).Random();
+        // falls back to startRoom.
+        var endRoom = mission.Location.Partitions.Where(r => r != startRoom).DefaultIfEmpty(startRoom).Random();
 
         storyText.Append(String.Format("Though they found nothing, {0} looked rattled. {1} said {2} couldn't explain it, but {3} apparently blacked out while in {4} and woke up in {5}. ",
                                         vanishingTeamMember.SecondNameAndRank,
@@ -58,8 +58,8 @@ public class Portal1aa : EventCardTemplate
                                         startRoom.FullName,
                                         endRoom.FullName));
         
-        // First() throws unless the team has at least two members.
-        var knowsAboutIt = team.Where(t => t != vanishingTeamMember).First();
+        // With a single-member team, the vanishing member is the one who knows about it.
+        var knowsAboutIt = team.Where(t => t != vanishingTeamMember).DefaultIfEmpty(vanishingTeamMember).First();
 
         
         knowsAboutIt.OpenCrewLog(eventCard.Date.AddMinutes(1))
