@@ -32,11 +32,11 @@ public class Portal1b : EventCardTemplate
         {
             // Any subordinate can be the one who reports the cargo-bay signal.
             crewMember = eventCard.Author.GetSubordinates().First();
-            // Computed on both branches, but on the freighter branch it is never used. First()
-            // still throws when there is no third crew member.
+            // Computed on both branches, but on the freighter branch it is never used. It is
+            // null when there is no third crew member.
             secondCrewMember = mission.Location.Crew
                                                .Where(c => c != eventCard.Author && c != crewMember)
-                                               .First();
+                                               .FirstOrDefault();
 
 
             storyText.Append(String.Format("So far, {0} isn't throwing us any surprises. But there's something going on in the ship. {1} reported that security systems detected an outgoing signal from one of the cargo bays. ",
