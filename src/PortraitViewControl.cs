@@ -195,6 +195,7 @@ public class PortraitViewControl : ViewControl
 			}
 			else if (selectedGORef == null)
 			{
+				lastSelectedObject = null;
 				currentTexture = null;
 			}
 
@@ -300,9 +301,9 @@ public class PortraitViewControl : ViewControl
 			basePortraitMaterial = Instantiate(Resources.Load("Materials/PortraitMaterial")) as Material;
 		}
 
-		// This adds to the queue every time Initialise runs, and outside play mode it runs on
-		// every update.
-		basePortraitMaterial.renderQueue += RenderQueueOffset;
+		// The queue is set from the shader's queue plus the offset, so running Initialise on
+		// every update outside play mode gives the same value each time.
+		basePortraitMaterial.renderQueue = basePortraitMaterial.shader.renderQueue + RenderQueueOffset;
 
 		if (portraitMesh == null)
 		{

@@ -13,6 +13,8 @@ namespace UnityEngine
 		private HashSet<string> keywords = new HashSet<string>();
 		private int queue = 2000;
 
+		public Shader shader = new Shader();
+
 		public Material()
 		{
 			properties[Shader.PropertyToID("_Color")] = new Color(1f, 1f, 1f, 1f);
@@ -26,6 +28,7 @@ namespace UnityEngine
 				properties = new Dictionary<int, object>(source.properties);
 				keywords = new HashSet<string>(source.keywords);
 				queue = source.queue;
+				shader = source.shader;
 				name = source.name;
 			}
 		}

@@ -4,10 +4,13 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	/// <summary>
-	/// Shader asset; here only the global property name to id table is kept.
+	/// Shader asset: its render queue, and the global property name to id table.
 	/// </summary>
 	public class Shader : Object
 	{
+		/// <summary>The render queue of materials that use this shader and set none of their own.</summary>
+		public int renderQueue { get { return 2000; } }
+
 		private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 		private static readonly object idsLock = new object();
 
