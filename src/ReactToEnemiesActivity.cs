@@ -147,7 +147,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
                     
                     // Ranged enemies leave enemyTarget null, so only melee engagements are
                     // counted.
-                    if (entityAttacker.GetAttack().IsMelee)
+                    if (entityAttacker.GetAttack() != null && entityAttacker.GetAttack().IsMelee)
                         entityAttacker.GetCurrentTarget(out enemyTarget);
                         
                     if (enemyTarget != null)
