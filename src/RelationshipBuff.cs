@@ -40,9 +40,18 @@ public class RelationshipBuff : BuffData
     public override bool OnRemove(bool force = false)
     {
         
-        // Clears every temporary relationship change on the agent, including ones from other
-        // buffs.
-        Agent.RelationshipTempChange.Clear();
+        // Takes back the Magnitude this buff added for each other agent in the group, leaving
+        // changes from other buffs in place. ResetFlawMods may already have cleared the change, so
+        // the take-back stops at 0 instead of turning the buff's effect round.
+        foreach (var otherDN
+                 in OtherDNs.Select(o=>o.GetGameModel<AgentGameModel>()))
+        {
+            int current;
+            if (Agent.RelationshipTempChange.TryGetValue(otherDN, out current))
+                Agent.RelationshipTempChange[otherDN] = Magnitude < 0
+                    ? System.Math.Min(0, current - Magnitude)
+                    : System.Math.Max(0, current - Magnitude);
+        }
         return true;
     }
 }
