@@ -170,12 +170,12 @@ public class RelationshipViewControl : ViewControl
 
                 // Depending on the value between [0..1] we lerp towards specific colours
                 Color c = Color.white;
-                // Example: 0.6 lerps white toward cyan by 0.2; 0.25 lerps red toward cyan by 0.5,
+                // Example: 0.6 lerps cyan toward white by 0.2; 0.25 lerps red toward cyan by 0.5,
                 // and 0.5 is pure cyan from either branch.
                 if (normalisedRelationship >= 0.5f)
                 {
                     // Warm
-                    c = Color.Lerp(positiveStateColour, neutralStateColour, (normalisedRelationship - 0.5f) / 0.5f);
+                    c = Color.Lerp(neutralStateColour, positiveStateColour, (normalisedRelationship - 0.5f) / 0.5f);
                 }
                 else
                 {     
