@@ -399,11 +399,14 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
         // end. Calls must not overlap on it.
         con.Open();
 
+        try
+        {
         using (SQLiteCommand cmd = con.CreateCommand())
         {
             // The optional DELETE and all the inserts share one transaction. A failure before
             // Commit means the clear-down and the new rows are never committed.
-            SQLiteTransaction trans = con.BeginTransaction();
+            using (SQLiteTransaction trans = con.BeginTransaction())
+            {
 
             // Clear down the old data, if required:
             if (overwrite == true)
@@ -429,10 +432,14 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 
             // Commit transaction
             trans.Commit();
+            }
         }
-
-        // close DB connection so it's usable again from GUI thread.
-        con.Close();
+        }
+        finally
+        {
+            // close DB connection so it's usable again from GUI thread.
+            con.Close();
+        }
     }
     private void SaveKVP(DatabaseManager.Databases db, string table, string key, string value, bool overwrite)
     {
