@@ -144,8 +144,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 		UnityEngine.Debug.Log("RTM: roster loaded");
 		con.Close();
 
-		// Ends with con open on the core database, which GetConnectionTemplates later reopens
-		// inside a using block.
+		// Ends with con open on the core database, which GetConnectionTemplates later uses
+		// and leaves open.
 		this.con = DatabaseManager.GetDatabaseConnection(DatabaseManager.Databases.Core);
 		con.Open();
 	}
@@ -513,17 +513,16 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 	{
 		HashSet<PartitionTemplate> ret = new HashSet<PartitionTemplate>();
 
-		// The using block disposes con when done, so any later use of con will find it disposed.
-		using (con)
+		// The shared con is kept open and not disposed, so later calls can use it again.
 		{
-			con.Open();
+			if (con.State != ConnectionState.Open)
+				con.Open();
 			using (SQLiteCommand command = con.CreateCommand())
 			{
-				// The whole joined string is bound as one parameter value, so partition_package_id
-				// is compared with that text as a single value.
-				command.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id = @package_ids)";
+				// The active package IDs are bound one parameter each in an IN list, so each is
+				// matched separately against partition_package_id.
+				command.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id IN (" + LocationTemplateBuilder.AddPackageIdParameters(command, activePackages) + "))";
 				command.Parameters.AddWithValue("location_id", location_id);
-				command.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString(activePackages, " OR ", true));
 
 				using (DataTable dt = new DataTable())
 				{
