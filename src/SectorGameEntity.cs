@@ -68,9 +68,12 @@ public class SectorGameEntity : GameEntity
 							pooledList.Add(entitiesOfType);
 							continue;
 						}
-						// Any location whose parent is a different sector also lands here, not
-						// only one with no parent.
-						throw new Exception("Location exists with no parent sector! You must assign a parent sector to all generated locations!");
+						// A location whose parent is a different sector is skipped; only one with no
+						// parent throws.
+						if (entitiesOfType.ParentSector == null)
+						{
+							throw new Exception("Location exists with no parent sector! You must assign a parent sector to all generated locations!");
+						}
 					}
 					cachedLocations = pooledList.ToArray();
 					return cachedLocations;
