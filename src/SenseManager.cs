@@ -34,7 +34,7 @@ public static class SenseManager
         _locEntity = LocationGameEntity.CurrentLocation;
         // The cooldown starts at initialisation, so the first sense can only occur after a full
         // delay.
-        lastIntuitionInMilliseconds = TimeManager.Time;
+        lastIntuitionInMilliseconds = TimeManager.TimeInMilliseconds;
         _senseHistory.Clear();
         foreach (var sense in (Senses[])Enum.GetValues(typeof(Senses)))
             _senseHistory.Add(sense, 0);
@@ -58,6 +58,7 @@ public static class SenseManager
 
         var sense = ChooseNextSense();
         var success = DoSense(dn, sense);
+        lastIntuitionInMilliseconds = TimeManager.TimeInMilliseconds;
 
         return success;
     }
