@@ -118,7 +118,9 @@ public class PingSpecialEffect : SpecialEffect
             this.persistTime = 3.5f + (2.5f * (ping.GetDuration() * 0.1f));
         }
 
-        // Called from the constructor so the mesh and material exist before the first render.
+        // The base constructor already ran Initialise before passivePing was set; its quad mesh is
+        // released here, so only the one taken below is held and released in CleanUp.
+        this.CleanUp();
         this.Initialise();
     }
 

@@ -52,6 +52,7 @@ public class ShieldSpecialEffect : SpecialEffect
 	/// </summary>
 	public ShieldSpecialEffect(AgentGameEntity source, AgentGameEntity target, string shieldMaterialName = null)
 	{
+		this.CleanUp();
 		this.shieldSource = source;
 		this.shieldTarget = target;
 		this.IsBroken = false;
