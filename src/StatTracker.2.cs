@@ -294,7 +294,7 @@ public partial class StatTracker
                     .Select(a => new { corpse = a.a.Value, clues = a.a.Value.GetClues().Count }).ToDictionary(kvp => kvp.corpse, kvp => kvp.clues).Count;
                 // Ratio of investigated corpses to corpses present. For example, 3 of 4 gives
                 // 0.75, which falls in the [excellent] band.
-                float corpsesInvestigated = (float)DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker.GetTotalSumOfStat(StatTracker.Stats.CORPSES_INVESTIGATED)/corpsesTotal;
+                float corpsesInvestigated = corpsesTotal > 0.0f ? (float)DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker.GetTotalSumOfStat(StatTracker.Stats.CORPSES_INVESTIGATED)/corpsesTotal : 0.0f;
                 // The "P" format follows the current culture, so the separator and spacing vary by
                 // locale.
                 string corpseString = $"{corpsesInvestigated:P}";
