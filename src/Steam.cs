@@ -142,11 +142,16 @@ public static class Steam
 			else if (count > 0)
 			{
 				// Stats must be freshly received before Get/Set, so the worker blocks until
-				// OnUserStatsReceived reports success.
+				// OnUserStatsReceived reports a reply, and tries again on the next pass if it failed.
 				SteamUserStats.RequestCurrentStats();
 				Steam.WaitForCallback();
-				// The lists are locked in the same order that DoAchievementAction uses them, and
-				// only one at a time there, so no deadlock arises.
+				if (!Steam.statsReceived)
+				{
+					Thread.Sleep(10);
+					continue;
+				}
+				// The lists are locked in the same order that DoAchievementAction uses them, so no
+				// deadlock arises.
 				Monitor.Enter(Steam.queuedAchievements);
 				try
 				{
@@ -245,8 +250,9 @@ public static class Steam
 			return;
 		}
 		Steam.callbackReceived = false;
-		// This waits with no timeout: if no successful stats reply arrives, the worker stays here.
-		while (!Steam.callbackReceived)
+		Steam.statsReceived = false;
+		// This waits with no timeout: if no stats reply arrives, the worker stays here until cancelled.
+		while (!Steam.callbackReceived && !Steam.steamWorker.CancellationPending)
 		{
 			SteamAPI.RunCallbacks();
 			Thread.Sleep(10);
@@ -255,8 +261,9 @@ public static class Steam
 
 	private static void OnUserStatsReceived(UserStatsReceived_t pCallback)
 	{
-		if ((ulong)Steam.gameID == pCallback.m_nGameID && EResult.k_EResultOK == pCallback.m_eResult)
+		if ((ulong)Steam.gameID == pCallback.m_nGameID)
 		{
+			Steam.statsReceived = EResult.k_EResultOK == pCallback.m_eResult;
 			Steam.callbackReceived = true;
 		}
 	}
@@ -284,28 +291,28 @@ public static class Steam
 		try
 		{
 			Steam.queuedAchievements.Add(achievementName);
+			Monitor.Enter(Steam.queuedAchievementActions);
+			try
+			{
+				Steam.queuedAchievementActions.Add(action);
+			}
+			finally
+			{
+				Monitor.Exit(Steam.queuedAchievementActions);
+			}
+			Monitor.Enter(Steam.queuedAchievementData);
+			try
+			{
+				Steam.queuedAchievementData.Add(data);
+			}
+			finally
+			{
+				Monitor.Exit(Steam.queuedAchievementData);
+			}
 		}
 		finally
 		{
 			Monitor.Exit(Steam.queuedAchievements);
-		}
-		Monitor.Enter(Steam.queuedAchievementActions);
-		try
-		{
-			Steam.queuedAchievementActions.Add(action);
-		}
-		finally
-		{
-			Monitor.Exit(Steam.queuedAchievementActions);
-		}
-		Monitor.Enter(Steam.queuedAchievementData);
-		try
-		{
-			Steam.queuedAchievementData.Add(data);
-		}
-		finally
-		{
-			Monitor.Exit(Steam.queuedAchievementData);
 		}
 	}
 
@@ -345,4 +352,6 @@ public static class Steam
 	private static string lastError;
 
 	private static bool callbackReceived;
+
+	private static bool statsReceived;
 }
