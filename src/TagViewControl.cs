@@ -795,6 +795,11 @@ public class TagViewControl : AttachableViewControl
 	{
 		if (!isRecycling)
 		{
+			TagViewControl taggedControl;
+			if (!ReferenceEquals(go, null) && currentTaggedGameObjects.TryGetValue(go, out taggedControl) && taggedControl == this)
+			{
+				currentTaggedGameObjects.Remove(go);
+			}
 			RecycleTag(this);
 		}
 	}
@@ -897,6 +902,10 @@ public class TagViewControl : AttachableViewControl
 		nextAvailableLineIndex += 4;
 
 		// We need to resize the main Vector Line internal array, then increase its preallocated segment size (drawEnd) to match that of 4 * number of tags
+		if (nextAvailableLineIndex > maximumAttachmentLines * 4)
+		{
+			attachmentLines.Resize(nextAvailableLineIndex);
+		}
 		attachmentLines.drawEnd = nextAvailableLineIndex;
 		attachmentLines.maxDrawIndex = nextAvailableLineIndex;
 
@@ -931,6 +940,7 @@ public class TagViewControl : AttachableViewControl
 		tag.optionTagOffset = Vector3.zero;
 		tag.tagBaseOffset = Vector3.zero;
 		tag.textColour = originViewControl.textColour;
+		tag.tagText.color = originViewControl.textColour;
 		tag.backgroundColour = originViewControl.backgroundColour;
 		tag.updateBackgroundColour = true;
 		tag.visibleForGameStates.Clear();
