@@ -156,6 +156,8 @@ public class TextureViewControl : ViewControl
 
         textureFilter.sharedMesh = (Mesh)Instantiate(BaseQuadMesh);
         textureFilter.sharedMesh.name = "Base quad";
+        oldWidth = float.NaN;
+        oldHeight = float.NaN;
     }
 
     public void SetTexture(Texture2D texture)
