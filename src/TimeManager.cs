@@ -9,7 +9,7 @@ using System.Linq;
 /// </summary>
 public class TimeManager : Singleton<TimeManager>, ITimeProvider
 {
-	// The fixed increment added to each invoke timing per update
+	// A fixed per-update increment
 	const float timeStep = 0.0001f;
 
 	// Delagate set and delay for coroutine timings that requie to be used in place of Invoke reflection for cross platform issues
@@ -120,10 +120,9 @@ public class TimeManager : Singleton<TimeManager>, ITimeProvider
 				{
 					Func<bool> action = invokeActions [ i ];
 					float delay = invokeDelays [ i ];
-					// timeStep is added on every unpaused update no matter how much time has
-					// passed, so the wait is counted in updates, not seconds. For example, a delay
-					// of 0.5 fires after about 5000 updates, whatever timeRate is.
-					float timing = invokeTimings [ i ] + timeStep;
+					// The game time elapsed this update, scaled by timeRate, is added, so the wait
+					// is counted in game seconds.
+					float timing = invokeTimings [ i ] + ( deltaTime * timeRate );
 					if ( timing >= delay )
 					{
 						// A method that returns true is removed after this pass. One that returns
