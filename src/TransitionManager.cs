@@ -918,7 +918,7 @@ public class TransitionManager:Singleton<TransitionManager>
 
       jumpParticleSystems[1].transform.position = Vector3.SmoothDamp(jumpParticleSystems[1].transform.position, target, ref velocity, duration * timeDivision);
 
-      if (secondsUntilArrival == 0)
+      if (secondsUntilArrival <= 0)
         break;
 
       yield return null;
