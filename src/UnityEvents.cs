@@ -77,8 +77,8 @@ public class UnityEvents : MonoBehaviourBase, ITimeProvider {
 	}
 
 	bool ITimeProvider.Paused {
-		// True while time is running, i.e. timeScale above zero.
-		get { return Time.timeScale > 0f; }
+		// True while time is stopped, i.e. timeScale at or below zero.
+		get { return Time.timeScale <= 0f; }
 	}
 
 
