@@ -228,6 +228,11 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
         //Passthrough.
     }
 
+    private void OnDestroy()
+    {
+        UnityEvents.OnResolutionChangedEvent -= this.UnityEvents_OnResolutionChangedEvent;
+    }
+
     /// <summary>
     /// Runs in the editor when inspector values change.
     /// </summary>
