@@ -194,7 +194,7 @@ public class ValueBarViewControl : ViewControl
             }
             
             // Total used to normalise the sections. For example, values 0.2 and 0.6 give widths of
-            // 0.25 and 0.75 of the bar; if every section is 0, the division gives NaN.
+            // 0.25 and 0.75 of the bar; if every section is 0, every width is 0.
             float totalValue = barSections.Sum(x => Mathf.Clamp01(x.CurrentValue));
 
             var orderedSections = barSections.OrderByDescending(x => x.CurrentValue).ToList();
@@ -210,7 +210,7 @@ public class ValueBarViewControl : ViewControl
                 ValueBarSection section = barSections[i];
                     
                 // draw the section
-                float value = section.CurrentValue / totalValue;
+                float value = totalValue > 0 ? section.CurrentValue / totalValue : 0f;
 
                 propertyBlock.Clear();
 
@@ -233,9 +233,9 @@ public class ValueBarViewControl : ViewControl
                 {
                     float labelOffsetPosition = (barPosition.x - transform.localPosition.x) + section.LabelOffset.x + labelOffset;
 
-                    // Each label is placed after the previous one; this reads
-                    // barSections[i-1].Label without a null check.
-                    float minLabelOffsetPosition = i == 0 ? 0 : (barSections[i - 1].Label.AnchorOffset.x + barSections[i - 1].Label.ViewBounds.size.x) + labelOffset;
+                    // Each label is placed after the previous one, when the previous section
+                    // has a label.
+                    float minLabelOffsetPosition = (i == 0 || barSections[i - 1].Label == null) ? 0 : (barSections[i - 1].Label.AnchorOffset.x + barSections[i - 1].Label.ViewBounds.size.x) + labelOffset;
                     float maxLabelOffsetPosition = transform.localPosition.x + (barWidth / 2);
 
                     if (i == barSections.Length - 1)
