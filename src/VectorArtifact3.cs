@@ -80,6 +80,8 @@ public class VectorArtifact3 : EventCardTemplate
         };
         // One room serves as the place of both the fight and the lock-in, depending on the branch.
         var danger = mission.Location.PartitionsAccessibleRoomsAndCorridors.Random();
+        var corpse = person;
+        var hasCorpse = true;
 
         if (mutinyPlotter)
         {
@@ -92,6 +94,7 @@ public class VectorArtifact3 : EventCardTemplate
             {
                 vic.OpenCrewLog(eventCard.Date.AddMinutes(1)).LoadLogEvent(eventCard.Date.AddMinutes(45),
                     $"Fascinating watching {person.SecondName} and {other.SecondName} argue about the artifacts, but this is probably going to get ugly. I've asked {sec.SecondNameAndRank} to round up a security team. ");
+                hasCorpse = false;
 
             }
             else
@@ -110,10 +113,12 @@ public class VectorArtifact3 : EventCardTemplate
             other.OpenCrewLog(eventCard.Date.AddMinutes(1)).LoadLogEvent(eventCard.Date.AddMinutes(60), $"{person.SecondName} thinks I'm mad. But the ship isn't safe and I'm not staying out in the open while {(isLifeForm ? "there's some lifeform lurking on the ship" : "the crew goes mad")}. ");
             // Dated 70 minutes so the killing is logged after the two earlier entries.
             vic.OpenCrewLog(eventCard.Date.AddMinutes(1)).LoadLogEvent(eventCard.Date.AddMinutes(70), $"{other.SecondName} locked {other.HimselfHerselfItself()} in {danger.FullName}. I called a security team, they opened the door, and {other.HeSheIt()} just ran at them. {sec.SecondNameAndRank} killed {other.HimHerIt()}.");
+            corpse = other;
         }
 
-        // The corpse is always person, on both branches.
-        MissionBuilder.PlaceCorpse(mission.Location, person, true, false, false);
+        // The corpse is whoever the logs say died, if anyone.
+        if (hasCorpse)
+            MissionBuilder.PlaceCorpse(mission.Location, corpse, true, false, false);
 
 
         if (warnPlotter)
