@@ -40,13 +40,13 @@ public class VectorPortal1AB : EventCardTemplate
 
         // 2) Pick individuals (excluding the author) that are in the location
         List<AlienAgentGameModel> others = mission.Location.CrewAvailable.Where(c => c != eCard.Author).Shuffle().ToList<AlienAgentGameModel>();
-        // Needs at least five crew besides the author. With fewer, First() or the indexers throw.
+        // Needs at least four crew besides the author. With fewer, First() or the indexers throw.
         // taker5 is picked but never used here.
         AlienAgentGameModel taker1 = others.First();
         AlienAgentGameModel taker2 = others[1];
         AlienAgentGameModel taker3 = others[2];
         AlienAgentGameModel taker4 = others[3];
-        AlienAgentGameModel taker5 = others[4];
+        AlienAgentGameModel taker5 = others.ElementAtOrDefault(4);
 
         // The report names only the first three; "several others" is narrative, and no corpse is
         // placed for anyone else.
@@ -152,8 +152,8 @@ public class VectorPortal1B : EventCardTemplate
         List<AlienAgentGameModel> others = mission.Location.CrewAvailable.Where(c => c != eCard.Author).Shuffle().ToList<AlienAgentGameModel>();
         AlienAgentGameModel taker1 = others.First();
         AlienAgentGameModel taker2 = others[1];
-        // Needs at least three other crew. taker3 is not used afterwards.
-        AlienAgentGameModel taker3 = others[2];
+        // Needs at least two other crew. taker3 is not used afterwards.
+        AlienAgentGameModel taker3 = others.ElementAtOrDefault(2);
 
         // One toss drives both the report sentence and the action taken, so the text always
         // matches the change made.

@@ -30,12 +30,12 @@ public class VectorPathogen1A : EventCardTemplate
 
         eventCard.EventCardText = sb.ToString();
 
-        // Built after the text is set; three crew besides the author are needed since [2] is read,
-        // though third goes unused.
+        // Built after the text is set; two crew besides the author are needed, since second is
+        // named; third goes unused.
         List<AlienAgentGameModel> knownCrewmembers = mission.Location.CrewAvailable.Where(c => c != eventCard.Author).ToList().Shuffle().ToList();
         AlienAgentGameModel first = knownCrewmembers.First();
         var second = knownCrewmembers[1];
-        var third = knownCrewmembers[2];
+        var third = knownCrewmembers.ElementAtOrDefault(2);
 
         // Second variant names first in its own log, so the entry refers to its writer in the
         // third person.

@@ -20,8 +20,8 @@ public class VectorPathogen1AA : EventCardTemplate
 
         List<AlienAgentGameModel> knownCrewmembers = mission.Location.CrewAvailable.Where(c => c != eventCard.Author).ToList().Shuffle().ToList();
         AlienAgentGameModel first = knownCrewmembers.First();
-        var second = knownCrewmembers[1];
-        var third = knownCrewmembers[2];
+        var second = knownCrewmembers.ElementAtOrDefault(1);
+        var third = knownCrewmembers.ElementAtOrDefault(2);
 
         // Room types preferred for quarantine; other rooms are used only once these run out.
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>

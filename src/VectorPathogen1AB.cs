@@ -19,12 +19,11 @@ public class VectorPathogen1AB : EventCardTemplate
         EventCard eventCard = new EventCard(mission, this, predecessorEvent);
         StringBuilder sb = new StringBuilder();
 
-        // Three crew besides the author are required because [2] is read, even though only first
-        // is used.
+        // One crew member besides the author is required; only first is used.
         List<AlienAgentGameModel> knownCrewmembers = mission.Location.CrewAvailable.Where(c => c != eventCard.Author).ToList().Shuffle().ToList();
         AlienAgentGameModel first = knownCrewmembers.First();
-        var second = knownCrewmembers[1];
-        var third = knownCrewmembers[2];
+        var second = knownCrewmembers.ElementAtOrDefault(1);
+        var third = knownCrewmembers.ElementAtOrDefault(2);
 
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
         {

@@ -24,11 +24,11 @@ public class VectorPathogen1B : EventCardTemplate
         // pick characters and places
 
         var charactersList = mission.Location.CrewAvailable.Where(c => c != currentEvent.Author).ToList().Shuffle().ToList();
-        // The list excludes the author and needs at least three crew, or the indexing below
-        // throws.
+        // The list excludes the author and needs at least one crew member, or First() throws;
+        // secondChar and thirdChar are unused.
         var actingChar = charactersList.First();
-        var secondChar = charactersList[1];
-        var thirdChar = charactersList[2];
+        var secondChar = charactersList.ElementAtOrDefault(1);
+        var thirdChar = charactersList.ElementAtOrDefault(2);
 
 
         // partition rank

@@ -26,10 +26,10 @@ public class VectorPathogen1BB : EventCardTemplate
         // pick characters and places
 
         var charactersList = mission.Location.CrewAvailable.Where(c => c != currentEvent.Author).ToList().Shuffle().ToList();
-        // At least three crew other than the author are needed, or the index lookups throw.
+        // At least one crew member other than the author is needed, or First() throws.
         var actingChar = charactersList.First();
-        var secondChar = charactersList[1];
-        var thirdChar = charactersList[2];
+        var secondChar = charactersList.ElementAtOrDefault(1);
+        var thirdChar = charactersList.ElementAtOrDefault(2);
 
 
         // partition rank

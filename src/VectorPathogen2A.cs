@@ -19,11 +19,11 @@ public class VectorPathogen2A : EventCardTemplate
         EventCard eventCard = new EventCard(mission, this, predecessorEvent);
         StringBuilder sb = new StringBuilder();
 
-        // Needs three crew besides the author for [2], though only first writes the log.
+        // Needs one crew member besides the author; only first writes the log.
         List<AlienAgentGameModel> knownCrewmembers = mission.Location.CrewAvailable.Where(c => c != eventCard.Author).ToList().Shuffle().ToList();
         AlienAgentGameModel first = knownCrewmembers.First();
-        var second = knownCrewmembers[1];
-        var third = knownCrewmembers[2];
+        var second = knownCrewmembers.ElementAtOrDefault(1);
+        var third = knownCrewmembers.ElementAtOrDefault(2);
 
         // Cargo hold is absent here, unlike the quarantine card, so it is not preferred.
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>

@@ -26,10 +26,10 @@ public class VectorPathogen2B : EventCardTemplate
         // pick characters and places
 
         var charactersList = mission.Location.CrewAvailable.Where(c => c != currentEvent.Author).ToList().Shuffle().ToList();
-        // At least three crew besides the author are needed, or indexing throws.
+        // At least one crew member besides the author is needed, or First() throws.
         var actingChar = charactersList.First();
-        var secondChar = charactersList[1];
-        var thirdChar = charactersList[2];
+        var secondChar = charactersList.ElementAtOrDefault(1);
+        var thirdChar = charactersList.ElementAtOrDefault(2);
 
 
         // partition rank
