@@ -83,7 +83,7 @@ public static class VectorExtensions
         
     public static void Smooth(this List<Vector3> pointList, float increment)
     {
-        if (pointList.Count == 1)
+        if (pointList.Count <= 1)
         {
             return;
         }
