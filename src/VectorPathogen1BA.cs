@@ -15,7 +15,7 @@ public class VectorPathogen1BA : EventCardTemplate
 
     /// <summary>
     /// Follow-up report saying the quarantined crew have recovered. In both branches the crew
-    /// member who wrote the log is then marked dead.
+    /// member who wrote the log stays alive.
     /// </summary>
     public override EventCard GenerateEvent(Mission mission, EventCard predecessorEvent)
     {
@@ -26,10 +26,10 @@ public class VectorPathogen1BA : EventCardTemplate
         // pick characters and places
 
         var charactersList = mission.Location.CrewAvailable.Where(c => c != currentEvent.Author).ToList().Shuffle().ToList();
-        // The list needs at least three crew besides the author, or the indexing throws.
+        // The list needs at least one crew member besides the author, or First() throws.
         var actingChar = charactersList.First();
-        var secondChar = charactersList[1];
-        var thirdChar = charactersList[2];
+        var secondChar = charactersList.ElementAtOrDefault(1);
+        var thirdChar = charactersList.ElementAtOrDefault(2);
 
 
         // partition rank
@@ -68,15 +68,11 @@ public class VectorPathogen1BA : EventCardTemplate
         if (Coin.Toss())
         {
             actingChar.OpenCrewLog(currentEvent.Date.AddMinutes(1)).LoadLogEvent(currentEvent.Date.AddMinutes(12), $"I'm feeling fine, even better than I was before. Probably all in my head. ");
-            // The flag is set after the log entry is loaded, so this crew member's log is still
-            // written at 12 minutes past the event.
-            actingChar.IsDead = true;
 
         } else
         {
             actingChar.OpenCrewLog(currentEvent.Date.AddMinutes(1)).LoadLogEvent(currentEvent.Date.AddMinutes(12), $"Medical says I'm clear to return to work. I told them I was feeling a lot better, they said it was just in my head. ");
-            // Both branches set the same flag, so the only difference between them is the text.
-            actingChar.IsDead = true;
+            // The branches differ only in the text; the crew member stays alive.
 
         }
 
