@@ -59,7 +59,7 @@ public class VectorPortal1AA : EventCardTemplate
 
         if (Coin.Toss())
         {
-            fourChar.OpenCrewLog(currentEvent.Date.AddMinutes(1)).LoadLogEvent(currentEvent.Date.AddMinutes(12), $"The crew are disappearing and no-one knows how. I remember talking to {secondChar.SecondName} just a few hours ago. {currentEvent.Author.SecondNameAndRank} has ordered us to gather together. Me, {fourChar.SecondName} and a few others are in {firstRoom.FullName}. ");
+            fourChar.OpenCrewLog(currentEvent.Date.AddMinutes(1)).LoadLogEvent(currentEvent.Date.AddMinutes(12), $"The crew are disappearing and no-one knows how. I remember talking to {secondChar.SecondName} just a few hours ago. {currentEvent.Author.SecondNameAndRank} has ordered us to gather together. Me, {fiveChar.SecondName} and a few others are in {firstRoom.FullName}. ");
         } else
         {
             fourChar.OpenCrewLog(currentEvent.Date.AddMinutes(1)).LoadLogEvent(currentEvent.Date.AddMinutes(12), $"Not sure why {currentEvent.Author.SecondNameAndRank} has ordered a boost to the Watchers. The crew has just gone. The Watchers are just going to draw power away from the sentinels. ");
