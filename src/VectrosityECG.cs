@@ -402,7 +402,8 @@ public class VectrosityECG : MonoBehaviourBase
 	
 	public void SetSpeed(float speed)
 	{
-		ECGLine.material.SetFloat("_Speed", Speed / Beats);
+		ECGLine.material.SetFloat("_Speed", speed / Beats);
+		Speed = speed;
 	}
 
 	/// <summary>
