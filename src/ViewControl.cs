@@ -165,9 +165,13 @@ public class ViewControl : UserInterfaceObject
 
         parentViewControl = null;
 
-        // Reading the property refills parentViewControl from transform.parent. This method only
-        // unsubscribes from the old parent and never subscribes to the new one.
+        // Reading the property refills parentViewControl from transform.parent. This method
+        // unsubscribes from the old parent and subscribes to the new one.
         var lookAtParent = ParentViewControl;
+        if (lookAtParent != null)
+        {
+            lookAtParent.OnParentChanged += OnParentChangedEvent;
+        }
         parentChecked = false;
     }
 
@@ -243,8 +247,8 @@ public class ViewControl : UserInterfaceObject
     public void SetVisibility(VisibilityStates visState)
     {
         // While a fade is running, the fade requests only change the running coroutine's speed.
-        // The immediate states set the value at once, but updateFadeValues is still raised, so the
-        // running loop then reloads newFadeSpeed, whatever value that holds.
+        // The immediate states set the value at once and point newFadeSpeed the same way, so the
+        // running loop then ends at that value.
         if (fading == true)
         {
             if (visState == VisibilityStates.FadeIn)
@@ -258,10 +262,12 @@ public class ViewControl : UserInterfaceObject
             else if (visState == VisibilityStates.ShowImmediate)
             {
                 DoRecursiveFade(1.0f);
+                newFadeSpeed = FadeInSpeed;
             }
             else if (visState == VisibilityStates.HideImmediate)
             {
                 DoRecursiveFade(0.0f);
+                newFadeSpeed = -FadeOutSpeed;
             }
 
             updateFadeValues = true;
@@ -444,12 +450,11 @@ public class ViewControl : UserInterfaceObject
 
         if (baseRenderer != null)
         {
-            if (isMeshRenderer == false)
+            if (isMeshRenderer == false && baseRenderer is SkinnedMeshRenderer)
             {
-                // A renderer that is not a MeshRenderer is cast as a SkinnedMeshRenderer, so the
-                // mesh's local bounds are used. For a MeshRenderer the world-space bounds are
-                // used. In both cases the centre is set to zero, so bounds are treated as centred
-                // on the object.
+                // For a SkinnedMeshRenderer the mesh's local bounds are used. For other renderers
+                // the world-space bounds are used. In both cases the centre is set to zero, so
+                // bounds are treated as centred on the object.
                 viewBounds = ((SkinnedMeshRenderer)baseRenderer).sharedMesh.bounds;
                 viewBounds.center = Vector3.zero;
             }
@@ -637,10 +642,10 @@ public class ViewControl : UserInterfaceObject
 
         bool validAnchor = true;
 
-        // In play mode the local position is reset before docking, so the InverseTransformPoint
+        // The local position is reset before docking, so the InverseTransformPoint
         // calls below measure from the parent origin and not from the last docked spot. Without
         // the reset, each call would add onto the previous result.
-        if (Anchoring != AnchorTypes.None && Application.isPlaying == true)
+        if (Anchoring != AnchorTypes.None)
         {
             selfTransform.localPosition = Vector3.zero;
         }
@@ -1401,6 +1406,14 @@ public class ViewControl : UserInterfaceObject
     protected sealed override void OnUserInterfaceDisable()
     {
         isMouseOverViewControl = false;
+
+        if (gameObject.activeInHierarchy == false)
+        {
+            fading = false;
+            updateFadeValues = false;
+            if (currentAnimation != null)
+                currentAnimation.StopAnimation();
+        }
 
         OnViewControlDisable();
     }
