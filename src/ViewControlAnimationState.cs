@@ -93,15 +93,25 @@ public class ViewControlAnimationState
         this.parentViewControl = viewControl;
 
         InitialiseAnimationCoroutines();
-        // Set before the coroutines start; only the resize coroutine clears it, so with Resize off
-        // IsAnimating stays true after a play.
-        isAnimating = true;
+        // Set before the coroutines start; only the resize coroutine clears it, so it is set only
+        // when Resize is on.
+        isAnimating = Resize;
 
         if (Resize)
             parentViewControl.StartCoroutine(Animation_Resize());
 
         if (Reposition)
             parentViewControl.StartCoroutine(Animation_Reposition());
+    }
+
+
+    /// <summary>
+    /// Called when the view control is deactivated, which stops the coroutines without letting
+    /// them clear the flag.
+    /// </summary>
+    public void StopAnimation()
+    {
+        isAnimating = false;
     }
 
 
@@ -237,9 +247,12 @@ public class ViewControlAnimationState
             }
 
 
-            // Ends only when both sizes reach the target; otherwise it runs again next frame.
+            // Ends only when both sizes reach the target and no pending child is waiting on its own
+            // animation; otherwise it runs again next frame.
             if (Mathf.Approximately(parentViewControl.Width, targetSize.x) &&
-                Mathf.Approximately(parentViewControl.Height, targetSize.y))
+                Mathf.Approximately(parentViewControl.Height, targetSize.y) &&
+                fadeOutChildren.Count == 0 &&
+                !fadeInChildren.Any(c => c.IsAnimating))
             {
                 isAnimating = false;
                 yield break;
