@@ -76,6 +76,9 @@ public class ViewControlToUserInterfaceBinder : MonoBehaviourBase
     public void Unbind(string name)
     {
         bindings.Remove(name);
+        string prefix = name + ".";
+        foreach (string key in propertyLinks.Keys.Where(k => k.StartsWith(prefix, StringComparison.Ordinal) && k.IndexOf('.', prefix.Length) < 0).ToList())
+            propertyLinks.Remove(key);
         UpdateLinkArray();
     }
 
