@@ -195,6 +195,7 @@ public class VirtualScreenManager : Singleton<VirtualScreenManager>, GlitchManag
 				// Short delay before looking up the enemy agent when the check starts.
 				yield return new WaitForSeconds(0.1f);
 				checkCampaign = false;
+				isHorrorCampaign = false;
 				var enemyAgent = EntityManager.GetSingleEntityOfType<EnemyAgentGameEntity>();
 				if (enemyAgent != null) {
 					if (enemyAgent.GetGameModel<EnemyAgentGameModel>().template.baseVariantType == AgentTemplate.AgentVariants.HORROR || enemyAgent.GetGameModel<EnemyAgentGameModel>().template.baseVariantType == AgentTemplate.AgentVariants.POSSESSED) {
