@@ -31,11 +31,11 @@ public class WH2A : EventCardTemplate {
                  volumesWithBigSpace.ElementAt(5).FullName)
 		);
 
-		// Each of the three portal rooms is set from the first partition's integrity, not its own,
-		// with a floor of 10; a first value of 50 gives 40 to all three.
-		volumesWithBigSpace.ElementAt(3).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.First().StructuralIntegrity-10);
-		volumesWithBigSpace.ElementAt(4).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.First().StructuralIntegrity-10);
-		volumesWithBigSpace.ElementAt(5).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.First().StructuralIntegrity-10);
+		// Each of the three portal rooms loses 10 from its own integrity,
+		// with a floor of 10; a value of 50 becomes 40.
+		volumesWithBigSpace.ElementAt(3).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.ElementAt(3).StructuralIntegrity-10);
+		volumesWithBigSpace.ElementAt(4).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.ElementAt(4).StructuralIntegrity-10);
+		volumesWithBigSpace.ElementAt(5).StructuralIntegrity = Math.Max(10, volumesWithBigSpace.ElementAt(5).StructuralIntegrity-10);
 
 		sb.AppendLine("But that's not the least of it: internal security systems have detected another lifeform on board the ship. ");
 
