@@ -267,11 +267,16 @@ namespace Game.Tests
 			DeadnautAgentGameEntity first = Crew()[0];
 			var items = first.GetGameModel<DeadnautAgentGameModel>().EquippedItems;
 			ArtifactGameModel shield = items[ArtifactTemplateManager.EquipTypes.PASSIVE];
+			// The power drain and recharge follow the loadout as it is after each change, not before it.
+			Func<(float, float, float)> power = () => (first.PassivePower, first.ActivePower, first.RechargeRate);
+			var withShield = power();
 			// A right click on a slot unequips it; the slot's item comes back from the bench's list.
 			GameObject.Find("EquipSlotPASSIVE0").GetComponent<ChangeEquipmentSlotButton>().ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { RightMouseButton = true });
 			Assert.Null(items[ArtifactTemplateManager.EquipTypes.PASSIVE]);
+			Assert.NotEqual(withShield, power());
 			EquipFromBench(ArtifactTemplateManager.EquipTypes.PASSIVE, shield.name);
 			Assert.Equal(shield.name, items[ArtifactTemplateManager.EquipTypes.PASSIVE].name);
+			Assert.Equal(withShield, power());
 			// The "X" button unequips too, but not while the squad deploys.
 			GameRun.Click<ChangeEquipmentSlotButton>("UnequipSlotSIDE_ARM0");
 			Assert.Null(items[ArtifactTemplateManager.EquipTypes.SIDE_ARM]);
