@@ -139,6 +139,31 @@ namespace Game.Tests
 			GameRun.AssertNoErrors();
 		}
 
+		/// <summary>A diseased campaign's locations hold no offensive furniture, so enemies that found no room in the
+		/// first pass are left out rather than put in the crew's origin (deployment) room or the destination room.</summary>
+		[Fact]
+		public void DiseasedCampaignPlacesNoEnemyInTheDeploymentOrDestinationRoom() => GameRun.Isolated(DiseasedEnemies);
+
+		static void DiseasedEnemies()
+		{
+			OpenSetUp();
+			CampaignConfigurationUI.SetCampaign(DebugManager.CampaignConfigs.DISEASED);
+			StartConfigured();
+
+			foreach (Mission mission in CurrentCampaign.Missions)
+			{
+				LocationGameModel location = mission.Location;
+				// Before deployment each enemy waits on its start marker.
+				foreach (var marker in location.ArtifactPositions.Where(a => a.Value.GetAgentOnStartMarker() is EnemyAgentGameModel))
+				{
+					PartitionGameModel room = location.PointsToPartitions[marker.Key];
+					Assert.False(room == location.MissionOrigin || room == location.MissionDestination,
+						"level " + mission.Level + ": an enemy starts at " + marker.Key + " in " + room.FullName + ", the origin or destination room");
+				}
+			}
+			GameRun.AssertNoErrors();
+		}
+
 		[Fact]
 		public void RandomCampaignPlaysALockedKind() => GameRun.Isolated(RandomKind);
 
