@@ -245,6 +245,53 @@ namespace Game.Tests
 			Assert.Empty(finder.CreatePath(new Point(0, 0), new Point(4, 0), false, taken));
 		}
 
+		/// <summary>Every route between two rooms goes from room to connected room to the target, and costs no more than the
+		/// cheapest route a plain search over the same connections finds, a step costing the distance between the rooms' centres
+		/// times 100, truncated, as the route search counts it. The layout is drawn at random and is often a tree, with one way
+		/// between any two rooms; missions are deployed afresh until one has a loop.</summary>
+		[Fact]
+		public void RoutesBetweenRoomsFollowTheirConnectionsAndAreTheCheapest()
+		{
+			string looped = null;
+			for (int i = 0; i < 30 && looped == null; i++)
+				looped = GameRun.Isolated(Routes);
+			Assert.NotNull(looped);
+		}
+
+		static string Routes(string unused)
+		{
+			Deploy();
+			var rooms = Location.Partitions.Values.ToList();
+			if (rooms.Sum(r => r.GetGameModel<PartitionGameModel>().connections.Count) / 2 < rooms.Count)
+				return null;
+			Func<PartitionGameModel, PartitionGameModel, int> step = (a, b) => (int)(Vector2.Distance(a.centrePoint, b.centrePoint) * 100);
+			foreach (PartitionGameEntity from in rooms)
+			{
+				var cost = new Dictionary<PartitionGameModel, int> { [from.GetGameModel<PartitionGameModel>()] = 0 };
+				var done = new HashSet<PartitionGameModel>();
+				for (var m = cost.Keys.First(); m != null; m = cost.Where(c => !done.Contains(c.Key)).OrderBy(c => c.Value).FirstOrDefault().Key)
+				{
+					done.Add(m);
+					foreach (PartitionGameModel n in m.connections.Where(n => !cost.ContainsKey(n) || cost[m] + step(m, n) < cost[n]))
+						cost[n] = cost[m] + step(m, n);
+				}
+				foreach (PartitionGameEntity to in rooms.Where(r => r != from && cost.ContainsKey(r.GetGameModel<PartitionGameModel>())))
+				{
+					var route = Location.GetPartitionsBetweenPartitions(from, to).Select(p => p.GetGameModel<PartitionGameModel>()).ToList();
+					Assert.Same(to.GetGameModel<PartitionGameModel>(), route.Last());
+					int total = 0;
+					for (int i = 1; i < route.Count; i++)
+					{
+						Assert.Contains(route[i], route[i - 1].connections);
+						total += step(route[i - 1], route[i]);
+					}
+					Assert.True(total <= cost[route.Last()], "route " + from.name + " to " + to.name + " costs " + total + ", the cheapest " + cost[route.Last()]);
+				}
+			}
+			GameRun.AssertNoErrors();
+			return "looped";
+		}
+
 		[Fact]
 		public void EveryReachableCorridorJoinsAPowerCore()
 		{
