@@ -305,5 +305,32 @@ namespace Game.Tests
 			Assert.Equal(0.01f, AgentGameEntity.GetCritChanceVersusResist(0.3f, 1f), 3);
 			GameRun.AssertNoErrors();
 		}
+
+		/// <summary>An enemy killed while stunned, its body (pooled) taken by the next of its kind to come aboard: the newcomer
+		/// is not held by the old stun but moves or strikes.</summary>
+		[Fact]
+		public void AnEnemyKilledWhileStunnedLeavesTheNextOneFreeToAct() => GameRun.Isolated(StunnedDeath);
+
+		static void StunnedDeath()
+		{
+			Deploy();
+			SquadReaction(0);
+			EnemyAgentGameEntity enemy = BringEnemy(4, Crew[0]);
+			enemy.ApplyDebugCrit(ArtifactTemplateManager.DamageCriticals.STUN);
+			EngineLoop.Run(2);
+			Assert.Contains(enemy.Activities, a => a is CriticalEffectStunActivity);
+			Point fell = enemy.ModelPosition;
+			((Combat.ICombatTarget)enemy).TakeDamage(10000f);
+			Assert.True(enemy.IsDead);
+
+			// Another of its kind comes aboard where it fell, in the same body; within 20 s it moves or strikes.
+			var newcomer = new EnemyAgentGameModel(enemy.GetGameModel<AgentGameModel>().template);
+			Assert.True(Location.CreateAndPlaceEnemy(fell, newcomer, null, true));
+			Assert.Same(enemy, EntityManager.ModelToEntity<EnemyAgentGameEntity>(newcomer));
+			Point start = enemy.ModelPosition;
+			int records = Combat.Encounter.Log.Records.Count;
+			Until(() => enemy.ModelPosition != start || Combat.Encounter.Log.Records.Skip(records).Any(r => r.AttackerAsAgent == enemy), 20, enemy);
+			GameRun.AssertNoErrors();
+		}
 	}
 }
