@@ -815,13 +815,13 @@ public class CardViewControl : ViewControl
             this.cachedBounds = base.ViewBounds;
         }
         Vector3 position = base.ViewPosition;
-        float num = (float)this.uiCam.pixelWidth;
-        float num2 = (float)this.uiCam.pixelHeight;
+        float screenWidth = this.uiCam.pixelWidth;
+        float screenHeight = this.uiCam.pixelHeight;
         float z = this.uiAnchorLocalPosition.z;
         Vector3 vector = this.gameCam.WorldToScreenPoint(this.DockedGameObject.transform.position);
         Vector3 vector2 = new Vector3(vector.x, vector.y, vector.z);
-        vector2.x = Mathf.Clamp(vector2.x, 0f, num);
-        vector2.y = Mathf.Clamp(vector2.y + 96f, 0f, num2);
+        vector2.x = Mathf.Clamp(vector2.x, 0f, screenWidth);
+        vector2.y = Mathf.Clamp(vector2.y + 96f, 0f, screenHeight);
         vector2.z = z;
         Vector3 vector3 = this.uiCam.WorldToScreenPoint(position);
         vector3.z = 0f;

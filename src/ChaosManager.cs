@@ -697,15 +697,15 @@ public static class ChaosManager
         // Indexing throws if the deadnaut has no entry.
         LocEntity.GetDeadnautVisibilityGroups(sharedVisDict);
 
-        var dndn = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
+        var visibleDeadnauts = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
         // Suspicion only applies when the visibility set holds exactly one entity, and that one
         // entity takes a -0.75 stability buff.
-        if (dndn.Count != 1)
+        if (visibleDeadnauts.Count != 1)
         {
             return false;
         }
 
-        var reporter = dndn.First();
+        var reporter = visibleDeadnauts.First();
 
         var stabBuff = new StabilityBuff(reporter.GetGameModel<AgentGameModel>(), $"Suspicious of {dn.FirstName}", -1,
             60f * 1000f, -(.75f), true);
@@ -719,13 +719,13 @@ public static class ChaosManager
     {
         LocEntity.GetDeadnautVisibilityGroups(sharedVisDict);
 
-        var dndn = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
-        if (!dndn.Any())
+        var visibleDeadnauts = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
+        if (!visibleDeadnauts.Any())
         {
             return false;
         }
 
-        foreach (var d in dndn)
+        foreach (var d in visibleDeadnauts)
         {
             var dm = d.GetGameModel<AgentGameModel>();
             // The flawed deadnaut is skipped in case its own set contains it.
@@ -740,7 +740,7 @@ public static class ChaosManager
             dm.TryApplyBuff(relBuff);
         }
 
-        var reporter = dndn.Random();
+        var reporter = visibleDeadnauts.Random();
         reporter.Say($"There's something odd about {dn.FirstName}");
 
         return true;
@@ -759,13 +759,13 @@ public static class ChaosManager
         LocEntity.GetDeadnautVisibilityGroups(sharedVisDict);
 
 
-        var dndn = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
+        var visibleDeadnauts = sharedVisDict[dn.ModelToEntity<DeadnautAgentGameEntity>()];
         // The deadnaut's situation modifier is halved. Repeated triggers compound, for example 1
         // becomes 0.5 and then 0.25.
         dn.SituationModifier *= .5f;
 
         var reporter = dn.ModelToEntity<DeadnautAgentGameEntity>();
-        if (dndn.Any())
+        if (visibleDeadnauts.Any())
         {
             reporter.Say("Injured again. Who's to blame this time?");
         }
@@ -779,20 +779,20 @@ public static class ChaosManager
         // One visible deadnaut is named by surname. Fewer than all other living deadnauts are
         // listed. Otherwise the buff reads "everyone". For example, with 5 living, 3 visible are
         // listed, while 4 visible become "everyone".
-        if (dndn.Count == 1)
+        if (visibleDeadnauts.Count == 1)
         {
-            otherDNs = dndn.First().Surname;
+            otherDNs = visibleDeadnauts.First().Surname;
         }
-        else if (dndn.Count < EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>()
+        else if (visibleDeadnauts.Count < EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>()
                      .Where(otherDn => !otherDn.IsDead).Count() - 1)
         {
-            otherDNs = dndn.Select(d => d.Surname).JoinAsString(",", "and");
+            otherDNs = visibleDeadnauts.Select(d => d.Surname).JoinAsString(",", "and");
         }
 
         // This is a -2 relationship buff toward everyone in the visibility set, which may be
         // empty.
         var relBuff = new RelationshipBuff(dn, $"Frustrated with {otherDNs}", -2, 60f * 1000f,
-            dndn, true);
+            visibleDeadnauts, true);
         dn.TryApplyBuff(relBuff);
 
 

@@ -564,13 +564,13 @@ public static partial class LocationBuilder
         {
             // Finds the smallest x and y over all partitions, so every partition can be moved by
             // the same offset.
-            var maxxy = partitions.Aggregate(new { MinX = float.MaxValue, MinY = float.MaxValue }, (accumulator, p) => new { MinX = Mathf.Min(p.x1, p.x2, accumulator.MinX), MinY = Mathf.Min(p.y1, p.y2, accumulator.MinY) });
+            var minXY = partitions.Aggregate(new { MinX = float.MaxValue, MinY = float.MaxValue }, (accumulator, p) => new { MinX = Mathf.Min(p.x1, p.x2, accumulator.MinX), MinY = Mathf.Min(p.y1, p.y2, accumulator.MinY) });
 
             foreach (var p in partitions)
             {
                 // The -1 here cancels the +1 inside ShiftAlongX and ShiftAlongY, so the smallest
                 // coordinate ends up at 0.
-                ShiftAlongXY(p, new Vector2(0 - maxxy.MinX - 1, 0 - maxxy.MinY - 1));
+                ShiftAlongXY(p, new Vector2(0 - minXY.MinX - 1, 0 - minXY.MinY - 1));
             }
         }
 

@@ -642,29 +642,29 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
     private void LoadDeadCrew(IEnumerable<LocationGameModel> locs, AgentTemplate hostTemplate, KnowledgeManager km)
     {
 
-        var sectorDictionary = locs.ToDictionary(l=>l.dbRef,l=>l);
+        var locationsById = locs.ToDictionary(l=>l.dbRef,l=>l);
         // First() throws on an empty location list. Rows are assumed grouped by location, so the
         // current location is swapped only when the id changes.
-        var currentSector = locs.First();
+        var currentLocation = locs.First();
 
         //Load Agents that are Home Reality Dead Crew - under assumption agents will be loaded in order of ID.
-        Dictionary<int, AlienAgentGameModel> dbafglookup = new Dictionary<int, AlienAgentGameModel>();
+        Dictionary<int, AlienAgentGameModel> deadCrewById = new Dictionary<int, AlienAgentGameModel>();
         var entryResult = this.PullDataFromView("vw_session_agents_deadcrew");
         foreach (DataRow row in entryResult.Rows)
         {
             int id = Convert.ToInt32(row["location_dbref"]);
-            if(currentSector.dbRef != id)
+            if(currentLocation.dbRef != id)
             {
-                currentSector = sectorDictionary[id];
+                currentLocation = locationsById[id];
             }
             AgentGameModel agm = this.LoadAgent(row, hostTemplate);
-            currentSector.Crew.Add(agm as AlienAgentGameModel);
+            currentLocation.Crew.Add(agm as AlienAgentGameModel);
             (agm as AlienAgentGameModel).Knowledge = new AlienAgentMirror(agm as AlienAgentGameModel, km);
             km.HostAgentIndividuals.Add(agm as AlienAgentGameModel, (agm as AlienAgentGameModel).Knowledge);
             // Add throws on a duplicate agent id, and the cast to int assumes dbRef fits in an
             // int.
-            dbafglookup.Add((int)(agm as AlienAgentGameModel).dbRef, agm as AlienAgentGameModel);
-            (agm as AlienAgentGameModel).AssignedTo = currentSector;
+            deadCrewById.Add((int)(agm as AlienAgentGameModel).dbRef, agm as AlienAgentGameModel);
+            (agm as AlienAgentGameModel).AssignedTo = currentLocation;
         }
 
         //And now load the crew knowledge
@@ -672,7 +672,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
         foreach (DataRow row in crewLogResult.Rows)
         {
             int id = Convert.ToInt32(row["agent"]);
-            AlienAgentGameModel agm = dbafglookup[id];
+            AlienAgentGameModel agm = deadCrewById[id];
             string prop = (string)row["prop"];
             agm.Knowledge.SetKnown(null, prop);
         }

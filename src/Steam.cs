@@ -163,39 +163,39 @@ public static class Steam
 						{
 							for (int i = 0; i < Steam.queuedAchievements.Count; i++)
 							{
-								string text = Steam.queuedAchievements[i];
+								string achievementName = Steam.queuedAchievements[i];
 								Steam.AchievementActions achievementActions = Steam.queuedAchievementActions[i];
-								string text2 = Steam.queuedAchievementData[i];
+								string achievementData = Steam.queuedAchievementData[i];
 								if (achievementActions != Steam.AchievementActions.Clear)
 								{
 									if (achievementActions != Steam.AchievementActions.Complete)
 									{
 										if (achievementActions == Steam.AchievementActions.Increase)
 										{
-											bool flag = false;
-											SteamUserStats.GetAchievement(text, out flag);
-											if (!flag)
+											bool achieved = false;
+											SteamUserStats.GetAchievement(achievementName, out achieved);
+											if (!achieved)
 											{
 												// Progress for Increase is kept in a stat named
 												// "<achievement>_STAT".
-												string str = string.Format("{0}_STAT", text);
-												int num = 0;
-												SteamUserStats.GetStat(str, out num);
-												num++;
-												SteamUserStats.SetStat(str, num);
-												if (!string.IsNullOrEmpty(text2))
+												string statName = string.Format("{0}_STAT", achievementName);
+												int progress = 0;
+												SteamUserStats.GetStat(statName, out progress);
+												progress++;
+												SteamUserStats.SetStat(statName, progress);
+												if (!string.IsNullOrEmpty(achievementData))
 												{
 													// The data string holds the target count. For
 													// example, with 20 the progress popups show at 5, 10
 													// and 15, and the unlock comes at 20.
-													int num2 = Convert.ToInt32(text2);
-													if (num >= num2)
+													int targetCount = Convert.ToInt32(achievementData);
+													if (progress >= targetCount)
 													{
-														SteamUserStats.SetAchievement(text);
+														SteamUserStats.SetAchievement(achievementName);
 													}
-													else if (num == (int)((float)num2 * 0.25f) || num == (int)((float)num2 * 0.5f) || num == (int)((float)num2 * 0.75f))
+													else if (progress == (int)(targetCount * 0.25f) || progress == (int)(targetCount * 0.5f) || progress == (int)(targetCount * 0.75f))
 													{
-														SteamUserStats.IndicateAchievementProgress(text, (uint)num, (uint)num2);
+														SteamUserStats.IndicateAchievementProgress(achievementName, (uint)progress, (uint)targetCount);
 													}
 												}
 											}
@@ -203,18 +203,18 @@ public static class Steam
 									}
 									else
 									{
-										bool flag2 = false;
-										SteamUserStats.GetAchievement(text, out flag2);
-										if (!flag2)
+										bool achieved = false;
+										SteamUserStats.GetAchievement(achievementName, out achieved);
+										if (!achieved)
 										{
-											SteamUserStats.SetAchievement(text);
+											SteamUserStats.SetAchievement(achievementName);
 										}
 									}
 								}
 								else
 								{
-									SteamUserStats.ClearAchievement(text);
-									string pchStatName = string.Format("{0}_STAT", text);
+									SteamUserStats.ClearAchievement(achievementName);
+									string pchStatName = string.Format("{0}_STAT", achievementName);
 									SteamUserStats.SetStat(pchStatName, 0);
 								}
 							}

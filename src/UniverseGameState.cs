@@ -257,20 +257,20 @@ public class UniverseGameState : GameState
     /// </summary>
     public void TestCombatStats()
     {
-        foreach (DeadnautAgentGameEntity dnell in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
+        foreach (DeadnautAgentGameEntity deadnaut in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
         {
-            DeadnautAgentGameModel model = dnell.GetGameModel<DeadnautAgentGameModel>();
+            DeadnautAgentGameModel model = deadnaut.GetGameModel<DeadnautAgentGameModel>();
 
             StringBuilder report = new StringBuilder();
-            report.AppendLine(dnell.FullName + " - " + model.template.name);
+            report.AppendLine(deadnaut.FullName + " - " + model.template.name);
             report.AppendLine("Equipped: " + model.EquippedItems[EquipTypes.PRIMARY].name);
-            report.AppendLine("Primary: " + dnell.GetEquippedWeapon().ToString());
+            report.AppendLine("Primary: " + deadnaut.GetEquippedWeapon().ToString());
 
-            if (dnell.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK) != null)
+            if (deadnaut.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK) != null)
             {
-                report.AppendLine("Active item: " + dnell.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK).name);
-                report.AppendLine("Penetrations: " + dnell.GetDamagePenetrationsForAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
-                report.AppendLine("Effects: " + dnell.GetDamageEffectsForAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+                report.AppendLine("Active item: " + deadnaut.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK).name);
+                report.AppendLine("Penetrations: " + deadnaut.GetDamagePenetrationsForAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+                report.AppendLine("Effects: " + deadnaut.GetDamageEffectsForAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
             }
             else
             {
@@ -282,16 +282,16 @@ public class UniverseGameState : GameState
                 report.AppendLine("Passive item: " + model.EquippedItems[EquipTypes.PASSIVE].name);
             }
 
-            report.AppendLine("Armour: " + dnell.GetPenetrationResistances().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
-            report.AppendLine("Resistances: " + dnell.GetDamageResistances().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+            report.AppendLine("Armour: " + deadnaut.GetPenetrationResistances().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+            report.AppendLine("Resistances: " + deadnaut.GetDamageResistances().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
 
-            report.AppendLine("NOW WITH MELEE! " + dnell.GetBestMeleeWeapon());
+            report.AppendLine("NOW WITH MELEE! " + deadnaut.GetBestMeleeWeapon());
 
             // Melee is forced on before the melee penetration and effect queries.
-            dnell.ForceMelee(true);
+            deadnaut.ForceMelee(true);
 
-            report.AppendLine("Penetrations: " + dnell.GetDamagePenetrationsForMeleeAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
-            report.AppendLine("Effects: " + dnell.GetDamageEffectsForMeleeAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+            report.AppendLine("Penetrations: " + deadnaut.GetDamagePenetrationsForMeleeAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
+            report.AppendLine("Effects: " + deadnaut.GetDamageEffectsForMeleeAttack().Select(kvp => kvp.Key + " - " + kvp.Value).JoinAsString(" | "));
 
             Debug.Log(report);
         }
@@ -412,14 +412,14 @@ public class UniverseGameState : GameState
 
     private void TestWordGeneration()
     {
-        var sprw = new List<string>();
+        var words = new List<string>();
 
         for (int i = 0; i < 20; i++)
         {
-            sprw.Add(TextGenerator.AlmostEnglish.GenerateWord(2,3));
+            words.Add(TextGenerator.AlmostEnglish.GenerateWord(2,3));
         }
 
-        Debug.Log("SLIGHTY BETTER RANDOM: " + sprw.JoinAsString(",", true));
+        Debug.Log("SLIGHTY BETTER RANDOM: " + words.JoinAsString(",", true));
 
         TextGenerator.ThemedWords lovecraftThemedWords = new TextGenerator.ThemedWords(Singleton<RootTemplateManager>.Instance.wordFamilies[1].ToList());
 

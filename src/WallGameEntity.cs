@@ -26,12 +26,12 @@ public class WallGameEntity : GameEntity
             // and may hold a wall.
             var map = new bool[width, height];
 
-            var opengrid_old = location.GetAvailableCellsInPartition(partition.PartitionIdentifier, true).Select(x => location.ModelToModelPositionRelativeToPartition(x, partition));
-            var opengridCount = opengrid_old.Count();
+            var openCells = location.GetAvailableCellsInPartition(partition.PartitionIdentifier, true).Select(x => location.ModelToModelPositionRelativeToPartition(x, partition));
+            var opengridCount = openCells.Count();
 
             // Cells occupied by artifacts, sentinels, portals, mysteries and power controllers are
             // closed below so walls never cover them.
-            foreach (var cell in opengrid_old) { map[cell.X, cell.Y] = true; }
+            foreach (var cell in openCells) { map[cell.X, cell.Y] = true; }
             var partitionEntities = partition.GetEntitiesInPartition(typeof(ArtifactGameEntity));
             var partitionSentinels = partition.GetEntitiesInPartition(typeof(SentinelGameEntity));
             var partitionPortals = partition.GetEntitiesInPartition(typeof(PortalGameEntity));
