@@ -401,8 +401,7 @@ public class BackstoryManager
 
         string skills = trainer.SkillBonuses.Select(kvp => kvp.Key.name.ToLower()).JoinAsString(",", true);
 
-        string text = "Known as " + trainerDesc + ". Skills: " + skills;
-        return text;
+        return "Known as " + trainerDesc + ". Skills: " + skills;
     }
 
     private static string GetCareerDescription(BackstoryTrainer trainer, string lastCareer = null)
@@ -424,8 +423,7 @@ public class BackstoryManager
             trainerDesc = "joined " + trainerDesc;
         }
 
-        string text = "career: " + trainerDesc + ". Skills developed: " + skills;
-        return text;
+        return "career: " + trainerDesc + ". Skills developed: " + skills;
     }
 
     private static string GetYASkillDescription(BackstoryTrainer trainer)
@@ -440,8 +438,7 @@ public class BackstoryManager
         else
             trainerDesc = "Schooling: " + trainerDesc;
 
-        string text = trainerDesc + ". Learned: " + skills;
-        return text;
+        return trainerDesc + ". Learned: " + skills;
     }
 
     private static string GetFlawDescription(BackstoryFlaw flaw)

@@ -292,9 +292,7 @@ public class CharacterDataDelegate : DataDelegate
             if(GetSelectedDeadnaut(out entity))
             {
                 DeadnautAgentGameModel model = entity.GetGameModel<DeadnautAgentGameModel>();
-                string historyText = model.Backstory; 
-
-                return historyText;
+                return model.Backstory;
             }
             return "";
         }, false);

@@ -1670,8 +1670,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         // Score = distance * target health, so far and healthy targets score higher.
         var distance = Vector3.Distance(((ICombatAttacker)this).Position, target.Position);
         var stability = target.Health;
-        var threat = distance * stability;
-        return threat;
+        return distance * stability;
     }
     #endregion
     #region ICombatTarget

@@ -190,9 +190,7 @@ public class GameWinGameState : GameState
 
     string GetWinGameText()
     {
-        string delewrwe = "";
-
-        return delewrwe;
+        return "";
     }
 
 	/// <summary>

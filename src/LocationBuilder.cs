@@ -375,9 +375,7 @@ public static partial class LocationBuilder
                         newPartitionModel.FromTemplate(branchPartTemplate);
                         newPartitionModel.AssignForm(branchOgForm);
 
-                        var cc12 = newPartitionModel.centrePoint.y;
-                        var cc11 = 0 - cc12;
-                        ShiftAlongY(newPartitionModel, cc11);
+                        ShiftAlongY(newPartitionModel, 0 - newPartitionModel.centrePoint.y);
 
                         ShiftAlongX(newPartitionModel, (mCorridor.centrePoint.x - newPartitionModel.centrePoint.x - 1));
 
@@ -519,9 +517,7 @@ public static partial class LocationBuilder
                 Flip(newPartitionModel);
             }
 
-            var cc12 = newPartitionModel.centrePoint.y;
-            var cc11 = 0 - cc12;
-            ShiftAlongY(newPartitionModel, cc11);
+            ShiftAlongY(newPartitionModel, 0 - newPartitionModel.centrePoint.y);
 
             ShiftAlongX(newPartitionModel, (mCorridor.centrePoint.x - newPartitionModel.centrePoint.x - 1));
 

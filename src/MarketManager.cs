@@ -459,9 +459,7 @@ public static class MarketManager {
 	
 	public static ArtifactGameModel GenerateNewTrap(Quality qual) {
 		// generate weapon
-		ArtifactGameModel a = MarketManager.GenerateNewWeapon(ArtifactTemplateManager.DamageMethods.BLAST, NumericUtilities.Random(TrapableEffects), qual, true, true, true);
-		
-		return a;
+		return MarketManager.GenerateNewWeapon(ArtifactTemplateManager.DamageMethods.BLAST, NumericUtilities.Random(TrapableEffects), qual, true, true, true);
 	}
 
 	public static ArtifactGameModel ModWeapon(ArtifactGameModel weapon, ArtifactTemplateManager.DamageEffects effect, Quality qual) {

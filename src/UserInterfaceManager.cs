@@ -326,8 +326,7 @@ public sealed class UserInterfaceManager : Singleton<UserInterfaceManager>
 			// The selection is a hash list, so "first" is whichever object is first in its own
 			// ordering; with several selected agents this is just one of them, and null when
 			// nothing is selected.
-			GameObject result = Instance.selectedGameObjects.FirstOrDefault();
-			return result;
+			return Instance.selectedGameObjects.FirstOrDefault();
 		}
 	}
 

@@ -31,8 +31,7 @@ namespace Combat
 
         public override SpecialEffect SpawnProjectileSpecialEffect(Projectile projectile)
         {
-            var effect = new ProjectileSpecialEffect(ProjectileSpecialEffect.Styles.Beam, LocationGameEntity.GetWorldGridIncrement() * 0.12f, new Color(0.45f, 0.9f, 1f, 1f), BeamLifetime);
-            return effect;
+            return new ProjectileSpecialEffect(ProjectileSpecialEffect.Styles.Beam, LocationGameEntity.GetWorldGridIncrement() * 0.12f, new Color(0.45f, 0.9f, 1f, 1f), BeamLifetime);
         }
 
         /// <summary>
