@@ -110,7 +110,7 @@ public class CloseOnEnemyActivity : Activity<AgentGameEntity>
 		{
 			EnemyCapabilitiesActivity enemyCapabilities = list.GetPerformingActivity<EnemyCapabilitiesActivity>(-1);
 			if (enemyCapabilities != null && enemyCapabilities[EnemyCapabilitiesActivity.EnemyCapabilities.CanLeap] &&
-				LeapAtEnemyActivity.CanLeapAtTarget(activityTarget as Combat.ICombatAttacker, activityTarget.transform.position, target.Position, 0.35f, 1.0f))
+				LeapAtEnemyActivity.CanLeapAtTarget(activityTarget as Combat.ICombatAttacker, activityTarget.transform.position, target.Position, LeapAtEnemyActivity.LeapMinRange, LeapAtEnemyActivity.LeapMaxRange))
 			{
 				list.RemoveAllActivitiesOfType<MoveActivity>(-1);
 

@@ -164,7 +164,7 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
 		return false;
 	}
 
-	public static bool CanLeapAtTarget(Combat.ICombatAttacker leaper, Vector3 startPosition, Vector3 endPosition, float leapMinRange = 0.35f, float leapMaxRange = 1f)
+	public static bool CanLeapAtTarget(Combat.ICombatAttacker leaper, Vector3 startPosition, Vector3 endPosition, float leapMinRange = LeapMinRange, float leapMaxRange = LeapMaxRange)
 	{
 		AgentGameEntity activityTarget = leaper as AgentGameEntity;
 		if (activityTarget == null)

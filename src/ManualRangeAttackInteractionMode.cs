@@ -88,7 +88,7 @@ public class ManualRangeAttackInteractionMode : InteractionMode
 		altOverlayOriginProvider = null;
 		// Overlay radius is 2.75 times visual range, e.g. a visual range of 4 draws a radius of
 		// 11.
-		rangeProvider = (() => this.deadnaut.GetVisualRange() * 2.75f);
+		rangeProvider = (() => this.deadnaut.GetVisualRange() * rangeModifier);
 		overlayOriginProvider = delegate()
 		{
 			// If the unit dies or is destroyed while the overlay is shown, the mode clears itself

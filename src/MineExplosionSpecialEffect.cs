@@ -22,8 +22,8 @@ public class MineExplosionSpecialEffect : SpecialEffect
     /// Both alphas start at startingAlpha and are overwritten with a 0 to 1 value at the end of the
     /// first frame.
     /// </summary>
-    private float ringAlpha = 3.5f;
-    private float waveAlpha = 3.5f;
+    private float ringAlpha = startingAlpha;
+    private float waveAlpha = startingAlpha;
 
     private const float startingAlpha = 3.5f;
 

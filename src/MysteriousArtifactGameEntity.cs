@@ -15,7 +15,7 @@ public class MysteriousArtifactGameEntity : GameEntity, ICombatTarget, IGameEnti
 	/// </summary>
 	private static ICombatAttacker[] artifactAttackersCache = new ICombatAttacker[0];
 	
-	private float health = 100;
+	private float health = startingHealth;
 	
 	private const float startingHealth = 100f;
 

@@ -76,7 +76,7 @@ public class PingInteractionMode : InteractionMode
 		// reflected in the radius.
 		ArtifactGameModel pinger = this.deadnaut.GetActiveItemUsedForAction(ActionManager.ACTIONS.PING);
 		// Radius is a quarter of the item's range, e.g. a range of 20 draws a radius of 5.
-		rangeProvider = (() => (float)pinger.GetRange(true) * 0.5f * 0.5f);
+		rangeProvider = (() => pinger.GetRange(true) * 0.5f * rangeModifier);
 		overlayOriginProvider = delegate()
 		{
 			if (!MonoBehaviourBase.IsNullOrDestroyed(this.deadnaut) && !this.deadnaut.IsDead)

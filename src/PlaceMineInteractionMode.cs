@@ -164,7 +164,7 @@ public class PlaceMineInteractionMode : InteractionMode
 			ArtifactGameModel activeItemUsedForAction = this.deadnaut.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK);
 			if (activeItemUsedForAction != null && activeItemUsedForAction.GetTrapBonus() != 0)
 			{
-				return (float)activeItemUsedForAction.GetTrapBonus() * 0.035f;
+				return activeItemUsedForAction.GetTrapBonus() * rangeModifier;
 			}
 			GameEntityInteractionsRenderer.ClearInteractionMode();
 			return 0f;

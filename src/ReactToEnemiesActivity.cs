@@ -406,7 +406,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
                 {
                     // The 0.35 and 1 limits are passed to CanLeapAtTarget; the leap aims at the
                     // target's position at this moment.
-                    if (LeapAtEnemyActivity.CanLeapAtTarget(agentAttacker, agentAttacker.Position, outOfRangeEnemyTarget.Position,0.35f, 1f))
+                    if (LeapAtEnemyActivity.CanLeapAtTarget(agentAttacker, agentAttacker.Position, outOfRangeEnemyTarget.Position,LeapAtEnemyActivity.LeapMinRange, LeapAtEnemyActivity.LeapMaxRange))
                     {
                         currentAttackActivity = new LeapAtEnemyActivity(outOfRangeEnemyTarget.Position);
                         list.Add(currentAttackActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);

@@ -81,7 +81,7 @@ public class RepulsorInteractionMode : InteractionMode
 		this.deadnaut.GetEquippedRepulsor(out repulsorBonus);
 		float value = 15f;
 		// The overlay radius uses a fixed 15: 15 × 0.5 × 0.35 = 2.625.
-		rangeProvider = (() => value * 0.5f * 0.35f);
+		rangeProvider = (() => value * 0.5f * rangeModifier);
 		overlayOriginProvider = delegate()
 		{
 			if (!MonoBehaviourBase.IsNullOrDestroyed(this.deadnaut) && !this.deadnaut.IsDead)

@@ -125,7 +125,7 @@ public class ShieldSpecialEffect : SpecialEffect
 					this.shieldSource.transform.position,
 					Vector3.Lerp(this.shieldSource.transform.position, this.shieldTarget.transform.position, 0.5f),
 					this.shieldTarget.transform.position
-				}, lineMaterial, 10f, LineType.Continuous, Joins.None);
+				}, lineMaterial, shieldLineWidth, LineType.Continuous, Joins.None);
 				this.shieldLine.renderCamera = CameraManager.Camera;
 				this.shieldLine.continuousTexture = true;
 				this.shieldLine.smoothWidth = true;

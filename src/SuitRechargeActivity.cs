@@ -33,12 +33,12 @@ public class SuitRechargeActivity : Activity<AgentGameEntity>
 			return false;
 		}
 		// Reserve power is scaled by 0.1, so a reserve of 50 feeds 5.
-		float value = LocationGameEntity.CurrentLocation.GetPowerDistributionForPartition(occupiedPartition)[PlacesTemplateManager.PowerFactors.RESERVE] * 0.1f;
+		float value = LocationGameEntity.CurrentLocation.GetPowerDistributionForPartition(occupiedPartition)[PlacesTemplateManager.PowerFactors.RESERVE] * partitionPowerModifier;
 		float num = 1f * deltaTime;
 		activityTarget.RechargePowerIncrement(value, num);
 		// Reported rate is (room feed + base rate) / 100 * 0.45, for example (5 + 15) / 100 * 0.45
 		// = 0.09.
-		realRechargeRate = (value + activityTarget.RechargeRate) / 100f * 0.45f;
+		realRechargeRate = (value + activityTarget.RechargeRate) / 100f * rechargeRateModifier;
 		return false;
 	}
 }

@@ -422,13 +422,13 @@ public class TagViewControl : AttachableViewControl
 		// Hide when the active game state isn't one this tag is visible for
 		if (!isOptionTag && visibleForGameStates.Count > 0 && !visibleForGameStates.Contains(GameStateManager.GetActiveGameState().GetType()))
 		{
-			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + 4);
+			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + lineIndexIncrement);
 			return;
 		}
 		// Hide tags (or if they're option tags, just this one) if the origin is no longer in camera bounds
 		else if ((!isPerFrameTag && !IsTagVisible()) || hideTag || hideAllTags || !visibilityFunction())
 		{
-			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + 4);
+			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + lineIndexIncrement);
 			return;
 		}
 
@@ -475,7 +475,7 @@ public class TagViewControl : AttachableViewControl
 		{
 			tagBackgroundOffset = parentTag.tagBackgroundOffset;
 			// Don't draw an attachment line for option tags
-			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + 4);
+			attachmentLines.ZeroPoints(lineStartIndex, lineStartIndex + lineIndexIncrement);
 		}
 	}
 
@@ -899,7 +899,7 @@ public class TagViewControl : AttachableViewControl
 		viewControl.cachedMeshFilter = viewControl.gameObject.GetComponent<MeshFilter>();
 		viewControl.gameObject.hideFlags = HideFlags.HideInHierarchy;
 		viewControl.gameObject.SetActive(false);
-		nextAvailableLineIndex += 4;
+		nextAvailableLineIndex += lineIndexIncrement;
 
 		// We need to resize the main Vector Line internal array, then increase its preallocated segment size (drawEnd) to match that of 4 * number of tags
 		if (nextAvailableLineIndex > maximumAttachmentLines * 4)
@@ -976,7 +976,7 @@ public class TagViewControl : AttachableViewControl
 		tag.DetachFromGameObject();
 		tag.gameObject.hideFlags = HideFlags.HideInHierarchy;
 		tag.gameObject.SetActive(false);
-		attachmentLines.ZeroPoints(tag.lineStartIndex, tag.lineStartIndex + 4);
+		attachmentLines.ZeroPoints(tag.lineStartIndex, tag.lineStartIndex + lineIndexIncrement);
 		tag.SetAttachmentOffset(Vector3.zero);
 
 		if (tag.isPerFrameTag)
