@@ -913,7 +913,7 @@ public class AgentGameEntity : GameEntity
                                 // of linearly: top = value*count/4, then ceil(sqrt(8*top+1)-1).
                                 // For value 10 and count 3, top = 7.5, sqrt(61) ≈ 7.81, giving 7
                                 // instead of the linear 30.
-                                float top = ((float)profile[key] * (float)scale_amount) / 4;
+                                float top = (profile[key] * (float)scale_amount) / 4;
                                 int final = Mathf.CeilToInt(((Mathf.Sqrt(8f * top + 1f) - 1f) / 2f) * 2);
 
                                 if (negative_flag)
@@ -2406,7 +2406,7 @@ public class AgentGameEntity : GameEntity
 
         foreach (var p in physical)
         {
-            attack.AddDamageProfile(p.Key, (float)p.Value);
+            attack.AddDamageProfile(p.Key, p.Value);
         }
 
         return attack;
@@ -2546,7 +2546,7 @@ public class AgentGameEntity : GameEntity
             else if (primaryMethod == ArtifactTemplateManager.DamageMethods.BLAST)
             {
                 result = new Combat.BlastAttack();
-                if (this is EnemyAgentGameEntity && (this.GetGameModel<AgentGameModel>().template as AgentTemplate).baseVariantType == AgentTemplate.AgentVariants.HORROR)
+                if (this is EnemyAgentGameEntity && this.GetGameModel<AgentGameModel>().template.baseVariantType == AgentTemplate.AgentVariants.HORROR)
                 {
                     (result as Combat.BlastAttack).IsHorrorBlastAttack = true;
 
@@ -2572,7 +2572,7 @@ public class AgentGameEntity : GameEntity
 
             foreach (var p in physical)
             {
-                result.AddDamageProfile(p.Key, (float)p.Value);
+                result.AddDamageProfile(p.Key, p.Value);
             }
 
             weapons.Add(currentWeaponModel, result);

@@ -8,7 +8,7 @@ public class AlienAgentUserInterfaceObject : AgentUserInterfaceObject<AlienAgent
 	{
 		// A per-instance material copy keeps alpha changes from reaching other aliens that share
 		// the asset.
-		this.Renderer.material = (UnityEngine.Object.Instantiate(this.Renderer.sharedMaterial) as Material);
+		this.Renderer.material = UnityEngine.Object.Instantiate(this.Renderer.sharedMaterial);
 		this.pulseEffect = new PulseUISpecialEffect(0.05f);
 		base.PlayUISpecialEffect(this.pulseEffect, false);
 		this.Entity.StartEntityLifetimeCoroutine(this.CheckVisibility());

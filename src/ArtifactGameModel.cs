@@ -182,7 +182,7 @@ public class ArtifactGameModel : GameModel {
             throw new Exception("Cannot attach crew clue to artifact without corpse property: " + name);
         }
         ((CorpseProperty)corpseProp).referenceAgent = referenceAgent;
-        AttachClue((IClue)clue);
+        AttachClue(clue);
     }
     public HashSet<IClue> GetClues() {
         return clues;

@@ -9,7 +9,7 @@ public class CapturedDeadnautAgentUserInterfaceObject : AgentUserInterfaceObject
 	protected override void OnAgentUserInterfaceObjectStart()
 	{
 		// Create a copy of the material we can use with property blocks.
-		this.Renderer.material = Instantiate(this.Renderer.sharedMaterial) as Material;
+		this.Renderer.material = Instantiate(this.Renderer.sharedMaterial);
 
 		// Create a pulse effect.
 		this.pulseEffect = new PulseUISpecialEffect(0.05f);

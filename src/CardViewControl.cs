@@ -279,7 +279,7 @@ public class CardViewControl : ViewControl
         // has an icon, with its render queue set to 3001.
         if (this.suitIconViewControl != null && CardViewControl.suitIconMaterial == null)
         {
-            CardViewControl.suitIconMaterial = UnityEngine.Object.Instantiate(this.suitIconViewControl.Renderer.sharedMaterial) as Material;
+            CardViewControl.suitIconMaterial = UnityEngine.Object.Instantiate(this.suitIconViewControl.Renderer.sharedMaterial);
             CardViewControl.suitIconMaterial.renderQueue = 3001;
         }
         if (this.suitIconViewControl != null)

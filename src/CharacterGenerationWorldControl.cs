@@ -206,7 +206,7 @@ public class CharacterGenerationWorldControl : WorldControlDataDelegate<Characte
             Instance.usedPortraits.Add(icp);
         }
 
-        return Instantiate(retVal) as Texture2D;
+        return Instantiate(retVal);
     }
 
     public override void ConfigureDelegate(ref float updateRate, ref System.Type initialiseAfterGameState, ref System.Type[] suspendOnGameState)

@@ -24,7 +24,7 @@ public class CircleBarViewControl : ViewControl
             if (this.CircleBarMaterial != null)
             {
                 int resolution = 60;
-                float num = (float)(CameraManager.UserInterfaceCamera.pixelHeight) * 0.001f;
+                float num = CameraManager.UserInterfaceCamera.pixelHeight * 0.001f;
                 // Line width scales with screen height. At 1080 px the factor is 1.08, giving a
                 // width of about 25.9.
                 float to = 24f * num;
@@ -37,8 +37,8 @@ public class CircleBarViewControl : ViewControl
                 // and green is one step ahead.
                 for (int i = 0; i < this.circleLine.points3.Length; i++)
                 {
-                    float num2 = (float)i / (float)this.circleLine.points3.Length;
-                    float a = Mathf.Min(1f, (float)(i + 1) / (float)this.circleLine.points3.Length);
+                    float num2 = i / (float)this.circleLine.points3.Length;
+                    float a = Mathf.Min(1f, (i + 1) / (float)this.circleLine.points3.Length);
                     this.circleLine.SetColor(new Color(num2, a, 0f), i);
                 }
                 this.circleLine.material.SetFloat("_Value", this.currentValue);

@@ -69,7 +69,7 @@ public class CloseDoorActivity : Activity<AgentGameEntity>
 		{
 			if (activityTarget is DeadnautAgentGameEntity)
 			{
-				((DoorGameEntity)door).SetLastInteractionTimestamp(time);
+				door.SetLastInteractionTimestamp(time);
 			}
 
 			return true;

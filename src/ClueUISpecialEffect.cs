@@ -43,7 +43,7 @@ public class ClueUISpecialEffect : Activity<UserInterfaceObject>
         this.interactableEntity         = investigatingEntity as IGameEntityInteractable;
         if(this.clueMaterial == null)
         {
-            this.clueMaterial           = UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial("ClueMaterial")) as Material;
+            this.clueMaterial           = UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial("ClueMaterial"));
         }
 
         if(ClueUISpecialEffect.propertyBlock == null)

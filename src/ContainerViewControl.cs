@@ -138,7 +138,7 @@ public class ContainerViewControl : ViewControl
 
     private void GenerateLabel()
     {
-        GameObject copy = Instantiate(templateLabelViewControl) as GameObject;
+        GameObject copy = Instantiate(templateLabelViewControl);
         copy.transform.parent = this.transform;        
         copy.transform.localPosition = Vector3.zero;
         copy.transform.localRotation = Quaternion.identity;

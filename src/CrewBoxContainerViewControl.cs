@@ -88,7 +88,7 @@ public class CrewBoxContainerViewControl : ViewControl
         }
         else
         {
-            GameObject copy = GameObject.Instantiate(instance.crewBoxTemplateControl.gameObject) as GameObject;
+            GameObject copy = GameObject.Instantiate(instance.crewBoxTemplateControl.gameObject);
             copy.SetActive(false);
             control = copy.GetComponent<CrewBoxViewControl>();
         }

@@ -893,7 +893,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         locModel.HasBeenIntuited = true;
 
         //  The squad's combined intuition gives a chance to reveal rooms reachable from the mission origin
-        var skillFactor = (float)locModel.Deadnauts.Where(d => d.Key.IsDead == false).Sum(d => d.Key.SkillBonuses.First(b => b.Key.label == Skills.INTUITION).Value) / 100f * 0.1f;
+        var skillFactor = locModel.Deadnauts.Where(d => d.Key.IsDead == false).Sum(d => d.Key.SkillBonuses.First(b => b.Key.label == Skills.INTUITION).Value) / 100f * 0.1f;
 
         var inaccessible =
             LocationGameEntity.CurrentLocation.Partitions.

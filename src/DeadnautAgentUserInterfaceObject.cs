@@ -149,7 +149,7 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 
         // Gives this agent its own material copy, so per-agent changes do not reach every renderer
         // sharing the asset.
-        Renderer.material = (Material)Instantiate(Renderer.sharedMaterial);
+        Renderer.material = Instantiate(Renderer.sharedMaterial);
 
         pulseEffect = new PulseUISpecialEffect(0.05f);
         PlayUISpecialEffect(pulseEffect);

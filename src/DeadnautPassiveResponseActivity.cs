@@ -18,7 +18,7 @@ public class DeadnautPassiveResponseActivity : Activity<AgentGameEntity>
 			startTimeBag = new System.Collections.Generic.List<float>(5);
 			for (int i = 0; i < 5; i++)
 			{
-				startTimeBag.Add((float)i * 0.1f);
+				startTimeBag.Add(i * 0.1f);
 			}
 		}
 		else if (startTimeBag.Count > 0)

@@ -346,7 +346,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
 			GameObject.DestroyImmediate(oldMesh);
 		}
 
-		oldMesh = GameObject.Instantiate(this.baseMesh) as Mesh;
+		oldMesh = GameObject.Instantiate(this.baseMesh);
 		MeshUtilities.ScaleMesh(ref oldMesh, null, new Vector3(overlaySize.x, overlaySize.y, 1));
 		filter.sharedMesh = oldMesh;
 
@@ -363,7 +363,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
 		ApplyPerMaterialProperty("_OverlaySize", new Vector4(overlaySize.x, overlaySize.y, overlaySize.x / 2.0f, overlaySize.y / 2.0f));
 		if (usePerObjectMaterialVariables)
 		{
-			ApplyPerMaterialProperty("_ScanlineCount", (float)this.scanlineCount);
+			ApplyPerMaterialProperty("_ScanlineCount", this.scanlineCount);
 		}
 	}
 
@@ -412,7 +412,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
 			
 			if (usePerObjectMaterialVariables)
 			{
-				ApplyPerMaterialProperty("_ScanlineCount", (float)this.scanlineCount);
+				ApplyPerMaterialProperty("_ScanlineCount", this.scanlineCount);
 			}
 
 			if (!this.enableBeam)

@@ -1133,7 +1133,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
         
         float powerPercentage = LocationGameEntity.CurrentLocation.GetPowerInPartitionAsPercentage(partition, false);
 
-        float value = (float)bonus;
+        float value = bonus;
 
         return Mathf.Lerp(value * 0.6f, value, powerPercentage);
     }
@@ -1202,7 +1202,7 @@ public class DoorGameEntity : GameEntity, ICombatTarget, IGameEntityPathCollider
 
             LocationGameEntity location = LocationGameEntity.CurrentLocation;
 
-            float securityMod = ((float)location.GetPowerDistribution()[PlacesTemplateManager.PowerFactors.SECURITY] * (float)location.GetSecurityDistribution()[PlacesTemplateManager.SecurityFactors.DOOR_LOCKS]) / 100;
+            float securityMod = (location.GetPowerDistribution()[PlacesTemplateManager.PowerFactors.SECURITY] * (float)location.GetSecurityDistribution()[PlacesTemplateManager.SecurityFactors.DOOR_LOCKS]) / 100;
             PartitionGameEntity partition = (this as IGameEntityHackable).OccupiedPartition;
             if (partition == null)
             {

@@ -54,13 +54,13 @@ public class DragTargetActivity : Activity<AgentGameEntity>
 		initialPullStrength = UnityEngine.Random.Range(1.1f, 1.2f);
 		// Prefers cells two partitions away, excluding the current partition, in a random order so
 		// draggers scatter.
-		IEnumerable<PartitionGameEntity> source = ((IEnumerable<PartitionGameEntity>)((IEnumerable<PartitionGameEntity>)occupiedPartition.ConnectedPartitions).SelectMany((PartitionGameEntity x) => ((IEnumerable<PartitionGameEntity>)x.ConnectedPartitions).Where((PartitionGameEntity y) => y != occupiedPartition))).Shuffle();
+		IEnumerable<PartitionGameEntity> source = occupiedPartition.ConnectedPartitions.SelectMany((PartitionGameEntity x) => x.ConnectedPartitions.Where((PartitionGameEntity y) => y != occupiedPartition)).Shuffle();
 		if (source.Any())
 		{
 			foreach (PartitionGameEntity item in source)
 			{
 				// Within a partition the farthest cell this agent can reach is chosen.
-				IOrderedEnumerable<Point> source2 = ((IEnumerable<Point>)currentLocation.GetAvailableCellsInPartition(item)).Where((Point x) => currentLocation.CanReachPositionFromPosition(activityTarget.ModelPosition, x)).OrderByDescending((Point x) => Point.Distance(activityTarget.ModelPosition, x));
+				IOrderedEnumerable<Point> source2 = currentLocation.GetAvailableCellsInPartition(item).Where((Point x) => currentLocation.CanReachPositionFromPosition(activityTarget.ModelPosition, x)).OrderByDescending((Point x) => Point.Distance(activityTarget.ModelPosition, x));
 				if (source2.Any())
 				{
 					targetPoint = currentLocation.ModelToWorldPosition(source2.First());
@@ -72,7 +72,7 @@ public class DragTargetActivity : Activity<AgentGameEntity>
 		}
 		// If no neighbouring cell works, the drag falls back to the farthest free cell in the
 		// current partition.
-		IOrderedEnumerable<Point> source3 = ((IEnumerable<Point>)currentLocation.GetAvailableCellsInPartition(occupiedPartition)).OrderByDescending((Point x) => Point.Distance(x, activityTarget.ModelPosition));
+		IOrderedEnumerable<Point> source3 = currentLocation.GetAvailableCellsInPartition(occupiedPartition).OrderByDescending((Point x) => Point.Distance(x, activityTarget.ModelPosition));
 		if (source3.Any())
 		{
 			targetPoint = currentLocation.ModelToWorldPosition(source3.First());

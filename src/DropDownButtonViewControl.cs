@@ -76,7 +76,7 @@ public class DropDownButtonViewControl : ViewControl {
 	private void GenerateOption() {
 		// Clones the selected-option label so each entry inherits its font and styling; the clone
 		// starts hidden until the drop-down opens.
-		GameObject go = Instantiate(optionViewControl.gameObject) as GameObject;
+		GameObject go = Instantiate(optionViewControl.gameObject);
 		go.SetActive(false);
 		go.transform.parent = base.transform;
 		go.transform.localRotation = Quaternion.identity;
@@ -165,15 +165,15 @@ public class DropDownButtonViewControl : ViewControl {
 				op.DepthOffset = dropDownFrameViewControl.DepthOffset + 0.01f;
 				op.ApplyPositioning(false);
 				pos.y -= yPosOffset;
-				activeOptionControls.Add(op as LabelViewControl);
-				optionIndexes.Add(op as LabelViewControl, i);
+				activeOptionControls.Add(op);
+				optionIndexes.Add(op, i);
 			}
 		}
 
 		activeControlCount = options.Length;
 		// Frame height grows with the rows, e.g. 4 rows at 0.35 give a size modifier of 2.8 plus
 		// the padding.
-		float ySizeModifier = lastOffsetValue * (float)activeControlCount;
+		float ySizeModifier = lastOffsetValue * activeControlCount;
 		dropDownFrameViewControl.Height = -2.5f;
 		dropDownFrameViewControl.SetSizeModifier(0f, ySizeModifier * 2f + verticalPadding);
 		highlightViewControl.Width = Width - 3.5f;
@@ -263,7 +263,7 @@ public class DropDownButtonViewControl : ViewControl {
 		colour *= 0.8f;
 		dropDownFrameViewControl.ApplyPerMaterialProperty("_Color", colour);
 		dropDownFrameViewControl.ApplyPerMaterialProperty("_Alpha", alphaIntensity);
-		optionMaterial = Instantiate(optionViewControl.Renderer.sharedMaterial) as Material;
+		optionMaterial = Instantiate(optionViewControl.Renderer.sharedMaterial);
 		// Render queue order is frame, then highlight at +1, then option text at +2, so text draws
 		// over the highlight over the frame.
 		optionMaterial.renderQueue = dropDownFrameViewControl.Renderer.sharedMaterial.renderQueue + 2;

@@ -97,14 +97,14 @@ public class EEGViewControl : ViewControl {
 			// The point buffer is sized once from precision; changing precision later does not
 			// resize it.
 			eegPoints = new Vector3[precision];
-			eegLine = new VectorLine("EEG", new Vector3[precision + 1], Instantiate(lineMaterial) as Material, 6f);
+			eegLine = new VectorLine("EEG", new Vector3[precision + 1], Instantiate(lineMaterial), 6f);
 			eegLine.maxWeldDistance = 0.75f;
 			eegLine.layer = gameObject.layer;
 			eegLine.renderCamera = CameraManager.WorldCamera;
 			Vector3 rot = startingDrawingOffset;
 			// Points start at the right edge and step left across the bounds width, e.g. width 2
 			// with 64 points gives 0.03125 apart.
-			float step = (float)ViewBounds.size.x / eegPoints.Length;
+			float step = ViewBounds.size.x / eegPoints.Length;
 			for(int i = 0; i < eegPoints.Length; i++) {
 				eegPoints[i] = rot;
 				rot.x -= step;
@@ -119,7 +119,7 @@ public class EEGViewControl : ViewControl {
 			eegLine.AttachToVectorLineHolder();
 		}
 
-		float moveStep = (float)ViewBounds.size.x / eegPoints.Length;
+		float moveStep = ViewBounds.size.x / eegPoints.Length;
 		// Shifts every point one slot older and one step left; pointCount stays below precision,
 		// so index i never passes the last slot.
 		for(int i = pointCount; i > 0; i--) {

@@ -82,7 +82,7 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
         {
             // Instantiated so that setting _Scale changes only this enemy and not every marker
             // using the shared material.
-            Material cachedMaterial = (Material)UnityEngine.Object.Instantiate(Renderer.sharedMaterial);
+            Material cachedMaterial = UnityEngine.Object.Instantiate(Renderer.sharedMaterial);
             float bodySizeScale = 1f;
             switch (Entity.GetGameModel<EnemyAgentGameModel>().bodySize.type)
             {
@@ -319,7 +319,7 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
                 modelPosition = this.transform.position;
                 this.Entity.SetLastKnownPosition(modelPosition);
             }
-            Point goodForCacheFunction = (Point)LocationGameEntity.CurrentLocation.WorldToModelPosition(modelPosition);
+            Point goodForCacheFunction = LocationGameEntity.CurrentLocation.WorldToModelPosition(modelPosition);
             var isPointShrouded = LocationGameEntity.CurrentLocation.GetUserInterfaceObject<LocationUserInterfaceObject>().IsPointShrouded(goodForCacheFunction);
             // A shrouded point is dropped from the ping set; an unshrouded point that is not
             // scanned ends the ghost display until the enemy is seen again.
@@ -334,8 +334,8 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
                 return;
             }
             propertyBlock.Clear();
-            var mesh = (Mesh)this.GetComponent<MeshFilter>().sharedMesh;
-            var sharedMaterial = ((Material)this.Renderer.sharedMaterial);
+            var mesh = this.GetComponent<MeshFilter>().sharedMesh;
+            var sharedMaterial = this.Renderer.sharedMaterial;
             // 40 percent of the way from red to grey at alpha 0.35, so the ghost reads as stale
             // information.
             Color grey = Color.Lerp(UserInterfaceManager.Colours.Red, UserInterfaceManager.Colours.Grey, 0.4f);

@@ -342,7 +342,7 @@ public sealed class EntityManager : Singleton<EntityManager>, Combat.ICombatTarg
             prefabCacheForType.Add(prefabName, prefab);
         }
 
-        GameObject duplicatedPrefab = (GameObject)GameObject.Instantiate(prefab);
+        GameObject duplicatedPrefab = GameObject.Instantiate(prefab);
         duplicatedPrefab.name = hierarchyName;
         GameEntity newEntity = duplicatedPrefab.GetComponent<GameEntity>();
 

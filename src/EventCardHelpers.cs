@@ -39,7 +39,7 @@ public static class EventCardHelpers
         // The baseline is the mean of every attribute's maximum, rounded up. For maxima 3, 4 and 4
         // the mean is 3.67 and the baseline is 4, so a ceiling is compared rather than the exact
         // mean.
-        var madAvgAttr = (int)Mathf.CeilToInt((float)(template.MinMaxAttributes.Average((a) => a.Value[1])));
+        var madAvgAttr = Mathf.CeilToInt((float)(template.MinMaxAttributes.Average((a) => a.Value[1])));
 
         // Index [1] of each MinMaxAttributes entry is the maximum. Equal to the baseline gives the
         // moderate word, above it the high word and below it the low word; how far above or below
@@ -77,7 +77,7 @@ public static class EventCardHelpers
 
         // Same rounded-up baseline as the formal version, so both versions put a given template in
         // the same band and differ only in wording.
-        var madAvgAttr = (int)Mathf.CeilToInt((float)(template.MinMaxAttributes.Average((a) => a.Value[1])));
+        var madAvgAttr = Mathf.CeilToInt((float)(template.MinMaxAttributes.Average((a) => a.Value[1])));
 
         if (template.MinMaxAttributes[focusAttribute][1] - madAvgAttr == 0)
         {
@@ -100,7 +100,7 @@ public static class EventCardHelpers
     /// </summary>
     public static int GetAverageSubordinateRelationships(AlienAgentGameModel author)
     {
-        return (int)Mathf.CeilToInt((float)(
+        return Mathf.CeilToInt((float)(
                                       author.Relationships
                                                 .Where((otherC) => ((AlienAgentGameModel)(otherC.Key)).Rank.reportsTo == author.Rank)
                                                 .Average((s) => s.Value)));
@@ -114,9 +114,9 @@ public static class EventCardHelpers
         // The baseline is the mean of each crew member's own average, so every member counts
         // equally however many relationships it has. Both sides are rounded up to int before they
         // are compared.
-        int totalAverage = (int)Mathf.CeilToInt((float)(loc.Crew.Average((c) => c.Relationships.Values.Average())));
+        int totalAverage = Mathf.CeilToInt((float)(loc.Crew.Average((c) => c.Relationships.Values.Average())));
 
-        var diff = (int)Math.Abs(relAverage - totalAverage);
+        var diff = Math.Abs(relAverage - totalAverage);
 
         if (relAverage == totalAverage)
         {
@@ -139,7 +139,7 @@ public static class EventCardHelpers
         // The lookup has keys 1 to 5 only. A rounded-up average of 0 or below, or above 5, throws
         // KeyNotFoundException, so relationship scores must keep the average inside that range. An
         // empty crew, or a member with no relationships, makes Average throw.
-        int totalAverage = (int)Mathf.CeilToInt((float)(location.Crew.Average((c) => c.Relationships.Values.Average())));
+        int totalAverage = Mathf.CeilToInt((float)(location.Crew.Average((c) => c.Relationships.Values.Average())));
 
         Dictionary<int, string[]> descriptors = new Dictionary<int, string[]>()
         {

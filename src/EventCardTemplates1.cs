@@ -387,7 +387,7 @@ public class WH0 : EventCardTemplate {
 			{
 				// The as-cast yields null for a non-AlienAgentGameModel key, and the call on it
 				// would then throw.
-				var crewLog = (crewMember as AlienAgentGameModel).OpenCrewLog(eventCard.Date.AddMinutes(3));
+				var crewLog = crewMember.OpenCrewLog(eventCard.Date.AddMinutes(3));
 			
 				// "optimistic" pairs "far" with hope and "not far" with doubt, so the two phrases
 				// always come from the same branch of the toss.

@@ -238,8 +238,8 @@ public class FrameViewControl : ViewControl
 		// As a result, to make an accurate drawing of the frame
 		// this multiplier must be used to accurately position
 		// the edges to be against each other.
-		float currentHeight = ((float)Height - 1) * BaseViewSizeIncrement;
-		float currentWidth = ((float)Width - 1) * BaseViewSizeIncrement;
+		float currentHeight = (Height - 1) * BaseViewSizeIncrement;
+		float currentWidth = (Width - 1) * BaseViewSizeIncrement;
 		currentWidth += sizeModifier.x;
 		currentHeight += sizeModifier.y;
 		

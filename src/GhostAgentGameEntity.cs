@@ -39,11 +39,11 @@ public class GhostAgentGameEntity : AgentGameEntity
     public override void OnFirstSightingByPlayer()
     {
       DeadnautAgentGameEntity deadnautAgentGameEntity = this.GetGameEntitiesVisibleTo().OfType<DeadnautAgentGameEntity>().FirstOrDefault<DeadnautAgentGameEntity>();
-      if (!MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) deadnautAgentGameEntity) && !deadnautAgentGameEntity.IsDead)
+      if (!MonoBehaviourBase.IsNullOrDestroyed(deadnautAgentGameEntity) && !deadnautAgentGameEntity.IsDead)
       {
         deadnautAgentGameEntity.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.FIRST_SEEN_GHOST, this.deadnautModel);
         if (Game.Build == Game.Builds.Steam && CampaignConfigurationUI.SelectedDifficulty != DomainGameEntity.DifficultyModes.Easy)
-          Steam.DoAchievementAction("DN_FIND_GHOST", Steam.AchievementActions.Complete, (string) null);
+          Steam.DoAchievementAction("DN_FIND_GHOST", Steam.AchievementActions.Complete, null);
       }
       this.StartSelfEnablingCoroutine(this.DoFollowDeadnaut());
     }
@@ -94,7 +94,7 @@ public class GhostAgentGameEntity : AgentGameEntity
       if (!LocationGameEntity.IsLocationLoaded)
         return;
       EnemyAgentGameEntity singleEntityOfType = EntityManager.GetSingleEntityOfType<EnemyAgentGameEntity>();
-      if ((UnityEngine.Object) singleEntityOfType == (UnityEngine.Object) null || singleEntityOfType.GetGameModel<EnemyAgentGameModel>().template.baseVariantType != AgentTemplate.AgentVariants.GHOST)
+      if (singleEntityOfType == null || singleEntityOfType.GetGameModel<EnemyAgentGameModel>().template.baseVariantType != AgentTemplate.AgentVariants.GHOST)
         return;
       List<AgentGameModel> deadDeanauts = DomainGameEntity.CurrentDomain.KnowledgeManager.GetDeadDeanauts();
       if (deadDeanauts.Count == 0)
@@ -102,12 +102,12 @@ public class GhostAgentGameEntity : AgentGameEntity
       // Candidate rooms exclude the starting room, corridors, inaccessible rooms, rooms with no
       // free cell and rooms whose centre lies within 3 units of the start. The list is shuffled so
       // assignment is random.
-      List<PartitionGameEntity> list = Enumerable.ToList<PartitionGameEntity>(((IEnumerable<PartitionGameEntity>) ((IEnumerable<PartitionGameEntity>) location.Partitions.Values).Where<PartitionGameEntity>((Func<PartitionGameEntity, bool>) (x =>
+      List<PartitionGameEntity> list = Enumerable.ToList<PartitionGameEntity>(location.Partitions.Values.Where<PartitionGameEntity>(x =>
       {
-        if ((UnityEngine.Object) x != (UnityEngine.Object) location.StartingPartition && !x.IsCorridor && x.IsAccessible && (double) Vector3.Distance(x.transform.position, location.StartingPartition.transform.position) >= 3.0)
+        if (x != location.StartingPartition && !x.IsCorridor && x.IsAccessible && (double) Vector3.Distance(x.transform.position, location.StartingPartition.transform.position) >= 3.0)
           return location.GetAvailableCellsInPartition(x, false).Any<Point>();
         return false;
-      }))).Shuffle<PartitionGameEntity>());
+      }).Shuffle<PartitionGameEntity>());
       if (list.Count == 0)
         return;
       foreach (AgentGameModel model in deadDeanauts)
@@ -120,12 +120,12 @@ public class GhostAgentGameEntity : AgentGameEntity
         Vector3 spawnPosition = location.ModelToWorldPosition(NumericUtilities.Random<Point>(location.GetAvailableCellsInPartition(partitionGameEntity, false)));
         // Height is snapped to the entity anchor so the ghost is level with other entities.
         spawnPosition.y = location.EntityAnchor.transform.position.y;
-        GhostAgentGameEntity newGameEntityForWorld = EntityManager.GetNewGameEntityForWorld<GhostAgentGameEntity>(location.EntityAnchor.transform, spawnPosition, (GameModel) null, (string) null);
+        GhostAgentGameEntity newGameEntityForWorld = EntityManager.GetNewGameEntityForWorld<GhostAgentGameEntity>(location.EntityAnchor.transform, spawnPosition, null, null);
         newGameEntityForWorld.SetDeadCharacterName(model.SecondName);
         newGameEntityForWorld.SetDeadCharacterModel(model as DeadnautAgentGameModel);
         // The ghost gets a fresh plain model; the dead crew member's model is kept only for the
         // reaction line.
-        newGameEntityForWorld.AssignModel((GameModel) new AgentGameModel());
+        newGameEntityForWorld.AssignModel(new AgentGameModel());
       }
     }
 
@@ -136,31 +136,31 @@ public class GhostAgentGameEntity : AgentGameEntity
     private IEnumerator DoFollowDeadnaut()
     {
       WaitForSeconds wfs = new WaitForSeconds(0.5f);
-      DeadnautAgentGameEntity deadnautToFollow = (DeadnautAgentGameEntity) null;
+      DeadnautAgentGameEntity deadnautToFollow = null;
       while (true)
       {
-        if (MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) deadnautToFollow) || deadnautToFollow.IsDead)
+        if (MonoBehaviourBase.IsNullOrDestroyed(deadnautToFollow) || deadnautToFollow.IsDead)
         {
-          deadnautToFollow = (DeadnautAgentGameEntity) null;
+          deadnautToFollow = null;
           this.Activities.RemoveAllActivitiesOfType<FollowActivity>(-1);
         }
         FollowActivity performingActivity;
-        if ((UnityEngine.Object) deadnautToFollow == (UnityEngine.Object) null)
+        if (deadnautToFollow == null)
         {
           LocationGameEntity location = LocationGameEntity.CurrentLocation;
-          IEnumerable<DeadnautAgentGameEntity> source = Enumerable.Where<DeadnautAgentGameEntity>((IEnumerable<DeadnautAgentGameEntity>) EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>(), (Func<DeadnautAgentGameEntity, bool>) (x =>
+          IEnumerable<DeadnautAgentGameEntity> source = Enumerable.Where<DeadnautAgentGameEntity>(EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>(), x =>
           {
             bool checkDoorsAndDynamicObstacles = false;
             if (!x.IsDead && (double) Vector3.Distance(x.transform.position, this.transform.position) <= 3.0)
               return location.AreWorldPointsVisible(x.transform.position, this.transform.position, out checkDoorsAndDynamicObstacles);
             return false;
-          }));
+          });
           if (source.Any<DeadnautAgentGameEntity>())
-            deadnautToFollow = Enumerable.First<DeadnautAgentGameEntity>(Enumerable.OrderBy<DeadnautAgentGameEntity, float>(source, (Func<DeadnautAgentGameEntity, float>) (x => Vector3.Distance(x.transform.position, this.transform.position))));
+            deadnautToFollow = Enumerable.First<DeadnautAgentGameEntity>(Enumerable.OrderBy<DeadnautAgentGameEntity, float>(source, x => Vector3.Distance(x.transform.position, this.transform.position)));
         }
-        if ((UnityEngine.Object) deadnautToFollow == (UnityEngine.Object) null)
+        if (deadnautToFollow == null)
         {
-          yield return (object) wfs;
+          yield return wfs;
         }
         else
         {
@@ -170,9 +170,9 @@ public class GhostAgentGameEntity : AgentGameEntity
           if (performingActivity == null)
           {
             performingActivity = new FollowActivity(deadnautToFollow, -1f);
-            this.Activities.Add((Activity<AgentGameEntity>) performingActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
+            this.Activities.Add(performingActivity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
           }
-          yield return (object) wfs;
+          yield return wfs;
         }
       }
     }

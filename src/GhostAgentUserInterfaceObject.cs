@@ -29,7 +29,7 @@ public class GhostAgentUserInterfaceObject : AgentUserInterfaceObject<GhostAgent
     {
         // Instantiated so this ghost's pulse effect does not change other ghosts sharing the
         // material.
-        this.Renderer.material = (Material)UnityEngine.Object.Instantiate(this.Renderer.sharedMaterial);
+        this.Renderer.material = UnityEngine.Object.Instantiate(this.Renderer.sharedMaterial);
 
         this.pulseEffect = new PulseUISpecialEffect(0.05f);
         this.pulseEffect.DoGhostEffects = true;

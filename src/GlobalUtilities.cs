@@ -129,7 +129,7 @@ public class ScalableMesh : IDisposable
     {
         if (makeCopy)
         {
-            baseMesh = UnityEngine.Object.Instantiate(mesh) as UnityEngine.Mesh;
+            baseMesh = UnityEngine.Object.Instantiate(mesh);
         }
         else
         {

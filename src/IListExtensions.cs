@@ -28,7 +28,7 @@ public static class IListExtensions
 		var partitionedList = new List<List<T>>();
 		// Chunk count rounds up, e.g. 10 items with chunkSize 3 give 3, 3, 3, 1. A chunkSize of
 		// zero or less produces no chunks usefully and must be avoided.
-		for (int i = 0; i < Mathf.CeilToInt((float)list.Count / (float)chunkSize); i++)
+		for (int i = 0; i < Mathf.CeilToInt(list.Count / (float)chunkSize); i++)
 		{
 			partitionedList.Add(new List<T>(list.Skip(i * chunkSize).Take(chunkSize)));
 		}

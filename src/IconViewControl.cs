@@ -80,7 +80,7 @@ public class IconViewControl : ViewControl
 		{
 			// The shared quad is copied so that scaling changes only this icon's mesh; the
 			// original vertices are kept to scale from each time.
-			iconMesh = Instantiate(baseQuadMesh) as Mesh;
+			iconMesh = Instantiate(baseQuadMesh);
 			meshVerticies = iconMesh.vertices;
 			GetComponent<MeshFilter>().sharedMesh = iconMesh;	
 		}

@@ -33,7 +33,7 @@ public class ItemCamera : MonoBehaviourBase {
 		var currentRT = RenderTexture.active;
 
 		// A square power-of-two target fitting the larger side, e.g. 1280x720 becomes 2048.
-		var size = Mathf.NextPowerOfTwo((int)Mathf.Max(cam.pixelWidth, cam.pixelHeight));
+		var size = Mathf.NextPowerOfTwo(Mathf.Max(cam.pixelWidth, cam.pixelHeight));
 
 		var rt = RenderTexture.GetTemporary(size, size, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 8);
 		rt.filterMode = FilterMode.Trilinear;

@@ -420,8 +420,8 @@ public class KnowledgeManager
         if (!partial || Coin.Toss())
         {
             ArtifactGameModel shield = TryGetMarketItem(() => MarketManager.GenerateNewShield(
-                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageMethods>() : null as ArtifactTemplateManager.DamageMethods?,
-                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>() : null as ArtifactTemplateManager.DamageEffects?,
+                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageMethods>() : null,
+                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>() : null,
                 qual));
             if (shield != null)
             {
@@ -434,8 +434,8 @@ public class KnowledgeManager
             if (Coin.Toss())
             {
                 ArtifactGameModel field = TryGetMarketItem(() => MarketManager.GenerateNewField(
-                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageMethods>() : null as ArtifactTemplateManager.DamageMethods?,
-                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>() : null as ArtifactTemplateManager.DamageEffects?,
+                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageMethods>() : null,
+                Coin.Toss() ? EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>() : null,
                 qual));
                 if (field != null)
                 {
@@ -457,8 +457,8 @@ public class KnowledgeManager
             if (Coin.Toss())
             {
                 ArtifactGameModel sensor = TryGetMarketItem(() => MarketManager.GenerateNewSensor(
-                    Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>() as ArtifactTemplateManager.DetectionTypes?,
-                    Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>() as ArtifactTemplateManager.DetectionTypes?,
+                    Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>(),
+                    Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>(),
                     qual,
                     Coin.Toss()));
                 if (sensor != null)
@@ -479,8 +479,8 @@ public class KnowledgeManager
         if (!partial || Coin.Toss())
         {
             ArtifactGameModel cloak = TryGetMarketItem(() => MarketManager.GenerateNewCloak(
-                Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>() as ArtifactTemplateManager.DetectionTypes?,
-                Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>() as ArtifactTemplateManager.DetectionTypes?,
+                Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>(),
+                Coin.Toss() ? null : EnumExtensions.RandomEnum<ArtifactTemplateManager.DetectionTypes>(),
                 qual));
             if (cloak != null)
             {
@@ -490,7 +490,7 @@ public class KnowledgeManager
 
         if (!partial || Coin.Toss())
         {
-            ArtifactGameModel hackTool = TryGetMarketItem(() => MarketManager.GenerateNewHackTool(null as HackEffects?, qual));
+            ArtifactGameModel hackTool = TryGetMarketItem(() => MarketManager.GenerateNewHackTool(null, qual));
             if (hackTool != null)
             {
                 AddItemToMarket(hackTool);
@@ -722,6 +722,6 @@ public class KnowledgeManager
         int topCount = uniqueness.Values.Max();
         // Each branch is weighted by 1 plus its deficit from the top count. Example: with counts
         // 3, 1, 2 and 3, the weights are 1, 3, 2 and 1.
-        return uniqueness.RandomElementByWeight(type => (double)(1 + (topCount - type.Value))).Key; // stay the course if our weapons/defence/tech/sensors are all equal, otherwise pursue the under-represented branches.
+        return uniqueness.RandomElementByWeight(type => 1 + (topCount - type.Value)).Key; // stay the course if our weapons/defence/tech/sensors are all equal, otherwise pursue the under-represented branches.
     }
 }

@@ -261,7 +261,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
     public float GetPowerInPartitionAsProportion(PartitionGameEntity partition)
     {
         LocationGameModel locationModel = GetGameModel<LocationGameModel>();
-        return (float)locationModel.GetPowerInPartition(partition.GetGameModel<PartitionGameModel>()) / (float)locationModel.PowerCoreDistribution.Values.Sum();
+        return locationModel.GetPowerInPartition(partition.GetGameModel<PartitionGameModel>()) / (float)locationModel.PowerCoreDistribution.Values.Sum();
     }
 
     public float GetPowerInCoreAsProportion(PartitionGameEntity partition)
@@ -274,7 +274,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
             throw new Exception("Cannot get core proportion for partition, not a registered core");
         }
 
-        return (float)core / (float)locationModel.PowerCoreDistribution.Values.Sum();
+        return core / (float)locationModel.PowerCoreDistribution.Values.Sum();
     }
 
     public void AdjustPowerToCore(PartitionGameEntity partition, bool increase)
@@ -399,7 +399,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         // The height comes from the entity anchor, because model-to-world conversion always gives
         // y = 0.
         worldPos.y = EntityAnchor.transform.position.y;
-        EnemyAgentGameEntity newEnemy = EntityManager.GetNewGameEntityForWorld<EnemyAgentGameEntity>(EntityAnchor.transform, worldPos) as EnemyAgentGameEntity;
+        EnemyAgentGameEntity newEnemy = EntityManager.GetNewGameEntityForWorld<EnemyAgentGameEntity>(EntityAnchor.transform, worldPos);
         newEnemy.AssignModel(enemyModel);
         newEnemy.FinaliseGeneration();
         newEnemy.UpdateModelPosition(point, null);
@@ -571,7 +571,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         // Deadnauts survive unloading. They are reparented to the current sector and deactivated.
         foreach (DeadnautAgentGameEntity deadnaut in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
         {
-            Component deadnautComponent = deadnaut as Component;
+            Component deadnautComponent = deadnaut;
             deadnautComponent.gameObject.transform.parent = SectorGameEntity.CurrentSector.transform;
             deadnautComponent.gameObject.SetActive(false);
         }
@@ -683,7 +683,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
             // longer side. Every other size must have a matching "WxH" prefab, or loading throws.
             if ((p.w == 1) || (p.h == 1))
             {
-                go = Instantiate(corridorPrefab) as GameObject;
+                go = Instantiate(corridorPrefab);
                 go.name = corridorPrefab.name;
                 go.GetComponent<PartitionUserInterfaceObject>().SetCorridorLength((p.h > p.w) ? p.h : p.w);
             }
@@ -701,7 +701,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
                     throw new KeyNotFoundException("Prefab not found for partition size: " + partitionType);
                 }
 
-                go = Instantiate(partitionPrefab) as GameObject;
+                go = Instantiate(partitionPrefab);
                 go.name = partitionPrefab.name;
             }
 
@@ -1209,7 +1209,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 
         // The material is copied now because the dead agent's renderer may be gone when the spawn
         // happens.
-        StartCoroutine(DeadnautZombieSpawner(deadnautModel, UnityEngine.Object.Instantiate(deadnaut.GetUserInterfaceObject().Renderer.sharedMaterial) as Material, deadnaut.transform.position));
+        StartCoroutine(DeadnautZombieSpawner(deadnautModel, UnityEngine.Object.Instantiate(deadnaut.GetUserInterfaceObject().Renderer.sharedMaterial), deadnaut.transform.position));
     }
 
     IEnumerator DeadnautZombieSpawner(AgentGameModel deadnaut, Material deadnautMaterial, Vector3 position)
@@ -1292,7 +1292,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         Vector3 spawnPosition = ModelToWorldPosition(possibleLocations.Random());
         spawnPosition.y = EntityAnchor.transform.position.y;
 
-        CapturedDeadnautAgentGameEntity capturedDeadnaut = EntityManager.GetNewGameEntityForWorld<CapturedDeadnautAgentGameEntity>(EntityAnchor.transform, spawnPosition) as CapturedDeadnautAgentGameEntity;
+        CapturedDeadnautAgentGameEntity capturedDeadnaut = EntityManager.GetNewGameEntityForWorld<CapturedDeadnautAgentGameEntity>(EntityAnchor.transform, spawnPosition);
         capturedDeadnaut.SetCapturedDeadnautModel(deadnaut.GetGameModel<DeadnautAgentGameModel>());
         deadnautCaptureCount++;
         return true;

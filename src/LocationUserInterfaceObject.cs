@@ -607,7 +607,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
             // 0.5 grid increment gives a 32 x 16 mesh.
             if (mesh == null)
             {
-                mesh = Object.Instantiate(fogOfWarMesh) as Mesh;
+                mesh = Object.Instantiate(fogOfWarMesh);
 
                 float scaleX = fogOfWarTexture.width * LocationGameEntity.GetWorldGridIncrement();
                 float scaleY = fogOfWarTexture.height * LocationGameEntity.GetWorldGridIncrement();
@@ -673,7 +673,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
             // Each quad copies the base mesh and overwrites only its first four vertices, so the
             // base mesh must have at least four vertices in this corner order.
-            Mesh mesh = Object.Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Object.Instantiate(baseExteriorMesh);
             Vector3[] vertices = mesh.vertices;
 
             vertices[0] = lowerPoints[s];
@@ -699,7 +699,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 j = 0;
             }
 
-            Mesh mesh = Object.Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Object.Instantiate(baseExteriorMesh);
             Vector3[] vertices = mesh.vertices;
 
             vertices[0] = upperPoints[s];
@@ -725,7 +725,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 j = 0;
             }
 
-            Mesh mesh = Object.Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Object.Instantiate(baseExteriorMesh);
             Vector3[] vertices = mesh.vertices;
 
             vertices[0] = projectedLower[s];
@@ -741,7 +741,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
             meshDebug.Add(mesh);
         }
 
-        Mesh topMesh = Object.Instantiate(baseExteriorMesh) as Mesh;
+        Mesh topMesh = Object.Instantiate(baseExteriorMesh);
 
         topMesh.vertices = projectedUpper;
         // Triangulation works on x and z only, which fits because every point in one ring has the
@@ -753,7 +753,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
         meshDebug.Add(topMesh);
 
-        Mesh botMesh = Object.Instantiate(baseExteriorMesh) as Mesh;
+        Mesh botMesh = Object.Instantiate(baseExteriorMesh);
 
         botMesh.vertices = projectedLower;
         botMesh.triangles = new MeshUtilities.Triangulator(projectedLower.Select(x => new Vector2(x.x, x.z)).ToArray()).Triangulate();
@@ -1072,14 +1072,14 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator AgentBriefPulseAnimation(AgentGameEntity agent)
     {
-        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
+        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
 
         if (agent as EnemyAgentGameEntity != null)
         {
             material.mainTexture = agent.GetUserInterfaceObject<EnemyAgentUserInterfaceObject>().EnemyBlipTexture;
         }
 
-        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
         float startAlpha = 0.0f;
         ongoingAgentPulses.TryGetValue(agent, out startAlpha);
 
@@ -1148,8 +1148,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator AgentTeleportAnimation(AgentGameEntity agent)
     {
-        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
-        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
+        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
         Vector3 position = agent.transform.position;
         float alpha = 0.5f;
         agent.GetUserInterfaceObject().GetPerMaterialProperty("_Alpha", out alpha);
@@ -1210,8 +1210,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator AgentDeathAnimation(AgentGameEntity agent)
     {
-        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
-        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Material material = Object.Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
+        Mesh mesh = Object.Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
         bool hasHealth = agent as EnemyAgentGameEntity != null || agent as LureAgentGameEntity != null;
         Vector3 position = agent.transform.position;
         float alpha = 0.5f;
@@ -1276,8 +1276,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator FadeOutAnimator(Mesh mesh, Material material, float startingAlpha, Color startingColour, Vector3 position, Quaternion rotation)
     {
-        material = Object.Instantiate(material) as Material;
-        mesh = Object.Instantiate(mesh) as Mesh;
+        material = Object.Instantiate(material);
+        mesh = Object.Instantiate(mesh);
         float alpha = startingAlpha;
         Color color = startingColour;
         Color colorToUse = color;

@@ -49,7 +49,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
       // 34, health 42, speed 8.0625.
       int lureStrength = 10;
       float pingBonus = 0.0f;
-      if (!MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) this.sourceDeadnaut) && !this.sourceDeadnaut.IsDead)
+      if (!MonoBehaviourBase.IsNullOrDestroyed(this.sourceDeadnaut) && !this.sourceDeadnaut.IsDead)
       {
         this.sourceDeadnaut.GetEquippedLure(out lureStrength);
         // The out value replaces the default, so the +10 is the only carry-over.
@@ -58,40 +58,40 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
       }
       // The ping bonus is truncated to an integer for vision range only.
       LureVisionActivity activity1 = new LureVisionActivity(lureStrength + (int) pingBonus);
-      this.activities.Add((Activity<AgentGameEntity>) activity1, 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
+      this.activities.Add(activity1, 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
       LureDecayActivity activity2 = new LureDecayActivity();
-      this.activities.Add((Activity<AgentGameEntity>) activity2, 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
-      this.currentHealth = (float) lureStrength * 1.25f + pingBonus;
+      this.activities.Add(activity2, 1, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
+      this.currentHealth = lureStrength * 1.25f + pingBonus;
       this.maximumHealth = this.currentHealth;
       PartitionGameEntity occupiedPartition = this.OccupiedPartition;
-      if ((UnityEngine.Object) occupiedPartition != (UnityEngine.Object) null)
+      if (occupiedPartition != null)
       {
         // Prefers a reachable room two steps away, then a reachable adjacent corridor, then the
         // current room. Within the chosen room it targets the free cell farthest from the lure.
-        Func<PartitionGameEntity, bool> func = (Func<PartitionGameEntity, bool>) (y => (UnityEngine.Object) y != (UnityEngine.Object) occupiedPartition && LocationGameEntity.CurrentLocation.CanReachPositionFromPosition(this.transform.position, y.transform.position));
-        IOrderedEnumerable<PartitionGameEntity> orderedEnumerable1 = Enumerable.OrderBy<PartitionGameEntity, float>(Enumerable.SelectMany<PartitionGameEntity, PartitionGameEntity>((IEnumerable<PartitionGameEntity>) occupiedPartition.ConnectedPartitions, (Func<PartitionGameEntity, IEnumerable<PartitionGameEntity>>) (x => Enumerable.Where<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) x.ConnectedPartitions, func))), (Func<PartitionGameEntity, float>) (z => Vector3.Distance(this.transform.position, z.transform.position)));
-        IOrderedEnumerable<PartitionGameEntity> orderedEnumerable2 = Enumerable.OrderBy<PartitionGameEntity, float>(Enumerable.Where<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) occupiedPartition.ConnectedPartitions, (Func<PartitionGameEntity, bool>) (x =>
+        Func<PartitionGameEntity, bool> func = y => y != occupiedPartition && LocationGameEntity.CurrentLocation.CanReachPositionFromPosition(this.transform.position, y.transform.position);
+        IOrderedEnumerable<PartitionGameEntity> orderedEnumerable1 = Enumerable.OrderBy<PartitionGameEntity, float>(Enumerable.SelectMany<PartitionGameEntity, PartitionGameEntity>(occupiedPartition.ConnectedPartitions, x => Enumerable.Where<PartitionGameEntity>(x.ConnectedPartitions, func)), z => Vector3.Distance(this.transform.position, z.transform.position));
+        IOrderedEnumerable<PartitionGameEntity> orderedEnumerable2 = Enumerable.OrderBy<PartitionGameEntity, float>(Enumerable.Where<PartitionGameEntity>(occupiedPartition.ConnectedPartitions, x =>
         {
           if (x.IsCorridor)
             return LocationGameEntity.CurrentLocation.CanReachPositionFromPosition(this.transform.position, x.transform.position);
           return false;
-        })), (Func<PartitionGameEntity, float>) (y => Vector3.Distance(this.transform.position, y.transform.position)));
+        }), y => Vector3.Distance(this.transform.position, y.transform.position));
         IEnumerable<Point> point;
-        if (Enumerable.Any<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) orderedEnumerable1))
-          point = LocationGameEntity.CurrentLocation.GetAvailableCellsInPartition(Enumerable.First<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) orderedEnumerable1), false);
-        else if (Enumerable.Any<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) orderedEnumerable2))
-          point = LocationGameEntity.CurrentLocation.GetAvailableCellsInPartition(Enumerable.First<PartitionGameEntity>((IEnumerable<PartitionGameEntity>) orderedEnumerable2), false);
+        if (Enumerable.Any<PartitionGameEntity>(orderedEnumerable1))
+          point = LocationGameEntity.CurrentLocation.GetAvailableCellsInPartition(Enumerable.First<PartitionGameEntity>(orderedEnumerable1), false);
+        else if (Enumerable.Any<PartitionGameEntity>(orderedEnumerable2))
+          point = LocationGameEntity.CurrentLocation.GetAvailableCellsInPartition(Enumerable.First<PartitionGameEntity>(orderedEnumerable2), false);
         else
           point = LocationGameEntity.CurrentLocation.GetAvailableCellsInPartition(occupiedPartition, false);
         if (Enumerable.Any<Point>(point))
         {
           // Farthest cell so the lure runs as far from the deployer as that room allows.
-          MoveActivity activity3 = new MoveActivity(Enumerable.First<Vector3>(Enumerable.OrderByDescending<Vector3, float>(Enumerable.Select<Point, Vector3>(point, (Func<Point, Vector3>) (x => LocationGameEntity.CurrentLocation.ModelToWorldPosition(x))), (Func<Vector3, float>) (x => Vector3.Distance(this.transform.position, x)))), false, 1f, false);
-          this.activities.Add((Activity<AgentGameEntity>) activity3, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
+          MoveActivity activity3 = new MoveActivity(Enumerable.First<Vector3>(Enumerable.OrderByDescending<Vector3, float>(Enumerable.Select<Point, Vector3>(point, x => LocationGameEntity.CurrentLocation.ModelToWorldPosition(x)), x => Vector3.Distance(this.transform.position, x))), false, 1f, false);
+          this.activities.Add(activity3, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
         }
       }
       // Speed is derived after health, from the same strength and ping bonus.
-      this.speed = (float) lureStrength * 0.25f + pingBonus * 0.125f;
+      this.speed = lureStrength * 0.25f + pingBonus * 0.125f;
     }
 
     protected override void OnAgentGameTick()
@@ -119,7 +119,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
     {
       get
       {
-        return (IEnumerable<ICombatAttacker>) this.attackers;
+        return this.attackers;
       }
     }
 
@@ -136,7 +136,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
 
     Defence ICombatTarget.GetDefence()
     {
-      return (Defence) new DefaultDefence();
+      return new DefaultDefence();
     }
 
     void ICombatTarget.TakeDamage(float damage)
@@ -149,7 +149,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
 
     protected override void OnAgentDeath()
     {
-      LocationGameEntity.CurrentLocation.GetUserInterfaceObject<LocationUserInterfaceObject>().PlayAgentDeathAnimation((AgentGameEntity) this);
+      LocationGameEntity.CurrentLocation.GetUserInterfaceObject<LocationUserInterfaceObject>().PlayAgentDeathAnimation(this);
       if (this.Activities != null)
         this.Activities.Clear();
       this.Recycle(false);
@@ -163,7 +163,7 @@ public class LureAgentGameEntity : AgentGameEntity, ICombatTarget
     {
       get
       {
-        if (MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object) this) || this.IsDead || !EntityManager.DoesEntityExist((GameEntity) this))
+        if (MonoBehaviourBase.IsNullOrDestroyed(this) || this.IsDead || !EntityManager.DoesEntityExist(this))
           return false;
         return true;
       }

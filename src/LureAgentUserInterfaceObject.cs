@@ -11,7 +11,7 @@ public class LureAgentUserInterfaceObject : AgentUserInterfaceObject<LureAgentGa
     protected override void OnAgentUserInterfaceObjectStart() {
 
         //NOTE: The pulse effect is per-material, so make an instance of the shared material
-        Renderer.material = (Material)Instantiate(Renderer.sharedMaterial);
+        Renderer.material = Instantiate(Renderer.sharedMaterial);
 
         pulseEffect = new PulseUISpecialEffect(0.05f);
         PlayUISpecialEffect(pulseEffect, false);

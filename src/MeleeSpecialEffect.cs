@@ -144,7 +144,7 @@ public class MeleeSpecialEffect : SpecialEffect
 
             if(!attackerMaterials.TryGetValue(attackerType, out this.attackMaterial))
             {
-                this.attackMaterial = Object.Instantiate((this.meleeAttacker as GameEntity).GetUserInterfaceObject<UserInterfaceObject>().Renderer.sharedMaterial) as Material;
+                this.attackMaterial = Object.Instantiate((this.meleeAttacker as GameEntity).GetUserInterfaceObject<UserInterfaceObject>().Renderer.sharedMaterial);
                 // Drawing one queue slot later makes the strike render after the attacker's own
                 // material.
                 this.attackMaterial.renderQueue = this.attackMaterial.renderQueue + 1;

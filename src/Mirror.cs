@@ -23,7 +23,7 @@ public class Mirror : IKnowledgeMirror {
 
 	public float GetKnowledgeRatio() {
 		// Gives NaN when every knowable is worth zero, and at least one (Created) always exists.
-		return (float)this.GetKnowledgeScore() / (float)knowables.Values.Sum();
+		return this.GetKnowledgeScore() / (float)knowables.Values.Sum();
 	}
 	
 	public void ForgetAll() {

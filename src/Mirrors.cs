@@ -442,14 +442,14 @@ public class LootClue : IClue {
 					newSchematic = KM.TryGetMarketItem(() => {
 						// Each of the two damage types is left null on its own coin toss, so the
 						// item may have neither, one, or both.
-						DamageMethods? penetrationType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageMethods>() /* hahahaha */ : (DamageMethods?) null;
-						DamageEffects? effectType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageEffects>() /* hahahaha */ : (DamageEffects?) null;
+						DamageMethods? penetrationType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageMethods>() /* hahahaha */ : null;
+						DamageEffects? effectType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageEffects>() /* hahahaha */ : null;
 						return MarketManager.GenerateNewShield(penetrationType, effectType, quality); }
 					, 5);
 				} else {
 					newSchematic = KM.TryGetMarketItem(() => {
-						DamageMethods? penetrationType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageMethods>() /* hahahaha */ : (DamageMethods?) null;
-						DamageEffects? effectType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageEffects>() /* hahahaha */ : (DamageEffects?) null;
+						DamageMethods? penetrationType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageMethods>() /* hahahaha */ : null;
+						DamageEffects? effectType = Coin.Toss() ? EnumExtensions.RandomEnum<DamageEffects>() /* hahahaha */ : null;
 						return MarketManager.GenerateNewField(penetrationType, effectType, quality); }
 					, 5);
 				}
@@ -457,14 +457,14 @@ public class LootClue : IClue {
 			case ArtifactTemplateManager.AttachmentTypes.SENSORS:
 				if(Coin.Toss()) {
 					newSchematic = KM.TryGetMarketItem(() => { 
-						DetectionTypes? detectionDirection = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : (DetectionTypes?) null;
-						DetectionTypes? passiveScanType = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : (DetectionTypes?) null;
+						DetectionTypes? detectionDirection = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : null;
+						DetectionTypes? passiveScanType = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : null;
 						return MarketManager.GenerateNewSensor(detectionDirection, passiveScanType, quality, Coin.Toss()); 
 					}, 5);
 				} else {
 					newSchematic = KM.TryGetMarketItem(() => { 
-						DetectionTypes? detectionDirection = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : (DetectionTypes?) null;
-						DetectionTypes? passiveScanType = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : (DetectionTypes?) null;
+						DetectionTypes? detectionDirection = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : null;
+						DetectionTypes? passiveScanType = Coin.Toss() ? EnumExtensions.RandomEnum<DetectionTypes>() : null;
 						return MarketManager.GenerateNewCloak(detectionDirection, passiveScanType, quality); }
 					, 5);
 				}

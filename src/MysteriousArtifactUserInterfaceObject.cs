@@ -36,7 +36,7 @@ public class MysteriousArtifactUserInterfaceObject : GameEntityUserInterfaceObje
         mesh = GetComponent<MeshFilter>().sharedMesh;
         // A private material copy for the extra statue draw, leaving the shared material
         // untouched.
-        material = Instantiate(Renderer.sharedMaterial) as Material;
+        material = Instantiate(Renderer.sharedMaterial);
         startColour = usedColour;
 
         StartSelfEnablingCoroutine(DoArtifactEffects());

@@ -143,8 +143,8 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
         {
             GameObject watcherPrefab = Resources.Load<GameObject>("Prefabs/WatcherPrefab");
 
-            antiBodyMaterial = Instantiate(watcherPrefab.GetComponent<SkinnedMeshRenderer>().sharedMaterial) as Material;
-            antiBodyMesh = Instantiate(watcherPrefab.GetComponent<SkinnedMeshRenderer>().sharedMesh) as Mesh;
+            antiBodyMaterial = Instantiate(watcherPrefab.GetComponent<SkinnedMeshRenderer>().sharedMaterial);
+            antiBodyMesh = Instantiate(watcherPrefab.GetComponent<SkinnedMeshRenderer>().sharedMesh);
 
             MeshUtilities.ScaleMesh(ref antiBodyMesh, null, 0.2f);
         }
@@ -153,7 +153,7 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
         {
             // The pulse material is a copy of the counter-measure material drawn one step earlier
             // in the render queue, so when both meshes overlap the counter-measure draws on top.
-            scrambleMaterial = Instantiate(antiBodyMaterial) as Material;
+            scrambleMaterial = Instantiate(antiBodyMaterial);
 
             scrambleMaterial.renderQueue -= 1;
             scrambleMaterial.color = UserInterfaceManager.Colours.Cyan;
@@ -166,7 +166,7 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
         {
             // Sub lines use a copy of the hack line material so changing its alpha does not change
             // the main hack lines.
-            sharedSubHackLineMaterial = Instantiate(sharedHackLineMaterial) as Material;
+            sharedSubHackLineMaterial = Instantiate(sharedHackLineMaterial);
 
             Color subHackColor = Color.white;
             subHackColor.a = 0.65f;

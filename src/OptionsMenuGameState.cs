@@ -185,7 +185,7 @@ public class OptionsMenuGameState : GameState
 
         public static AntiAliasingModes GetAntiAliasingMode()
         {
-            return (AntiAliasingModes)Cast<AntiAliasingModes>.From(PlayerPrefs.GetInt("QualitySettings.antiAliasing", QualitySettings.antiAliasing));
+            return Cast<AntiAliasingModes>.From(PlayerPrefs.GetInt("QualitySettings.antiAliasing", QualitySettings.antiAliasing));
         }
 
         public static void SetDisplayMode(bool windowed)
@@ -247,7 +247,7 @@ public class OptionsMenuGameState : GameState
 
         public static TextureQualityLevels GetTextureQuality()
         {
-            return (TextureQualityLevels)Cast<TextureQualityLevels>.From(PlayerPrefs.GetInt("QualitySettings.masterTextureLimit", QualitySettings.masterTextureLimit));
+            return Cast<TextureQualityLevels>.From(PlayerPrefs.GetInt("QualitySettings.masterTextureLimit", QualitySettings.masterTextureLimit));
         }
 
         public static void SetShadowQuality(LightingManager.ShadowQualityLevels level)
@@ -259,7 +259,7 @@ public class OptionsMenuGameState : GameState
 
         public static LightingManager.ShadowQualityLevels GetShadowQuality()
         {
-            return (LightingManager.ShadowQualityLevels)Cast<LightingManager.ShadowQualityLevels>.From(PlayerPrefs.GetInt("LightingManager.SetShadowQuality", (int)LightingManager.GetShadowQuality()));
+            return Cast<LightingManager.ShadowQualityLevels>.From(PlayerPrefs.GetInt("LightingManager.SetShadowQuality", (int)LightingManager.GetShadowQuality()));
         }
 
         public static void SetBloomEffect(bool enabled)

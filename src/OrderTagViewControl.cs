@@ -141,7 +141,7 @@ public class OrderTagViewControl : ViewControl
     {
         // Clones run OnViewControlStart too, but by then the template, the shared line and the
         // full pool already exist, so they only start an updater.
-        GameObject copy = Instantiate(templateOrderTag.gameObject) as GameObject;
+        GameObject copy = Instantiate(templateOrderTag.gameObject);
         copy.name = templateOrderTag.gameObject.name;
 
         OrderTagViewControl vc = copy.GetComponent<OrderTagViewControl>();

@@ -115,9 +115,9 @@ public class PlaceMineInteractionMode : InteractionMode
 			float skillBonus = this.deadnaut.GetActionBonus(ActionManager.ACTIONS.ATTACK) / 100f;
 			// Countdown is 2.5 + (trapBonus − 5) seconds, e.g. a trap bonus of 7 gives 4.5
 			// seconds. A trap bonus below 5 shortens the countdown.
-			newGameEntityForWorld.SetDetonationCountdown(2.5f + (float)(trapBonus - 5));
+			newGameEntityForWorld.SetDetonationCountdown(2.5f + (trapBonus - 5));
 			// Radius is 0.3 + trapBonus × 0.035, e.g. a trap bonus of 10 gives 0.65.
-			newGameEntityForWorld.SetRadius(0.3f + (float)trapBonus * 0.035f);
+			newGameEntityForWorld.SetRadius(0.3f + trapBonus * 0.035f);
 			newGameEntityForWorld.SetCriticalEffects(this.deadnaut.GetCritChance(false).Keys);
 			newGameEntityForWorld.SetEffectStrength(trapBonus);
 			newGameEntityForWorld.SetDeadnautBonus(skillBonus);

@@ -307,7 +307,7 @@ public class PortraitViewControl : ViewControl
 
 		if (portraitMesh == null)
 		{
-			portraitMesh = (Mesh)Instantiate(BaseQuadMesh);
+			portraitMesh = Instantiate(BaseQuadMesh);
 			portraitMesh.name = "Base quad";
 			originalVerticies = portraitMesh.vertices;
 		}
@@ -492,7 +492,7 @@ public class PortraitViewControl : ViewControl
 		if (Mathf.IsPowerOfTwo(backingTexture.width) && backingTexture.width == backingTexture.height)
 		{
 			// No need to anything if already just a power of two texture
-            Texture2D copy = Instantiate(backingTexture) as Texture2D;
+            Texture2D copy = Instantiate(backingTexture);
             if ( currentTexture != null )
             {
                 DestroyImmediate( currentTexture );

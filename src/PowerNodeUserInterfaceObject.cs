@@ -69,7 +69,7 @@ public class PowerNodeUserInterfaceObject : GameEntityUserInterfaceObject<PowerN
         {
             // One copy is shared by every power node, so the keyword is enabled once and the scene
             // material stays untouched; the first node to start decides the source material.
-            sharedPowerNodeMaterial = Instantiate(this.Renderer.sharedMaterial) as Material;
+            sharedPowerNodeMaterial = Instantiate(this.Renderer.sharedMaterial);
             sharedPowerNodeMaterial.EnableKeyword("TWO_COLOUR");
         }
 

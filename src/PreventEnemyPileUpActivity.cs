@@ -77,7 +77,7 @@ public class PreventEnemyPileUpActivity : Activity<AgentGameEntity>
                 }
 
                 // Only stationary enemies within one unit of the target can occupy a spot.
-                if ((object)enteredEnemy == (object)attacker || (object)enteredEnemy == (object)target || enteredEnemy.IsMoving || Vector3.Distance(target.Position, enteredEnemy.transform.position) > 1f)
+                if (enteredEnemy == (object)attacker || enteredEnemy == (object)target || enteredEnemy.IsMoving || Vector3.Distance(target.Position, enteredEnemy.transform.position) > 1f)
                 {
                     continue;
                 }

@@ -22,7 +22,7 @@ public class RepulsorInteractionMode : InteractionMode
 			// The returned bonus is overwritten with 15, so travel distance ignores the equipped
 			// repulsor: 15 × 0.5 × 0.35 × 0.35 ≈ 0.92.
 			repulsorBonus = 15;
-			float distance = (float)repulsorBonus * 0.5f * 0.35f * 0.35f;
+			float distance = repulsorBonus * 0.5f * 0.35f * 0.35f;
 			interactionCursorPosition = position + direction * distance;
 			SoundEmitter component = this.deadnaut.GetComponent<SoundEmitter>();
 			if (component.CanPlaySound("Repulse"))
@@ -160,7 +160,7 @@ public class RepulsorInteractionMode : InteractionMode
 						// Base force is 5.5 × bonus/10 + skillBonus, e.g. a bonus of 10 with
 						// skillBonus 0.5 gives 6.0. This uses the real equipped bonus, unlike the
 						// travel distance.
-						float knockbackForce = 5.5f * ((float)bonus / 10f) + skillBonus;
+						float knockbackForce = 5.5f * (bonus / 10f) + skillBonus;
 						switch (bodySize.type)
 						{
 						case CharacteristicsManager.AgentSizes.TINY:

@@ -295,7 +295,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             AgentTemplate template = agents.GetAgentTemplate(id);
 			// Add throws on a second row with the same gender for one agent. The integer weight is
 			// stored as a float.
-			template.genderWeights.Add(genderEnum, (float)weight);
+			template.genderWeights.Add(genderEnum, weight);
 
 			// Create empty firstnames list for gender
 			template.firstNamesByGender.Add(genderEnum, new Dictionary<string, int>());

@@ -16,7 +16,7 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
     /// <summary>
     /// Default mask used when AddScannableGameEntity gets a negative layer.
     /// </summary>
-    private int layerMask = (int) 1 << PhysicsExtensions.Layers.DefaultLayer;
+    private int layerMask = 1 << PhysicsExtensions.Layers.DefaultLayer;
     
     /// <summary>
     /// The scannable game entities.

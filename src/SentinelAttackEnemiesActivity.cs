@@ -26,7 +26,7 @@ public class SentinelAttackEnemiesActivity : Activity<SentinelGameEntity>
 			return false;
 		}
 		GameEntity currentTarget = performingActivity.CurrentTarget;
-		if ((Object)currentTarget == (Object)null)
+		if (currentTarget == null)
 		{
 			return false;
 		}

@@ -408,7 +408,7 @@ public class SentinelGameEntity : GameEntity, IGameEntityInteractable, IGameEnti
             // Only the out count is used as the challenge score; the return value of
             // GetHackChallenge is ignored.
             ArtifactGameEntity.GetHackChallenge(this, out timesToDot);
-            return (float)timesToDot;
+            return timesToDot;
         }
     }
 
@@ -612,7 +612,7 @@ public class SentinelGameEntity : GameEntity, IGameEntityInteractable, IGameEnti
             // Natural resistances.
             foreach (var effect in artifactModel.GetDefensiveDamageEffectBonuses())
             {
-                defence_profile.AddResistanceProfile(effect.Key, (float)effect.Value);
+                defence_profile.AddResistanceProfile(effect.Key, effect.Value);
             }
             
             cachedDefense = defence_profile;

@@ -62,7 +62,7 @@ public class SentinelScanActivity : Activity<SentinelGameEntity>
 		for (int i = 0; i < this.targets.Count; i++)
 		{
 			GameEntity gameEntity = this.targets[i];
-			if ((Object)gameEntity == (Object)activityTarget)
+			if (gameEntity == activityTarget)
 			{
 				continue;
 			}

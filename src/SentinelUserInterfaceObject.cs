@@ -62,7 +62,7 @@ public class SentinelUserInterfaceObject : GameEntityUserInterfaceObject<Sentine
         if (sentinelMaterial == null)
         {
             // Here is an exception for sentinels, which have their own material disabling XRay level mode.
-            sentinelMaterial = Instantiate(renderers[0].sharedMaterial) as Material;
+            sentinelMaterial = Instantiate(renderers[0].sharedMaterial);
             sentinelMaterial.EnableKeyword("NO_XRAY");
         }
 

@@ -83,7 +83,7 @@ public class ShieldSpecialEffect : SpecialEffect
 		{
 			// Each effect needs its own material instance because the pooled one is reused across
 			// effects.
-			this.shieldMaterial = (UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial(this.materialName, false)) as Material);
+			this.shieldMaterial = UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial(this.materialName, false));
 		}
 		else
 		{

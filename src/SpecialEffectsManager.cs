@@ -173,7 +173,7 @@ public class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 		{
 			// Each new quad is a separate clone, so changing its vertices never alters
 			// baseQuadMesh.
-			Mesh mesh = ( Mesh )Instantiate ( Instance.baseQuadMesh );
+			Mesh mesh = Instantiate ( Instance.baseQuadMesh );
 			mesh.name = "Quad";
 			return mesh;
 		}
@@ -212,7 +212,7 @@ public class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 	{
 		// A fresh clone on every call with no pooling. The caller owns the mesh and must destroy
 		// it.
-		return ( Mesh )Instantiate ( Instance.basePyramidMesh );
+		return Instantiate ( Instance.basePyramidMesh );
 	}
 
 	/// <summary>
@@ -221,7 +221,7 @@ public class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 	/// <returns>An instanced mesh of the base cube mesh prefab.</returns>
 	public static Mesh GetCubeMesh ()
 	{
-		return ( Mesh )Instantiate ( Instance.baseCubeMesh );
+		return Instantiate ( Instance.baseCubeMesh );
 	}
 
 	/// <summary>

@@ -28,7 +28,7 @@ public class SuitRechargeActivity : Activity<AgentGameEntity>
 			return true;
 		}
 		PartitionGameEntity occupiedPartition = activityTarget.OccupiedPartition;
-		if ((Object)occupiedPartition == (Object)null)
+		if (occupiedPartition == null)
 		{
 			return false;
 		}

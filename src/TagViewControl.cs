@@ -890,7 +890,7 @@ public class TagViewControl : AttachableViewControl
 	private static void GenerateNewTag()
 	{
 		// Get this control instance
-		TagViewControl viewControl = Instantiate(originViewControl) as TagViewControl;
+		TagViewControl viewControl = Instantiate(originViewControl);
 		viewControl.name = "TagViewControl";
 		viewControl.transform.parent = originViewControl.transform.parent;
 		viewControl.AutomaticPositioning = false;

@@ -36,7 +36,7 @@ public class TargetOfDragActivity : Activity<AgentGameEntity>
 	public override void OnStart(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
 	{
 		DeadnautAgentGameEntity deadnautAgentGameEntity = activityTarget as DeadnautAgentGameEntity;
-		if ((Object)deadnautAgentGameEntity != (Object)null)
+		if (deadnautAgentGameEntity != null)
 		{
 			deadnautAgentGameEntity.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.DRAG_STARTED);
 		}

@@ -84,7 +84,7 @@ public class TextureViewControl : ViewControl
         if (textureFilter.sharedMesh == null)
         {
             // Uses a copy, so that scaling never changes the shared BaseQuadMesh asset.
-            textureFilter.sharedMesh = (Mesh)Instantiate(BaseQuadMesh);
+            textureFilter.sharedMesh = Instantiate(BaseQuadMesh);
             textureFilter.sharedMesh.name = "Base quad";
         }
     }
@@ -154,7 +154,7 @@ public class TextureViewControl : ViewControl
             Destroy(textureFilter.sharedMesh);
         }
 
-        textureFilter.sharedMesh = (Mesh)Instantiate(BaseQuadMesh);
+        textureFilter.sharedMesh = Instantiate(BaseQuadMesh);
         textureFilter.sharedMesh.name = "Base quad";
         oldWidth = float.NaN;
         oldHeight = float.NaN;

@@ -387,7 +387,7 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
 
             // Gives this object its own copy so the queue change below does not affect other
             // renderers sharing the material.
-            Material newMaterial    = Instantiate(this.Renderer.sharedMaterial) as Material;
+            Material newMaterial    = Instantiate(this.Renderer.sharedMaterial);
             this.Renderer.sharedMaterial = newMaterial;
 
             //Apply based on a static number?

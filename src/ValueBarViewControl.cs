@@ -102,7 +102,7 @@ public class ValueBarViewControl : ViewControl
 
         if (barMesh == null)
         {
-            barMesh = Instantiate(baseMesh) as Mesh;
+            barMesh = Instantiate(baseMesh);
             barVertices = barMesh.vertices;
         }
 

@@ -66,7 +66,7 @@ public class VectorPortal1AB : EventCardTemplate
         MissionBuilder.PlaceCorpse(mission.Location, anomalyLocation, taker2, true, false, false);
         MissionBuilder.PlaceCorpse(mission.Location, anomalyLocation, taker3, true, false, false);
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         // Either way taker4 writes one entry: the log opens one minute after the card and the
         // entry is stamped twelve minutes after it.
@@ -115,7 +115,7 @@ public class VectorPortal2A : EventCardTemplate
         // advisor says it failed.
         MissionBuilder.AdjustSecurity(mission.Location, PlacesTemplateManager.SecurityFactors.SIGNAL_DAMP, 20);
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         if (Coin.Toss())
         {
@@ -178,7 +178,7 @@ public class VectorPortal1B : EventCardTemplate
             MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.SECURITY, 30);
         }
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         // Shuffle partitions to get two entries
         List<PartitionGameModel> partitions = mission.Location.PartitionsAccessibleRoomsOnly.Shuffle<PartitionGameModel>()
@@ -252,7 +252,7 @@ public class VectorPortal1BA : EventCardTemplate
         outcome.AppendLine($"Fools. Despite my order to leave the rift alone, some crew continued passing through it. Only this time, three have turned up dead. ");
         outcome.AppendLine($"The strangest thing: their bodies had aged considerably. Whatever happened in the instant when they stepped in and out of the portal seems to have lasted several decades. ");
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         if (Coin.Toss())
         {
@@ -318,7 +318,7 @@ public class VectorPortal1BB : EventCardTemplate
 
         outcome.AppendLine($"Several crew disobeyed my order to leave the rift alone. Their bodies are now floating outside the ship. Instead of popping up somewhere else inside, it seems the rift - whatever it is - miscalculated. ");
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         if (Coin.Toss())
         {
@@ -358,7 +358,7 @@ public class VectorPortal2B : EventCardTemplate
 
         outcome.AppendLine($"That portal is clearly a threat to the ship and crew. {taker1.SecondNameAndRank} thinks it's being projected from outside the ship. That means something could come through. ");
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         if (Coin.Toss())
         {
@@ -420,7 +420,7 @@ public class VectorPortal3 : EventCardTemplate
             MissionBuilder.AdjustSecurity(mission.Location, PlacesTemplateManager.SecurityFactors.DOOR_LOCKS, 20);
         }
 
-        eCard.EventCardText = outcome.ToString() as string;
+        eCard.EventCardText = outcome.ToString();
 
         return eCard;
     }

@@ -276,7 +276,7 @@ public class VectrosityECG : MonoBehaviourBase
 
 		if(ECGLine == null) {
 			// The material is instantiated, so shader property changes apply to this line only.
-			ECGLine = new VectorLine("ECG", new Vector3 [segs + 1], (Material) Instantiate (ECGMaterial), 6, LineType.Continuous, Joins.Weld);
+			ECGLine = new VectorLine("ECG", new Vector3 [segs + 1], Instantiate (ECGMaterial), 6, LineType.Continuous, Joins.Weld);
 			ECGLine.AttachToVectorLineHolder();
 		}
 		else {
@@ -296,7 +296,7 @@ public class VectrosityECG : MonoBehaviourBase
 		// The red channel carries each point's position along the line, from 0 up to (n−1)/n.
 		for (var i = 0; i < ECGLine.points3.Length; i++)
 		{
-			var f = (float) i / (float) ECGLine.points3.Length;
+			var f = i / (float) ECGLine.points3.Length;
 			ECGLine.SetColor(new Color(f, 0, 0), i);
 		}
 

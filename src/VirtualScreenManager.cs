@@ -99,7 +99,7 @@ public class VirtualScreenManager : Singleton<VirtualScreenManager>, GlitchManag
 		}
 
 		// Duplicates the material so later SetFloat calls do not change the shared asset.
-		visualEffectsMaterial = Instantiate(visualEffectsMaterial) as Material;
+		visualEffectsMaterial = Instantiate(visualEffectsMaterial);
 		visualEffectsController.SetVisualEffectsParameters(visualEffectsMaterial, virtualScreenMaterial, virtualScreenRenderTexture);
 		visualEffectsController.hideFlags = HideFlags.NotEditable;
 
@@ -126,7 +126,7 @@ public class VirtualScreenManager : Singleton<VirtualScreenManager>, GlitchManag
 
 	void CreateVirtualScreenRenderTexture() {
 		// Capped at 1080 rows. For example, 1080 at 16:10 gives a width of 1728.
-		int height = Mathf.Min(maximumVirtualScreenVerticalResolution, (int)worldCamera.pixelHeight);
+		int height = Mathf.Min(maximumVirtualScreenVerticalResolution, worldCamera.pixelHeight);
 		int width = (int)(height * currentAspectRatio);
 		virtualScreenRenderTexture = new RenderTexture(width, height, 0);
 		virtualScreenRenderTexture.filterMode = FilterMode.Trilinear;
@@ -147,7 +147,7 @@ public class VirtualScreenManager : Singleton<VirtualScreenManager>, GlitchManag
 		// Scale is reset because the size is baked into a copied mesh instead. A new MeshCollider
 		// then matches the scaled shape.
 		theTransform.localScale = Vector3.one;
-		virtualScreenMesh = Instantiate(meshFilter.sharedMesh) as Mesh;
+		virtualScreenMesh = Instantiate(meshFilter.sharedMesh);
 		virtualScreenMesh.name = "Virtual screen mesh";
 		MeshUtilities.ScaleMesh(ref virtualScreenMesh, null, new Vector3(width, height,1.0f));
 		meshFilter.mesh = virtualScreenMesh;

@@ -36,7 +36,7 @@ public class WatcherDampenSignalActivity : Activity<WatcherGameEntity>
 			float t = Vector3.Distance(deadnautAgentGameEntity2.transform.position, position) / watcherDampenRadius;
 			// At the centre the full strength applies and at the radius 10%; the amount is shared
 			// out, so with two crew each gets half.
-			float signalAmount = Mathf.Lerp(signalDampeningStrength, signalDampeningStrength * 0.1f, t) * deltaTime / (float)freeCollection2.Count;
+			float signalAmount = Mathf.Lerp(signalDampeningStrength, signalDampeningStrength * 0.1f, t) * deltaTime / freeCollection2.Count;
 			GlitchManager.DampenSignalFromDeadnaut(deadnautAgentGameEntity2, signalAmount);
 		}
 		// Both pooled lists are handed back every update.

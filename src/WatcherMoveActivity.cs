@@ -99,7 +99,7 @@ public class WatcherMoveActivity : Activity<WatcherGameEntity>
 				if (performingActivity2 != null)
 				{
 					PartitionGameEntity partitionForWorldPosition = LocationGameEntity.CurrentLocation.GetPartitionForWorldPosition(movingToNode.Position);
-					if ((Object)partitionForWorldPosition != (Object)null && !partitionForWorldPosition.IsCorridor)
+					if (partitionForWorldPosition != null && !partitionForWorldPosition.IsCorridor)
 					{
 						HashSet<GameEntity> entitiesInPartition = partitionForWorldPosition.GetEntitiesInPartition(typeof(DeadnautAgentGameEntity));
 						GlitchManager.SignalTypes signal = GlitchManager.SignalTypes.Video;
@@ -135,7 +135,7 @@ public class WatcherMoveActivity : Activity<WatcherGameEntity>
 				}
 				PartitionGameEntity partitionGameEntity = gameEntityHackable.OccupiedPartition;
 				// Any hacked device in the reached node's partition gets a reset pulse.
-				if ((Object)partitionGameEntity != (Object)null && (Object)partitionGameEntity == (Object)partitionByModelPosition && gameEntityHackable.IsHacked)
+				if (partitionGameEntity != null && partitionGameEntity == partitionByModelPosition && gameEntityHackable.IsHacked)
 				{
 					NetworkNodeUserInterfaceObject.StartResetPulse(gameEntityHackable);
 				}

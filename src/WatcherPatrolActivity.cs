@@ -38,7 +38,7 @@ public class WatcherPatrolActivity : Activity<WatcherGameEntity>
 	{
 		IEnumerable<NodeGameEntity.Node<Point>> collection = from x in NodeGameEntity.GetNodesNew<NetworkNodeGameEntity>()
 			let partition = LocationGameEntity.CurrentLocation.GetPartitionForModelPoint(x.Key)
-			where (Object)partition != (Object)null && !partition.IsCorridor
+			where partition != null && !partition.IsCorridor
 			select x;
 		patrolNodes = new HashSet<NodeGameEntity.Node<Point>>(collection);
 	}

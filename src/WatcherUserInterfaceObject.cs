@@ -35,7 +35,7 @@ public class WatcherUserInterfaceObject : GameEntityUserInterfaceObject<WatcherG
             baseAnchorOriginalScale = baseAnchor.localScale;
 
             meshRenderer = (SkinnedMeshRenderer)renderer;
-            mesh = Instantiate(meshRenderer.sharedMesh) as Mesh;
+            mesh = Instantiate(meshRenderer.sharedMesh);
             meshVerticies = mesh.vertices;
             currentVertPositions = mesh.vertices;
             vertTargets = mesh.vertices;

@@ -275,7 +275,7 @@ namespace Deadnauts.Missions
                 SpecialEffectsManager.ReleaseQuadMesh(quad);
             }
 
-            this.interactionMouseDownMesh = Instantiate(this.interactionMesh) as Mesh;
+            this.interactionMouseDownMesh = Instantiate(this.interactionMesh);
             MeshUtilities.ScaleMesh(ref this.interactionMouseDownMesh, null, 0.9f);
 
             interactionPropertyBlock = new MaterialPropertyBlock();

@@ -72,10 +72,10 @@ namespace UnityEngine
 			if (min < max)
 			{
 				uint span = (uint)((long)max - min);
-				return (int)(min + (long)(Next() % span));
+				return (int)(min + Next() % span);
 			}
 			uint back = (uint)((long)min - max);
-			return (int)(min - (long)(Next() % back));
+			return (int)(min - Next() % back);
 		}
 	}
 }

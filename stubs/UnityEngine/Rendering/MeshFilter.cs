@@ -25,7 +25,7 @@ namespace UnityEngine
 			{
 				if (!ownsMesh)
 				{
-					assigned = assigned == null ? new Mesh() : (Mesh)Object.Instantiate(assigned);
+					assigned = assigned == null ? new Mesh() : Object.Instantiate(assigned);
 					ownsMesh = true;
 				}
 				return assigned;
