@@ -127,6 +127,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APowerControllerGoingDownMidMissionCutsThePowerToTheDoorsOnItsCircuit() => GameRun.Isolated(PowerDown);
+
+		static void PowerDown()
+		{
+			// Not the diseased campaign, whose controllers are all down from the start.
+			MapTests.Deploy(configure: () => CampaignConfigurationUI.SetCampaign(DebugManager.CampaignConfigs.PORTAL));
+			MapTests.DismissHelp();
+
+			// With every controller working, a door on a controller's circuit is powered (its line is drawn, not dead).
+			Func<GameEntity, PartitionGameModel> room = e => Location.GetPartitionForWorldPosition(e.transform.position).GetGameModel<PartitionGameModel>();
+			var (controller, door) = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>()
+				.SelectMany(c => EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(d => !d.IsDisabled), (c, d) => (c, d))
+				.First(p => LocationModel.PowerGraph[room(p.c)].Contains(((IGameEntityHackable)p.d).OccupiedPartition.GetGameModel<PartitionGameModel>()));
+			EngineLoop.Run(15);
+			Assert.NotEqual(-1f, ((IGameEntityPowered)door).CurrentPowerLevel);
+
+			// The controller breaks down (as the diseased campaign takes them down): within a moment the door's room reads
+			// as power-damaged and the door loses its power.
+			controller.GetGameModel<ArtifactGameModel>().SetSystemFunctional(false);
+			EngineLoop.Run(15);
+			Assert.Equal(-1f, ((IGameEntityPowered)door).CurrentPowerLevel);
+			GameRun.AssertNoErrors();
+		}
+
+		[Fact]
 		public void ASentinelFiresOnTheCrewInItsSightAndTheyFightBack() => GameRun.Isolated(Sentinel);
 
 		static void Sentinel()
