@@ -292,6 +292,44 @@ namespace Game.Tests
 			return "looped";
 		}
 
+		/// <summary>A door links just the room and the corridor it stands between, so when it is blown apart those two are laid
+		/// open and shaken, and the room at the corridor's far end is left unexplored and whole. The layout is drawn at random;
+		/// missions are deployed afresh until a door opens on a corridor of two cells or more leading to an unexplored room.</summary>
+		[Fact]
+		public void ABlownDoorRevealsAndDamagesOnlyTheRoomAndCorridorItJoins()
+		{
+			string found = null;
+			for (int i = 0; i < 5 && found == null; i++)
+				found = GameRun.Isolated(BlownDoor);
+			Assert.NotNull(found);
+		}
+
+		static string BlownDoor(string unused)
+		{
+			Deploy();
+			var doors = from door in EntityManager.GetEntitiesOfType<DoorGameEntity>()
+						let corridor = Location.GetPartitionForWorldPosition(door.transform.position)
+						where corridor != null && corridor.IsCorridor && Math.Max(corridor.GetGameModel<PartitionGameModel>().w, corridor.GetGameModel<PartitionGameModel>().h) >= 2
+						let room = door.GetPointsVisibleFrom().Select(Location.GetPartitionForWorldPosition).FirstOrDefault(p => p != null && !p.IsCorridor)
+						let far = corridor.GetGameModel<PartitionGameModel>().connections.Select(m => Location.PartitionsByModel[m])
+							.FirstOrDefault(p => p != room && !p.IsCorridor && p.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored)
+						where room != null && far != null
+						select (door, corridor, room, far);
+			if (!doors.Any())
+				return null;
+			var (blown, hall, near, beyond) = doors.First();
+			Assert.True(blown.ConnectedPartitions.SetEquals(new[] { near, hall }), "the door links " + string.Join(", ", blown.ConnectedPartitions.Select(p => p.name)));
+
+			// Blasted to nothing, as a shot does: its own room is revealed and shaken, the far room is not touched.
+			int integrity = beyond.GetGameModel<PartitionGameModel>().StructuralIntegrity;
+			((Combat.ICombatTarget)blown).TakeDamage(100);
+			Assert.Equal(PartitionGameEntity.ExplorationStates.Explored, near.ExplorationState);
+			Assert.Equal(PartitionGameEntity.ExplorationStates.Unexplored, beyond.ExplorationState);
+			Assert.Equal(integrity, beyond.GetGameModel<PartitionGameModel>().StructuralIntegrity);
+			GameRun.AssertNoErrors();
+			return "found";
+		}
+
 		[Fact]
 		public void EveryReachableCorridorJoinsAPowerCore()
 		{
