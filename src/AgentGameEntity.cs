@@ -2550,8 +2550,7 @@ public class AgentGameEntity : GameEntity
                 {
                     (result as Combat.BlastAttack).IsHorrorBlastAttack = true;
 
-                    // Passes copies, so a later flush of the bonus cache does not empty them.
-                    result.SetAttackPenetrationAndDamage(new Dictionary<ArtifactTemplateManager.DamageMethods, int>(penetrations), new Dictionary<ArtifactTemplateManager.DamageEffects, int>(physical));
+                    result.SetAttackPenetrationAndDamage(penetrations, physical);
                     projectiles = 1;
                     baseDelay = 40;
                 }
@@ -2567,7 +2566,7 @@ public class AgentGameEntity : GameEntity
 
             if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)
             {
-                result.SetAttackPenetrationAndDamage(new Dictionary<ArtifactTemplateManager.DamageMethods, int>(penetrations), new Dictionary<ArtifactTemplateManager.DamageEffects, int>(physical));
+                result.SetAttackPenetrationAndDamage(penetrations, physical);
             }
 
             foreach (var p in physical)

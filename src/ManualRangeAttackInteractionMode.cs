@@ -54,7 +54,7 @@ public class ManualRangeAttackInteractionMode : InteractionMode
 		Vector3 direction = (interactionCursorPosition - this.deadnaut.transform.position).normalized;
 		Combat.ICombatAttacker attacker = this.deadnaut;
 		Combat.Attack attack = this.deadnaut.CreateAttackForAgent(false, false);
-		attack.SetAttackPenetrationAndDamage(new Dictionary<ArtifactTemplateManager.DamageMethods, int>(this.deadnaut.GetDamagePenetrationsForAttack(false)), new Dictionary<ArtifactTemplateManager.DamageEffects, int>(this.deadnaut.GetDamageEffectsForAttack(false)));
+		attack.SetAttackPenetrationAndDamage(this.deadnaut.GetDamagePenetrationsForAttack(false), this.deadnaut.GetDamageEffectsForAttack(false));
 		// OnHitAtDestination makes the projectile resolve at the cursor point itself rather than
 		// flying past it.
 		Combat.Projectile.RegisterProjectile(new Combat.Projectile(attack, attacker, null, attacker.Position, interactionCursorPosition)

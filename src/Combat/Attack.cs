@@ -132,10 +132,13 @@ namespace Combat
             AreParametersSet = true;
         }
 
+        /// <summary>
+        /// Keeps copies of the tables: the attacker's cached tables are emptied when its bonuses are flushed.
+        /// </summary>
         public void SetAttackPenetrationAndDamage(Dictionary<DamageMethods, int> penetrations, Dictionary<DamageEffects, int> damageTypes)
         {
-            ModelPenetrations = penetrations;
-            ModelDamageTypes = damageTypes;
+            ModelPenetrations = new Dictionary<DamageMethods, int>(penetrations);
+            ModelDamageTypes = new Dictionary<DamageEffects, int>(damageTypes);
             HasSeparateModelAttackData = true;
         }
 
