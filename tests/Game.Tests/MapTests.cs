@@ -250,12 +250,15 @@ namespace Game.Tests
 		/// times 100, truncated, as the route search counts it. The layout is drawn at random and is often a tree, with one way
 		/// between any two rooms; missions are deployed afresh until one has a loop.</summary>
 		[Fact]
-		public void RoutesBetweenRoomsFollowTheirConnectionsAndAreTheCheapest()
+		public void RoutesBetweenRoomsFollowTheirConnectionsAndAreTheCheapest() => OnAMapThatServes(Routes, 30);
+
+		/// <summary>Runs the body on freshly deployed missions until one has a map that serves it (the body returns non-null).</summary>
+		static void OnAMapThatServes(Func<string, string> body, int tries)
 		{
-			string looped = null;
-			for (int i = 0; i < 30 && looped == null; i++)
-				looped = GameRun.Isolated(Routes);
-			Assert.NotNull(looped);
+			string served = null;
+			for (int i = 0; i < tries && served == null; i++)
+				served = GameRun.Isolated(body);
+			Assert.NotNull(served);
 		}
 
 		static string Routes(string unused)
@@ -296,13 +299,7 @@ namespace Game.Tests
 		/// open and shaken, and the room at the corridor's far end is left unexplored and whole. The layout is drawn at random;
 		/// missions are deployed afresh until a door opens on a corridor of two cells or more leading to an unexplored room.</summary>
 		[Fact]
-		public void ABlownDoorRevealsAndDamagesOnlyTheRoomAndCorridorItJoins()
-		{
-			string found = null;
-			for (int i = 0; i < 5 && found == null; i++)
-				found = GameRun.Isolated(BlownDoor);
-			Assert.NotNull(found);
-		}
+		public void ABlownDoorRevealsAndDamagesOnlyTheRoomAndCorridorItJoins() => OnAMapThatServes(BlownDoor, 5);
 
 		static string BlownDoor(string unused)
 		{
