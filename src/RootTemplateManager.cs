@@ -46,11 +46,11 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 		// First, handle the case where an exception was thrown.
 		if (e.Error != null)
 		{
-			// An error is only logged; the completion event still fires, so listeners cannot tell
-			// a failed load from a full one.
+			// An error is logged and the completion event is not raised, so listeners never go on
+			// with templates half loaded.
 			Debug.LogError(e.Error.ToString());
 		}
-		if (OnTemplateInitialisationComplete != null)
+		else if (OnTemplateInitialisationComplete != null)
 		{
 			OnTemplateInitialisationComplete();
 		}

@@ -45,6 +45,14 @@ namespace Game.Tests
 			Assert.Empty(loadErrors);
 			Assert.NotNull(rtm.agents.DeadnautTemplate);
 			Assert.Equal(RootTemplateManager.SaveGameStates.ERROR_NO_GAME_IN_PROGRESS, rtm.GetSaveGameState());
+
+			// A load that fails, here for a package the database does not hold, is logged and not announced as complete.
+			bool announced = false;
+			rtm.OnTemplateInitialisationComplete += () => announced = true;
+			rtm.Initialise(99);
+			GameRun.RunUntil(() => Debug.ErrorCount > 0);
+			EngineLoop.Run(3);
+			Assert.False(announced);
 		}
 
 		[Fact]
