@@ -394,15 +394,17 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable
 					}
 					else
 					{
-                        // The speed is shared among all active hacks. For example, with a speed of
-                        // 17.5 and two hacks at time rate 1, each hack gains 0.00875 per pass.
-                        float hackSpeed = hack.HackSpeed * hackSpeedModifier * TimeManager.TimeRate / activeHacks.Count;
+                        // The speed is shared among all active hacks and scaled by the game time
+                        // since the last pass against the pass's delay, so the frame rate does not
+                        // change it. For example, with a speed of 17.5 and two hacks, each hack
+                        // gains 0.00875 per 0.01 seconds of game time.
+                        float hackSpeed = hack.HackSpeed * hackSpeedModifier * ((currentTickTime - previousTickTime) / delay) / activeHacks.Count;
 						float hackTime = Time.time - hack.HackStartTime;
 
 						hack.HackProgress = Mathf.Min(hack.HackDistance, hack.HackProgress + hackSpeed);
-						// This extrapolates the elapsed time per unit of progress, then scales it
-						// by the number of hacks sharing the speed.
-						hack.HackTimeRemaining = ((hackTime / hack.HackProgress) * (hack.HackDistance - hack.HackProgress)) * activeHacks.Count;
+						// This extrapolates the elapsed time per unit of progress, which already
+						// reflects the hacks sharing the speed.
+						hack.HackTimeRemaining = (hackTime / hack.HackProgress) * (hack.HackDistance - hack.HackProgress);
 					}
 				}
 			}

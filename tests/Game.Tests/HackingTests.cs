@@ -168,11 +168,8 @@ namespace Game.Tests
 			Hover(door);
 			((IGameEntityInteractable)door).ProcessInteractionOption("UNLOCK");
 			Assert.True(hacker.CurrentReserve < reserve);
-			RunHack(door);
-			Assert.False(door.IsLocked);
-			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Open, 10);
 
-			// A power controller: the chosen change is made to its room's core.
+			// A power controller, hacked while the door's hack runs: the chosen change is made to its room's core.
 			PowerControllerGameEntity controller = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>()
 				.Where(p => NodeOf(((IGameEntityHackable)p).OccupiedPartition) != null).OrderBy(p => NodeOf(((IGameEntityHackable)p).OccupiedPartition) == source).First();
 			var power = (IGameEntityInteractable)controller;
@@ -182,7 +179,10 @@ namespace Game.Tests
 			string[] options = power.ProcessInteractionOption("power");
 			string choice = options.Contains("increase") ? "increase" : "decrease";
 			power.ProcessInteractionOption(choice);
-			RunHack(controller);
+			SharedHacksKeepTheirPaceAndShowTheTimeLeft(door, controller);
+			GameRun.RunUntil(() => !NetworkNodeGameEntity.IsGameEntityBeingHacked(door) && !NetworkNodeGameEntity.IsGameEntityBeingHacked(controller));
+			Assert.False(door.IsLocked);
+			GameRun.RunUntil(() => door.DoorState == DoorGameEntity.DoorStates.Open, 10);
 			Assert.Equal(choice == "increase", Location.GetPowerInCore(room) > before);
 			Assert.NotEqual(before, Location.GetPowerInCore(room));
 
@@ -207,6 +207,34 @@ namespace Game.Tests
 			HackThroughTag(node);
 			Assert.True(node.IsFirewalled);
 			GameRun.AssertNoErrors();
+		}
+
+		/// <summary>
+		/// Two hacks at once: the longer makes the same progress a second of game time whatever the frame rate, and the
+		/// time left it shows is the progress still to make at that pace.
+		/// </summary>
+		static void SharedHacksKeepTheirPaceAndShowTheTimeLeft(GameEntity first, GameEntity second)
+		{
+			Assert.True(NetworkNodeGameEntity.IsGameEntityBeingHacked(first) && NetworkNodeGameEntity.IsGameEntityBeingHacked(second));
+			static float Progress(GameEntity hacked) => NetworkNodeGameEntity.GetHackProgressForGameEntity(hacked);
+			static float Distance(GameEntity hacked) => Progress(hacked) / NetworkNodeGameEntity.GetHackProgressForGameEntity(hacked, true);
+			float step = EngineLoop.FrameStep;
+			EngineLoop.Run(2);
+			GameEntity longer = Distance(first) - Progress(first) > Distance(second) - Progress(second) ? first : second;
+			var paces = new List<float>();
+			foreach (float frameStep in new[] { step, step * 2f })
+			{
+				EngineLoop.FrameStep = frameStep;
+				float progress = Progress(longer), time = TimeManager.Time;
+				EngineLoop.Run((int)(0.2f / frameStep));
+				paces.Add((Progress(longer) - progress) / (TimeManager.Time - time));
+			}
+			EngineLoop.FrameStep = step;
+			EngineLoop.Run(3);
+			Assert.True(Progress(longer) < Distance(longer));
+			Assert.InRange(paces[1], paces[0] * 0.9f, paces[0] * 1.1f);
+			float expected = (Distance(longer) - Progress(longer)) / paces[0];
+			Assert.InRange(NetworkNodeGameEntity.GetHackTimeRemaining(longer), expected * 0.8f - 0.1f, expected * 1.2f + 0.1f);
 		}
 
 		[Fact]
