@@ -231,6 +231,7 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
     private void OnDestroy()
     {
         UnityEvents.OnResolutionChangedEvent -= this.UnityEvents_OnResolutionChangedEvent;
+        this.OnUserInterfaceObjectDestroy();
     }
 
     /// <summary>
@@ -802,6 +803,11 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
     }
 
     protected virtual void OnUserInterfaceObjectStart()
+    {
+        
+    }
+
+    protected virtual void OnUserInterfaceObjectDestroy()
     {
         
     }

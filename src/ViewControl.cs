@@ -940,6 +940,15 @@ public class ViewControl : UserInterfaceObject
         }
     }
 
+    protected sealed override void OnUserInterfaceObjectDestroy()
+    {
+        // A destroyed child stops listening to a parent that lives on.
+        if (parentViewControl != null)
+        {
+            parentViewControl.OnParentChanged -= OnParentChangedEvent;
+        }
+    }
+
     protected sealed override void OnUserInterfaceObjectStart()
     {
         if (renderQueueOffset != 0)
