@@ -4,8 +4,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Moves this agent off a point that another idle agent also occupies; it polls every 0.1s and
-/// never finishes on its own.
+/// Moves this agent off a point that another idle agent also occupies; it polls every 0.1s while
+/// the agent moves and finishes after one check once the agent has stopped.
 /// </summary>
 public class PreventPileUpActivity : Activity<AgentGameEntity>
 {
@@ -26,11 +26,11 @@ public class PreventPileUpActivity : Activity<AgentGameEntity>
     
     public override bool OnUpdate(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
     {
-        // While a move is already queued or running, do nothing, so the check only runs once the
-        // agent has stopped.
+        // While a move is already queued or running, wait, so the check only runs once the agent
+        // has stopped.
         if (list.IsPerformingActivity<MoveActivity>())
         {
-            return true;
+            return false;
         }
         
         // Only idle, non-alien agents other than this one count as occupying a point; agents still
