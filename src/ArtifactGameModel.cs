@@ -463,9 +463,9 @@ public class ArtifactGameModel : GameModel {
         if (!ComponentsWithProperty.ContainsKey(typeof(ActionProperty))) {
             return HackableStates.NOT_HACKABLE;
         }
-        // This returns the current state of the first property whose default is hackable. First
-        // throws when no such property exists, even though the artifact has action properties.
-        return ComponentsWithProperty[typeof(ActionProperty)].SelectMany(c => c.PropertiesOfType[typeof(ActionProperty)]).Where(p => ((ActionProperty)p).defaultHackState != HackableStates.NOT_HACKABLE).Select(p => ((ActionProperty)p).currentHackState).First();
+        // This returns the current state of the first property whose default is hackable. When no
+        // such property exists, FirstOrDefault returns the enum's default value, NOT_HACKABLE.
+        return ComponentsWithProperty[typeof(ActionProperty)].SelectMany(c => c.PropertiesOfType[typeof(ActionProperty)]).Where(p => ((ActionProperty)p).defaultHackState != HackableStates.NOT_HACKABLE).Select(p => ((ActionProperty)p).currentHackState).FirstOrDefault();
     }
 
     /// <summary>
