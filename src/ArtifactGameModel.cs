@@ -806,7 +806,7 @@ public class ArtifactGameModel : GameModel {
         ArtifactTemplateManager.AttachmentTypes? dominantProvision = null;
         int maxProvision = 0;
 
-        foreach (KeyValuePair<ArtifactTemplateManager.AttachmentTypes, int> kvp in GetAttachPointsRequired()) {
+        foreach (KeyValuePair<ArtifactTemplateManager.AttachmentTypes, int> kvp in GetAttachPointsProvided()) {
             if (kvp.Value > maxProvision) {
                 maxProvision = kvp.Value;
                 dominantProvision = kvp.Key;
@@ -823,7 +823,7 @@ public class ArtifactGameModel : GameModel {
         ArtifactTemplateManager.AttachmentTypes? dominantRequirement = null;
         int maxProvision = 0;
 
-        foreach (KeyValuePair<ArtifactTemplateManager.AttachmentTypes, int> kvp in GetAttachPointsProvided()) {
+        foreach (KeyValuePair<ArtifactTemplateManager.AttachmentTypes, int> kvp in GetAttachPointsRequired()) {
             if (kvp.Value > maxProvision) {
                 maxProvision = kvp.Value;
                 dominantRequirement = kvp.Key;
