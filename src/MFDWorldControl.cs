@@ -6,7 +6,7 @@ using UnityEngine;
 public class MFDWorldControl : WorldControlDataDelegate<MFDWorldControl, MFDDataDelegate> {
 	/// <summary>
 	/// The numeric values index viewControlTabs. Index 4 (NoData) is the placeholder tab shown for
-	/// non-mission modes during a mission.
+	/// non-mission modes between missions, on the equip screen.
 	/// </summary>
 	public enum MFDModes { None = -1, Mission = 0, Location, Security, Power, NoData } //manually keep this lined up with button ordering
 	[SerializeField] private ViewControl[] viewControlTabs;
@@ -84,8 +84,8 @@ public class MFDWorldControl : WorldControlDataDelegate<MFDWorldControl, MFDData
 			yield return new WaitForSeconds (0.1f);
 
 			int actualMode = (int)mode;
-			// During a mission only the Mission tab shows real data; every other mode shows the
-			// NoData tab while currentMFDMode still records the requested mode.
+			// Between missions, on the equip screen, only the Mission tab shows real data; every
+			// other mode shows the NoData tab while currentMFDMode still records the requested mode.
 			if (GameStateManager.IsGameStateActive<MidMissionGameState>() && mode != MFDModes.Mission)
 				actualMode = 4;
 
