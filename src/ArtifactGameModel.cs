@@ -176,8 +176,9 @@ public class ArtifactGameModel : GameModel {
 
     public void AttachClue(CrewClue clue, AgentGameModel referenceAgent) {
         // A crew clue needs a corpse property. The reference agent is set on the first one before
-        // the clue is attached; components without one are passed over.
-        ComponentProperty corpseProp = components.Where(c => c.PropertiesOfType.ContainsKey(typeof(CorpseProperty))).SelectMany(c => c.PropertiesOfType[typeof(CorpseProperty)]).FirstOrDefault();
+        // the clue is attached; only the components that hold one are searched, as in
+        // GetCorpseReference.
+        ComponentProperty corpseProp = ComponentsWithProperty.ContainsKey(typeof(CorpseProperty)) ? ComponentsWithProperty[typeof(CorpseProperty)].SelectMany(c => c.PropertiesOfType[typeof(CorpseProperty)]).FirstOrDefault() : null;
         if (corpseProp == null) {
             throw new Exception("Cannot attach crew clue to artifact without corpse property: " + name);
         }
